@@ -575,7 +575,7 @@ public class AudioManager : StaticManager
 	/// Clips missing from the config get a default AudioType. Pitch is randomised by up to
 	/// ±_pitchOffset around 1. A sound started during a menu pauses at once.
 	/// </summary>
-	public AudioObject PlaySound (AudioClip clip, bool loop)
+	public AudioObject PlaySound (AudioClip clip, bool loop = false)
 	{
 		AudioObject ao = GetAudioObject (_availableSources, false);
 		AudioType at = null;

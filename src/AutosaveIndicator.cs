@@ -88,7 +88,7 @@ public class AutosaveIndicator : MonoBehaviour
     public void OnGameSaved(SavegameManager.SaveResult result, int slot)
     {
         time = Mathf.Max(_spawnTime + AutosaveIndicator.VisibleTime, Time.realtimeSinceStartup + AutosaveIndicator.FadeOutTime);
-        if (result != SavegameManager.SaveResult.OK)
+        if (result != SavegameManager.SaveResult.SAVE_SUCCESS)
         {
             _savingText.Text = Localize.Get("saving_icon_failed", Localize.Type.System);
             _icon.Tint = Color.red;

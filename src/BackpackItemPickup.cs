@@ -168,7 +168,7 @@ public class BackpackItemPickup : MonoBehaviour, ICollisionBehaviour
         _iconMaterial.mainTexture = _itemTextures[(int)_itemType];
         //Hide the star icon if it's not part of the upgrades.
         bool hideStar = false;
-        if (_itemType == BackpackItem.Type.Snowball)
+        if (_itemType == BackpackItem.Type.BagOfGravel)
             hideStar = true;
         if (_itemType == BackpackItem.Type.Slingshot)
             hideStar = true;

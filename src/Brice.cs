@@ -657,9 +657,9 @@ public class Brice : EntityBase, ICollisionBehaviour, IInstanceReferencee
                     // 0.5 gives 0.2.
                     _pickupRandomValue = (_pickupRandomValue + UnityEngine.Random.Range(0.1f, 0.8f)) % 1.0f;
 
-                    // Easy gives counts of 3 for everything except LifeVest. The other
+                    // Normal gives counts of 3 for everything except LifeVest. The other
                     // difficulties give 1 of each.
-                    if (MM.Get._gameManager.CurrentDifficulty == GameManager.Difficulty.Easy)
+                    if (MM.Get._gameManager.CurrentDifficulty == GameManager.Difficulty.Normal)
                     {
                         if (_pickupRandomValue < 0.4f)
                         {

@@ -355,7 +355,7 @@ public class BriceBullet : MonoBehaviour, IPrefabPoolObject, ICollisionBehaviour
                 return;
             }
 
-            if (args._collisionType == CollisionBehavior.CollisionType.collide)
+            if (args._collisionType == CollisionBehavior.CollisionType.enter)
             {
                 IDamageable damageable = icb as IDamageable;
                 if (null != damageable && args._collisionBehavior.AcceptsCategory(CollisionBehavior.Category.damage))

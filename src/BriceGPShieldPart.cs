@@ -16,7 +16,7 @@ public class BriceGPShieldPart : MonoBehaviour
 
     public bool OnGrapeCollide(GravityGrape gg)
     {
-        if (gg._type == CollisionBehavior.Type.projectile)
+        if (gg._type == GravityGrape.Type.NormalBeam)
         {
             gg.Remove();
 

@@ -61,7 +61,7 @@ public class BriceShieldPart : MonoBehaviour, ICollisionBehaviour
     public bool OnGrapeCollide(GravityGrape gg)
     {
         // Inactive (hidden) parts let projectiles through by returning false.
-        if (_isActive && gg._type == CollisionBehavior.Type.projectile)
+        if (_isActive && gg._type == GravityGrape.Type.NormalBeam)
         {
             gg.Remove();
             Remove();

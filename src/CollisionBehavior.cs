@@ -85,7 +85,7 @@ public class CollisionBehavior : PidBehaviour
 	public struct CollisionArgs
 	{
 		public CollisionType _collisionType;
-		public Collision _collision;
+		public UnityEngine.Collision _collision;
 		public CollisionBehavior _collisionBehavior;
 		public CollisionBehavior _myCollisionBehavior;
 	}
@@ -93,7 +93,7 @@ public class CollisionBehavior : PidBehaviour
 	public struct OnTuchArguments
 	{
 		public CollisionBehavior _cb;
-		public Collision _collision;
+		public UnityEngine.Collision _collision;
 		public EntityBase _entity;
 		public Vector3 _touchDirection;
 		public Vector3 _speed;
@@ -174,7 +174,7 @@ public class CollisionBehavior : PidBehaviour
 	/// <param name="collisionType">Collision type.</param>
 	/// <param name="collision">Collision.</param>
 	/// <param name="otherCB">Other Collision Behavior.</param>
-	public CollisionArgs GetCollisionArgs(CollisionType collisionType, Collision collision, CollisionBehavior otherCB)
+	public CollisionArgs GetCollisionArgs(CollisionType collisionType, UnityEngine.Collision collision, CollisionBehavior otherCB)
 	{
 		// This runs on the other party, so for the receiving listener _collisionBehavior is the
 		// other object and _myCollisionBehavior is the one whose listeners get the call.
@@ -239,7 +239,7 @@ public class CollisionBehavior : PidBehaviour
 	/// Raises the collision enter event.
 	/// </summary>
 	/// <param name="collision">Collision.</param>
-	public virtual void OnCollisionEnter( Collision collision )
+	public virtual void OnCollisionEnter( UnityEngine.Collision collision )
 	{
 
 		if( _debugThis )
@@ -275,7 +275,7 @@ public class CollisionBehavior : PidBehaviour
 	/// Raises the collision stay event.
 	/// </summary>
 	/// <param name="collision">Collision.</param>
-	public virtual void OnCollisionStay( Collision collision )
+	public virtual void OnCollisionStay( UnityEngine.Collision collision )
 	{
 		CollisionBehavior cb = null;
 
@@ -308,7 +308,7 @@ public class CollisionBehavior : PidBehaviour
 	/// Raises the collision exit event.
 	/// </summary>
 	/// <param name="collision">Collision.</param>
-	public virtual void OnCollisionExit( Collision collision )
+	public virtual void OnCollisionExit( UnityEngine.Collision collision )
 	{
 		if( _debugThis )
 		{
@@ -402,7 +402,7 @@ public class CollisionBehavior : PidBehaviour
 	/// <param name="colType">Col type.</param>
 	/// <param name="collision">Collision.</param>
 	private void TouchTrigger( CollisionBehavior otherCollisionBehaviour,
-	                           CollisionType colType, Collision collision = null )
+	                           CollisionType colType, UnityEngine.Collision collision = null )
 	{
 		// Every listener here gets OnTouch once per listener on the other object. With 2 here and
 		// 3 there that is 6 calls; if either list is empty, nothing is sent. The other side

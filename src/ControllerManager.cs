@@ -403,7 +403,7 @@ _vibrationStack.Clear();
 void OnUserModeChange(int user, UserManager.LoginProgress change)
 {
 if (change == UserManager.LoginProgress.LoggedOut ||
-change == UserManager.LoginProgress.SignedOutGame)
+change == UserManager.LoginProgress.Cancelled)
 {
 SetControllerVibration(user, Vector2.zero);
 }

@@ -305,12 +305,12 @@ public class Crook : PidBehaviour, ICollisionBehaviour, IDamageable, IInstanceRe
     }
 
     /// <summary>
-    /// On easy, the boss starts at 9 health with _healtMod 4. GetMod then sees (9+4)/4 and so
+    /// On Normal, the boss starts at 9 health with _healtMod 4. GetMod then sees (9+4)/4 and so
     /// begins at the same anger curve as 12 health.
     /// </summary>
     public override void Start()
     {
-        if (MM.Get._gameManager.CurrentDifficulty == PidGame.Difficulty.EASY)
+        if (MM.Get._gameManager.CurrentDifficulty == GameManager.Difficulty.Normal)
         {
             _health = 9; _healtMod = 4;
         }
@@ -426,7 +426,7 @@ public class Crook : PidBehaviour, ICollisionBehaviour, IDamageable, IInstanceRe
     
     public bool OnGrapeCollide(GravityGrape gg) 
     {
-        if (gg._type == GravityGrape.Type.SmallBlob || gg._type == GravityGrape.Type.BurstBeam)
+        if (gg._type == GravityGrape.Type.NormalBeam || gg._type == GravityGrape.Type.BurstBeam)
         {
             gg.RemoveOverTime();
             return true;

@@ -170,11 +170,11 @@ public class CutsceneEnding : CollisionBehavior, ICollisionBehaviour, IInstanceR
 
     public void ResolveReferences()
     {
-        _animation = ResolveReference(_animation);
-        _oldMod = ResolveReference(_oldMod);
-        _movingPlatform = ResolveReference(_movingPlatform);
-        _blackHole = ResolveReference(_blackHole);
-        _imageController = ResolveReference(_imageController);
+        _animation = ActivationControl.ResolveReference(_animation);
+        _oldMod = ActivationControl.ResolveReference(_oldMod);
+        _movingPlatform = ActivationControl.ResolveReference(_movingPlatform);
+        _blackHole = ActivationControl.ResolveReference(_blackHole);
+        _imageController = ActivationControl.ResolveReference(_imageController);
     }
 
     #endregion

@@ -170,17 +170,17 @@ public class CutsceneFortress : InteractableObject, ICollisionBehaviour, IInstan
 
     #region ICollisionBehaviour implementation
 
-    public Type _type
+    public CollisionBehavior.Type _type
     {
         get
         {
-            return Type.noType;
+            return CollisionBehavior.Type.noType;
         }
     }
 
-    public void OnTouch(ICollisionBehaviour icb, CollisionArgs args)
+    public void OnTouch(ICollisionBehaviour icb, CollisionBehavior.CollisionArgs args)
     {
-        if (!(icb._type == Type.player) || args._collisionType != CollisionArgs.CollisionType.enter)
+        if (!(icb._type == CollisionBehavior.Type.player) || args._collisionType != CollisionBehavior.CollisionType.enter)
             return;
         // The second trigger counts only after the first, and each fires once.
         if (args._myCollisionBehavior._id == "first" && !_firstActivated)
@@ -209,8 +209,8 @@ public class CutsceneFortress : InteractableObject, ICollisionBehaviour, IInstan
 
     public void ResolveReferences()
     {
-        _mods = ResolveReferences(_mods);
-        _shake = ResolveReference(_shake);
+        _mods = ActivationControl.ResolveReferences(_mods);
+        _shake = ActivationControl.ResolveReference(_shake);
     }
 
     #endregion

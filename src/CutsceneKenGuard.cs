@@ -105,7 +105,7 @@ public class CutsceneKenGuard : PidBehaviour, IInstanceReferencee {
     
     public void ResolveReferences()
     {
-        _dialog = ResolveReference (_dialog);
+        _dialog = ActivationControl.ResolveReference (_dialog);
     }
     
         #endregion

@@ -49,7 +49,7 @@ public class DeathVolume : CollisionBehavior, ICollisionBehaviour
 			SetEnabled(true);
 		else if(ea.eventType == EventAction.EventActionType.Deactivate)
 			SetEnabled(false);
-		else if(ea.eventType == EventAction.EventActionType.Spawn)
+		else if(ea.eventType == EventAction.EventActionType.Toggle)
 			SetEnabled(!_isEnabled);
 	}
 

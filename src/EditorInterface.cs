@@ -41,7 +41,7 @@ public class EditorInterface : ScriptableObject
 	[JSONMember] public bool _skipMenu		= false;
 	[JSONMember] public bool _forceDemo		= false;
 	
-	[JSONMember] public int _backpackMode = 0;
+	[JSONMember] public int _backpackMode = 0; public static class BackpackMode { public const int GB = 1, CUSTOM = 2, UNLIMITED = 3; }
 	[JSONMember] public Hashtable _backpackCustomItems = null;
 	[JSONMember] public bool _forceFull		= false;
 	

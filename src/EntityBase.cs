@@ -73,7 +73,7 @@ public class EntityBase : PidBehaviour, ICollisionBehaviour, IDamageable {
 		}
 	}
 	
-	public void blendInAnimPlusRedirect(string first, string next, float blend1, float blend2) {
+	public void blendInAnimPlusRedirect(string first, string next, float blend1 = 0.1f, float blend2 = 0.1f) {
 		if (!_doesAnimate) { return; }
 		
 		blendInAnimPlusRedirect(first, next, blend1, 0, blend2, 0);

@@ -178,7 +178,7 @@ public class FallingChandelier : EnemyBase {
 				}
 			} else if(args._myCollisionBehavior._id == "Damage" && icb is IDamageable &&
 				args._collisionBehavior.AcceptsCategory(CollisionBehavior.Category.damage) &&
-				args._collisionType == CollisionBehavior.CollisionType.started && icb is IDamageable &&
+				args._collisionType == CollisionBehavior.CollisionType.enter && icb is IDamageable &&
 				(!_damage._onlyPlayer || icb is PlayerBase) && (!_damage._ignorePlayer || !(icb is PlayerBase))) {
 				
 				Vector3 direction = Vector3.zero;

@@ -678,7 +678,7 @@ public class GameManager : StatefulManager
          _busy = null;
       }
       
-      if(result == LeaderboardManager.StatSubmitResult.Success)
+      if(result == LeaderboardManager.StatSubmitResult.SUCCESS)
       {
          MM.Get._menuManager.PushMenu(new SimpleNotificationMenu(MainMenuBase.GetString("leaderboard_score_submitted")), OnScoreSubmittedClosed);
       }
@@ -714,7 +714,7 @@ public class GameManager : StatefulManager
    private static void OnLeftGameState()
    {
       SetHardUnlock(false);
-      MM.Get._userManager.LogOutUser(LogoutReason.BackToMainMenu);
+      MM.Get._userManager.LogOutUser(1);
       MM.Get._levelManager.LoadLevel("Level_0_0_0_MainMenu");
    }
    

@@ -11,7 +11,7 @@ public class GameStateFlagListener : MonoBehaviour
 		if(!_isTriggered && MM.Get._gameState.GetFlag(_flag))
 		{
 			_isTriggered = true;	
-			SendMessage("TriggerEventConnections", new EventAction(EventAction.EventActionType.Activate, gameObject));
+			SendMessage("TriggerEventConnections", new EventAction(EventAction.EventActionType.Activate, null, gameObject));
 		}
 	}
 }

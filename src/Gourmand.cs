@@ -192,9 +192,9 @@ public class Gourmand : PidBehaviour, ICollisionBehaviour, IInstanceReferencee
 
     public bool OnGrapeCollide(GravityGrape gg)
     {
-        // Only swell and burst beams are absorbed by the body. Returning false lets other grapes
+        // Only normal and burst beams are absorbed by the body. Returning false lets other grapes
         // go on as normal.
-        if (gg._type == GravityGrape.Type.SwellBeam || gg._type == GravityGrape.Type.BurstBeam)
+        if (gg._type == GravityGrape.Type.NormalBeam || gg._type == GravityGrape.Type.BurstBeam)
         {
             gg.RemoveOverTime();
             return true;

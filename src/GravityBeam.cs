@@ -350,12 +350,12 @@ public class GravityBeam : MonoBehaviour, ICollisionBehaviour
 		{
 			AudioClip clip = _audioAmbient1;
 			
-			if (_type == GravityGrape.Type.Heavy)
+			if (_type == GravityGrape.Type.NormalBeam)
 			{
 				foreach (GravityBeam b in _ALL_BEAMS)
 				{
-					// A second Heavy beam from the same owner uses the alternate ambient clip.
-					if (b != this && b._type == GravityGrape.Type.Heavy && b._ownerID == _ownerID)
+					// A second Normal beam from the same owner uses the alternate ambient clip.
+					if (b != this && b._type == GravityGrape.Type.NormalBeam && b._ownerID == _ownerID)
 					{
 						clip = _audioAmbient2;
 					}
@@ -635,9 +635,9 @@ public class GravityBeam : MonoBehaviour, ICollisionBehaviour
 		{
 			beamColorWidth = (_lifeLength + 0.3f - _time) * 40;
 			
-			// Heavy beams hide their children once the width reaches zero. The root object is
+			// Normal beams hide their children once the width reaches zero. The root object is
 			// reactivated afterwards so that Update keeps running.
-			if (_type == GravityGrape.Type.Heavy && beamColorWidth < 0.001f && _beamBaseCtrlTransform != null && _beamBaseCtrlTransform.gameObject.active)
+			if (_type == GravityGrape.Type.NormalBeam && beamColorWidth < 0.001f && _beamBaseCtrlTransform != null && _beamBaseCtrlTransform.gameObject.active)
 			{
 				gameObject.SetActiveRecursively(false);
 				gameObject.active = true;

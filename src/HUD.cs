@@ -467,7 +467,7 @@ public class HUD : MonoBehaviour
 		// play sound
 		if (_usedQuestItemAlpha <= 0.0f && playSound)
 		{
-			_player._sound.Play( PlayerSound.Action.GOT_QUEST_ITEM );
+			_player._sound.Play( PlayerSound.Action.GOT_QUEST_ITEM, false, false );
 		}
 
 		if (_usedQuestItemAlpha <= 0.0f)

@@ -25,7 +25,7 @@ public class InstantDamage : CollisionBehavior, IPrefabPoolObject, ICollisionBeh
 			get { return _type; } 
 	}
 	void ICollisionBehaviour.OnTouch(ICollisionBehaviour icb, CollisionArgs args) {
-		if (args._collisionType != CollisionType.Damage) {
+		if (args._collisionType != CollisionType.enter) {
 			return;
 		}
 		

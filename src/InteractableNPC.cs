@@ -166,7 +166,7 @@ public class InteractableNPC : InteractableObject
 			// Make the player walk towards the PlayerTargetPosition object in front of this NPC
 			_interactingPlayer.ControlClearQueue();
 			
-			_interactingPlayer.ControlStart();
+			_interactingPlayer.ControlStart(null);
 			_interactingPlayer.ControlIdle(0.25f);			
 			_interactingPlayer.ControlRunTo(targetPos);
 			_interactingPlayer.ControlIdle(0.25f);

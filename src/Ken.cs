@@ -67,7 +67,7 @@ public class Ken : EntityBase, ICollisionBehaviour, IInstanceReferencee {
 	void ICollisionBehaviour.OnTouch (ICollisionBehaviour icb, 
 	                     CollisionBehavior.CollisionArgs args) {
 
-		if (args._collisionType == CollisionBehavior.CollisionType.COLLISION_BEGIN && icb is PlayerBase) {
+		if (args._collisionType == CollisionBehavior.CollisionType.enter && icb is PlayerBase) {
 
 			int layerBlock = 1<<LayerMask.NameToLayer("Block");
 			PlayerBase playerBase = icb as PlayerBase;
@@ -107,9 +107,9 @@ public class Ken : EntityBase, ICollisionBehaviour, IInstanceReferencee {
 
 	public void ResolveReferences(){
 		for(int i=0; i<_eyes.Length; ++i){
-			_eyes[i] = _eyes[i].ResolveReference<KensEye>();
+			_eyes[i] = ActivationControl.ResolveReference(_eyes[i]);
 		}
-		_sparksGameObject = _sparksGameObject.ResolveReference();
+		_sparksGameObject = ActivationControl.ResolveReference(_sparksGameObject);
 	}
 
 	override public void Start () {

@@ -20,6 +20,6 @@ public class KenAnimationCallback : MonoBehaviour, IInstanceReferencee {
 	}
 
 	public void ResolveReferences(){
-		_particleSparks = _particleSparks.ResolveReference();
+		_particleSparks = ActivationControl.ResolveReference(_particleSparks);
 	}
 }

@@ -301,10 +301,10 @@ public class KenChase : EntityBase, ICollisionBehaviour, IInstanceReferencee {
 	}
 
 	public void ResolveReferences(){
-		_dialog = _dialog.ResolveReference<DialogController>();
-		_explosions = _explosions.ResolveReference<Transform>();
+		_dialog = ActivationControl.ResolveReference(_dialog);
+		_explosions = ActivationControl.ResolveReference(_explosions);
 
-		_folds = _folds.ResolveReferences();
-		_checkPointCollider = _checkPointCollider.ResolveReference<Collider>();
+		_folds = ActivationControl.ResolveReferences(_folds);
+		_checkPointCollider = ActivationControl.ResolveReference(_checkPointCollider);
 	}
 }

@@ -79,8 +79,8 @@ public class LevelLoader : MonoBehaviour
 	{
 		if (_leakDetectDatabase == null)
 		{
-			Dictionary<int, Object>[] newlist = GetCurrentObjectList();
-			_leakDetectDatabase = GetOldObjectList(newlist);
+			Dictionary<int, Object>[] newlist0 = GetCurrentObjectList();
+			_leakDetectDatabase = GetOldObjectList(newlist0);
 			return;
 		}
 		

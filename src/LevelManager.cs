@@ -173,7 +173,7 @@ public class LevelManager : StaticManager
     /// Runs once per frame and drives a state machine: slow unload first, then the empty-level
     /// step, otherwise pending level changes, reloads and periodic asset unloading.
     /// </summary>
-    public override void InternalUpdate(float t, float dt)
+    public override void InternalUpdate(float t0, float dt)
     {
         // This branch owns the frame while a slow unload is pending or an asset unload is in
         // flight; nothing else in the update runs until both are finished.
@@ -390,7 +390,7 @@ public class LevelManager : StaticManager
         _currentLevel = _desiredLevel;
         _levelRoot = root;
 
-        ActivationControl[] ctrls = FindObjectsOfType(typeof(ActivationControl)) as ActivationControl[];
+        ActivationControl[] ctrls = UnityEngine.Object.FindObjectsOfType(typeof(ActivationControl)) as ActivationControl[];
         foreach (ActivationControl c in ctrls)
         {
             c.Initialize();
@@ -520,7 +520,7 @@ public class LevelManager : StaticManager
             ReenableAllBehaviors();
         }
 
-        foreach (GameObject o in FindObjectsOfType(typeof(GameObject)) as GameObject[])
+        foreach (GameObject o in UnityEngine.Object.FindObjectsOfType(typeof(GameObject)) as GameObject[])
         {
             // Objects under an ActivationControl are skipped; their activation is handled by that
             // control.

@@ -84,7 +84,7 @@ public class LevitatingPlatform : DynamicPlatform
 		if(icb._type == CollisionBehavior.Type.player && args._collision != null && args._collisionBehavior.AcceptsCategory(CollisionBehavior.Category.pressure) && _canTakeImpulse) {
 			var player = icb as PlayerBase;
 
-			if(args._collisionType == CollisionBehavior.CollisionType.Enter) {
+			if(args._collisionType == CollisionBehavior.CollisionType.enter) {
 				var normal = args._collision.contacts[0].normal;
 				normal.x = 0.0f;
 				normal.z = 0.0f;

@@ -53,7 +53,7 @@ public class LivingroomDoorOneWay : LivingroomDoor
 	{
 		bool flag = false;
 		bool flag2 = false;
-		PlayerBase[] players = MM.Get._playerManager.GetPlayers();
+		var players = MM.Get._playerManager.GetPlayers();
 		foreach (PlayerBase playerBase in players)
 		{
 			if (playerBase._aabb.Intersects(_aabb))

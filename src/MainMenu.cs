@@ -832,7 +832,7 @@ public class MainMenu : MainMenuBase
     {
         MenuController mc = c as MenuController;
         VirtualController vc = mc.Parent as VirtualController;
-        Controller rc = MM.Get._menuManager.GetControllerUser(vc);
+        int rc = MM.Get._menuManager.GetControllerUser(vc);
         // Leaderboards need user 0 to be signed in online; the first ten overall ranks are
         // requested.
         if (MM.Get._userManager.IsUserSignedIn(0, true))
@@ -855,7 +855,7 @@ public class MainMenu : MainMenuBase
             _busy.Complete();
             _busy = null;
         }
-        if (status == LeaderboardMenu.Status.Success)
+        if (status == LeaderboardMenu.Status.SUCCESS)
         {
             FadeToMenu(new LeaderboardMenu(data));
         }
@@ -873,7 +873,7 @@ public class MainMenu : MainMenuBase
         // _busy is always set at this point, because OnGameCreatedTrial creates it before saving.
         _busy.Complete();
         _busy = null;
-        if (result == SavegameManager.SaveResult.Success)
+        if (result == SavegameManager.SaveResult.SAVE_SUCCESS)
         {
             // The default state is loaded only after this menu has finished closing. The handler
             // removes itself so that a later close does not run it again.

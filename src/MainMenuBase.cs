@@ -188,7 +188,7 @@ public abstract class MainMenuBase : FadingMenu<BlendFader>
 		// We left the pause menu directly to the main menu
 		if (!MM.Get.InGameState() && _inGame)
 		{
-			MM.Get._userManager.LogOutUser(true);
+			MM.Get._userManager.LogOutUser(1);
 			MM.Get._levelManager.LoadLevel("Level_0_0_0_MainMenu");
 			MM.Get._audioManager.TurnOffCategory(AudioType.Category.Music, 0);
 			MM.Get._audioManager.TurnOffCategory(AudioType.Category.Ambience, 0);

@@ -55,13 +55,13 @@ public class SimpleConfirmationMenu : FadingMenu<BlendFader>
 	{
 		this._arranger = new PidUIVerticalArranger(PidGUI.UIArea, 30f, PidUIVerticalArranger.HAlign.CENTER, PidUIVerticalArranger.VAlign.COMPRESS_CENTER);
 		this._arranger.AddElement<PidUITextElement>(RegisterElement<PidUITextElement>(MainMenuBase.DefaultTextElement(this._question, PidGUI.TitleColor)));
-		PidUIHorizontalSelection pidUIHorizontalSelection = RegisterElement<PidUIHorizontalSelection>(new PidUIHorizontalSelection(Vector2.zero, new Vector2(PidGUI.SlimUIArea.width, PidGUI.SlimUIArea.height), new Vector2(90f, 0f), Vector2.one * 0.7f, true));
+		PidUIHorizontalSelection pidUIHorizontalSelection = RegisterElement<PidUIHorizontalSelection>(new PidUIHorizontalSelection(Vector2.zero, new Vector2(PidGUI.SlimUIArea.width, PidGUI.SlimUIArea.height), new Vector2(90f, 0f), Vector2.one * 0.7f, true, null));
 		pidUIHorizontalSelection.OnCancelled += new PidUIMenuButton.MenuCallback(this.OnCancelled);
 		this._nodeOk = pidUIHorizontalSelection.AddButton(this._ok, new PidUIMenuButton.MenuCallback(this.OnOk));
 		this._nodeCancel = pidUIHorizontalSelection.AddButton(this._cancel, new PidUIMenuButton.MenuCallback(this.OnCancel));
 		// _result defaults to false, so Cancel starts selected unless the caller set _result to
 		// true beforehand.
-		pidUIHorizontalSelection.SetSelection(this._result ? this._nodeOk : this._nodeCancel);
+		pidUIHorizontalSelection.SetSelection(this._result ? this._nodeOk : this._nodeCancel, null);
 		this._arranger.AddElement<PidUIHorizontalSelection>(pidUIHorizontalSelection);
 	}
 	public void OnOk(PidUIMenuButton b, Controller c)
@@ -448,7 +448,7 @@ public class TableMenu : MainMenuBase
 				// num2 has already been incremented, so num2 - 1 is this option's index.
 				if (num2 - 1 == this._result)
 				{
-					pidUIHorizontalSelection.SetSelection(pidUIMenuButton2);
+					pidUIHorizontalSelection.SetSelection(pidUIMenuButton2, null);
 				}
 			}
 		}
@@ -577,7 +577,7 @@ public class TextBoxFormatter
 
 	private bool _overflow;
 
-	public TextBoxFormatter(string text, GUIStyle style, Vector2 scale, float maxWidth, float maxHeight, float minWidth, float ratio)
+	public TextBoxFormatter(string text, GUIStyle style, Vector2 scale, float maxWidth, float maxHeight, float minWidth = 0, float ratio = 0)
 	{
 		this._style = style;
 		this._scale = scale;

@@ -52,7 +52,7 @@ public class NoiseTrigger : CollisionBehavior, ICollisionBehaviour {
 		get { return CollisionBehavior.Type.noType; } 
 	}
 	public void OnTouch(ICollisionBehaviour icb, CollisionArgs args) {
-		if(_triggered || args._collisionType != CollisionType.Damage) {
+		if(_triggered || args._collisionType != CollisionType.enter) {
 			return;
 		}
 		if (icb is InstantDamage || icb is StaticDamage || icb is SmokeBombDeployed

@@ -39,7 +39,7 @@ public class ParticleEventHandler : PidBehaviour, IInstanceReferencee {
 			}
 		}
 		if(a == true) {
-			MM.Get._audioManager.PlayMusic(_music,_musicLoop);
+			MM.Get._audioManager.PlayMusic(_music,_musicLoop,0,false);
 			// The reference is kept so deactivation or destruction can release the sequence sound.
 			_sequenceObject = MM.Get._audioManager.PlaySound(_soundSequence,false,transform);
 		}else{

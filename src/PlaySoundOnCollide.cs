@@ -21,7 +21,7 @@ public class PlaySoundOnCollide
 	private float _timestamp = float.NegativeInfinity;
 	private int _index = -1;
 
-	public void OnCollisionEnter( Collision collision )
+	public void OnCollisionEnter( UnityEngine.Collision collision )
 	{
 		// Rate limit: hits within _minimumDeltaTime of the last played sound are ignored. The
 		// timestamp starts at negative infinity, so the first hit is not blocked.

@@ -1439,7 +1439,7 @@ public class PlayerBase : EntityBase, ICollisionBehaviour, IInstanceReferencee
 				CrossFadeAnim("throw", 0.1f);
 				_animation["throw"].time = 0f;
 				
-				_sound.Play(currentItem._type == BackpackItem.Type.BagOfGravel ? PlayerSound.Action.USE_GRAVEL_BAG : PlayerSound.Action.USE_ITEM, false, false);
+				_sound.Play(currentItem._type == BackpackItem.Type.BagOfGravel ? PlayerSound.Action.THROW_GRAVEL : PlayerSound.Action.THROW, false, false);
 			}
 		}
 	}
@@ -3051,7 +3051,7 @@ public class PlayerBase : EntityBase, ICollisionBehaviour, IInstanceReferencee
 			
 			foreach (GravityBeam beam in GravityBeam._ALL_BEAMS)
 			{
-				if (beam._type == GravityBeam.Type.Standard)
+				if (beam._type == GravityGrape.Type.NormalBeam)
 				{
 					beam._ownerID = otherPlayer._playerNum;
 				}

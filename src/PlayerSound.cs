@@ -97,7 +97,7 @@ public class PlayerSound : MonoBehaviour
         /// </summary>
         public AudioClip Get( AudioEnvironment.Type ae )
         {
-            if ( ae == AudioEnvironment.Type.NEUTRAL && _neutral ) return _neutral;
+            if ( ae == AudioEnvironment.Type.DEFAULT && _neutral ) return _neutral;
             if ( ae == AudioEnvironment.Type.WOOD && _wood ) return _wood;
             if ( ae == AudioEnvironment.Type.GRAVITY_PROOF && _gravitProof ) return _gravitProof;
             if ( ae == AudioEnvironment.Type.CARPET && _carpet ) return _carpet;
@@ -131,7 +131,7 @@ public class PlayerSound : MonoBehaviour
         /// </summary>
         public AudioClip Get( AudioEnvironment.Type ae )
         {
-            if ( ae == AudioEnvironment.Type.NEUTRAL && _neutral.Length > 0 ) return _neutral[GetRandom( ref _lastPlayed, _neutral.Length, 3 )];
+            if ( ae == AudioEnvironment.Type.DEFAULT && _neutral.Length > 0 ) return _neutral[GetRandom( ref _lastPlayed, _neutral.Length, 3 )];
             if ( ae == AudioEnvironment.Type.WOOD && _wood.Length > 0 ) return _wood[GetRandom( ref _lastPlayed, _wood.Length, 3 )];
             if ( ae == AudioEnvironment.Type.GRAVITY_PROOF && _gravitProof.Length > 0 ) return _gravitProof[GetRandom( ref _lastPlayed, _gravitProof.Length, 3 )];
             if ( ae == AudioEnvironment.Type.CARPET && _carpet.Length > 0 ) return _carpet[GetRandom( ref _lastPlayed, _carpet.Length, 3 )];

@@ -57,7 +57,7 @@ public class PrefabPoolManager : TempManager
 				else
 				{
 					// Entries without a prefab are destroyed instead of pooled.
-					Destroy(objectEntry._instance);
+					Object.Destroy(objectEntry._instance);
 				}
 			}
 			else
@@ -243,7 +243,7 @@ public class PrefabPoolManager : TempManager
 			{
 				if(o.Peek() != null)
 				{
-					Destroy(o.Peek());
+					Object.Destroy(o.Peek());
 				}
 				
 				o.Dequeue();
@@ -254,6 +254,6 @@ public class PrefabPoolManager : TempManager
 		
 		_pools.Clear();
 		
-		Destroy(_prefabPoolRoot);
+		Object.Destroy(_prefabPoolRoot);
 	}
 }

@@ -428,7 +428,7 @@ public class RooftopElevator : MonoBehaviour, IAttachablePlatform, ICollisionBeh
 				case State.JUMP_DOWN: {
 					// Only a hard landing, faster than 2 units per second downward on the inner
 					// floor, bumps the car.
-					if (args._collisionType == CollisionBehavior.CollisionType.ATTACH_STATIC && args._myCollisionBehavior._id.Equals("inner") && collider_._speed.y < -2.0f) {
+					if (args._collisionType == CollisionBehavior.CollisionType.enter && args._myCollisionBehavior._id.Equals("inner") && collider_._speed.y < -2.0f) {
 						// For example, landing at 10 gives 11, at least 9, and 9.9 in co-op while
 						// players are alive.
 						_speed = Mathf.Max( _speed, Mathf.Abs( collider_._speed.y ) ) * 1.1f;

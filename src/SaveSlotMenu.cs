@@ -738,7 +738,7 @@ public class SaveSlotMenu : MainMenuBase
         if (result == SavegameManager.SaveResult.SAVE_SUCCESS)
         {
             // A fresh game always starts from the pregame state.
-            _idToLoad = (int)SavegameManager.StateId.CS_PREGAME;
+            _idToLoad = (int)SavegameManager.StateId.DEFAULT;
             // The state is loaded only after this menu's close completes, through a one-shot
             // OnCompleted handler.
             OnCompleted += OnGameLoadedAndMenuClosed;

@@ -90,7 +90,7 @@ public class SavegameManager: StaticManager
 	public OnStorageDeviceChanged OnNewStorageDevice;
 
 	#region Platform specific functionality
-	private static readonly string SAVE_DIRECTORY = "Saves\\";
+	private static readonly string SAVE_DIRECTORY = "Saves/";
 	#endregion
 
 	private bool _criticalOperationPending = false;

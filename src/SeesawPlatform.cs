@@ -114,7 +114,7 @@ public class SeesawPlatform : DynamicPlatform {
 			// hits this platform or one of its children.
 			while(current) {
 				if(current == this.gameObject) { 
-					if(g._attachablePlatform.gameObject != this.gameObject) {
+					if(((Component)g._attachablePlatform).gameObject != this.gameObject) {
 						Vector3 pos = g.transform.position + g._length * g._dir;
 						found = true;
 						// The 2D cross product of the beam direction and the hit offset from the

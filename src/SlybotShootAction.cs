@@ -177,7 +177,7 @@ public class SlybotShootAction : EnemyAction
                     {
                         this._enemy._animation.Play("shoot_up_fire");
                     }
-                    if (this._command._lookDirection == EnemyShootCommand.LookDirection.NORMAL)
+                    if (this._command._lookDirection == EnemyShootCommand.LookDirection.FRONT)
                     {
                         this._enemy._animation.Play("shoot_fire");
                     }

@@ -79,7 +79,7 @@ public class SpawnOnDestroy:MonoBehaviour , IInstanceReferencee
 
         // An entry with a type and a positive count drops a pickup; otherwise, under
         // IfNoItemDropStars, it drops a batch of stars, one batch per such entry.
-        foreach (var drop in _dropItem)
+        foreach (DropItemsObject.Drop drop in _dropItem)
         {
             if (BackpackItem.Type.None != drop._type && 0 < drop._noItems)
             {
@@ -100,8 +100,8 @@ public class SpawnOnDestroy:MonoBehaviour , IInstanceReferencee
             }
         }
 
-        // AlwaysDropStars adds one batch after all entries.
-        if (DropItemsObject.DropState.AlwaysDropStars == _dropItem._dropState)
+        // StarsAndItem adds one batch after all entries.
+        if (DropItemsObject.DropState.StarsAndItem == _dropItem._dropState)
         {
             SpawnStars(pos, _dropItem.Stars());
         }

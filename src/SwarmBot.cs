@@ -292,7 +292,7 @@ public class SwarmBot : EnemyBase {
 	}
 	
 	public bool OnGrapeCollide(GravityGrape gg) {
-		if(gg._type == GravityGrape.Type.harmful)
+		if(gg._type == GravityGrape.Type.BurstBeam)
 			Kill();
 		// Always returns false after handling the grape.
 		return false;

@@ -66,7 +66,7 @@ public class TrapDoor : PidBehaviour, ICollisionBehaviour {
 	public void OnTouch(ICollisionBehaviour icb, CollisionBehavior.CollisionArgs args) {
 		if(icb._type == CollisionBehavior.Type.player && args._collisionBehavior.AcceptsCategory(CollisionBehavior.Category.pressure))
 		{
-			if(args._collisionType == CollisionBehavior.CollisionType.triggerEnter) {
+			if(args._collisionType == CollisionBehavior.CollisionType.enter) {
 				_count++;
 				_open = true;
 				// The colliders are switched off at once on entry so the player falls through even

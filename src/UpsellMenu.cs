@@ -85,7 +85,7 @@ public class UpsellMenu : FadingMenu<BlendFader>
 	/// </summary>
 	private bool TryStart()
 	{
-		UpsellMenuResources resources = (UpsellMenuResources)FindObjectOfType(typeof(UpsellMenuResources));
+		UpsellMenuResources resources = (UpsellMenuResources)Object.FindObjectOfType(typeof(UpsellMenuResources));
 		
 		if(resources == null)
 		{
@@ -124,21 +124,21 @@ public class UpsellMenu : FadingMenu<BlendFader>
 		                                                                           PidUIVerticalArranger.HAlign.CENTER,
 		                                                                           PidUIVerticalArranger.VAlign.COMPRESS_BOTTOM));
 
-		_menu          = arranger.AddElement(DefaultHorizontalMenu(0.7f));	
+		_menu          = arranger.AddElement(MainMenuBase.DefaultHorizontalMenu(0.7f));	
 		_menu.OnCancelled  += OnCancelled;
 		
-		_menu.AddButton(GetString("item_return", Localize.Type.Menu), OnCancelled);
+		_menu.AddButton(MainMenuBase.GetString("item_return", Localize.Type.Menu), OnCancelled);
 		
 		// The purchase button is added only on non-PC platforms and is then preselected; quit is
 		// left out on PS3.
 		if(Platform.IsPc() == false)
 		{
-			_menu.SetSelection(_menu.AddButton(GetString("item_buygame", Localize.Type.Menu), OnUnlock), null);
+			_menu.SetSelection(_menu.AddButton(MainMenuBase.GetString("item_buygame", Localize.Type.Menu), OnUnlock), null);
 		}
 		
 		if(Platform.IsPs3() == false)
 		{
-			_menu.AddButton(GetString("item_quit", Localize.Type.Menu), OnQuit);		
+			_menu.AddButton(MainMenuBase.GetString("item_quit", Localize.Type.Menu), OnQuit);		
 		}
 
 		// The menu starts invisible; while its alpha is below 0.5, InternalUpdate passes no

@@ -441,7 +441,7 @@ public class VentShaftScript : InteractableObject , IInstanceReferencee
 				.Add( new ActionEvent( delegate { StopEnteringPlayer( vs ); } ) )
 			);
 
-		vs.player.ControlStart();
+		vs.player.ControlStart(null);
 		vs.player.SetCanTakeDamage( false );
 	}
 	

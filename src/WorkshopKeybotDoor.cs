@@ -29,7 +29,7 @@ public class WorkshopKeybotDoor : WorkshopDoorLight, ICollisionBehaviour
         // nothing here closes it.
         if (!_isOpen)
         {
-            if (args._collisionType == CollisionBehavior.CollisionEvent.Enter)
+            if (args._collisionType == CollisionBehavior.CollisionType.enter)
             {
                 if(icb is KeyBot)
                 {

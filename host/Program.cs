@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Starts the game as the engine player does: loads the first scene and runs frames. Each line of standard input
+/// either presses the named keys for one frame (e.g. "Return", "DownArrow Z") or runs frames ("wait 60"); after
+/// each line the text that the game drew is printed. The end of input quits the game.
+/// </summary>
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		Scenes.Register();
+		Engine.Start();
+		Engine.RunFrames(2);
+		Print();
+		string line;
+		while (!Engine.HasQuit && (line = Console.ReadLine()) != null)
+		{
+			line = line.Trim();
+			if (line.StartsWith("wait"))
+			{
+				int frames;
+				Engine.RunFrames(int.TryParse(line.Substring(4).Trim(), out frames) ? frames : 1);
+			}
+			else
+			{
+				List<KeyCode> keys = new List<KeyCode>();
+				foreach (string name in line.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries))
+				{
+					KeyCode key;
+					if (Enum.TryParse(name, true, out key)) keys.Add(key);
+					else Console.Error.WriteLine("Unknown key: " + name);
+				}
+				Engine.Press(keys.ToArray());
+				Engine.RunFrame();
+			}
+			Print();
+		}
+		if (!Engine.HasQuit)
+		{
+			Application.Quit();
+			Engine.RunFrame();
+		}
+		return 0;
+	}
+
+	static void Print()
+	{
+		Console.WriteLine("----");
+		foreach (string text in Engine.GuiText)
+			if (text.Trim().Length > 0) Console.WriteLine(text);
+	}
+}
