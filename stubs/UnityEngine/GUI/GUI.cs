@@ -1,0 +1,133 @@
+// Part of a stand-in for the Unity engine: immediate-mode GUI. It draws nothing; it keeps the text drawn in a frame.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum EventType
+	{
+		MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6,
+		Repaint = 7, Layout = 8, Used = 12
+	}
+
+	public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
+
+	/// <summary>The GUI pass runs only repaint events: there is no mouse and keys go through Input.</summary>
+	public sealed class Event
+	{
+		static Event _current = new Event(EventType.Repaint);
+
+		public Event() { }
+		public Event(EventType type) { this.type = type; }
+
+		public static Event current { get { return _current; } set { _current = value; } }
+		public EventType type { get; set; }
+
+		public void Use() { type = EventType.Used; }
+
+		internal static void BeginRepaint() { _current = new Event(EventType.Repaint); }
+	}
+
+	public sealed class GUISkin : ScriptableObject
+	{
+		public Font font { get; set; }
+		public GUIStyle label { get; set; } = new GUIStyle { wordWrap = true };
+		public GUIStyle box { get; set; } = new GUIStyle { alignment = TextAnchor.UpperCenter };
+		public GUIStyle button { get; set; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
+	}
+
+	public static class GUI
+	{
+		static GUISkin _skin;
+
+		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+		public static Color color { get; set; } = Color.white;
+		public static Color backgroundColor { get; set; } = Color.white;
+		public static Color contentColor { get; set; } = Color.white;
+		public static int depth { get; set; }
+		public static bool enabled { get; set; } = true;
+		public static GUISkin skin { get { return _skin ?? (_skin = new GUISkin()); } set { _skin = value; } }
+
+		public static void Label(Rect position, string text) { Draw(text); }
+		public static void Label(Rect position, GUIContent content) { Draw(content); }
+		public static void Label(Rect position, Texture image) { }
+		public static void Label(Rect position, string text, GUIStyle style) { Draw(text); }
+		public static void Label(Rect position, GUIContent content, GUIStyle style) { Draw(content); }
+
+		public static void Box(Rect position, string text) { Draw(text); }
+		public static void Box(Rect position, GUIContent content) { Draw(content); }
+		public static void Box(Rect position, string text, GUIStyle style) { Draw(text); }
+		public static void Box(Rect position, GUIContent content, GUIStyle style) { Draw(content); }
+
+		/// <summary>Never pressed: there is no mouse.</summary>
+		public static bool Button(Rect position, string text) { Draw(text); return false; }
+		public static bool Button(Rect position, GUIContent content) { Draw(content); return false; }
+		public static bool Button(Rect position, string text, GUIStyle style) { Draw(text); return false; }
+		public static bool Button(Rect position, GUIContent content, GUIStyle style) { Draw(content); return false; }
+
+		public static void DrawTexture(Rect position, Texture image) { }
+		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
+		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
+		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { }
+
+		static void Draw(GUIContent content) { if (content != null) Draw(content.text); }
+		static void Draw(string text) { Engine.Drawn(text); }
+
+		/// <summary>The engine sets the GUI state back at the start of each GUI pass.</summary>
+		internal static void BeginFrame()
+		{
+			matrix = Matrix4x4.identity;
+			color = backgroundColor = contentColor = Color.white;
+			depth = 0;
+			enabled = true;
+			Event.BeginRepaint();
+		}
+	}
+
+	public static class GUIUtility
+	{
+		public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
+		{
+			Vector3 pivot = pivotPoint;
+			GUI.matrix = Matrix4x4.TRS(pivot, Quaternion.Euler(0f, 0f, angle), Vector3.one) * Matrix4x4.TRS(-pivot, Quaternion.identity, Vector3.one) * GUI.matrix;
+		}
+
+		public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint)
+		{
+			Vector3 pivot = pivotPoint;
+			GUI.matrix = Matrix4x4.TRS(pivot, Quaternion.identity, new Vector3(scale.x, scale.y, 1f)) * Matrix4x4.TRS(-pivot, Quaternion.identity, Vector3.one) * GUI.matrix;
+		}
+	}
+
+	public static partial class Engine
+	{
+		static readonly List<string> _guiText = new List<string>();
+
+		/// <summary>The text drawn in the last frame (GUIText, TextMesh, then GUI labels, boxes and buttons), in draw order.</summary>
+		public static IList<string> GuiText { get { return _guiText.AsReadOnly(); } }
+
+		internal static void Drawn(string text) { if (!string.IsNullOrEmpty(text)) _guiText.Add(text); }
+
+		/// <summary>The engine's render pass, between LateUpdate and OnGUI: the cameras render, then the GUI pass starts.</summary>
+		static partial void OnBeginGUI()
+		{
+			_guiText.Clear();
+			Camera.RenderAll();
+			foreach (GameObject o in SceneObjects())
+				foreach (Component c in o._components)
+				{
+					if (!c.Running) continue;
+					if (c is GUIText) Drawn(((GUIText)c).text);
+					else if (c is TextMesh && (o.renderer == null || o.renderer.enabled)) Drawn(((TextMesh)c).text);
+				}
+			GUI.BeginFrame();
+		}
+	}
+
+	public partial class Component
+	{
+		/// <summary>The engine's own work when the component starts running (e.g. play on awake).</summary>
+		internal virtual void EngineEnabled() { }
+		/// <summary>The engine's own work when the component stops running (e.g. a playing sound stops).</summary>
+		internal virtual void EngineDisabled() { }
+	}
+}

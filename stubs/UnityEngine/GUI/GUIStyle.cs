@@ -1,0 +1,156 @@
+// Part of a stand-in for the Unity engine: GUIStyle, GUIContent and Font. Text is measured from the font size:
+// a character is half the size wide and a line is 1.2 times the size high.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
+
+	public sealed class Font : Object
+	{
+		/// <summary>The size the font was imported at; a style with font size 0 uses it.</summary>
+		internal const int DefaultSize = 16;
+	}
+
+	public class GUIContent
+	{
+		public GUIContent() : this(string.Empty, null) { }
+		public GUIContent(string text) : this(text, null) { }
+		public GUIContent(Texture image) : this(string.Empty, image) { }
+		public GUIContent(string text, Texture image)
+		{
+			this.text = text;
+			this.image = image;
+		}
+		public GUIContent(GUIContent src) : this(src.text, src.image) { tooltip = src.tooltip; }
+
+		public static GUIContent none { get { return new GUIContent(); } }
+
+		public string text { get; set; }
+		public Texture image { get; set; }
+		public string tooltip { get; set; } = string.Empty;
+	}
+
+	public class RectOffset
+	{
+		public RectOffset() { }
+		public RectOffset(int left, int right, int top, int bottom)
+		{
+			this.left = left;
+			this.right = right;
+			this.top = top;
+			this.bottom = bottom;
+		}
+
+		public int left { get; set; }
+		public int right { get; set; }
+		public int top { get; set; }
+		public int bottom { get; set; }
+		public int horizontal { get { return left + right; } }
+		public int vertical { get { return top + bottom; } }
+	}
+
+	public class GUIStyleState
+	{
+		public Color textColor { get; set; } = Color.black;
+		public Texture2D background { get; set; }
+	}
+
+	public class GUIStyle
+	{
+		public GUIStyle() { }
+		public GUIStyle(GUIStyle other)
+		{
+			name = other.name;
+			font = other.font;
+			fontSize = other.fontSize;
+			alignment = other.alignment;
+			wordWrap = other.wordWrap;
+			normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
+			padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
+			margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
+		}
+
+		public string name { get; set; } = string.Empty;
+		public Font font { get; set; }
+		public int fontSize { get; set; }
+		public TextAnchor alignment { get; set; }
+		public bool wordWrap { get; set; }
+		public GUIStyleState normal { get; set; } = new GUIStyleState();
+		public RectOffset padding { get; set; } = new RectOffset();
+		public RectOffset margin { get; set; } = new RectOffset();
+
+		float Size { get { return fontSize > 0 ? fontSize : Font.DefaultSize; } }
+		float CharWidth { get { return Size * 0.5f; } }
+
+		public float lineHeight { get { return Size * 1.2f; } }
+
+		/// <summary>The size of the content without word wrap: its longest line by its number of lines, an image beside the text.</summary>
+		public Vector2 CalcSize(GUIContent content)
+		{
+			float width = 0f, height = 0f;
+			string text = content.text ?? string.Empty;
+			Texture image = content.image;
+			if (text.Length > 0 || image == null)
+			{
+				string[] lines = text.Split('\n');
+				foreach (string line in lines) width = Mathf.Max(width, line.Length * CharWidth);
+				height = lines.Length * lineHeight;
+			}
+			if (image != null)
+			{
+				width += image.width;
+				height = Mathf.Max(height, image.height);
+			}
+			return new Vector2(width + padding.horizontal, height + padding.vertical);
+		}
+
+		/// <summary>The height of the content in a given width, its text wrapped at spaces when the style wraps words.</summary>
+		public float CalcHeight(GUIContent content, float width)
+		{
+			if (!wordWrap) return CalcSize(content).y;
+			float height = Wrap(content.text ?? string.Empty, width - padding.horizontal).Count * lineHeight;
+			if (content.image != null) height = Mathf.Max(height, content.image.height);
+			return height + padding.vertical;
+		}
+
+		/// <summary>The widest the content gets (one line per paragraph) and, when words wrap, the narrowest (its longest word).</summary>
+		public void CalcMinMaxWidth(GUIContent content, out float minWidth, out float maxWidth)
+		{
+			maxWidth = CalcSize(content).x;
+			minWidth = maxWidth;
+			if (!wordWrap) return;
+			float longest = 0f;
+			foreach (string word in (content.text ?? string.Empty).Split(' ', '\n')) longest = Mathf.Max(longest, word.Length * CharWidth);
+			minWidth = longest + padding.horizontal;
+		}
+
+		/// <summary>The lines of a text wrapped to a width: at spaces, a word wider than the width cut at characters.</summary>
+		internal List<string> Wrap(string text, float width)
+		{
+			int perLine = Mathf.Max(1, (int)(width / CharWidth));
+			List<string> lines = new List<string>();
+			foreach (string paragraph in text.Split('\n'))
+			{
+				string line = string.Empty;
+				foreach (string part in paragraph.Split(' '))
+				{
+					string word = part;
+					if (line.Length > 0 && line.Length + 1 + word.Length > perLine)
+					{
+						lines.Add(line);
+						line = string.Empty;
+					}
+					while (line.Length == 0 && word.Length > perLine)
+					{
+						lines.Add(word.Substring(0, perLine));
+						word = word.Substring(perLine);
+					}
+					line = line.Length > 0 ? line + " " + word : word;
+				}
+				lines.Add(line);
+			}
+			return lines;
+		}
+	}
+}

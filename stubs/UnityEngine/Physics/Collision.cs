@@ -1,0 +1,25 @@
+// Part of a stand-in for the Unity engine: Collision and ContactPoint, what collision messages carry. The stand-in has
+// no physics world and sends none; they are here for the game's handlers.
+namespace UnityEngine
+{
+	public struct ContactPoint
+	{
+		internal Vector3 _point, _normal;
+
+		public Vector3 point { get { return _point; } }
+		public Vector3 normal { get { return _normal; } }
+	}
+
+	public class Collision
+	{
+		internal Rigidbody _rigidbody;
+		internal Collider _collider;
+		internal ContactPoint[] _contacts = new ContactPoint[0];
+		internal Vector3 _impactForceSum;
+
+		public Rigidbody rigidbody { get { return _rigidbody; } }
+		public Collider collider { get { return _collider; } }
+		public ContactPoint[] contacts { get { return _contacts; } }
+		public Vector3 impactForceSum { get { return _impactForceSum; } }
+	}
+}

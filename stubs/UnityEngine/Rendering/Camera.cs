@@ -1,0 +1,155 @@
+// Part of a stand-in for the Unity engine: cameras. A camera renders nothing, but it sends its render messages and
+// does the real projection maths from its transform: it looks along its +Z, screen y grows from the bottom and the
+// z of a screen or viewport point is the distance along the view axis.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+
+	public sealed class Camera : Behaviour
+	{
+		float _aspect = -1f;
+		bool _rendering;
+
+		public float fieldOfView { get; set; } = 60f;
+		public float fov { get { return fieldOfView; } set { fieldOfView = value; } }
+		public float nearClipPlane { get; set; } = 0.3f;
+		public float farClipPlane { get; set; } = 1000f;
+		public bool orthographic { get; set; }
+		public float orthographicSize { get; set; } = 5f;
+		public float depth { get; set; }
+		public int cullingMask { get; set; } = -1;
+		public Color backgroundColor { get; set; } = new Color(49f / 255f, 77f / 255f, 121f / 255f, 5f / 255f);
+		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+		/// <summary>The part of the screen the camera draws to, from 0 to 1, from the bottom left.</summary>
+		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+
+		public Rect pixelRect
+		{
+			get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); }
+			set { rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
+		}
+		public float pixelWidth { get { return pixelRect.width; } }
+		public float pixelHeight { get { return pixelRect.height; } }
+
+		/// <summary>Width over height: the screen's until it is set.</summary>
+		public float aspect { get { return _aspect > 0f ? _aspect : pixelWidth / pixelHeight; } set { _aspect = value; } }
+		public void ResetAspect() { _aspect = -1f; }
+
+		/// <summary>The camera rendering now, while it sends its render messages.</summary>
+		public static Camera current { get; private set; }
+
+		/// <summary>The first enabled camera tagged "MainCamera", else the first enabled camera.</summary>
+		public static Camera main
+		{
+			get
+			{
+				Camera[] cameras = allCameras;
+				foreach (Camera c in cameras) if (c.tag == "MainCamera") return c;
+				return cameras.Length > 0 ? cameras[0] : null;
+			}
+		}
+
+		public static Camera[] allCameras
+		{
+			get
+			{
+				List<Camera> cameras = new List<Camera>();
+				foreach (GameObject o in Engine.SceneObjects())
+					foreach (Component c in o._components)
+						if (c is Camera && c.Running) cameras.Add((Camera)c);
+				return cameras.ToArray();
+			}
+		}
+
+		/// <summary>The engine's render pass: every enabled camera renders, by depth.</summary>
+		internal static void RenderAll()
+		{
+			List<Camera> cameras = new List<Camera>(allCameras);
+			cameras.Sort((a, b) => a.depth.CompareTo(b.depth));
+			foreach (Camera c in cameras) if (c.Running) c.Render();
+		}
+
+		/// <summary>
+		/// Renders nothing: renderers that come into (or leave) view get OnBecameVisible (OnBecameInvisible), and the
+		/// scripts on the camera get OnPreRender, then OnPostRender.
+		/// </summary>
+		public void Render()
+		{
+			if (_rendering) return;
+			_rendering = true;
+			Camera previous = current;
+			current = this;
+			try
+			{
+				foreach (GameObject o in Engine.SceneObjects())
+					foreach (Component c in o._components.ToArray())
+					{
+						Renderer r = c as Renderer;
+						if (r == null) continue;
+						bool visible = r.isVisible && (cullingMask & (1 << o.layer)) != 0;
+						if (visible == r._seen) continue;
+						r._seen = visible;
+						Notify(o, visible ? "OnBecameVisible" : "OnBecameInvisible");
+					}
+				Notify(gameObject, "OnPreRender");
+				Notify(gameObject, "OnPostRender");
+			}
+			finally
+			{
+				current = previous;
+				_rendering = false;
+			}
+		}
+
+		static void Notify(GameObject o, string message)
+		{
+			foreach (Component c in o._components.ToArray())
+				if (c is MonoBehaviour && c.Running) Engine.Call(c, message, null);
+		}
+
+		Vector3 ToCamera(Vector3 world) { return Quaternion.Inverse(transform.rotation) * (world - transform.position); }
+		Vector3 ToWorld(Vector3 local) { return transform.position + transform.rotation * local; }
+
+		/// <summary>Half the view's height at a distance of 1 (perspective) or in all (orthographic).</summary>
+		float HalfHeight(float distance) { return orthographic ? orthographicSize : distance * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); }
+
+		public Vector3 WorldToViewportPoint(Vector3 position)
+		{
+			Vector3 p = ToCamera(position);
+			float half = HalfHeight(p.z);
+			return new Vector3(0.5f + 0.5f * p.x / (half * aspect), 0.5f + 0.5f * p.y / half, p.z);
+		}
+
+		public Vector3 ViewportToWorldPoint(Vector3 position)
+		{
+			float half = HalfHeight(position.z);
+			return ToWorld(new Vector3((position.x - 0.5f) * 2f * half * aspect, (position.y - 0.5f) * 2f * half, position.z));
+		}
+
+		public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
+		public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
+
+		public Vector3 ViewportToScreenPoint(Vector3 position)
+		{
+			Rect r = pixelRect;
+			return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
+		}
+
+		public Vector3 ScreenToViewportPoint(Vector3 position)
+		{
+			Rect r = pixelRect;
+			return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
+		}
+
+		/// <summary>A ray from the near plane through the point (along the view axis for an orthographic camera).</summary>
+		public Ray ViewportPointToRay(Vector3 position)
+		{
+			Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
+			return new Ray(origin, orthographic ? transform.forward : origin - transform.position);
+		}
+
+		public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
+	}
+}
