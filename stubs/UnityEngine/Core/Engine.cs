@@ -227,6 +227,7 @@ namespace UnityEngine
 			if (c.Running && !c._enabledCalled)
 			{
 				c._enabledCalled = true;
+				c.EngineEnabled();
 				if (c is MonoBehaviour) Call(c, "OnEnable", null);
 			}
 		}
@@ -235,6 +236,7 @@ namespace UnityEngine
 		{
 			if (!c._enabledCalled) return;
 			c._enabledCalled = false;
+			c.EngineDisabled();
 			if (c is MonoBehaviour) Call(c, "OnDisable", null);
 		}
 
