@@ -39,6 +39,10 @@ namespace UnityEngine
 
 		/// <summary>The engine's own per-frame work of a component (audio and animation advance), after Update.</summary>
 		internal virtual void EngineFrame(float deltaTime) { }
+		/// <summary>The engine's own work when the component starts running (e.g. play on awake).</summary>
+		internal virtual void EngineEnabled() { }
+		/// <summary>The engine's own work when the component stops running (e.g. a playing sound stops).</summary>
+		internal virtual void EngineDisabled() { }
 	}
 
 	public class Behaviour : Component

@@ -122,12 +122,4 @@ namespace UnityEngine
 			GUI.BeginFrame();
 		}
 	}
-
-	public partial class Component
-	{
-		/// <summary>The engine's own work when the component starts running (e.g. play on awake).</summary>
-		internal virtual void EngineEnabled() { }
-		/// <summary>The engine's own work when the component stops running (e.g. a playing sound stops).</summary>
-		internal virtual void EngineDisabled() { }
-	}
 }
