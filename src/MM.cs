@@ -67,6 +67,7 @@ public class MM
 	public SpawnManager _spawnManager;
 	public PresenceManager _presenceManager;
 	public LeaderboardManager _leaderboardManager;
+	public DebugManager _debugManager;
 	
 	public FadeManager _fade;
 
