@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class PlayerLimiter : MonoBehaviour
 {
-	public bool _inside = true;
+	public bool _inside;
 
 	void LateUpdate()
 	{
