@@ -167,9 +167,9 @@ public class InteractableNPC : InteractableObject
 			_interactingPlayer.ControlClearQueue();
 			
 			_interactingPlayer.ControlStart(null);
-			_interactingPlayer.ControlIdle(0.25f);			
-			_interactingPlayer.ControlRunTo(targetPos);
-			_interactingPlayer.ControlIdle(0.25f);
+			_interactingPlayer.ControlIdle(null, 0.25f);			
+			_interactingPlayer.ControlRunTo(null, targetPos);
+			_interactingPlayer.ControlIdle(null, 0.25f);
 
 			// Runs after the walk, turning the player to face the NPC; _playerDirection is the
 			// facing passed on.
@@ -178,7 +178,7 @@ public class InteractableNPC : InteractableObject
 				_interactingPlayer.TurnToDirection(_playerDirection);
 			} ) );
 			
-			_interactingPlayer.ControlIdle(0.25f);
+			_interactingPlayer.ControlIdle(null, 0.25f);
 			_interactingPlayer.ControlEnqueue( new ActionEvent( StartNPCInteraction ));
 		}
 		
@@ -198,7 +198,7 @@ public class InteractableNPC : InteractableObject
 				_guiObject.Hide();
 			
 			_interactingPlayer.ControlClearQueue();
-			_interactingPlayer.ControlEnd();
+			_interactingPlayer.ControlEnd(null);
 			_interactingPlayer.CrossFadeAnim("temp_idle", 0.1f);
 			
 			// If this is not an instant cancel (i.e. the player didn't even walk to the NPC, only interact))
@@ -239,7 +239,7 @@ public class InteractableNPC : InteractableObject
 		_script.Enqueue( _text.StartShowText((string)_behaviour["MainText"], 0, _interactingPlayer, _textWaitTime) );
 		_script.Enqueue( new ActionEvent( () => {
 			// Hands control back only after the text has finished.
-			_interactingPlayer.ControlEnd();
+			_interactingPlayer.ControlEnd(null);
 		}));
 		_script.Enqueue( new ActionEvent( Trigger ) );
 		_script.Enqueue( new ActionEvent( StartIdling ) );
