@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Steps a script queue from its Update, as InteractableJumpLever.UpdateActive steps its own, and keeps a log of
-/// what the steps did, by frame. It gives PidTimer the frame's time, which MM's PidTimer does in the game.
+/// what the steps did, by frame. The scene holds the master manager object, as a level scene does: it runs MM and
+/// its game clock (PidTimer).
 /// </summary>
 public class ScriptRunner : MonoBehaviour
 {
@@ -17,12 +18,12 @@ public class ScriptRunner : MonoBehaviour
 
 	void Update()
 	{
-		PidTimer._deltaTime = PidTimer._pausedDeltaTime = Time.deltaTime;
 		_script.Update();
 	}
 
 	public static ScriptRunner Make()
 	{
+		new GameObject("MasterManager").AddComponent<MasterManagerObjectScript>();
 		return new GameObject("Runner").AddComponent<ScriptRunner>();
 	}
 }

@@ -7,7 +7,8 @@ public class ScriptTests
 	/// <summary>
 	/// The queue of one InteractableJumpLever cycle, built as its StartInteracting builds it (TRIGGER_DELAY 0.25 s,
 	/// 1 s clips, _resetTime 2 s): the pull and the delayed toggle run side by side, the return animation waits
-	/// for the pull to end and lasts _resetTime, then the lever toggles back and lets go.
+	/// for the pull to end and lasts _resetTime, then the lever toggles back and lets go. The game clock advances in
+	/// LateUpdate, so game time counts from the second frame.
 	/// </summary>
 	[Fact]
 	public void JumpLeverCycleRunsItsStepsInOrderAndOnTime()
@@ -44,7 +45,7 @@ public class ScriptTests
 
 		Engine.RunFrames(240);
 
-		Assert.Equal(new[] { "1 start sound", "15 toggle", "15 timer sound", "61 pop", "181 toggle back", "181 release" }, r._log);
+		Assert.Equal(new[] { "1 start sound", "16 toggle", "16 timer sound", "61 pop", "181 toggle back", "181 release" }, r._log);
 		Assert.False(animation.isPlaying);
 		Assert.Empty(Engine.Errors);
 	}
@@ -61,7 +62,7 @@ public class ScriptTests
 
 		Engine.RunFrames(5);
 
-		Assert.Equal(new[] { "1 a", "1 b", "2 c", "2 d" }, r._log);
+		Assert.Equal(new[] { "1 a", "1 b", "3 c", "3 d" }, r._log);
 		Assert.Equal(1, ended);
 	}
 
