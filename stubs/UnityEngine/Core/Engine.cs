@@ -59,6 +59,8 @@ namespace UnityEngine
 			Time.Reset();
 			Input.Reset();
 			Random.Reset(0);
+			Screen.SetResolution(1280, 720, false);
+			QualitySettings.SetQualityLevel(0);
 			Application._loadedLevelName = string.Empty;
 		}
 
