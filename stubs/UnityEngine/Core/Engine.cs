@@ -414,7 +414,7 @@ namespace UnityEngine
 			return found;
 		}
 
-		/// <summary>Calls a message on one object, whatever its access; a returned IEnumerator runs as a coroutine.</summary>
+		/// <summary>Calls a message on one object, whatever its access (the most derived class's first, as the engine does); a returned IEnumerator runs as a coroutine.</summary>
 		internal static object Call(object target, string name, object value)
 		{
 			bool found;
@@ -428,8 +428,8 @@ namespace UnityEngine
 			foreach (MethodInfo m in Methods(target.GetType(), name))
 			{
 				ParameterInfo[] p = m.GetParameters();
-				if (p.Length == 0) none = m;
-				else if (value == null ? !p[0].ParameterType.IsValueType : p[0].ParameterType.IsInstanceOfType(value)) one = m;
+				if (p.Length == 0) { if (none == null) none = m; }
+				else if (one == null && (value == null ? !p[0].ParameterType.IsValueType : p[0].ParameterType.IsInstanceOfType(value))) one = m;
 			}
 			MethodInfo chosen = value == null ? none ?? one : one ?? none;
 			if (chosen == null) return null;

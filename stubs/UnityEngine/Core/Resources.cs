@@ -1,9 +1,11 @@
 // Stand-in for the Unity engine: Resources.Load from the Resources/ folder next to the program.
-// A text file is a TextAsset; a .prefab file lists the components of a prefab ("Type", or "Child/Path: Type"
-// for a child object); art is a zero-byte placeholder whose extension names its kind.
+// A text file is a TextAsset; a .prefab file lists the components of a prefab and their set fields, a line each
+// (see LoadPrefab); art is a zero-byte placeholder whose extension names its kind.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Text;
 
 namespace UnityEngine
@@ -64,9 +66,15 @@ namespace UnityEngine
 			return new TextAsset(File.ReadAllBytes(file));
 		}
 
+		/// <summary>
+		/// A line is "[Child/Path:] Type [field=value ...]" or "[Child/Path:] layer Name". A value is a number, bool,
+		/// enum name, string, "x,y[,z]" vector or "r,g,b,a" colour, "@Child/Path" (or "@" for the root) for an object of
+		/// the prefab, or a Resources path for an asset.
+		/// </summary>
 		static GameObject LoadPrefab(string file)
 		{
 			GameObject root = new GameObject(Path.GetFileNameWithoutExtension(file), true);
+			List<Action> assignments = new List<Action>();
 			foreach (string raw in File.ReadAllLines(file))
 			{
 				string line = raw.Trim();
@@ -88,9 +96,50 @@ namespace UnityEngine
 					}
 					line = line.Substring(colon + 1).Trim();
 				}
-				if (line.Length > 0) target.AddComponent(FindType(line));
+				string[] words = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+				if (words.Length == 0) continue;
+				if (words[0] == "layer")
+				{
+					target.layer = LayerMask.NameToLayer(words[1]);
+					continue;
+				}
+				Component component = target.AddComponent(FindType(words[0]));
+				for (int i = 1; i < words.Length; ++i)
+				{
+					string[] pair = words[i].Split(new char[] { '=' }, 2);
+					assignments.Add(() => SetField(root, component, pair[0], pair[1]));
+				}
 			}
+			foreach (Action assign in assignments) assign();
 			return root;
+		}
+
+		static void SetField(GameObject root, Component component, string name, string text)
+		{
+			for (Type t = component.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+				if (field == null) continue;
+				field.SetValue(component, Parse(root, field.FieldType, text));
+				return;
+			}
+			throw new ArgumentException("No field " + name + " on " + component.GetType().Name + " in a prefab");
+		}
+
+		static object Parse(GameObject root, Type type, string text)
+		{
+			if (text.StartsWith("@"))
+			{
+				Transform t = text.Length == 1 ? root.transform : root.transform.Find(text.Substring(1));
+				return type == typeof(GameObject) ? (object)t.gameObject : t.GetComponent(type);
+			}
+			if (typeof(Object).IsAssignableFrom(type)) return Load(text, type);
+			if (type.IsEnum) return Enum.Parse(type, text);
+			float[] n = Array.ConvertAll(text.Split(','), x => float.Parse(x, CultureInfo.InvariantCulture));
+			if (type == typeof(Vector2)) return new Vector2(n[0], n[1]);
+			if (type == typeof(Vector3)) return new Vector3(n[0], n[1], n.Length > 2 ? n[2] : 0f);
+			if (type == typeof(Color)) return new Color(n[0], n[1], n[2], n.Length > 3 ? n[3] : 1f);
+			return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 		}
 
 		internal static Type FindType(string name)
