@@ -159,7 +159,7 @@ public class CreditsMenu : MainMenuBase
             {
                 _next = new CreditsMenu(_currentCreditsIndex + 1, _menuToOpenAfter);
                 _next.Previous = Previous;
-                FadeToMenu(_next);
+                FadeToMenu((MenuBase)_next);
                 return;
             }
             else

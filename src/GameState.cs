@@ -135,14 +135,14 @@ public class GameState : StatefulManager
                 {
                     _checkPoint._level = "01_Demo_Cave_01";
                 }
+                else if(metaData._level != string.Empty)
+                {
+                    _checkPoint._level = metaData._level;
+                }
                 else if(!EditorInterface.Get._overrideStartGame && 
                     _checkPoint._level == string.Empty)
                 {
                         _checkPoint._level = "Level_0_0_Landing";
-                }
-                else if(metaData._level != string.Empty)
-                {
-                    _checkPoint._level = metaData._level;
                 }
                 else
                 {

@@ -85,7 +85,7 @@ public class HowToPlayMenu : MainMenuBase {
 			// Pages inherit the same Previous so cancel returns past all of them to the menu that
 			// opened the tutorial.
 			h.Previous = this.Previous;
-			FadeToMenu(h);
+			FadeToMenu((MenuBase)h);
 		}
 	}
 	
@@ -93,7 +93,7 @@ public class HowToPlayMenu : MainMenuBase {
 		if(_currentTexture < TexturePaths.Length - 1){ 
 			HowToPlayMenu h = new HowToPlayMenu (_loadedTextures, _currentTexture + 1, true);
 			h.Previous = this.Previous;
-			FadeToMenu(h);
+			FadeToMenu((MenuBase)h);
 		}
 	}
 	

@@ -19,15 +19,29 @@ public static class Fresh
 
 	public static string Start()
 	{
-		if (_statics == null) _statics = Snapshot();
-		Engine.Reset();
-		foreach (KeyValuePair<FieldInfo, object> s in _statics) s.Key.SetValue(null, s.Value);
 		string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		Directory.SetCurrentDirectory(dir);
 		PlayerPrefs.FilePath = Path.Combine(dir, "PlayerPrefs.txt");
-		PlayerPrefs.Reload();
+		Reset();
 		return dir;
+	}
+
+	/// <summary>The program started again through the host's scenes, in the same working folder: what the last run
+	/// wrote to disk (saves, preferences) is all that is kept.</summary>
+	public static void Restart()
+	{
+		Reset();
+		Scenes.Register();
+		Engine.Start();
+	}
+
+	static void Reset()
+	{
+		if (_statics == null) _statics = Snapshot();
+		Engine.Reset();
+		foreach (KeyValuePair<FieldInfo, object> s in _statics) s.Key.SetValue(null, s.Value);
+		PlayerPrefs.Reload();
 	}
 
 	/// <summary>A fresh start through the host's scenes: the main menu scene is loaded, no frame has run.</summary>
