@@ -5,7 +5,7 @@ using UnityEngine;
 /// <summary>
 /// Starts the game as the engine player does: loads the first scene and runs frames. Each line of standard input
 /// either presses the named keys for one frame (e.g. "Return", "DownArrow Z") or runs frames ("wait 60"); after
-/// each line the text that the game drew is printed. The end of input quits the game.
+/// each line the line and the text that the game drew are printed. The end of input quits the game.
 /// </summary>
 public static class Program
 {
@@ -14,7 +14,7 @@ public static class Program
 		Scenes.Register();
 		Engine.Start();
 		Engine.RunFrames(2);
-		Print();
+		Print(string.Empty);
 		string line;
 		while (!Engine.HasQuit && (line = Console.ReadLine()) != null)
 		{
@@ -36,7 +36,7 @@ public static class Program
 				Engine.Press(keys.ToArray());
 				Engine.RunFrame();
 			}
-			Print();
+			Print(line);
 		}
 		if (!Engine.HasQuit)
 		{
@@ -46,9 +46,9 @@ public static class Program
 		return 0;
 	}
 
-	static void Print()
+	static void Print(string line)
 	{
-		Console.WriteLine("----");
+		Console.WriteLine("> " + line);
 		foreach (string text in Engine.GuiText)
 			if (text.Trim().Length > 0) Console.WriteLine(text);
 	}

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -23,6 +24,7 @@ public class MenuTests
 		Assert.True(MM.Get._userManager.IsUserReady(0));
 		Assert.False(MM.Get._userManager.IsTrial());
 		Assert.Equal(new[] { "start game", "help & options", "quit" }, Menus.Labels());
+		Assert.Equal(new[] { "start game", "help & options", "quit" }, Engine.GuiText.Where(t => t != ","));
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -144,6 +146,7 @@ public class MenuTests
 		Menus.Choose("jump");
 		Menus.Press(KeyCode.Q);
 		Assert.Equal("Q", Mapping(1, InputLayout.InputEvent.JUMP));
+		Assert.Contains("Q", Engine.GuiText);
 		Menus.Press(KeyCode.Escape);
 
 		Fresh.Restart();
