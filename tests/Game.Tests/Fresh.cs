@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -15,13 +16,20 @@ using Xunit;
 /// </summary>
 public static class Fresh
 {
-	static List<KeyValuePair<FieldInfo, object>> _statics;
+	class Saved
+	{
+		public FieldInfo _field;
+		public object _value;
+		public object[] _contents;
+	}
+
+	static List<Saved> _statics;
 
 	public static string Start()
 	{
 		if (_statics == null) _statics = Snapshot();
 		Engine.Reset();
-		foreach (KeyValuePair<FieldInfo, object> s in _statics) s.Key.SetValue(null, s.Value);
+		foreach (Saved s in _statics) Restore(s);
 		string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		Directory.SetCurrentDirectory(dir);
@@ -39,17 +47,47 @@ public static class Fresh
 		return dir;
 	}
 
-	/// <summary>The static fields of the game's classes, as their static constructors leave them.</summary>
-	static List<KeyValuePair<FieldInfo, object>> Snapshot()
+	/// <summary>The static fields of the game's classes, as their static constructors leave them; a collection
+	/// keeps its object and gets its first contents back.</summary>
+	static List<Saved> Snapshot()
 	{
-		List<KeyValuePair<FieldInfo, object>> list = new List<KeyValuePair<FieldInfo, object>>();
+		List<Saved> list = new List<Saved>();
 		foreach (Type t in typeof(MM).Assembly.GetTypes())
 		{
 			if (t.IsGenericTypeDefinition) continue;
 			RuntimeHelpers.RunClassConstructor(t.TypeHandle);
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				if (!f.IsLiteral && !f.IsInitOnly) list.Add(new KeyValuePair<FieldInfo, object>(f, f.GetValue(null)));
+			{
+				if (f.IsLiteral) continue;
+				object value = f.GetValue(null);
+				bool collection = value is ICollection && !(value is Array) || value != null && value.GetType().GetMethod("Clear") != null && value is IEnumerable && !(value is string);
+				if (f.IsInitOnly && !collection) continue;
+				Saved saved = new Saved();
+				saved._field = f;
+				saved._value = value;
+				if (collection)
+				{
+					List<object> contents = new List<object>();
+					foreach (object item in (IEnumerable)value) contents.Add(item);
+					saved._contents = contents.ToArray();
+				}
+				list.Add(saved);
+			}
 		}
 		return list;
+	}
+
+	static void Restore(Saved s)
+	{
+		if (!s._field.IsInitOnly) s._field.SetValue(null, s._value);
+		if (s._contents == null) return;
+		s._value.GetType().GetMethod("Clear", Type.EmptyTypes).Invoke(s._value, null);
+		foreach (object item in s._contents)
+		{
+			if (item is DictionaryEntry) ((IDictionary)s._value).Add(((DictionaryEntry)item).Key, ((DictionaryEntry)item).Value);
+			else if (item != null && item.GetType().IsGenericType && item.GetType().GetGenericTypeDefinition() == typeof(KeyValuePair<,>))
+				s._value.GetType().GetMethod("Add", item.GetType().GetGenericArguments()).Invoke(s._value, new object[] { item.GetType().GetProperty("Key").GetValue(item), item.GetType().GetProperty("Value").GetValue(item) });
+			else s._value.GetType().GetMethod("Add", new Type[] { item == null ? typeof(object) : item.GetType() })?.Invoke(s._value, new object[] { item });
+		}
 	}
 }
