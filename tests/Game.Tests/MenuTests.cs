@@ -52,17 +52,18 @@ public class MenuTests
 	public void ContinueLoadsTheGameOfAnOccupiedSlot()
 	{
 		Menus.Boot();
-		NewGame("slot a");
+		NewGame("slot a", "co-op");
 		Fresh.Restart();
 		Menus.PressStart();
 
 		Menus.Choose("start game");
-		Assert.Equal("slot a      The Landing , single player , normal , 0:00:00", Menus.Labels()[0]);
+		Assert.Equal("slot a      The Landing , co-op , normal , 0:00:00", Menus.Labels()[0]);
 		Menus.Choose("slot a");
 		Engine.RunFrames(120);
 
 		Assert.True(MM.Get.InGameState());
-		Assert.Equal(GameManager.PlayMode.BOY, MM.Get._gameManager.CurrentPlayMode);
+		Assert.Equal(GameManager.PlayMode.BOY_AND_GIRL, MM.Get._gameManager.CurrentPlayMode);
+		Assert.True(MM.Get._userManager.IsUserReady(1));
 		Assert.Contains("[Error] Level 'Level_0_0_Landing' (-1) couldn't be loaded because it has not been added to the build settings.", Engine.Errors);
 	}
 
@@ -70,7 +71,7 @@ public class MenuTests
 	public void DeleteEmptiesASlotAfterItsConfirmation()
 	{
 		Menus.Boot();
-		NewGame("slot c");
+		NewGame("slot c", "single player");
 		Fresh.Restart();
 		Menus.PressStart();
 
@@ -262,7 +263,7 @@ public class MenuTests
 		Engine.RunFrames(120);
 
 		Assert.True(MM.Get.InGameState());
-		Assert.False(Directory.Exists("Saves") && Directory.GetFiles("Saves").Length > 0);
+		Assert.Empty(Directory.GetFiles("Saves"));
 		Assert.Contains("[Error] Level '01_Demo_Cave_01' (-1) couldn't be loaded because it has not been added to the build settings.", Engine.Errors);
 	}
 
@@ -281,12 +282,12 @@ public class MenuTests
 
 		Assert.True(MM.Get.InGameState());
 		Assert.Equal(GameManager.Difficulty.Challenge, MM.Get._gameManager.CurrentDifficulty);
-		Assert.False(File.Exists("Saves/slot0.sav"));
+		Assert.Empty(Directory.GetFiles("Saves"));
 		Assert.Contains("[Error] Level '04_07' (-1) couldn't be loaded because it has not been added to the build settings.", Engine.Errors);
 	}
 
 	[Fact]
-	public void TheDebugMenuOpensFromTheMainMenu()
+	public void TheDebugMenuTurnsTheLevelCarouselOn()
 	{
 		Fresh.Host();
 		EditorInterface.Get._showDebug = true;
@@ -294,15 +295,20 @@ public class MenuTests
 
 		Menus.Choose("(debug)");
 		Assert.IsType<DebugMenu>(Menus.Top);
+		Assert.Equal(new[] { "level carousel on", "manager sizes", "dump objects" }, Menus.Labels());
+		Menus.Choose("level carousel on");
+
+		Assert.True(MM.Get._debugManager.LevelCarousel);
+		Assert.IsType<MainMenu>(Menus.Top);
 		Assert.Empty(Engine.Errors);
 	}
 
-	/// <summary>Starts a single player game on Normal in the empty slot.</summary>
-	static void NewGame(string slot)
+	/// <summary>Starts a game on Normal in the empty slot.</summary>
+	static void NewGame(string slot, string mode)
 	{
 		Menus.Choose("start game");
 		Menus.Choose(slot);
-		Menus.Choose("single player");
+		Menus.Choose(mode);
 		Menus.Choose("normal");
 	}
 
