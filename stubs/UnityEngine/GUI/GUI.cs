@@ -47,30 +47,34 @@ namespace UnityEngine
 		public static bool enabled { get; set; } = true;
 		public static GUISkin skin { get { return _skin ?? (_skin = new GUISkin()); } set { _skin = value; } }
 
-		public static void Label(Rect position, string text) { Draw(text); }
-		public static void Label(Rect position, GUIContent content) { Draw(content); }
+		public static void Label(Rect position, string text) { Draw(text, null); }
+		public static void Label(Rect position, GUIContent content) { Draw(content, null); }
 		public static void Label(Rect position, Texture image) { }
-		public static void Label(Rect position, string text, GUIStyle style) { Draw(text); }
-		public static void Label(Rect position, GUIContent content, GUIStyle style) { Draw(content); }
+		public static void Label(Rect position, string text, GUIStyle style) { Draw(text, style); }
+		public static void Label(Rect position, GUIContent content, GUIStyle style) { Draw(content, style); }
 
-		public static void Box(Rect position, string text) { Draw(text); }
-		public static void Box(Rect position, GUIContent content) { Draw(content); }
-		public static void Box(Rect position, string text, GUIStyle style) { Draw(text); }
-		public static void Box(Rect position, GUIContent content, GUIStyle style) { Draw(content); }
+		public static void Box(Rect position, string text) { Draw(text, null); }
+		public static void Box(Rect position, GUIContent content) { Draw(content, null); }
+		public static void Box(Rect position, string text, GUIStyle style) { Draw(text, style); }
+		public static void Box(Rect position, GUIContent content, GUIStyle style) { Draw(content, style); }
 
 		/// <summary>Never pressed: there is no mouse.</summary>
-		public static bool Button(Rect position, string text) { Draw(text); return false; }
-		public static bool Button(Rect position, GUIContent content) { Draw(content); return false; }
-		public static bool Button(Rect position, string text, GUIStyle style) { Draw(text); return false; }
-		public static bool Button(Rect position, GUIContent content, GUIStyle style) { Draw(content); return false; }
+		public static bool Button(Rect position, string text) { Draw(text, null); return false; }
+		public static bool Button(Rect position, GUIContent content) { Draw(content, null); return false; }
+		public static bool Button(Rect position, string text, GUIStyle style) { Draw(text, style); return false; }
+		public static bool Button(Rect position, GUIContent content, GUIStyle style) { Draw(content, style); return false; }
 
 		public static void DrawTexture(Rect position, Texture image) { }
 		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
 		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
 		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { }
 
-		static void Draw(GUIContent content) { if (content != null) Draw(content.text); }
-		static void Draw(string text) { Engine.Drawn(text); }
+		static void Draw(GUIContent content, GUIStyle style) { if (content != null) Draw(content.text, style); }
+		/// <summary>Text drawn fully transparent is not seen, and not kept.</summary>
+		static void Draw(string text, GUIStyle style)
+		{
+			if (color.a * contentColor.a * (style == null ? 1f : style.normal.textColor.a) > 0f) Engine.Drawn(text);
+		}
 
 		/// <summary>The engine sets the GUI state back at the start of each GUI pass.</summary>
 		internal static void BeginFrame()
