@@ -60,6 +60,7 @@ namespace UnityEngine
 			Input.Reset();
 			Random.Reset(0);
 			Screen.SetResolution(1280, 720, false);
+			OnBeginGUI();
 			QualitySettings.SetQualityLevel(0);
 			Application._loadedLevelName = string.Empty;
 		}
