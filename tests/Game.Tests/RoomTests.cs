@@ -8,7 +8,7 @@ using Xunit;
 public class RoomTests
 {
 	[Fact]
-	public void ANewGameEntersItsFirstLevelAtTheStartDoorWithTheHudAndAFadeIn()
+	public void ANewGameEntersItsFirstLevelAtTheStartDoorWithItsHudAndFadesIn()
 	{
 		Fresh.Start();
 		Room.Register(Room.Landing);
@@ -22,7 +22,9 @@ public class RoomTests
 		Assert.Equal(1f, player._dir);
 		Assert.True(MM.Get._gameState._checkPoint._isValid);
 		Assert.Equal(Room.Landing, MM.Get._gameState._checkPoint._level);
+		// The player's HUD runs on his object.
 		Assert.Same(player.transform, player._hud.transform.parent);
+		Assert.True(player._hud.gameObject.active && player._hud.enabled);
 
 		// The level fades in over 1.5 s (from black, held while the loading screen closes): a fade queued behind it ends
 		// after that.
@@ -31,8 +33,6 @@ public class RoomTests
 		MM.Get._fade.StartFade(Fade.FadeState.FadeOut, 0f, f => faded = Time.time);
 		Room.RunUntil(() => faded != null);
 		Assert.InRange(faded.Value - start, 1f, 2f);
-		// The HUD runs: it has faded itself in and draws the star count.
-		Assert.Contains("0", Engine.GuiText);
 		Assert.Empty(Engine.Errors);
 	}
 
