@@ -85,6 +85,7 @@ namespace UnityEngine
 				Time._fixedTime += step;
 				Time._inFixedStep = true;
 				CallAll("FixedUpdate");
+				OnPhysicsStep();
 				Time._inFixedStep = false;
 			}
 			CallAll("Update");
@@ -117,6 +118,8 @@ namespace UnityEngine
 		public static void Hold(KeyCode key, bool down) { Input.Hold(key, down); }
 
 		static partial void OnBeginGUI();
+		/// <summary>The physics part of a fixed step: contacts found and reported.</summary>
+		static partial void OnPhysicsStep();
 
 		internal static void RequestQuit() { _quitRequested = true; }
 
