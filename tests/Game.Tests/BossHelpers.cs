@@ -1,0 +1,362 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// The boss arenas of the boss tests, built in a Room level as the level scenes hold them: each boss is a respawn
+/// template (an ActivationControl that keeps it running wherever the camera is) whose scripts find the children,
+/// clips, sounds and prefabs they look up; and the hits the fights expect, through the game's own paths.
+/// </summary>
+public static class BossHelpers
+{
+	/// <summary>
+	/// Adds to the level what every fight needs of the players: the grape they throw, and the Actor by which a
+	/// conversation holds them (as the player prefab has them). Returns the level's root for the arena.
+	/// </summary>
+	public static void Players(GameObject root)
+	{
+		GameObject grape = Grape();
+		foreach (string name in new string[] { "Boy", "Girl" })
+		{
+			GameObject player = root.transform.Find(name).gameObject;
+			player.GetComponent<PlayerBase>()._gravityGrape = grape;
+			player.GetComponent<PlayerBase>()._hurtEffect = Prefab("HurtEffect");
+			Actor actor = player.AddComponent<Actor>();
+			actor._isPlayer = true;
+			actor._anchor = Child(player, "_Anchor").AddComponent<Anchor>();
+			actor._anchor.transform.localPosition = Vector3.up * 2.0f;
+		}
+	}
+
+	/// <summary>Gives the players the gravity beam, as the cave's cutscene does.</summary>
+	public static void GiveBeam()
+	{
+		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.GravityBeam, 1);
+		MM.Get._gameState.AcquireItem(1, BackpackItem.Type.GravityBeam, 1);
+	}
+
+	/// <summary>
+	/// The player steps up to aim at a point at the height of his hands (right of him, on the floor), and throws
+	/// a grape (the throw key): it flies into a funnel whose mouth is there.
+	/// </summary>
+	public static void ThrowAt(PlayerBase player, Vector3 target)
+	{
+		player.Teleport(new Vector3(target.x - 1.2f, 0f, 0f), 1f, true);
+		Engine.RunFrames(2);
+		int grapes = GravityGrape._ALL_GRAPES.Count;
+		Engine.Press(KeyCode.X);
+		Engine.RunFrame();
+		Xunit.Assert.Equal(grapes + 1, GravityGrape._ALL_GRAPES.Count);
+	}
+
+	/// <summary>A field of the object, whatever its access (the state a script keeps to itself).</summary>
+	public static object Field(object o, string name)
+	{
+		for (Type t = o.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			if (f != null) return f.GetValue(o);
+		}
+		throw new ArgumentException(name);
+	}
+
+	/// <summary>The player's gravity grape: its collision, and the ball that fades when it is cancelled.</summary>
+	static GameObject Grape()
+	{
+		GameObject grape = Prefab("GravityGrape");
+		GameObject collision = PrefabChild(grape, "_Collision");
+		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		collision.AddComponent<SphereCollider>().radius = 0.2f;
+		collision.AddComponent<CollisionBehavior>();
+		PrefabChild(grape, "sphere").AddComponent<MeshRenderer>();
+		GravityGrape gg = grape.AddComponent<GravityGrape>();
+		Sounds(gg);
+		gg._beamObjectNormal = Prefab("GravityBeam");
+		gg._beamObjectBurst = Prefab("BurstBeam");
+		return grape;
+	}
+
+	/// <summary>
+	/// The Butler's hall: the director with its camera shakes, the china prefab and its limits (x -15 to 15), the
+	/// enemy death volumes far off, the appearing platform; the Butler (at the origin, bounds x -12 to 12) with its
+	/// clips (the sweep loop lasts 4 s, the others 1 s), its sound point and hand trigger, the four funnels along
+	/// its front (one grape fills each; their mouths open upward at the height of the players' hands), the lids
+	/// and the points and effects it uses; and the defeated Butler.
+	/// </summary>
+	public static void ButlerHall(GameObject root)
+	{
+		GameObject arena = Template(root, "ButlerHall", Vector3.zero);
+
+		GameObject d = Child(arena, "ButlerEventDirector");
+		foreach (string shake in new string[] { "FlyIn", "FlyOut", "FunnelHit", "FunnelDestroy", "Figure8", "Died", "DiedCollide" })
+		{
+			Modifier(d, "_Shake" + shake);
+		}
+		ButlerEventDirector director = d.AddComponent<ButlerEventDirector>();
+		Sounds(director);
+		director._chinaPrefab = ChinaPiles();
+		director._chinaLimitLeft = Child(arena, "ChinaLimitLeft").transform;
+		director._chinaLimitLeft.position = new Vector3(-15f, 0f, 0f);
+		director._chinaLimitRight = Child(arena, "ChinaLimitRight").transform;
+		director._chinaLimitRight.position = new Vector3(15f, 0f, 0f);
+		director._appearingPlatform = Child(arena, "AppearingPlatform");
+		director._pushSpeed = 10f;
+		director._enemyDeathVolumes = new DeathVolume[2];
+		for (int i = 0; i < 2; i++)
+		{
+			GameObject volume = Child(arena, "EnemyDeathVolume" + i);
+			volume.transform.position = new Vector3(i == 0 ? -60f : 60f, 0f, 0f);
+			volume.AddComponent<BoxCollider>().isTrigger = true;
+			director._enemyDeathVolumes[i] = volume.AddComponent<DeathVolume>();
+		}
+
+		GameObject b = Child(arena, "Butler");
+		GameObject g = Child(b, "_Graphics");
+		Clips(g, 1f, "normal_idle", "sweep_loop_attack", "sweep_attack_to_idle", "fly_to_sweep", "detect", "head_fire", "explode",
+			"enter_player_layer", "enter_player_layer_attack", "sweep_loop_hurt_right", "sweep_loop_hurt_left", "sweep_left_hurt",
+			"sweep_middle_hurt", "sweep_right_hurt", "sweep_to_idle", "hurt", "figure_8", "figur_8_to_idle");
+		Clips(g, 4f, "sweep_loop");
+		Child(g, "Butler_Root/Butler_Hips/Butler_Spine/Butler_Spine1/Butler_Spine2/Butler_Neck");
+		Child(g, "butler").AddComponent<SkinnedMeshRenderer>();
+		// The hand that sweeps the china away, high above the players' throws.
+		GameObject hand = Child(g, "Butler_Root/Butler_Hips/HandTrigger");
+		hand.transform.localPosition = new Vector3(0f, 8f, 0f);
+		hand.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		hand.AddComponent<BoxCollider>();
+		hand.AddComponent<CollisionBehavior>();
+		hand.AddComponent<ButlerTrigger>();
+		Child(b, "_SoundPoint");
+
+		Butler butler = b.AddComponent<Butler>();
+		Sounds(butler);
+		butler._director = director;
+		butler._boundsMin = -12f;
+		butler._boundsMax = 12f;
+		butler._funnels = new Funnel[4];
+		for (int i = 0; i < 4; i++)
+		{
+			GameObject f = Child(g, "Funnel" + i);
+			f.transform.localPosition = new Vector3(-4.5f + 3f * i, -0.6f, 0f);
+			f.transform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
+			Child(f, "funnel/spinner");
+			Child(f, "funnelBroken");
+			Funnel funnel = f.AddComponent<Funnel>();
+			funnel._idleSound = new AudioClip[0];
+			funnel._distanceCheckIs2D = true;
+			funnel._lifebar = Lifebar(f, "_Lifebar");
+			funnel._listener = b;
+			butler._funnels[i] = funnel;
+		}
+		butler._funnelbotSpawnLidL = Clips(Child(b, "LidL"), 0.5f, "ButlerLidOpening", "ButlerLidClosing");
+		butler._funnelbotSpawnLidR = Clips(Child(b, "LidR"), 0.5f, "ButlerLidOpening", "ButlerLidClosing");
+		butler._funnelbotSpawnPointL = Child(b, "FunnelbotSpawnL").transform;
+		butler._funnelbotSpawnPointR = Child(b, "FunnelbotSpawnR").transform;
+		butler._missileSpawnPointL = Child(b, "MissileSpawnL").transform;
+		butler._missileSpawnPointR = Child(b, "MissileSpawnR").transform;
+		butler._missilePrefab = Prefab("ButlerHomingMissile");
+		butler._noseExplosion = Prefab("NoseExplosion");
+		butler._dieExplosion = Prefab("DieExplosion");
+		butler._dieExplosionPoints = new Transform[] { Child(b, "DieExplosionPoint").transform };
+		butler._funnelEffectHurt = Prefab("FunnelHurt");
+		butler._funnelEffectFinalHurt = Prefab("FunnelFinalHurt");
+		butler._transformDustpan = Child(g, "Dustpan").transform;
+		butler._transformBrush = Child(g, "Brush").transform;
+		butler._effectDustpanExplosion = Prefab("DustpanExplosion");
+		butler._effectBrushExplosion = Prefab("BrushExplosion");
+		butler._transformHandL = Child(g, "HandL").transform;
+		butler._transformHandR = Child(g, "HandR").transform;
+		director._butler = butler;
+
+		GameObject bd = Child(arena, "ButlerDefeated");
+		Clips(Child(bd, "_Graphics"), 1f, "normal_idle_dialog", "lastword", "normal_enter_dialog", "normal_listen_dialog", "dialog_normal_talk");
+		Sounds(Child(bd, "_Ambience").AddComponent<SceneAudio>());
+		Child(bd, "_EnemySpawnPoint");
+		ButlerDefeated defeated = bd.AddComponent<ButlerDefeated>();
+		Sounds(defeated);
+		defeated._lastWordTriggerX = 100f;
+		defeated._enemy = Prefab("Funnelbot");
+		defeated._enemy.AddComponent<ActivationControl>();
+		defeated._enemy.AddComponent<SpawnOnDestroy>();
+		defeated._playerOne = Child(bd, "PlayerOne").transform;
+		defeated._playerTwo = Child(bd, "PlayerTwo").transform;
+		director._butlerDefeated = defeated;
+	}
+
+	/// <summary>
+	/// The china prefab: a container of pile variants (the director keeps one). A pile stands on its pivot: its box,
+	/// its damage collision, and its dishes above the floor.
+	/// </summary>
+	static GameObject ChinaPiles()
+	{
+		GameObject piles = Prefab("ChinaPiles");
+		for (int i = 0; i < 2; i++)
+		{
+			GameObject pile = PrefabChild(piles, "Pile" + i);
+			pile.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f);
+			GameObject g = PrefabChild(pile, "_Graphics");
+			g.AddComponent<Animation>().AddClip(Clip("DishPile", 1f), "DishPile");
+			for (int dish = 0; dish < 3; dish++)
+			{
+				GameObject d = PrefabChild(g, "Dish" + dish);
+				d.transform.localPosition = new Vector3(0f, 0.5f * dish, 0f);
+				d.AddComponent<MeshRenderer>();
+			}
+			GameObject collision = PrefabChild(pile, "_Collision");
+			collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
+			collision.AddComponent<BoxCollider>().isTrigger = true;
+			collision.AddComponent<CollisionBehavior>();
+			BreakableChina china = pile.AddComponent<BreakableChina>();
+			Sounds(china);
+			china._shatterEffect = Prefab("ChinaShatter");
+			china._landEffect = Prefab("ChinaLand");
+		}
+		return piles;
+	}
+
+	/// <summary>
+	/// A bomb (the prefab that the player's bomb item throws) dropped onto the object: it goes off on the floor
+	/// beside it, and its blast touches what is near.
+	/// </summary>
+	public static void BombOnto(GameObject target)
+	{
+		Vector3 position = new Vector3(target.transform.position.x, 2f, 0f);
+		GameObject go = (GameObject)Object.Instantiate(Resources.Load("_Prefabs/Items/Bomb"), position, Quaternion.identity);
+		go.GetComponent<Bomb>().Init(position, Vector3.zero, 1f, false, true);
+		Room.RunUntil(() => go == null, 60);
+	}
+
+	/// <summary>
+	/// A touch between two objects' collisions, as the engine reports one on both sides (the game's own
+	/// CollisionBehavior.TouchEachother): each side's listeners hear of the other's.
+	/// </summary>
+	public static void Touch(GameObject a, GameObject b)
+	{
+		a.GetComponent<CollisionBehavior>().TouchEachother(b.GetComponent<CollisionBehavior>(), CollisionBehavior.CollisionType.enter);
+	}
+
+	/// <summary>A respawn template of the level: it stays active wherever the camera looks.</summary>
+	public static GameObject Template(GameObject root, string name, Vector3 position)
+	{
+		GameObject go = Child(root, name);
+		go.transform.position = position;
+		ActivationControl control = go.AddComponent<ActivationControl>();
+		control._activationDistance = new Vector2(1000f, 1000f);
+		return go;
+	}
+
+	/// <summary>A conversation with the NPC, whose script calls the objects; the NPC's box hangs above it.</summary>
+	public static DialogController Dialog(GameObject parent, string script, Actor npc, params GameObject[] objects)
+	{
+		DialogController dialog = Child(parent, "_Dialog").AddComponent<DialogController>();
+		dialog._npcs = new Actor[] { npc };
+		dialog._objects = objects;
+		dialog._script = new TextAsset(script);
+		return dialog;
+	}
+
+	public static Actor Npc(GameObject go)
+	{
+		Actor actor = go.AddComponent<Actor>();
+		actor._anchor = Child(go, "_Anchor").AddComponent<Anchor>();
+		actor._anchor.transform.localPosition = Vector3.up * 2.0f;
+		return actor;
+	}
+
+	/// <summary>A camera effect of the scene, under parent.</summary>
+	public static CameraModifier Modifier(GameObject parent, string name)
+	{
+		return Child(parent, name).AddComponent<CameraModifier>();
+	}
+
+	/// <summary>A lifebar with its graphics (value, echo, background) as its prefab has them.</summary>
+	public static Lifebar Lifebar(GameObject parent, string name)
+	{
+		GameObject bar = Child(parent, name);
+		foreach (string part in new string[] { "_value", "_echo", "_background" })
+		{
+			GameObject g = Child(bar, "_Graphics/" + part);
+			g.AddComponent<MeshRenderer>();
+			g.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+		}
+		return bar.AddComponent<Lifebar>();
+	}
+
+	/// <summary>An Animation on go with the clips, each of the length given (seconds).</summary>
+	public static Animation Clips(GameObject go, float length, params string[] names)
+	{
+		Animation animation = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
+		foreach (string name in names)
+		{
+			animation.AddClip(Clip(name, length), name);
+		}
+		return animation;
+	}
+
+	public static AnimationClip Clip(string name, float length)
+	{
+		AnimationClip clip = new AnimationClip();
+		clip.name = name;
+		clip.SetCurve(string.Empty, typeof(Transform), "localPosition.y", AnimationCurve.Linear(0f, 0f, length, 0f));
+		return clip;
+	}
+
+	/// <summary>A clip in every sound slot of the component (clips are assets: a placeholder from Resources).</summary>
+	public static void Sounds(Component c)
+	{
+		AudioClip clip = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
+		for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+		{
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+			{
+				if (f.FieldType == typeof(AudioClip)) f.SetValue(c, clip);
+				else if (f.FieldType == typeof(AudioClip[])) f.SetValue(c, new AudioClip[] { clip, clip });
+			}
+		}
+	}
+
+	/// <summary>The object at a path below parent, made with the missing objects on the way, at their parent's place.</summary>
+	public static GameObject Child(GameObject parent, string path)
+	{
+		Transform t = parent.transform;
+		foreach (string part in path.Split('/'))
+		{
+			Transform next = t.Find(part);
+			if (next == null)
+			{
+				next = new GameObject(part).transform;
+				next.parent = t;
+				next.localPosition = Vector3.zero;
+			}
+			t = next;
+		}
+		return t.gameObject;
+	}
+
+	/// <summary>
+	/// A prefab: an object outside the scene that Instantiate copies into it, as the stand-in's Resources makes of a
+	/// .prefab file (its internal asset constructor; the stand-in has no public one).
+	/// </summary>
+	public static GameObject Prefab(string name)
+	{
+		return (GameObject)Activator.CreateInstance(typeof(GameObject), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { name, true }, null);
+	}
+
+	/// <summary>An object at a path below a prefab (made as prefab parts are).</summary>
+	public static GameObject PrefabChild(GameObject prefab, string path)
+	{
+		Transform t = prefab.transform;
+		foreach (string part in path.Split('/'))
+		{
+			Transform next = t.Find(part);
+			if (next == null)
+			{
+				GameObject child = Prefab(part);
+				child.transform.parent = t;
+				next = child.transform;
+			}
+			t = next;
+		}
+		return t.gameObject;
+	}
+}
