@@ -58,6 +58,7 @@ namespace UnityEngine
 			Errors.Clear();
 			Time.Reset();
 			Input.Reset();
+			Physics.Reset();
 			Random.Reset(0);
 			Screen.SetResolution(1280, 720, false);
 			OnBeginGUI();

@@ -1,5 +1,5 @@
-// Part of a stand-in for the Unity engine: Collision and ContactPoint, what collision messages carry. The stand-in has
-// no physics world and sends none; they are here for the game's handlers.
+// Part of a stand-in for the Unity engine: Collision and ContactPoint, what the collision messages carry (Contacts.cs
+// fills them).
 namespace UnityEngine
 {
 	public struct ContactPoint

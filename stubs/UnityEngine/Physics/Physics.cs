@@ -1,11 +1,11 @@
 // Part of a stand-in for the Unity engine: Physics. There is no simulation; the queries are real, against the enabled
 // colliders of the active scene objects whose layer is in the mask (triggers too), and a shape that starts touching a
-// collider does not hit it, as in the engine.
+// collider does not hit it, as in the engine. The contact messages of each fixed step are in Contacts.cs.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public static class Physics
+	public static partial class Physics
 	{
 		/// <summary>Every layer but Ignore Raycast (2).</summary>
 		public const int DefaultRaycastLayers = ~(1 << 2);
@@ -84,13 +84,18 @@ namespace UnityEngine
 			return Colliders(layerMask).FindAll(c => c.Overlaps(position, radius)).ToArray();
 		}
 
-		/// <summary>Only recorded: nothing collides here.</summary>
+		/// <summary>The pair sends no contact messages while ignored; the queries still see both.</summary>
 		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
 		{
+			if (ignore) _ignoredPairs.Add(Pair(collider1, collider2));
+			else _ignoredPairs.Remove(Pair(collider1, collider2));
+		}
+
+		/// <summary>One key for the two colliders, in either order.</summary>
+		static long Pair(Collider collider1, Collider collider2)
+		{
 			int a = collider1.GetInstanceID(), b = collider2.GetInstanceID();
-			long pair = ((long)System.Math.Min(a, b) << 32) | (uint)System.Math.Max(a, b);
-			if (ignore) _ignoredPairs.Add(pair);
-			else _ignoredPairs.Remove(pair);
+			return ((long)System.Math.Min(a, b) << 32) | (uint)System.Math.Max(a, b);
 		}
 
 		/// <summary>The hits of the segment a–b, rounded by radius, moved along direction up to distance: every one,
