@@ -160,18 +160,18 @@ public static class Room
 		pb._gravityProof = new Texture2D(1, 1);
 		pb._leftFootLight = Child(player, "_Fold/_Graphics/leftFootLight");
 		pb._rightFootLight = Child(player, "_Fold/_Graphics/rightFootLight");
-		pb._hudPrefab = Prefab("HUD");
+		pb._hudPrefab = Engine.Prefab("HUD");
 		pb._hudPrefab.AddComponent<HUD>();
-		pb._slingshotPrefab = Prefab("Slingshot");
+		pb._slingshotPrefab = Engine.Prefab("Slingshot");
 		Animation slingshot = PrefabChild(pb._slingshotPrefab, "slingshot_Root").AddComponent<Animation>();
 		foreach (string clip in new string[] { "sling_shoot_enter", "sling_shoot_loop", "sling_shoot_exit", "sling_shoot_out" })
 			slingshot.AddClip(Clip(clip), clip);
-		pb._slingshotAimPrefab = Prefab("SlingshotAim");
+		pb._slingshotAimPrefab = Engine.Prefab("SlingshotAim");
 		pb._slingshotAimPrefab.AddComponent<SlingshotAim>();
 		PrefabChild(pb._slingshotAimPrefab, "_Middle").AddComponent<MeshRenderer>();
-		pb._jumpEffect = Prefab("JumpEffect");
-		pb._landEffect = Prefab("LandEffect");
-		pb._runEffect = Prefab("RunEffect");
+		pb._jumpEffect = Engine.Prefab("JumpEffect");
+		pb._landEffect = Engine.Prefab("LandEffect");
+		pb._runEffect = Engine.Prefab("RunEffect");
 	}
 
 	/// <summary>The clips of the player's model that PlayerBase and its states play by name.</summary>
@@ -240,14 +240,9 @@ public static class Room
 	/// A prefab: an object outside the scene that Instantiate copies into it, as the stand-in's Resources makes of a
 	/// .prefab file (its internal asset constructor; the stand-in has no public one).
 	/// </summary>
-	static GameObject Prefab(string name)
-	{
-		return (GameObject)Activator.CreateInstance(typeof(GameObject), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { name, true }, null);
-	}
-
 	static GameObject PrefabChild(GameObject prefab, string name)
 	{
-		GameObject child = Prefab(name);
+		GameObject child = Engine.Prefab(name);
 		child.transform.parent = prefab.transform;
 		return child;
 	}

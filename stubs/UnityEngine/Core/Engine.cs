@@ -112,6 +112,10 @@ namespace UnityEngine
 			foreach (GameObject o in SceneObjects()) Send(o, "OnApplicationFocus", focus, false);
 		}
 
+		/// <summary>A new object outside the scene, as a prefab asset is: its scripts do not run, and Instantiate makes
+		/// live copies of it (its children are made the same way and parented under it).</summary>
+		public static GameObject Prefab(string name) { return new GameObject(name, true); }
+
 		/// <summary>Presses keys for the next frame only.</summary>
 		public static void Press(params KeyCode[] keys) { Input.Press(keys); }
 		/// <summary>Holds a key down (or lets it go) from the next frame on.</summary>
