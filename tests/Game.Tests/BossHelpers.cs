@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -11,8 +12,8 @@ using Object = UnityEngine.Object;
 public static class BossHelpers
 {
 	/// <summary>
-	/// Adds to the level what every fight needs of the players: the grape they throw, and the Actor by which a
-	/// conversation holds them (as the player prefab has them). Returns the level's root for the arena.
+	/// Adds to the level what every fight needs of the players: the grape they throw, the effect of their hurt, and
+	/// the Actor by which a conversation holds them (as the player prefab has them).
 	/// </summary>
 	public static void Players(GameObject root)
 	{
@@ -44,10 +45,7 @@ public static class BossHelpers
 	{
 		player.Teleport(new Vector3(target.x - 1.2f, 0f, 0f), 1f, true);
 		Engine.RunFrames(2);
-		int grapes = GravityGrape._ALL_GRAPES.Count;
-		Engine.Press(KeyCode.X);
-		Engine.RunFrame();
-		Xunit.Assert.Equal(grapes + 1, GravityGrape._ALL_GRAPES.Count);
+		Throw(player);
 	}
 
 	/// <summary>A field of the object, whatever its access (the state a script keeps to itself).</summary>
@@ -65,6 +63,7 @@ public static class BossHelpers
 	static GameObject Grape()
 	{
 		GameObject grape = Prefab("GravityGrape");
+		grape.AddComponent<Rigidbody>().isKinematic = true;
 		GameObject collision = PrefabChild(grape, "_Collision");
 		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		collision.AddComponent<SphereCollider>().radius = 0.2f;
@@ -215,6 +214,170 @@ public static class BossHelpers
 	}
 
 	/// <summary>
+	/// Brice's cave: the director (the intro starts as a player is below y 5) with its camera modifiers and the
+	/// fight's checkpoint; Brice (hovering at x 6, y 5) with his clips (1 s), his collisions (the hurting one
+	/// "hurtPlayer"), his three shield rings of two parts each, the protect and GP shields, his camera shakes and
+	/// lifebar, his bullet, pickup and effects, and his conversation (one line, then StartFight; the player steps
+	/// to x 2 for it); and the defeated Brice below him, whose conversation (walked into) gives the key.
+	/// </summary>
+	public static void BriceCave(GameObject root)
+	{
+		GameObject arena = Template(root, "BriceCave", Vector3.zero);
+
+		GameObject d = Child(arena, "BriceEventDirector");
+		BriceEventDirector director = d.AddComponent<BriceEventDirector>();
+		Sounds(director);
+		director._introductionTriggerY = 5f;
+		director._timeToWaitBeforeCrawlUp = 1f;
+		director._cameraModifierAfterDefeat = Modifier(arena, "CameraAfterDefeat");
+		director._cameraModifierFight = Modifier(arena, "CameraFight");
+		director._cameraModifierCave = Modifier(arena, "CameraCave");
+		director._cameraModifierPostFight = Modifier(arena, "CameraPostFight");
+		director._checkPoint = Child(arena, "CheckPoint").AddComponent<CheckPointVolume>();
+
+		GameObject b = Child(arena, "Brice");
+		b.transform.position = new Vector3(6f, 5f, 0f);
+		Clips(Child(b, "_Graphics"), 1f, "normal_idle", "angry_idle", "falling_loop", "falling_start", "in_place", "normal_idle_dialog",
+			"normal_talk_dialog", "normal_listen_dialog", "damage", "open_shield");
+		GameObject collision = Child(b, "_Collision");
+		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		SphereCollider body = collision.AddComponent<SphereCollider>();
+		body.isTrigger = true;
+		// An id left empty in the inspector is an empty string.
+		collision.AddComponent<CollisionBehavior>()._id = string.Empty;
+		GameObject hurt = Child(b, "_CollisionHurtPlayer");
+		hurt.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		hurt.AddComponent<SphereCollider>().isTrigger = true;
+		hurt.AddComponent<CollisionBehavior>()._id = "hurtPlayer";
+		Brice brice = b.AddComponent<Brice>();
+		string[] rings = { "inner_ctrl", "middle_ctrl", "outer_ctrl" };
+		for (int layer = 0; layer < 3; layer++)
+		{
+			for (int i = 0; i < 2; i++)
+			{
+				GameObject part = Child(b, "_Shield/" + rings[layer] + "/part" + i);
+				part.transform.localPosition = new Vector3((i == 0 ? -1f : 1f) * (1.5f + layer), 0f, 0f);
+				part.AddComponent<MeshRenderer>();
+				GameObject partCollision = Child(part, "_Collision");
+				partCollision.AddComponent<BoxCollider>();
+				partCollision.AddComponent<CollisionBehavior>();
+				BriceShieldPart shieldPart = part.AddComponent<BriceShieldPart>();
+				Sounds(shieldPart);
+				shieldPart._brice = brice;
+				shieldPart._layer = layer;
+			}
+		}
+		Child(b, "_ShieldGP");
+		Child(b, "_ShieldProtect");
+		Modifier(b, "_Shakes/Hit");
+		Modifier(b, "_Shakes/HitFinal");
+		Sounds(brice);
+		brice._director = director;
+		brice._centerPosition = new Vector3(0f, 8f, 0f);
+		brice._lifebar = Lifebar(b, "_Lifebar");
+		brice._prefabBriceBullet = BriceBullet();
+		brice._pickupPrefab = Pickup();
+		brice._pickupSpawnPoints = new Transform[] { Child(arena, "PickupSpawn0").transform, Child(arena, "PickupSpawn1").transform };
+		brice._pickupSpawnPoints[0].position = new Vector3(-10f, 1f, 0f);
+		brice._pickupSpawnPoints[1].position = new Vector3(-14f, 1f, 0f);
+		brice._effectHit = Prefab("BriceHit");
+		brice._effectHitFinal = Prefab("BriceHitFinal");
+		brice._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
+		brice._lightFight = Child(arena, "LightFight");
+		brice._lightPostFight = Child(arena, "LightPostFight");
+		GameObject talk = Child(arena, "BriceDialog");
+		Child(talk, "PlayerTargetPosition0").transform.position = new Vector3(2f, 0f, 0f);
+		Child(talk, "PlayerTargetPosition1").transform.position = new Vector3(1f, 0f, 0f);
+		brice._dialog = Dialog(talk, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"StartFight\"}]}", Npc(b), b);
+		director._brice = brice;
+
+		GameObject bd = Child(arena, "BriceDefeated");
+		bd.transform.position = new Vector3(12f, 0f, 0f);
+		Child(bd, "_Fold").AddComponent<FoldBehavior>();
+		Clips(Child(bd, "_Fold/_Graphics"), 1f, "crawl_up", "normal_idle_dialog", "normal_talk_dialog", "normal_listen_dialog");
+		BriceDefeated defeated = bd.AddComponent<BriceDefeated>();
+		Sounds(defeated);
+		defeated._director = director;
+		defeated._keyPrefab = Prefab("Key");
+		defeated._keyHole = Child(arena, "KeyHole").AddComponent<KeyHole>();
+		defeated._dropKeyPosition = new Vector3(10f, 1f, 0f);
+		defeated._smokeAndEffects = new GameObject[0];
+		GameObject handOver = Child(bd, "Dialog");
+		GameObject trigger = Child(handOver, "_Collision");
+		trigger.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		trigger.AddComponent<BoxCollider>().isTrigger = true;
+		trigger.AddComponent<CollisionBehavior>();
+		Child(handOver, "PlayerTargetPosition0").transform.position = new Vector3(10f, 0f, 0f);
+		Child(handOver, "PlayerTargetPosition1").transform.position = new Vector3(9f, 0f, 0f);
+		defeated._dialog = Dialog(handOver, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_02\"},{\"object\":0,\"call\":\"GiveKey\"}]}", Npc(bd), bd);
+		director._briceDefeated = defeated;
+	}
+
+	/// <summary>Brice's bullet: its collision (off until it bursts), and its bullet, explosion and falloff graphics.</summary>
+	static GameObject BriceBullet()
+	{
+		GameObject bullet = Prefab("BriceBullet");
+		GameObject collision = PrefabChild(bullet, "_Collision");
+		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		collision.AddComponent<SphereCollider>().isTrigger = true;
+		collision.AddComponent<CollisionBehavior>();
+		PrefabChild(bullet, "_Graphics/_Bullet").AddComponent<MeshRenderer>();
+		PrefabChild(bullet, "_Graphics/_Explosion").AddComponent<MeshRenderer>();
+		PrefabChild(bullet, "_Graphics/_Falloff").AddComponent<MeshRenderer>();
+		BriceBullet bb = bullet.AddComponent<BriceBullet>();
+		Sounds(bb);
+		bb._damage = new Damage(Damage.DamageFlags.Explosion, 1, Vector3.zero);
+		return bullet;
+	}
+
+	/// <summary>
+	/// A backpack item pickup as its prefab is: its collision, its icon (the second material shows the item's texture,
+	/// one a type) and count, its fold.
+	/// </summary>
+	static GameObject Pickup()
+	{
+		GameObject pickup = Prefab("BackpackItemPickup");
+		GameObject collision = PrefabChild(pickup, "_Collision");
+		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		collision.AddComponent<SphereCollider>().isTrigger = true;
+		collision.AddComponent<CollisionBehavior>();
+		MeshRenderer icon = PrefabChild(pickup, "Graphics/pickup").AddComponent<MeshRenderer>();
+		icon.materials = new Material[] { new Material(Shader.Find("Diffuse")), new Material(Shader.Find("Diffuse")) };
+		PrefabChild(pickup, "Graphics/number").AddComponent<MeshRenderer>();
+		pickup.AddComponent<FoldBehavior>();
+		pickup.AddComponent<ActivationControl>();
+		BackpackItemPickup bip = pickup.AddComponent<BackpackItemPickup>();
+		Sounds(bip);
+		bip._audioCollects = new BackpackItemPickup.AudioHolder[0];
+		bip._itemTextures = new Texture[Enum.GetValues(typeof(BackpackItem.Type)).Length];
+		return pickup;
+	}
+
+	/// <summary>A grape the player throws (the throw key, pressed as soon as he can throw again).</summary>
+	public static GravityGrape Throw(PlayerBase player)
+	{
+		List<GravityGrape> before = new List<GravityGrape>(GravityGrape._ALL_GRAPES);
+		GravityGrape thrown = null;
+		Room.RunUntil(() =>
+		{
+			Engine.Press(KeyCode.X);
+			Engine.RunFrame();
+			thrown = GravityGrape._ALL_GRAPES.Find(g => !before.Contains(g));
+			return thrown != null;
+		}, 60);
+		return thrown;
+	}
+
+	/// <summary>The grape as it reaches the collider on its way: its next step takes it into the collider.</summary>
+	public static void Reach(GravityGrape grape, Collider target)
+	{
+		Vector3 way = ((Vector3)Field(grape, "_speed")).normalized;
+		RaycastHit hit;
+		Xunit.Assert.True(target.Raycast(new Ray(target.bounds.center - way * 10f, way), out hit, 20f));
+		grape.transform.position = hit.point - way * 0.02f;
+	}
+
+	/// <summary>
 	/// A bomb (the prefab that the player's bomb item throws) dropped onto the object: it goes off on the floor
 	/// beside it, and its blast touches what is near.
 	/// </summary>
@@ -245,16 +408,17 @@ public static class BossHelpers
 		return go;
 	}
 
-	/// <summary>A conversation with the NPC, whose script calls the objects; the NPC's box hangs above it.</summary>
-	public static DialogController Dialog(GameObject parent, string script, Actor npc, params GameObject[] objects)
+	/// <summary>A conversation on go with the NPC, whose script calls the objects.</summary>
+	public static DialogController Dialog(GameObject go, string script, Actor npc, params GameObject[] objects)
 	{
-		DialogController dialog = Child(parent, "_Dialog").AddComponent<DialogController>();
+		DialogController dialog = go.AddComponent<DialogController>();
 		dialog._npcs = new Actor[] { npc };
 		dialog._objects = objects;
 		dialog._script = new TextAsset(script);
 		return dialog;
 	}
 
+	/// <summary>A speaker of a conversation: its box hangs above it.</summary>
 	public static Actor Npc(GameObject go)
 	{
 		Actor actor = go.AddComponent<Actor>();
@@ -333,13 +497,10 @@ public static class BossHelpers
 		return t.gameObject;
 	}
 
-	/// <summary>
-	/// A prefab: an object outside the scene that Instantiate copies into it, as the stand-in's Resources makes of a
-	/// .prefab file (its internal asset constructor; the stand-in has no public one).
-	/// </summary>
+	/// <summary>A prefab: an object outside the scene that Instantiate copies into it.</summary>
 	public static GameObject Prefab(string name)
 	{
-		return (GameObject)Activator.CreateInstance(typeof(GameObject), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { name, true }, null);
+		return Engine.Prefab(name);
 	}
 
 	/// <summary>An object at a path below a prefab (made as prefab parts are).</summary>

@@ -50,6 +50,64 @@ public class BossTests
 		Assert.Empty(Engine.Errors);
 	}
 
+	[Fact]
+	public void BricesOuterShieldBrokenThreeGrapesIntoHimDefeatHimAndTheDefeatedBriceGivesTheKey()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, root =>
+		{
+			BossHelpers.Players(root);
+			BossHelpers.BriceCave(root);
+		});
+		PlayerBase player = Room.NewGame();
+		BossHelpers.GiveBeam();
+		// His bullets do not harm the player: the fight's phases are what is tested.
+		player.SetCanTakeDamage(false);
+		Brice brice = null;
+		Room.RunUntil(() => (brice = (Brice)Object.FindObjectOfType(typeof(Brice))) != null, 60);
+
+		// He talks first; the fight starts as he ends.
+		Room.RunUntil(() => MM.Get._gameState.GetFlag("spokenToBriceMasterPlan"), 900);
+		BriceShieldPart[] parts = brice.GetComponentsInChildren<BriceShieldPart>();
+		for (int health = 3; health > 0; health--)
+		{
+			Room.RunUntil(() => (bool)BossHelpers.Field(brice, "_canTakeDamage"), 2400);
+			if (health == 3)
+			{
+				// Behind a whole outer ring a grape into him does nothing.
+				BossHelpers.Throw(player).transform.position = brice.transform.position;
+				Engine.RunFrames(10);
+				Assert.Equal(3, (int)BossHelpers.Field(brice, "_health"));
+			}
+			foreach (BriceShieldPart part in parts)
+			{
+				if (part._layer == 2 && part.IsActive())
+				{
+					BossHelpers.Reach(BossHelpers.Throw(player), part.transform.Find("_Collision").collider);
+					Room.RunUntil(() => !part.IsActive(), 10);
+					break;
+				}
+			}
+			GravityGrape grape = BossHelpers.Throw(player);
+			grape.transform.position = brice.transform.position;
+			int before = health;
+			Room.RunUntil(() => (int)BossHelpers.Field(brice, "_health") == before - 1, 10);
+		}
+		Room.RunUntil(() => MM.Get._gameState.GetFlag("brice_defeated"), 900);
+		Assert.True(brice == null);
+
+		// Beaten, he climbs up as the player comes near; walked into, he talks and hands over the key.
+		BriceDefeated defeated = null;
+		Room.RunUntil(() => (defeated = (BriceDefeated)Object.FindObjectOfType(typeof(BriceDefeated))) != null, 120);
+		Engine.Hold(KeyCode.RightArrow, true);
+		Room.RunUntil(() => defeated._dialog.DialogActive, 300);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Room.RunUntil(() => defeated == null, 900);
+		GameObject key = GameObject.Find("Key(Clone)");
+		Assert.Equal(new Vector3(10f, 1f, 0f), key.transform.position);
+		Assert.Empty(Engine.Errors);
+	}
+
 	/// <summary>The pile of china farthest from the player (out of the blast), or null when none stands.</summary>
 	static GameObject FarthestPile(PlayerBase player)
 	{
