@@ -67,7 +67,8 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// A line is "[Child/Path:] Type [field=value ...]" or "[Child/Path:] layer Name". A value is a number, bool,
+		/// A line is "[Child/Path:] Type [field=value ...]" or "[Child/Path:] layer Name". A field may be a settable
+		/// property, or "field.inner" for a field of a field. A value is a number, bool,
 		/// enum name, string, "x,y[,z]" vector or "r,g,b,a" colour, "@Child/Path" (or "@" for the root) for an object of
 		/// the prefab, or a Resources path for an asset.
 		/// </summary>
@@ -114,16 +115,40 @@ namespace UnityEngine
 			return root;
 		}
 
+		/// <summary>Sets a field or settable property of the component; "a.b" reaches into a field's own fields.</summary>
 		static void SetField(GameObject root, Component component, string name, string text)
 		{
-			for (Type t = component.GetType(); t != null; t = t.BaseType)
+			string[] path = name.Split('.');
+			object[] owners = new object[path.Length];
+			owners[0] = component;
+			for (int i = 0; i < path.Length - 1; ++i) owners[i + 1] = Find(owners[i], path[i]).GetValue(owners[i]);
+			Member last = Find(owners[path.Length - 1], path[path.Length - 1]);
+			last.SetValue(owners[path.Length - 1], Parse(root, last.Type, text));
+			// A struct met on the way is a copy: put each one back into its owner.
+			for (int i = path.Length - 2; i >= 0; --i) Find(owners[i], path[i]).SetValue(owners[i], owners[i + 1]);
+		}
+
+		class Member
+		{
+			public FieldInfo _field;
+			public PropertyInfo _property;
+			public Type Type { get { return _field != null ? _field.FieldType : _property.PropertyType; } }
+			public object GetValue(object o) { return _field != null ? _field.GetValue(o) : _property.GetValue(o); }
+			public void SetValue(object o, object v) { if (_field != null) _field.SetValue(o, v); else _property.SetValue(o, v); }
+		}
+
+		static Member Find(object owner, string name)
+		{
+			const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+			for (Type t = owner.GetType(); t != null; t = t.BaseType)
 			{
-				FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (field == null) continue;
-				field.SetValue(component, Parse(root, field.FieldType, text));
-				return;
+				Member m = new Member();
+				m._field = t.GetField(name, flags);
+				PropertyInfo p = t.GetProperty(name, flags);
+				m._property = p != null && p.CanWrite ? p : null;
+				if (m._field != null || m._property != null) return m;
 			}
-			throw new ArgumentException("No field " + name + " on " + component.GetType().Name + " in a prefab");
+			throw new ArgumentException("No field " + name + " on " + owner.GetType().Name + " in a prefab");
 		}
 
 		static object Parse(GameObject root, Type type, string text)
@@ -135,6 +160,7 @@ namespace UnityEngine
 			}
 			if (typeof(Object).IsAssignableFrom(type)) return Load(text, type);
 			if (type.IsEnum) return Enum.Parse(type, text);
+			if (type == typeof(string) || type == typeof(bool)) return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 			float[] n = Array.ConvertAll(text.Split(','), x => float.Parse(x, CultureInfo.InvariantCulture));
 			if (type == typeof(Vector2)) return new Vector2(n[0], n[1]);
 			if (type == typeof(Vector3)) return new Vector3(n[0], n[1], n.Length > 2 ? n[2] : 0f);
