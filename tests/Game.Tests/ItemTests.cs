@@ -8,9 +8,6 @@ using Xunit;
 /// </summary>
 public class ItemTests
 {
-	const string SmokeTrigger = "The smoke cloud must be a trigger (SmokeBomb.prefab: _isTrigger=true), which the stand-in's prefab lists cannot set yet: Resources.Parse reads every plain value as a number first, so a bool throws.";
-	const string LaserTrigger = "The laser beam's collision must be a trigger (LaserBeam.prefab: _isTrigger=true), which the stand-in's prefab lists cannot set yet: Resources.Parse reads every plain value as a number first, so a bool throws.";
-
 	static float ItemsUsed { get { return MM.Get._gameManager.GetStatistic(GameManager.Statistic.ITEMS_USED); } }
 
 	static T Find<T>() where T : Object { return (T)Object.FindObjectOfType(typeof(T)); }
@@ -87,7 +84,7 @@ public class ItemTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	[Fact(Skip = SmokeTrigger)]
+	[Fact]
 	public void ASmokeBombsCloudHidesThePlayerFromEnemiesAndKeepsHimFromHarm()
 	{
 		Fresh.Start();
@@ -150,7 +147,7 @@ public class ItemTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	[Fact(Skip = LaserTrigger)]
+	[Fact]
 	public void ALaserChargeStandsUpAsALaserWallThatKillsWhoWalksIntoIt()
 	{
 		Fresh.Start();
