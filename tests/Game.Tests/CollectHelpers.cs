@@ -111,8 +111,8 @@ public static class Collect
 
 	/// <summary>
 	/// The pickup prefab at path, with what a prefab file cannot hold set on the loaded prefab as the real prefab has it:
-	/// an icon for each item type, no item-specific collect sounds, the icon renderer's two materials (the pickup's and
-	/// its icon's), and its collision sphere a trigger.
+	/// an icon for each item type, no item-specific collect sounds, and the icon renderer's two materials (the pickup's
+	/// and its icon's).
 	/// </summary>
 	public static GameObject PickupPrefab(string path)
 	{
@@ -121,7 +121,6 @@ public static class Collect
 		pickup._itemTextures = new Texture[(int)BackpackItem.Type.None];
 		for (int i = 0; i < pickup._itemTextures.Length; ++i) pickup._itemTextures[i] = Texture();
 		pickup._audioCollects = new BackpackItemPickup.AudioHolder[0];
-		prefab.transform.Find("_Collision").collider.isTrigger = true;
 		prefab.transform.Find("Graphics/pickup").renderer.sharedMaterials = new Material[] { new Material(Shader.Find("Diffuse")), new Material(Shader.Find("Diffuse")) };
 		return prefab;
 	}
