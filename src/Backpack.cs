@@ -171,7 +171,7 @@ public class Backpack
 		_questItems.Remove(name);
 		
 		// Marks the item as collected in game state even when the name was never in the backpack.
-		MM.Get._gameState.SetFlag(name + " collected", true);
+		MM.Get._gameState.SetFlag(name + "_collected", true);
 		
 		for (int i = 0; i < _questItemNames.Count; i++)
 		{

@@ -101,28 +101,12 @@ public static class Collect
 	/// <summary>A backpack item pickup of the level (an instance of the prefab at path), saved by its id.</summary>
 	public static void Item(GameObject root, string path, int id, Vector3 position, BackpackItem.Type type, int count)
 	{
-		GameObject item = (GameObject)UnityEngine.Object.Instantiate(PickupPrefab(path), position, Quaternion.identity);
+		GameObject item = (GameObject)UnityEngine.Object.Instantiate(Resources.Load(path), position, Quaternion.identity);
 		item.transform.parent = root.transform;
 		item.AddComponent<SaveObjectScript>()._uniqueID = id;
 		BackpackItemPickup pickup = item.GetComponent<BackpackItemPickup>();
 		pickup._itemType = type;
 		pickup._count = count;
-	}
-
-	/// <summary>
-	/// The pickup prefab at path, with what a prefab file cannot hold set on the loaded prefab as the real prefab has it:
-	/// an icon for each item type, no item-specific collect sounds, and the icon renderer's two materials (the pickup's
-	/// and its icon's).
-	/// </summary>
-	public static GameObject PickupPrefab(string path)
-	{
-		GameObject prefab = (GameObject)Resources.Load(path);
-		BackpackItemPickup pickup = prefab.GetComponent<BackpackItemPickup>();
-		pickup._itemTextures = new Texture[(int)BackpackItem.Type.None];
-		for (int i = 0; i < pickup._itemTextures.Length; ++i) pickup._itemTextures[i] = Texture();
-		pickup._audioCollects = new BackpackItemPickup.AudioHolder[0];
-		prefab.transform.Find("Graphics/pickup").renderer.sharedMaterials = new Material[] { new Material(Shader.Find("Diffuse")), new Material(Shader.Find("Diffuse")) };
-		return prefab;
 	}
 
 	/// <summary>
@@ -153,8 +137,6 @@ public static class Collect
 		dispenser._itemTextures = new Texture[(int)BackpackItem.Type.None];
 		dispenser._idleSound = dispenser._processingSound = dispenser._saleSound = dispenser._itemFullSound = dispenser._noStarsSound = Clip();
 		dispenser._itemSounds = new AudioClip[] { Clip() };
-		// What it hands out.
-		PickupPrefab("_Prefabs/BackpackItemPickup");
 	}
 
 	/// <summary>The clips the player's model has for paying at a dispenser, on both player templates.</summary>

@@ -70,7 +70,7 @@ namespace UnityEngine
 		/// A line is "[Child/Path:] Type [field=value ...]" or "[Child/Path:] layer Name". A field may be a settable
 		/// property, or "field.inner" for a field of a field. A value is a number, bool,
 		/// enum name, string, "x,y[,z]" vector or "r,g,b,a" colour, "@Child/Path" (or "@" for the root) for an object of
-		/// the prefab, or a Resources path for an asset.
+		/// the prefab, a Resources path for an asset, or an array of these separated by ';' (nothing for an empty one).
 		/// </summary>
 		static GameObject LoadPrefab(string file)
 		{
@@ -157,6 +157,13 @@ namespace UnityEngine
 			{
 				Transform t = text.Length == 1 ? root.transform : root.transform.Find(text.Substring(1));
 				return type == typeof(GameObject) ? (object)t.gameObject : t.GetComponent(type);
+			}
+			if (type.IsArray)
+			{
+				string[] items = text.Length == 0 ? new string[0] : text.Split(';');
+				Array array = Array.CreateInstance(type.GetElementType(), items.Length);
+				for (int i = 0; i < items.Length; ++i) array.SetValue(Parse(root, type.GetElementType(), items[i]), i);
+				return array;
 			}
 			if (typeof(Object).IsAssignableFrom(type)) return Load(text, type);
 			if (type.IsEnum) return Enum.Parse(type, text);
