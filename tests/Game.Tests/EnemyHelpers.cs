@@ -1,0 +1,190 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// The enemies and hazards of the enemy jobs, built in the Room's level scene as a level holds them: enemies as
+/// respawn templates (ActivationControl) with the children their scripts look up, navigation nodes and hazards as
+/// plain scene content.
+/// </summary>
+public static class EnemyHelpers
+{
+	/// <summary>
+	/// Registers the Room's level with the job's objects; the player templates get the hurt effect that the player
+	/// prefab carries (a hit instantiates it).
+	/// </summary>
+	public static void Register(Action<GameObject> build)
+	{
+		Room.Register(Room.Landing, root =>
+		{
+			foreach (string player in new string[] { "Boy", "Girl" })
+				root.transform.Find(player).GetComponent<PlayerBase>()._hurtEffect = Prefab("HurtEffect");
+			build(root);
+		});
+	}
+
+	/// <summary>The live copy of a template (a template is kept inactive), or null.</summary>
+	public static T Live<T>() where T : Component
+	{
+		return (T)UnityEngine.Object.FindObjectOfType(typeof(T));
+	}
+
+	/// <summary>A navigation node of the level at a place.</summary>
+	public static NavigationNode Node(GameObject root, string name, Vector3 position)
+	{
+		GameObject node = Child(root, name);
+		node.transform.position = position;
+		return node.AddComponent<NavigationNode>();
+	}
+
+	/// <summary>
+	/// An Oldbot template running one of its behaviour types over the nodes. What Oldbot looks up: the fold, the
+	/// graphics with its clips and hip bone, the collision behaviour on its root (a trigger box on the
+	/// CollisionBehaviour layer, which a death removes) and a lifebar. Its touch hurts by one.
+	/// </summary>
+	public static GameObject Oldbot(GameObject root, int behaviorType, params NavigationNode[] nodes)
+	{
+		GameObject bot = Child(root, "Oldbot");
+		bot.transform.position = nodes[0].transform.position;
+		bot.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		bot.AddComponent<ActivationControl>();
+		bot.AddComponent<Rigidbody>().isKinematic = true;
+		BoxCollider box = bot.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.center = new Vector3(0f, 1.45f, 0f);
+		box.size = new Vector3(1.6f, 2.9f, 1f);
+		bot.AddComponent<CollisionBehavior>();
+
+		Child(bot, "_Fold").AddComponent<FoldBehavior>();
+		GameObject graphics = Child(bot, "_Fold/_Graphics");
+		Clips(graphics.AddComponent<Animation>(), "colide_up", "fall_beam", "hurt", "idle", "idle_to_look", "idle_to_walk",
+			"landing_beam", "levitate_back", "levitate_forward", "levitate_up", "look_down", "look_front", "look_to_idle",
+			"look_up", "teleport_landing", "turn", "turn_walk", "walk", "walk_down", "walk_up");
+		Child(bot, "_Fold/_Graphics/Oldbot_Root/Oldbot_Hips");
+		Lifebar(bot);
+
+		Oldbot oldbot = bot.AddComponent<Oldbot>();
+		oldbot._behaviorType = behaviorType;
+		oldbot._waypoints = nodes;
+		oldbot._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
+		oldbot._landEffect = Prefab("LandEffect");
+		Sounds(oldbot);
+		return bot;
+	}
+
+	/// <summary>
+	/// An EnemyTurret template on the floor at x, its stick pointing along -right (it fires left, toward the player's
+	/// start, unless turned). What it looks up: the graphics with its clips and fold, the collision child, the stick.
+	/// </summary>
+	public static EnemyTurret Turret(GameObject root, float x, BulletBuilder.BulletType type)
+	{
+		GameObject turret = Child(root, "Turret");
+		turret.transform.position = new Vector3(x, 0f, 0f);
+		turret.AddComponent<ActivationControl>();
+		GameObject graphics = Child(turret, "_Graphics");
+		graphics.AddComponent<FoldBehavior>();
+		Clips(graphics.AddComponent<Animation>(), "charge_up", "fire", "hurt");
+		GameObject stick = Child(turret, "_Graphics/stick");
+		stick.transform.localPosition = new Vector3(0f, 1f, 0f);
+		GameObject collision = Child(turret, "_Collision");
+		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		collision.AddComponent<SphereCollider>().isTrigger = true;
+		collision.AddComponent<CollisionBehavior>();
+
+		EnemyTurret script = turret.AddComponent<EnemyTurret>();
+		script._stick = stick.transform;
+		script._bulletType = type;
+		script._fireInterval = 1f;
+		script._aabb = new BVAABB();
+		script._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
+		Sounds(script);
+		return script;
+	}
+
+	/// <summary>
+	/// A gravity beam standing up from the floor at x, as a thrown grape leaves one in the level (it lasts its life
+	/// of 5 s, then is disabled and removed).
+	/// </summary>
+	public static GravityBeam Beam(float x)
+	{
+		GameObject beam = new GameObject("GravityBeam");
+		beam.transform.position = new Vector3(x, 0f, 0f);
+		beam.transform.parent = MM.Get._levelManager.GetLevelRoot().transform;
+		GravityBeam script = beam.AddComponent<GravityBeam>();
+		Sounds(script);
+		return script;
+	}
+
+	/// <summary>
+	/// A noise trigger volume: a box over the floor around x, with the event script its alarm sends to (it calls
+	/// nothing further here).
+	/// </summary>
+	public static NoiseTrigger Noise(GameObject root, float x)
+	{
+		GameObject noise = Child(root, "NoiseTrigger");
+		noise.transform.position = new Vector3(x, 1.5f, 0f);
+		noise.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		BoxCollider box = noise.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(4f, 3f, 2f);
+		noise.AddComponent<EventScript>();
+		NoiseTrigger trigger = noise.AddComponent<NoiseTrigger>();
+		Sounds(trigger);
+		return trigger;
+	}
+
+	/// <summary>A lifebar below an enemy, as EnemyBase finds it (its graphics as the Lifebar reads them).</summary>
+	static void Lifebar(GameObject enemy)
+	{
+		Child(enemy, "_Lifebar").AddComponent<EnemyLifebar>();
+		foreach (string bar in new string[] { "_value", "_echo", "_background" })
+			Child(enemy, "_Lifebar/_Graphics/" + bar).AddComponent<MeshRenderer>();
+	}
+
+	/// <summary>A clip in every sound slot of a script (a placeholder from Resources: clips are assets).</summary>
+	static void Sounds(MonoBehaviour script)
+	{
+		AudioClip clip = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
+		foreach (FieldInfo f in script.GetType().GetFields())
+		{
+			if (f.FieldType == typeof(AudioClip)) f.SetValue(script, clip);
+			else if (f.FieldType == typeof(AudioClip[])) f.SetValue(script, new AudioClip[] { clip, clip });
+		}
+	}
+
+	/// <summary>Clips of a model, each a second long.</summary>
+	static void Clips(Animation animation, params string[] names)
+	{
+		foreach (string name in names)
+		{
+			AnimationClip clip = new AnimationClip();
+			clip.name = name;
+			clip.SetCurve(string.Empty, typeof(Transform), "localPosition.z", AnimationCurve.Linear(0f, 0f, 1f, 0f));
+			animation.AddClip(clip, name);
+		}
+	}
+
+	/// <summary>The object at a path below parent, made with the missing objects on the way, at their parent's place.</summary>
+	public static GameObject Child(GameObject parent, string path)
+	{
+		Transform t = parent.transform;
+		foreach (string part in path.Split('/'))
+		{
+			Transform next = t.Find(part);
+			if (next == null)
+			{
+				next = new GameObject(part).transform;
+				next.parent = t;
+				next.localPosition = Vector3.zero;
+			}
+			t = next;
+		}
+		return t.gameObject;
+	}
+
+	/// <summary>A prefab: an object outside the scene that Instantiate copies into it (the stand-in's asset constructor).</summary>
+	public static GameObject Prefab(string name)
+	{
+		return (GameObject)Activator.CreateInstance(typeof(GameObject), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { name, true }, null);
+	}
+}
