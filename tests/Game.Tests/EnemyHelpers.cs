@@ -18,7 +18,7 @@ public static class EnemyHelpers
 		Room.Register(Room.Landing, root =>
 		{
 			foreach (string player in new string[] { "Boy", "Girl" })
-				root.transform.Find(player).GetComponent<PlayerBase>()._hurtEffect = Prefab("HurtEffect");
+				root.transform.Find(player).GetComponent<PlayerBase>()._hurtEffect = Engine.Prefab("HurtEffect");
 			build(root);
 		});
 	}
@@ -67,14 +67,15 @@ public static class EnemyHelpers
 		oldbot._behaviorType = behaviorType;
 		oldbot._waypoints = nodes;
 		oldbot._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
-		oldbot._landEffect = Prefab("LandEffect");
+		oldbot._landEffect = Engine.Prefab("LandEffect");
 		Sounds(oldbot);
 		return bot;
 	}
 
 	/// <summary>
-	/// An EnemyTurret template on the floor at x, its stick pointing along -right (it fires left, toward the player's
-	/// start, unless turned). What it looks up: the graphics with its clips and fold, the collision child, the stick.
+	/// An EnemyTurret template on the floor at x, firing a shot a second from its stick 1 above, along -right (left,
+	/// toward the player's start, unless turned). What it looks up: the graphics with its clips and fold, the collision
+	/// child, the stick.
 	/// </summary>
 	public static EnemyTurret Turret(GameObject root, float x, BulletBuilder.BulletType type)
 	{
@@ -95,6 +96,7 @@ public static class EnemyHelpers
 		script._stick = stick.transform;
 		script._bulletType = type;
 		script._fireInterval = 1f;
+		// A serialized field, which the scene holds (EnemyTurret's own Start does not make it, as EnemyBase's does).
 		script._aabb = new BVAABB();
 		script._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
 		Sounds(script);
@@ -111,6 +113,63 @@ public static class EnemyHelpers
 		beam.transform.position = new Vector3(x, 0f, 0f);
 		beam.transform.parent = MM.Get._levelManager.GetLevelRoot().transform;
 		GravityBeam script = beam.AddComponent<GravityBeam>();
+		Sounds(script);
+		return script;
+	}
+
+	/// <summary>
+	/// A music box thrown from a place in the level, as the item's prefab holds it (it plays for 10 s, then folds away).
+	/// </summary>
+	public static MusicBox MusicBox(Vector3 position)
+	{
+		GameObject box = new GameObject("MusicBox");
+		box.transform.position = position;
+		box.transform.parent = MM.Get._levelManager.GetLevelRoot().transform;
+		box.AddComponent<FoldBehavior>();
+		Child(box, "_BoxCollision").AddComponent<CollisionBehavior>();
+		Clips(Child(box, "_Graphics").AddComponent<Animation>(), "musicBoxOpen", "musicBoxRotate");
+		MusicBox script = box.AddComponent<MusicBox>();
+		Sounds(script);
+		script.Init(position, Vector3.zero, 1f, true, false);
+		return script;
+	}
+
+	/// <summary>
+	/// The cloud of a smoke bomb let out at a place in the level (it grows to its radius, hides the players in it, and
+	/// goes after 10 s).
+	/// </summary>
+	public static SmokeBombDeployed Smoke(Vector3 position)
+	{
+		GameObject smoke = new GameObject("SmokeBombDeployed");
+		smoke.transform.position = position;
+		smoke.transform.parent = MM.Get._levelManager.GetLevelRoot().transform;
+		smoke.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		smoke.AddComponent<SphereCollider>().isTrigger = true;
+		return smoke.AddComponent<SmokeBombDeployed>();
+	}
+
+	/// <summary>
+	/// A spotlight whose disk (radius 2.5) goes round a looping path through the points once in 10 s, its light coming
+	/// from an opening above; the disk is a trigger that touches what it lights.
+	/// </summary>
+	public static SpotLight Spotlight(GameObject root, params Vector3[] path)
+	{
+		GameObject light = Child(root, "SpotLight");
+		light.transform.position = path[0];
+		light.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		SphereCollider disk = light.AddComponent<SphereCollider>();
+		disk.isTrigger = true;
+		disk.radius = 2.5f;
+		GameObject spline = Child(light, "_Spline");
+		spline.AddComponent<Spline>()._looping = true;
+		for (int i = 0; i < path.Length; ++i)
+			Child(spline, "Point" + i).transform.position = path[i];
+		Child(light, "_Opening").transform.position = path[0] + new Vector3(0f, 12f, 0f);
+		Child(light, "_GraphicsCircle").AddComponent<MeshRenderer>();
+		GameObject cone = Child(light, "_GraphicsCone");
+		cone.AddComponent<MeshRenderer>();
+		cone.AddComponent<MeshFilter>();
+		SpotLight script = light.AddComponent<SpotLight>();
 		Sounds(script);
 		return script;
 	}
@@ -180,11 +239,5 @@ public static class EnemyHelpers
 			t = next;
 		}
 		return t.gameObject;
-	}
-
-	/// <summary>A prefab: an object outside the scene that Instantiate copies into it (the stand-in's asset constructor).</summary>
-	public static GameObject Prefab(string name)
-	{
-		return (GameObject)Activator.CreateInstance(typeof(GameObject), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { name, true }, null);
 	}
 }

@@ -40,6 +40,24 @@ public class EnemyTests
 	}
 
 	[Fact]
+	public void AnOldbotWalkingIntoThePlayerKillsHim()
+	{
+		Fresh.Start();
+		EnemyHelpers.Register(root =>
+		{
+			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(5f, 0.5f, 0f));
+			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(-8f, 0.5f, 0f));
+			EnemyHelpers.Oldbot(root, 1, a, b);
+		});
+		PlayerBase player = Room.NewGame();
+		Oldbot bot = EnemyHelpers.Live<Oldbot>();
+
+		Room.RunUntil(() => !player.IsAlive(), 300);
+		Assert.InRange(bot.transform.position.x, 0.5f, 2f);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
 	public void ABeamLiftsAnOldbotOutOfItsPatrolAndAfterwardsItFoldsAwayAndReappearsAtItsNextCommand()
 	{
 		Fresh.Start();
@@ -64,6 +82,96 @@ public class EnemyTests
 		Assert.Equal(1, bot._commandState.GetIndex());
 		Assert.InRange(bot.transform.position.x, 11.9f, 12.1f);
 		Assert.Equal(0f, bot.transform.position.y, 1);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void AnOldbotCrushedUnderAFallingBlockDiesFallsApartAndIsGone()
+	{
+		Fresh.Start();
+		GameObject block = null;
+		EnemyHelpers.Register(root =>
+		{
+			EnemyHelpers.Oldbot(root, 1004, EnemyHelpers.Node(root, "A", new Vector3(6f, 0.5f, 0f)));
+			block = EnemyHelpers.Child(root, "Crusher");
+			block.layer = LayerMask.NameToLayer("Static");
+			block.transform.position = new Vector3(6f, 5f, 0f);
+			block.AddComponent<BoxCollider>().size = new Vector3(4f, 2f, 4f);
+		});
+		Room.NewGame();
+		Oldbot bot = EnemyHelpers.Live<Oldbot>();
+		Assert.Contains(bot, MM.Get._enemyManager.GetEnemies());
+
+		// The block comes down onto it and stops 1.5 above the floor, below the bot's height of 2.9. Squeezed, the bot
+		// dies: its touch goes at once, then its pieces, then the bot.
+		bool apart = false;
+		Room.RunUntil(() =>
+		{
+			if (block.transform.position.y > 2.5f) block.transform.position += Vector3.down * 0.05f;
+			if (bot != null && bot.collider == null) apart = true;
+			return bot == null;
+		}, 300);
+		Assert.True(apart);
+		Assert.Empty(MM.Get._enemyManager.GetEnemies());
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void AnOldbotWalkingIntoADeathVolumeIsDestroyed()
+	{
+		Fresh.Start();
+		EnemyHelpers.Register(root =>
+		{
+			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(6f, 0.5f, 0f));
+			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(12f, 0.5f, 0f));
+			EnemyHelpers.Oldbot(root, 1, a, b);
+			GameObject volume = EnemyHelpers.Child(root, "DeathVolume");
+			volume.transform.position = new Vector3(10f, 1f, 0f);
+			BoxCollider box = volume.AddComponent<BoxCollider>();
+			box.isTrigger = true;
+			box.size = new Vector3(1f, 2f, 2f);
+			volume.AddComponent<DeathVolume>();
+		});
+		Room.NewGame();
+		Oldbot bot = EnemyHelpers.Live<Oldbot>();
+
+		float x = 0f;
+		Room.RunUntil(() =>
+		{
+			if (bot != null) x = bot.transform.position.x;
+			return bot == null;
+		}, 300);
+		Assert.InRange(x, 8.5f, 9.5f);
+		Assert.Empty(MM.Get._enemyManager.GetEnemies());
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void AMusicBoxSlowsAnOldbotsWalkWhileItPlays()
+	{
+		Fresh.Start();
+		EnemyHelpers.Register(root =>
+		{
+			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(4f, 0.5f, 0f));
+			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(16f, 0.5f, 0f));
+			EnemyHelpers.Oldbot(root, 333, a, b);
+		});
+		Room.NewGame();
+		Oldbot bot = EnemyHelpers.Live<Oldbot>();
+		Room.RunUntil(() => bot.transform.position.x > 5f, 300);
+
+		float normal = Walked(bot, 60);
+		EnemyHelpers.MusicBox(new Vector3(1f, 1f, 0f));
+		Engine.RunFrames(30);
+		float slowed = Walked(bot, 60);
+		// A quarter: the walk follows its clip's speed, which the music box halves, and an enemy's moves are halved too.
+		Assert.InRange(normal, 1.1f, 1.3f);
+		Assert.InRange(slowed, 0.25f, 0.35f);
+
+		// It folds away after 10 s, and the bot is back to its pace.
+		Room.RunUntil(() => EnemyHelpers.Live<MusicBox>() == null, 600);
+		Engine.RunFrames(30);
+		Assert.Equal(normal, Walked(bot, 60), 1);
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -104,6 +212,90 @@ public class EnemyTests
 	}
 
 	[Fact]
+	public void ATurretShotBurstsOnAWall()
+	{
+		Fresh.Start();
+		EnemyHelpers.Register(root =>
+		{
+			EnemyHelpers.Turret(root, 3f, BulletBuilder.BulletType.NORMAL).transform.rotation = Quaternion.AngleAxis(180f, Vector3.up);
+			GameObject wall = EnemyHelpers.Child(root, "Wall");
+			wall.layer = LayerMask.NameToLayer("Static");
+			wall.transform.position = new Vector3(8.5f, 2f, 0f);
+			wall.AddComponent<BoxCollider>().size = new Vector3(1f, 4f, 4f);
+		});
+		Room.NewGame();
+
+		BulletNormal bullet = null;
+		Room.RunUntil(() => (bullet = EnemyHelpers.Live<BulletNormal>()) != null, 120);
+		Room.RunUntil(() => MM.Get._prefabPoolManager.IsInPool(bullet.gameObject), 60);
+		// The impact's puff where it hit.
+		TimedDestructScript impact = null;
+		foreach (TimedDestructScript effect in Object.FindObjectsOfType(typeof(TimedDestructScript)))
+			if (effect.name.StartsWith("EnemyBulletImpact")) impact = effect;
+		Assert.InRange(impact.transform.position.x, 7.8f, 8.1f);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void AHomingShotFliesStraightPastAPlayerInSmokeAndOnceTheSmokeIsGoneTurnsOntoHimAndKillsHim()
+	{
+		Fresh.Start();
+		// A turret on the wall up right, firing left over the player's head.
+		EnemyHelpers.Register(root => EnemyHelpers.Turret(root, 10f, BulletBuilder.BulletType.HOMING).transform.position = new Vector3(10f, 3f, 0f));
+		PlayerBase player = Room.NewGame();
+		EnemyHelpers.Smoke(player.transform.position);
+		float smoked = Time.time;
+
+		BulletHoming bullet = null;
+		Room.RunUntil(() => (bullet = EnemyHelpers.Live<BulletHoming>()) != null, 120);
+		float low = bullet.transform.position.y;
+		Room.RunUntil(() =>
+		{
+			if (bullet.gameObject.active) low = Mathf.Min(low, bullet.transform.position.y);
+			return MM.Get._prefabPoolManager.IsInPool(bullet.gameObject);
+		}, 300);
+		Assert.Equal(4f, low, 2);
+		Assert.True(player.IsAlive());
+
+		// The cloud goes after 10 s; a later shot dives onto the player.
+		Room.RunUntil(() => !player.IsAlive(), 900);
+		Assert.True(Time.time - smoked > 10f);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void ASpotlightPassesOverAPlayerBehindABlockNetButOutInItsLightLongerThanItsTimeHeDies()
+	{
+		Fresh.Start();
+		GameObject net = null;
+		EnemyHelpers.Register(root =>
+		{
+			// Round from the right to the left along the floor and back over the top, in 10 s.
+			EnemyHelpers.Spotlight(root, new Vector3(12f, 1f, 0f), new Vector3(-12f, 1f, 0f), new Vector3(0f, 4f, 0f))._timeInSpotLight = 0.5f;
+			// A net between the player's place and the camera in front (at z -24).
+			net = EnemyHelpers.Child(root, "BlockNet");
+			net.layer = LayerMask.NameToLayer("Block");
+			net.transform.position = new Vector3(0f, 1f, -2f);
+			net.AddComponent<BoxCollider>().size = new Vector3(3f, 4f, 0.5f);
+		});
+		PlayerBase player = Room.NewGame();
+		SpotLight light = EnemyHelpers.Live<SpotLight>();
+
+		Room.RunUntil(() => light.transform.position.x < -4f, 300);
+		Assert.True(player.IsAlive());
+
+		Object.Destroy(net);
+		float caught = 0f;
+		Room.RunUntil(() =>
+		{
+			if ((light.transform.position - player._tightAABB._position).magnitude < 2.6f && caught == 0f) caught = Time.time;
+			return !player.IsAlive();
+		}, 600);
+		Assert.InRange(Time.time - caught, 0.45f, 0.6f);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
 	public void ABeamInANoiseTriggerSetsOffTheAlarmAndTheGameIsOver()
 	{
 		Fresh.Start();
@@ -120,5 +312,13 @@ public class EnemyTests
 		Room.RunUntil(() => MM.Get.InLevel() && Room.Player != null && Room.Player.IsAlive() && !MM.Get._gameManager.IsPaused());
 		Assert.NotSame(player, Room.Player);
 		Assert.Empty(Engine.Errors);
+	}
+
+	/// <summary>How far an enemy walks in some frames.</summary>
+	static float Walked(Component enemy, int frames)
+	{
+		float x = enemy.transform.position.x;
+		Engine.RunFrames(frames);
+		return Mathf.Abs(enemy.transform.position.x - x);
 	}
 }
