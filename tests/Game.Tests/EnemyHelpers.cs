@@ -118,18 +118,13 @@ public static class EnemyHelpers
 	}
 
 	/// <summary>
-	/// A music box thrown from a place in the level, as the item's prefab holds it (it plays for 10 s, then folds away).
+	/// The item's music box let out at a place in the level, as a player throws it (it plays for 10 s, then folds away).
 	/// </summary>
 	public static MusicBox MusicBox(Vector3 position)
 	{
-		GameObject box = new GameObject("MusicBox");
-		box.transform.position = position;
+		GameObject box = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("_Prefabs/Items/MusicBox"), position, Quaternion.identity);
 		box.transform.parent = MM.Get._levelManager.GetLevelRoot().transform;
-		box.AddComponent<FoldBehavior>();
-		Child(box, "_BoxCollision").AddComponent<CollisionBehavior>();
-		Clips(Child(box, "_Graphics").AddComponent<Animation>(), "musicBoxOpen", "musicBoxRotate");
-		MusicBox script = box.AddComponent<MusicBox>();
-		Sounds(script);
+		MusicBox script = box.GetComponent<MusicBox>();
 		script.Init(position, Vector3.zero, 1f, true, false);
 		return script;
 	}
