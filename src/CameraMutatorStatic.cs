@@ -35,12 +35,13 @@ public class CameraMutatorStatic
 
     /// <summary>
     /// Starts (or restarts) the effect on the current camera; nothing happens while there is no
-    /// camera. location is where the activation comes from; the effect carries its own location.
+    /// camera, or for a mutator a level left without an effect. location is where the activation
+    /// comes from; the effect carries its own location.
     /// </summary>
     public virtual void Activate(Vector3 location)
     {
         CameraBase camera = MM.Get._cameraManager.GetCurrentCamera();
-        if (camera == null)
+        if (camera == null || _effect == null)
         {
             return;
         }

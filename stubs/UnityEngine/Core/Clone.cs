@@ -123,6 +123,31 @@ namespace UnityEngine
 			return clone;
 		}
 
+		/// <summary>
+		/// As the engine's serializer leaves a new script: no serialized field is null (a string is empty, an array or
+		/// list has no items, a [Serializable] class is a new object whose own fields are filled the same way).
+		/// </summary>
+		internal static void FillSerialized(object o, int depth)
+		{
+			if (depth > 7) return;
+			for (Type t = o.GetType(); t != null && t.Assembly != EngineAssembly; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					Type ft = f.FieldType;
+					if (f.GetValue(o) != null || !Serialized(f) || typeof(Object).IsAssignableFrom(ft)) continue;
+					object value;
+					if (ft == typeof(string)) value = string.Empty;
+					else if (ft.IsArray) value = Array.CreateInstance(ft.GetElementType(), 0);
+					else if (ft.IsClass && !ft.IsAbstract)
+					{
+						value = CreateLike(ft);
+						FillSerialized(value, depth + 1);
+					}
+					else continue;
+					f.SetValue(o, value);
+				}
+		}
+
 		static object CreateLike(Type t)
 		{
 			try { return Activator.CreateInstance(t, true); }

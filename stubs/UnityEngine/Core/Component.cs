@@ -128,6 +128,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			ScriptableObject o = (ScriptableObject)Activator.CreateInstance(type, true);
+			Engine.FillSerialized(o, 0);
 			Engine.Call(o, "Awake", null);
 			Engine.Call(o, "OnEnable", null);
 			return o;

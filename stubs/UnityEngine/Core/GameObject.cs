@@ -52,6 +52,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			Component c = (Component)Activator.CreateInstance(type, true);
+			Engine.FillSerialized(c, 0);
 			c.Attach(this);
 			_components.Add(c);
 			Engine.ComponentAdded(c);
