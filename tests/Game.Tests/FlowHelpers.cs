@@ -1,0 +1,142 @@
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// The level flow's objects as a level scene holds them (doors, checkpoints, death volumes) and the steps a player
+/// takes through the pause menu.
+/// </summary>
+public static class Flow
+{
+	/// <summary>A door: its box is its scale around its position; it loads level and puts the players at entry.</summary>
+	public static DoorVolume Door(GameObject root, string name, Vector3 position, string level, string entry)
+	{
+		GameObject door = new GameObject(name);
+		door.transform.parent = root.transform;
+		door.transform.position = position;
+		door.transform.localScale = new Vector3(1f, 2f, 4f);
+		DoorVolume volume = door.AddComponent<DoorVolume>();
+		volume._loadLevelName = level;
+		volume._loadLevelEntryPointName = entry;
+		return volume;
+	}
+
+	/// <summary>An entry point: a named object under a parent, the side it sits on facing away from the parent.</summary>
+	public static void Entry(GameObject root, string name, Vector3 position)
+	{
+		GameObject parent = new GameObject(name + "Door");
+		parent.transform.parent = root.transform;
+		parent.transform.position = position - Vector3.right;
+		GameObject entry = new GameObject(name);
+		entry.transform.parent = parent.transform;
+		entry.transform.position = position;
+	}
+
+	/// <summary>A checkpoint volume: its box is its scale around its position.</summary>
+	public static CheckPointVolume CheckPoint(GameObject root, Vector3 position, bool lookRight)
+	{
+		GameObject checkPoint = new GameObject("CheckPoint");
+		checkPoint.transform.parent = root.transform;
+		checkPoint.transform.position = position;
+		checkPoint.transform.localScale = new Vector3(1f, 2f, 4f);
+		CheckPointVolume volume = checkPoint.AddComponent<CheckPointVolume>();
+		volume._lookRight = lookRight;
+		return volume;
+	}
+
+	/// <summary>A death volume: a trigger box on the collision behaviour layer.</summary>
+	public static DeathVolume Death(GameObject root, Vector3 position, Vector3 size)
+	{
+		GameObject death = new GameObject("DeathVolume");
+		death.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		death.transform.parent = root.transform;
+		death.transform.position = position;
+		BoxCollider box = death.AddComponent<BoxCollider>();
+		box.size = size;
+		box.isTrigger = true;
+		return death.AddComponent<DeathVolume>();
+	}
+
+	/// <summary>A star to pick up, a template of the level as the placed stars are, saved under its id.</summary>
+	public static void Star(GameObject root, Vector3 position, int id)
+	{
+		GameObject star = new GameObject("Star");
+		star.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		star.transform.parent = root.transform;
+		star.transform.position = position;
+		star.AddComponent<ActivationControl>();
+		star.AddComponent<SaveObjectScript>()._uniqueID = id;
+		star.AddComponent<SphereCollider>().isTrigger = true;
+		AudioClip clip = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
+		Collectable collectable = star.AddComponent<Collectable>();
+		collectable._audioPull = clip;
+		collectable._audioCollect = new AudioClip[] { clip };
+	}
+
+	/// <summary>The upsell's pictures and music, as the demo levels hold them.</summary>
+	public static void Upsell(GameObject root)
+	{
+		UpsellMenuResources resources = new GameObject("UpsellMenuResources").AddComponent<UpsellMenuResources>();
+		resources.transform.parent = root.transform;
+		resources._popUpImages = new Texture2D[16];
+		for (int i = 0; i < resources._popUpImages.Length; ++i) resources._popUpImages[i] = new Texture2D(256, 144);
+		resources._advertisementImages = new Texture2D[] { new Texture2D(512, 512) };
+		resources._appearClip = Clip("upsell_appear", 10f);
+		resources._appearClipLoop = Clip("upsell_loop", 10f);
+	}
+
+	/// <summary>
+	/// The Butler fight's director with its music, as the Butler calls it on his first fly-in. Its own start (the
+	/// china and the Butler) is the boss fight's and is not run: the director is switched off.
+	/// </summary>
+	public static ButlerEventDirector ButlerDirector()
+	{
+		ButlerEventDirector director = new GameObject("ButlerEventDirector").AddComponent<ButlerEventDirector>();
+		director.enabled = false;
+		director._music = director._musicLoop = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
+		return director;
+	}
+
+	/// <summary>A music clip of the given length (the stand-in's placeholder clips last a second; the upsell times its
+	/// pictures by its track's samples).</summary>
+	static AudioClip Clip(string name, float seconds)
+	{
+		AudioClip clip = (AudioClip)System.Activator.CreateInstance(typeof(AudioClip), true);
+		clip.name = name;
+		typeof(AudioClip).GetField("_samples", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(clip, (int)(seconds * clip.frequency));
+		return clip;
+	}
+
+	/// <summary>Opens the pause menu with the menu key (a moment after the loading screen closed).</summary>
+	public static void Pause()
+	{
+		Engine.RunFrames(5);
+		Menus.Press(KeyCode.Escape);
+	}
+
+	/// <summary>Runs frames until the level is left and entered again with the boy alive and the game running.</summary>
+	public static void Reentered()
+	{
+		Room.RunUntil(() => !MM.Get.InLevel());
+		Room.RunUntil(() => MM.Get.InLevel() && Room.Player != null && Room.Player.IsAlive() && !MM.Get._gameManager.IsPaused());
+	}
+
+	/// <summary>Runs right until the player is past x.</summary>
+	public static void RunRightTo(float x)
+	{
+		Engine.Hold(KeyCode.RightArrow, true);
+		Room.RunUntil(() => Room.Player.transform.position.x > x, 300);
+		Engine.Hold(KeyCode.RightArrow, false);
+	}
+
+	/// <summary>The fades queued in the level's fade manager; the first runs and is drawn.</summary>
+	public static System.Collections.Generic.Queue<Fade> Fades()
+	{
+		return Field<System.Collections.Generic.Queue<Fade>>(MM.Get._fade, "_fade");
+	}
+
+	/// <summary>A private field of the game's object.</summary>
+	public static T Field<T>(object o, string name)
+	{
+		return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+	}
+}
