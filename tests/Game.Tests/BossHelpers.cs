@@ -276,7 +276,7 @@ public static class BossHelpers
 		brice._centerPosition = new Vector3(0f, 8f, 0f);
 		brice._lifebar = Lifebar(b, "_Lifebar");
 		brice._prefabBriceBullet = BriceBullet();
-		brice._pickupPrefab = Pickup();
+		brice._pickupPrefab = (GameObject)Resources.Load("_Prefabs/BackpackItemPickup");
 		brice._pickupSpawnPoints = new Transform[] { Child(arena, "PickupSpawn0").transform, Child(arena, "PickupSpawn1").transform };
 		brice._pickupSpawnPoints[0].position = new Vector3(-10f, 1f, 0f);
 		brice._pickupSpawnPoints[1].position = new Vector3(-14f, 1f, 0f);
@@ -328,29 +328,6 @@ public static class BossHelpers
 		Sounds(bb);
 		bb._damage = new Damage(Damage.DamageFlags.Explosion, 1, Vector3.zero);
 		return bullet;
-	}
-
-	/// <summary>
-	/// A backpack item pickup as its prefab is: its collision, its icon (the second material shows the item's texture,
-	/// one a type) and count, its fold.
-	/// </summary>
-	static GameObject Pickup()
-	{
-		GameObject pickup = Prefab("BackpackItemPickup");
-		GameObject collision = PrefabChild(pickup, "_Collision");
-		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
-		collision.AddComponent<SphereCollider>().isTrigger = true;
-		collision.AddComponent<CollisionBehavior>();
-		MeshRenderer icon = PrefabChild(pickup, "Graphics/pickup").AddComponent<MeshRenderer>();
-		icon.materials = new Material[] { new Material(Shader.Find("Diffuse")), new Material(Shader.Find("Diffuse")) };
-		PrefabChild(pickup, "Graphics/number").AddComponent<MeshRenderer>();
-		pickup.AddComponent<FoldBehavior>();
-		pickup.AddComponent<ActivationControl>();
-		BackpackItemPickup bip = pickup.AddComponent<BackpackItemPickup>();
-		Sounds(bip);
-		bip._audioCollects = new BackpackItemPickup.AudioHolder[0];
-		bip._itemTextures = new Texture[Enum.GetValues(typeof(BackpackItem.Type)).Length];
-		return pickup;
 	}
 
 	/// <summary>A grape the player throws (the throw key, pressed as soon as he can throw again).</summary>
