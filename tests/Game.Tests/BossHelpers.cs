@@ -38,14 +38,24 @@ public static class BossHelpers
 	}
 
 	/// <summary>
-	/// The player steps up to aim at a point at the height of his hands (right of him, on the floor), and throws
-	/// a grape (the throw key): it flies into a funnel whose mouth is there.
+	/// The player steps up to a funnel's mouth (on the floor, or in the air below it), his hands at its height left
+	/// of it, and throws a grape (the throw key) as soon as he can: it flies into the funnel, and is gone.
 	/// </summary>
-	public static void ThrowAt(PlayerBase player, Vector3 target)
+	public static void GrapeInto(PlayerBase player, FunnelBase funnel)
 	{
-		player.Teleport(new Vector3(target.x - 1.2f, 0f, 0f), 1f, true);
-		Engine.RunFrames(2);
-		Throw(player);
+		float hands = player._aabb._position.y - player.transform.position.y;
+		List<GravityGrape> before = new List<GravityGrape>(GravityGrape._ALL_GRAPES);
+		GravityGrape thrown = null;
+		Room.RunUntil(() =>
+		{
+			Vector3 mouth = funnel.GetExitPoint();
+			player.Teleport(new Vector3(mouth.x - 1.2f, Mathf.Max(0f, mouth.y - hands), 0f), 1f, true);
+			Engine.Press(KeyCode.X);
+			Engine.RunFrame();
+			thrown = GravityGrape._ALL_GRAPES.Find(g => !before.Contains(g));
+			return thrown != null;
+		}, 60);
+		Room.RunUntil(() => thrown == null, 60);
 	}
 
 	/// <summary>A field of the object, whatever its access (the state a script keeps to itself).</summary>
@@ -330,6 +340,190 @@ public static class BossHelpers
 		return bullet;
 	}
 
+	/// <summary>
+	/// The Crook's lair: the cinematic with its look zone (x 3 to 4) and shoot zone (x 6 to 7), the look and
+	/// shooting spots, the spline he comes down along, its camera effects, the players' wake-up clip (3 s) and the
+	/// conversation (one line); and the Crook, drawn at fifteen times his model's size, with his clips (1 s), his two
+	/// collisions, his bones, the funnel under his lid (its mouth opens upward), his lifebar, camera effects, paths,
+	/// the spots he shoots from and spawns at, his bombs, bullets and minions.
+	/// </summary>
+	public static void CrookLair(GameObject root)
+	{
+		GameObject arena = Template(root, "CrookLair", Vector3.zero);
+
+		GameObject c = Child(arena, "Crook");
+		GameObject g = Child(c, "Graphics");
+		Crook crook = c.AddComponent<Crook>();
+		crook._animation = Clips(g, 1f, "idle", "loading", "load_shoot_ones", "load_shoot_many", "angry_pose", "hurt_bomb", "dizzy",
+			"dizzy_angry", "lift", "lock", "looking_intro", "loading_intro_1", "normal_listen_dialog", "normal_talk_dialog");
+		Mesh[] meshes = new Mesh[2];
+		for (int i = 0; i < meshes.Length; i++)
+		{
+			meshes[i] = new Mesh();
+			meshes[i].bounds = new Bounds(Vector3.zero, Vector3.one * (0.1f + 0.01f * i));
+		}
+		crook._collisionMeshes = meshes;
+		foreach (string name in new string[] { "Collision", "Collision2" })
+		{
+			GameObject collision = Child(g, name);
+			collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
+			collision.AddComponent<MeshCollider>().sharedMesh = new Mesh();
+			collision.GetComponent<MeshCollider>().sharedMesh.bounds = new Bounds(Vector3.zero, Vector3.one * 0.1f);
+			collision.AddComponent<CollisionBehavior>();
+		}
+		string hips = "Graphics/crook_Root/crook_Hips";
+		crook._hipJoint = Child(c, hips).transform;
+		crook._bombJoint = Child(c, hips + "/crook_RightUpLeg").transform;
+		Child(c, hips + "/crook_RightUpLeg/SpawnBomb");
+		crook._spineJoint = Child(c, hips + "/crook_Spine").transform;
+		crook._spine1Joint = Child(c, hips + "/crook_Spine/crook_Spine1").transform;
+		crook._lidJoint = Child(c, hips + "/crook_Spine/crook_Spine1/crook_Lid").transform;
+		crook._leftEye = Child(c, hips + "/crook_Spine/crook_Spine1/crook_LeftEye").transform;
+		crook._rightEye = Child(c, hips + "/crook_Spine/crook_Spine1/crook_RightEye").transform;
+		crook._gunJoint = Child(c, "Graphics/gun_Root").transform;
+		Child(c, "Graphics/gun_Root/gun_Pipe/SpawnBullet");
+		// The funnel sits in world units under the lid, above his body (the model is drawn fifteen times its size).
+		GameObject holder = Child(crook._lidJoint.gameObject, "FunnelHolder");
+		holder.transform.localPosition = Vector3.up * 0.15f;
+		holder.transform.localScale = Vector3.one / 15f;
+		GameObject f = Child(holder, "CrookFunnel");
+		f.transform.localScale = Vector3.one;
+		f.transform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
+		Child(f, "funnel/_Graphics");
+		CrookFunnel funnel = f.AddComponent<CrookFunnel>();
+		funnel._crook = crook;
+		funnel._explosion = Prefab("FunnelExplosion");
+		funnel._idleSound = new AudioClip[0];
+		funnel._distanceCheckIs2D = true;
+
+		Sounds(crook);
+		crook._deathEffect = Child(c, "DeathEffect");
+		crook._lifeBar = Bar<EnemyLifebar>(c, "_Lifebar");
+		crook._startPoint = Spot(arena, "StartPoint", new Vector3(0f, 8f, 0f));
+		crook._shootingPoint = Spot(arena, "ShootingPoint", new Vector3(0f, 6f, 0f));
+		crook._playerPosition = Spot(arena, "PlayerPosition", new Vector3(-8f, 0f, 0f));
+		crook._path = Path(arena, "Path", true, new Vector3(-8f, 8f, 0f), new Vector3(0f, 12f, 0f), new Vector3(8f, 8f, 0f), new Vector3(0f, 6f, 0f));
+		crook._deathPath = Path(arena, "DeathPath", false, Vector3.zero, new Vector3(2f, 4f, 0f), new Vector3(4f, -10f, 0f));
+		crook._appearingPlatforms = new AppearingPlatform[0];
+		crook._foldingSprings = new FoldBehavior[0];
+		crook._bulletSpawns = new Transform[6];
+		for (int i = 0; i < 6; i++)
+		{
+			crook._bulletSpawns[i] = Spot(arena, "BulletSpawn" + i, new Vector3(-10f + 4f * i, 0.5f, 0f));
+		}
+		crook._enemySpawns = new Transform[] { Spot(arena, "EnemySpawn0", new Vector3(-12f, 1f, 0f)), Spot(arena, "EnemySpawn1", new Vector3(12f, 1f, 0f)) };
+		crook._enemies = new Transform[] { Minion("Minion").transform, Minion("MinionWithVest").transform };
+		crook._items = new DropItemsObject[] { null, null };
+		crook._originalMod = Modifier(arena, "CameraOriginal");
+		crook._shootingMod = Modifier(arena, "CameraShooting");
+		crook._shootShake = Modifier(arena, "ShakeShoot");
+		crook._deathShake = Modifier(arena, "ShakeDeath");
+		crook._bombPrefab = CrookBomb("CrookBomb").transform;
+		crook._redBombPrefab = CrookBomb("CrookBombRed").transform;
+		crook._bulletPrefab = CrookBullet().transform;
+		crook._smokePrefab = Prefab("GunSmoke").transform;
+		crook._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
+
+		GameObject cin = Child(arena, "CrookCinematic");
+		foreach (string zone in new string[] { "Look", "Shoot" })
+		{
+			GameObject z = Child(cin, zone == "Look" ? "_Collision1" : "_Collision2");
+			z.transform.position = new Vector3(zone == "Look" ? 3.5f : 6.5f, 1f, 0f);
+			z.layer = LayerMask.NameToLayer("CollisionBehaviour");
+			z.AddComponent<BoxCollider>().isTrigger = true;
+			z.AddComponent<CollisionBehavior>()._id = zone;
+		}
+		CrookCinematic cinematic = cin.AddComponent<CrookCinematic>();
+		Sounds(cinematic);
+		cinematic._crook = crook;
+		cinematic._lookPosition = Spot(arena, "LookPosition", new Vector3(10f, 2f, 0f));
+		cinematic._playerPosition = crook._playerPosition;
+		cinematic._shootSpline = Path(arena, "ShootSpline", false, new Vector3(12f, 10f, 0f), new Vector3(8f, 8f, 0f), new Vector3(2f, 8f, 0f));
+		cinematic._shootShake = crook._shootShake;
+		cinematic._wakeUpMod = Modifier(arena, "CameraWakeUp");
+		cinematic._wakeUpClip = Clip("wakeUp", 3f);
+		cinematic._dialog = Dialog(Child(arena, "CrookDialog"), "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"}]}", Npc(c));
+	}
+
+	/// <summary>A placed transform of the arena.</summary>
+	static Transform Spot(GameObject arena, string name, Vector3 position)
+	{
+		Transform t = Child(arena, name).transform;
+		t.position = position;
+		return t;
+	}
+
+	/// <summary>A spline through the points (its children, in order).</summary>
+	static Spline Path(GameObject arena, string name, bool looping, params Vector3[] points)
+	{
+		GameObject path = Child(arena, name);
+		for (int i = 0; i < points.Length; i++)
+		{
+			Child(path, "Point" + i).transform.position = points[i];
+		}
+		Spline spline = path.AddComponent<Spline>();
+		spline._looping = looping;
+		return spline;
+	}
+
+	/// <summary>A minion the Crook drops: a spring spike with its graphics, its hurting top and its takeoff box.</summary>
+	static GameObject Minion(string name)
+	{
+		GameObject minion = Prefab(name);
+		minion.AddComponent<ActivationControl>();
+		PrefabChild(minion, "_Graphics").AddComponent<Animation>().AddClip(Clip("Take 001", 1f), "Take 001");
+		GameObject top = PrefabChild(minion, "_Graphics/springTop/_Collision");
+		top.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		top.AddComponent<BoxCollider>().isTrigger = true;
+		top.AddComponent<CollisionBehavior>();
+		PrefabChild(minion, "_TakeoffBox").AddComponent<BoxCollider>();
+		SpringSpike spike = minion.AddComponent<SpringSpike>();
+		Sounds(spike);
+		spike._trail = Prefab("SpringTrail").transform;
+		return minion;
+	}
+
+	/// <summary>The Crook's bomb, as the player's bomb prefab is built: its collision, and its blast.</summary>
+	static GameObject CrookBomb(string name)
+	{
+		GameObject bomb = Prefab(name);
+		GameObject collision = PrefabChild(bomb, "_Collision");
+		collision.AddComponent<SphereCollider>().isTrigger = true;
+		collision.AddComponent<CollisionBehavior>();
+		GameObject explosion = PrefabChild(bomb, "_Explosion");
+		explosion.AddComponent<SphereCollider>().isTrigger = true;
+		explosion.AddComponent<InstantDamage>();
+		explosion.AddComponent<TimedDestructScript>();
+		Sounds(bomb.AddComponent<CrookBomb>());
+		return bomb;
+	}
+
+	/// <summary>The Crook's bullet: its collision and its trail.</summary>
+	static GameObject CrookBullet()
+	{
+		GameObject bullet = Prefab("CrookBullet");
+		GameObject collision = PrefabChild(bullet, "Collision");
+		collision.AddComponent<SphereCollider>().isTrigger = true;
+		collision.AddComponent<CollisionBehavior>();
+		CrookBullet cb = bullet.AddComponent<CrookBullet>();
+		Sounds(cb);
+		GameObject trail = Prefab("BulletTrail");
+		trail.AddComponent<TrailRenderer>();
+		cb._trailPrefab = trail.transform;
+		cb._damage = new Damage(Damage.DamageFlags.Bullet, 1, Vector3.zero);
+		return bullet;
+	}
+
+	/// <summary>A bomb (the player's bomb prefab) that goes off where it is, on its fuse.</summary>
+	public static void BombAt(Vector3 position)
+	{
+		GameObject go = (GameObject)Object.Instantiate(Resources.Load("_Prefabs/Items/Bomb"), position, Quaternion.identity);
+		Bomb bomb = go.GetComponent<Bomb>();
+		bomb.Init(position, Vector3.zero, 1f, false, false);
+		bomb._fuseTime = 0f;
+		Room.RunUntil(() => go == null, 10);
+	}
+
 	/// <summary>A grape the player throws (the throw key, pressed as soon as he can throw again).</summary>
 	public static GravityGrape Throw(PlayerBase player)
 	{
@@ -413,6 +607,11 @@ public static class BossHelpers
 	/// <summary>A lifebar with its graphics (value, echo, background) as its prefab has them.</summary>
 	public static Lifebar Lifebar(GameObject parent, string name)
 	{
+		return Bar<Lifebar>(parent, name);
+	}
+
+	public static T Bar<T>(GameObject parent, string name) where T : Lifebar
+	{
 		GameObject bar = Child(parent, name);
 		foreach (string part in new string[] { "_value", "_echo", "_background" })
 		{
@@ -420,7 +619,7 @@ public static class BossHelpers
 			g.AddComponent<MeshRenderer>();
 			g.AddComponent<MeshFilter>().sharedMesh = new Mesh();
 		}
-		return bar.AddComponent<Lifebar>();
+		return bar.AddComponent<T>();
 	}
 
 	/// <summary>An Animation on go with the clips, each of the length given (seconds).</summary>

@@ -34,8 +34,8 @@ public class BossTests
 		{
 			Funnel funnel = butler._funnels[i];
 			Room.RunUntil(() => funnel.enabled, 1200);
-			BossHelpers.ThrowAt(player, funnel.GetExitPoint());
-			Room.RunUntil(() => funnel.IsFull(), 120);
+			BossHelpers.GrapeInto(player, funnel);
+			Assert.True(funnel.IsFull());
 			if (i == 3) break;
 			// Hurt, he flies back to the background; the next broken pile brings him again.
 			Assert.False(butler.IsDead());
@@ -105,6 +105,51 @@ public class BossTests
 		Room.RunUntil(() => defeated == null, 900);
 		GameObject key = GameObject.Find("Key(Clone)");
 		Assert.Equal(new Vector3(10f, 1f, 0f), key.transform.position);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void TheCrookStealsTheItemsABombOpensHisHeadGrapesInItDefeatHimAndTheItemsRainBack()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, root =>
+		{
+			BossHelpers.Players(root);
+			BossHelpers.CrookLair(root);
+		});
+		PlayerBase player = Room.NewGame();
+		BossHelpers.GiveBeam();
+		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.Bomb, 3);
+		// His bombs and bullets do not harm the player: the fight's phases are what is tested.
+		player.SetCanTakeDamage(false);
+		Crook crook = (Crook)Object.FindObjectOfType(typeof(Crook));
+
+		// Walking in, the player is spied on, then shot at; he wakes up before the Crook and hears him out.
+		Engine.Hold(KeyCode.RightArrow, true);
+		Room.RunUntil(() => MM.Get._gameState.GetFlag("crook_dialog"), 600);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Room.RunUntil(() => MM.Get._gameState.GetFlag("crook_active"), 900);
+		Assert.Equal(0, MM.Get._gameState._backPacks[0].GetByType(BackpackItem.Type.Bomb)._count);
+
+		// A bomb opens his head; grapes into it hurt him.
+		BossHelpers.BombAt(crook.transform.position);
+		Room.RunUntil(() => crook.LidOpen(), 600);
+		CrookFunnel funnel = crook.GetComponentInChildren<CrookFunnel>();
+		for (int health = 9; health > 0; health--)
+		{
+			Assert.Equal(health, (float)BossHelpers.Field(crook, "_health"));
+			BossHelpers.GrapeInto(player, funnel);
+		}
+		Assert.True(MM.Get._gameState.GetFlag("crook_defeated"));
+		Assert.Equal(new Vector3(-8f, 0.75f, 0f), MM.Get._gameState._checkPoint._position);
+
+		// The three stolen bombs rain back, one a pickup.
+		Room.RunUntil(() => Object.FindObjectsOfType(typeof(BackpackItemPickup)).Length == 3, 300);
+		foreach (BackpackItemPickup pickup in Object.FindObjectsOfType(typeof(BackpackItemPickup)))
+		{
+			Assert.Equal(BackpackItem.Type.Bomb, pickup._itemType);
+			Assert.Equal(1, pickup._count);
+		}
 		Assert.Empty(Engine.Errors);
 	}
 
