@@ -445,6 +445,177 @@ public static class BossHelpers
 		cinematic._dialog = Dialog(Child(arena, "CrookDialog"), "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"}]}", Npc(c));
 	}
 
+	/// <summary>
+	/// The Gourmand's dining hall: the Gourmand (at x -10) with his clips (1 s), his body collision, his mouth (a
+	/// trigger at x -6, y 1.5) and jaw, the funnel on his head (its mouth opens upward at x -8, y 5.7), his event
+	/// script; his conversation (walked into at x -2; one line, then ActivateBottomSwitch); the four dispensers
+	/// (x 8 to 14), each dropping its own food crate; the three slot wheels and screens; four conveyor belts high
+	/// up, with a spike of each set on the first; the laser field and its fold, the enemy dispenser fold, the bottom
+	/// dispenser's event, the floor that gives way, the lighting and the checkpoint.
+	/// </summary>
+	public static void DiningHall(GameObject root)
+	{
+		GameObject arena = Template(root, "DiningHall", Vector3.zero);
+
+		GameObject go = Child(arena, "Gourmand");
+		go.transform.position = new Vector3(-10f, 0f, 0f);
+		GameObject g = Child(go, "_Graphics");
+		Clips(g, 1f, "normal_idle_open_mouth", "angry_idle_open_mouth", "pull_levers", "open_mouth_beam", "angry_close_mouth", "chew",
+			"angry_chew_II", "rumble", "angry_rumble", "fall_through_floor", "open_mouth", "spit", "normal_idle_dialog", "angry_idle_dialog");
+		Child(g, "gourmand").AddComponent<SkinnedMeshRenderer>();
+		GameObject body = Child(go, "_Collision");
+		body.transform.position = new Vector3(-10f, 1f, 0f);
+		body.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		body.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
+		body.AddComponent<CollisionBehavior>();
+		GameObject mouth = Child(go, "_Mouth");
+		mouth.transform.position = new Vector3(-6f, 1.5f, 0f);
+		mouth.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		BoxCollider mouthBox = mouth.AddComponent<BoxCollider>();
+		mouthBox.size = new Vector3(2f, 2f, 2f);
+		mouthBox.isTrigger = true;
+		mouth.AddComponent<CollisionBehavior>()._id = "mouth";
+		go.AddComponent<EventScript>();
+		Gourmand gourmand = go.AddComponent<Gourmand>();
+		Sounds(gourmand);
+		gourmand._mouth = mouth.transform;
+		gourmand._jaw = Child(g, "Jaw").transform;
+		gourmand._spitPos = Child(g, "Jaw/SpitPos").transform;
+		gourmand._spit = Prefab("Spit").transform;
+		gourmand._spitMats = new Material[] { new Material(Shader.Find("Diffuse")), new Material(Shader.Find("Diffuse")), new Material(Shader.Find("Diffuse")), new Material(Shader.Find("Diffuse")) };
+		gourmand._redMaterial = new Material(Shader.Find("Diffuse"));
+		gourmand._beamPrefab = Prefab("GourmandBeam");
+		gourmand._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
+		gourmand._inhale = Child(go, "Inhale");
+		gourmand._angryShake = Modifier(arena, "ShakeAngry");
+		gourmand._deathShake = Modifier(arena, "ShakeDeath");
+		gourmand._preCombatLighting = Child(arena, "LightingPreCombat");
+		gourmand._postCombatLighting = Child(arena, "LightingPostCombat");
+		gourmand._checkPoint = Spot(arena, "CheckPoint", new Vector3(-2f, 0.5f, 0f));
+
+		GameObject f = Child(go, "GourmandFunnel");
+		f.transform.position = new Vector3(-8f, 4f, 0f);
+		f.transform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
+		GourmandFunnel funnel = f.AddComponent<GourmandFunnel>();
+		funnel._gourmand = gourmand;
+		funnel._idleSound = new AudioClip[0];
+		funnel._distanceCheckIs2D = true;
+
+		GameObject talk = Child(arena, "GourmandDialog");
+		GameObject trigger = Child(talk, "_Collision");
+		trigger.transform.position = new Vector3(-2f, 1f, 0f);
+		trigger.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		trigger.AddComponent<BoxCollider>().isTrigger = true;
+		trigger.AddComponent<CollisionBehavior>();
+		Child(talk, "PlayerTargetPosition0").transform.position = new Vector3(-3f, 0f, 0f);
+		Child(talk, "PlayerTargetPosition1").transform.position = new Vector3(-4f, 0f, 0f);
+		gourmand._dialog = Dialog(talk, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"ActivateBottomSwitch\"}]}", Npc(go), go);
+
+		gourmand._dispensers = new GourmandDispenser[4];
+		for (int i = 0; i < 4; i++)
+		{
+			GameObject d = Child(arena, "Dispenser" + i);
+			d.transform.position = new Vector3(8f + 2f * i, 4f, 0f);
+			Child(d, "_SpawnPoint");
+			GourmandDispenser dispenser = d.AddComponent<GourmandDispenser>();
+			Sounds(dispenser);
+			dispenser._crate = Crate((GourmandFoodCrate.Type)i);
+			gourmand._dispensers[i] = dispenser;
+		}
+		GameObject slots = Child(arena, "Slots");
+		gourmand._slots = new SlotWheel[3];
+		gourmand._screens = new Renderer[3];
+		for (int i = 0; i < 3; i++)
+		{
+			gourmand._slots[i] = Child(slots, "Wheel" + i).AddComponent<SlotWheel>();
+			gourmand._screens[i] = Child(slots, "Screen" + i).AddComponent<MeshRenderer>();
+		}
+		gourmand._conveyorBelts = new ConveyorBelt[4];
+		for (int i = 0; i < 4; i++)
+		{
+			GameObject belt = Child(arena, "ConveyorBelt" + i);
+			belt.transform.position = new Vector3(-12f + 8f * i, 12f, 0f);
+			ConveyorBelt cb = belt.AddComponent<ConveyorBelt>();
+			cb._endA = Child(belt, "EndA").transform;
+			cb._endB = Child(belt, "EndB").transform;
+			cb._endB.localPosition = Vector3.right * 4f;
+			Child(belt, "_Collision").AddComponent<CollisionBehavior>();
+			Child(belt, "_Graphics/part/belt").AddComponent<MeshRenderer>();
+			cb._endAGraphicsWheel = Child(belt, "WheelA").transform;
+			cb._endBGraphicsWheel = Child(belt, "WheelB").transform;
+			Sounds(cb);
+			gourmand._conveyorBelts[i] = cb;
+		}
+		gourmand._spikeSetOne = new ConveyorBeltSpike[] { Spike(arena, "SpikeOne", gourmand._conveyorBelts[0]) };
+		gourmand._spikeSetTwo = new ConveyorBeltSpike[] { Spike(arena, "SpikeTwo", gourmand._conveyorBelts[0]) };
+		gourmand._foldOutCombat = new FoldBehavior[] { Child(arena, "LaserFold").AddComponent<FoldBehavior>() };
+		gourmand._dispenserFoldBehaviours = new FoldBehavior[] { Child(arena, "EnemyDispenserFold").AddComponent<FoldBehavior>() };
+		gourmand._bottomDispenser = Child(arena, "BottomDispenser").AddComponent<EventScript>();
+		GourmandLaserField field = Child(arena, "LaserField").AddComponent<GourmandLaserField>();
+		field._normalRect = new Rect(-4f, 0f, 8f, 3f);
+		field._wasFedRect = new Rect(-16f, 0f, 32f, 3f);
+		gourmand._laserField = field;
+		GameObject floor = Child(arena, "GourmandFloor");
+		floor.transform.position = new Vector3(-10f, -2f, 0f);
+		floor.AddComponent<BoxCollider>();
+		gourmand._floor = floor.AddComponent<GourmandFloor>();
+	}
+
+	/// <summary>A food crate: a movable crate of its food that unfolds as it is dropped.</summary>
+	static GameObject Crate(GourmandFoodCrate.Type type)
+	{
+		GameObject crate = Prefab("FoodCrate" + type);
+		GameObject collision = PrefabChild(crate, "_Collision");
+		collision.layer = LayerMask.NameToLayer("MovableObject");
+		collision.AddComponent<Rigidbody>().isKinematic = true;
+		collision.AddComponent<BoxCollider>();
+		collision.AddComponent<CollisionBehavior>();
+		crate.AddComponent<FoldBehavior>();
+		crate.AddComponent<MovableObject>();
+		crate.AddComponent<GourmandFoodCrate>()._foodType = type;
+		return crate;
+	}
+
+	/// <summary>A spike that rides a conveyor belt, folded away until its set comes out.</summary>
+	static ConveyorBeltSpike Spike(GameObject arena, string name, ConveyorBelt belt)
+	{
+		GameObject spike = Child(arena, name);
+		spike.transform.position = belt.transform.position;
+		GameObject collision = Child(spike, "_Collision");
+		collision.AddComponent<BoxCollider>().isTrigger = true;
+		collision.AddComponent<CollisionBehavior>();
+		collision.AddComponent<MeshRenderer>();
+		spike.AddComponent<FoldBehavior>();
+		ConveyorBeltSpike cbs = spike.AddComponent<ConveyorBeltSpike>();
+		cbs._conveyorBelt = belt;
+		cbs._damage = new Damage(Damage.DamageFlags.Spike, 1, Vector3.zero);
+		return cbs;
+	}
+
+	/// <summary>
+	/// A player carries the crate of the food to the Gourmand's mouth and drops it in (a crate that is carried goes
+	/// where its carrier holds it).
+	/// </summary>
+	public static void Feed(Gourmand gourmand, GourmandFoodCrate.Type food)
+	{
+		GourmandFoodCrate crate = null;
+		Room.RunUntil(() =>
+		{
+			crate = null;
+			foreach (GourmandFoodCrate c in Object.FindObjectsOfType(typeof(GourmandFoodCrate)))
+			{
+				if (c._foodType == food && !c.BeingEaten && c.GetComponent<FoldBehavior>().GetT() == 1f) crate = c;
+			}
+			return crate != null;
+		}, 1200);
+		MovableObject carried = crate.GetComponent<MovableObject>();
+		carried.PlayerPickup();
+		crate.transform.position = gourmand._mouth.position + Vector3.up * 2f;
+		Engine.RunFrame();
+		carried.PlayerThrow(Vector3.zero);
+		Room.RunUntil(() => crate.BeingEaten, 60);
+	}
+
 	/// <summary>A placed transform of the arena.</summary>
 	static Transform Spot(GameObject arena, string name, Vector3 position)
 	{
@@ -650,7 +821,7 @@ public static class BossHelpers
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
 			{
 				if (f.FieldType == typeof(AudioClip)) f.SetValue(c, clip);
-				else if (f.FieldType == typeof(AudioClip[])) f.SetValue(c, new AudioClip[] { clip, clip });
+				else if (f.FieldType == typeof(AudioClip[])) f.SetValue(c, new AudioClip[] { clip, clip, clip, clip });
 			}
 		}
 	}

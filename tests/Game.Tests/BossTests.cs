@@ -153,6 +153,73 @@ public class BossTests
 		Assert.Empty(Engine.Errors);
 	}
 
+	[Fact]
+	public void TheGourmandFedTwoOrdersTurnsAngryAndForcedOpenAndFedTwiceMoreFallsToHisDeath()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, root =>
+		{
+			BossHelpers.Players(root);
+			BossHelpers.DiningHall(root);
+		});
+		PlayerBase player = Room.NewGame();
+		BossHelpers.GiveBeam();
+		// His lasers and spikes do not harm the player: the fight's phases are what is tested.
+		player.SetCanTakeDamage(false);
+		Gourmand gourmand = (Gourmand)Object.FindObjectOfType(typeof(Gourmand));
+		GourmandFunnel funnel = gourmand.GetComponentInChildren<GourmandFunnel>();
+
+		// Walked up to, he talks, then opens his mouth and shows his first order; two orders eaten fill him.
+		Engine.Hold(KeyCode.LeftArrow, true);
+		Room.RunUntil(() => gourmand._dialog.DialogActive, 300);
+		Engine.Hold(KeyCode.LeftArrow, false);
+		GourmandFoodCrate.Type[] order = Order(gourmand);
+		for (int meal = 1; meal <= 2; meal++)
+		{
+			Room.RunUntil(() => gourmand._mouthOpen && Order(gourmand) != order && Order(gourmand).Length == 3, 900);
+			order = Order(gourmand);
+			foreach (GourmandFoodCrate.Type food in order)
+			{
+				BossHelpers.Feed(gourmand, food);
+			}
+			Room.RunUntil(() => (int)BossHelpers.Field(gourmand, "_timesFed") == meal, 120);
+		}
+		Assert.True(MM.Get._gameState.GetFlag("gourmand_full"));
+		Assert.False(gourmand._mouthOpen);
+
+		// Full, he talks again; then a grape into his funnel forces his mouth open, angry, and the level's event
+		// that follows has him order again: twice more fed, he falls through the floor.
+		Room.RunUntil(() => gourmand._dialog._active, 300);
+		player.Teleport(new Vector3(2f, 0f, 0f), -1f, true);
+		Engine.Hold(KeyCode.LeftArrow, true);
+		Room.RunUntil(() => gourmand._dialog.DialogActive, 300);
+		Engine.Hold(KeyCode.LeftArrow, false);
+		for (int round = 0; round < 2; round++)
+		{
+			Room.RunUntil(() => gourmand.Active && !gourmand._mouthOpen, 600);
+			BossHelpers.GrapeInto(player, funnel);
+			Assert.True(gourmand._mouthOpen);
+			ConveyorBeltSpike spike = round == 0 ? gourmand._spikeSetOne[0] : gourmand._spikeSetTwo[0];
+			Room.RunUntil(() => spike.GetComponentInChildren<MeshRenderer>().enabled, 120);
+			gourmand.SendMessage("OnActivateEvent", new EventAction(EventAction.EventActionType.Deactivate));
+			Assert.Equal(3, Order(gourmand).Length);
+			foreach (GourmandFoodCrate.Type food in Order(gourmand))
+			{
+				BossHelpers.Feed(gourmand, food);
+			}
+			Room.RunUntil(() => (int)BossHelpers.Field(gourmand, "_timesFed") == 3 + round, 120);
+		}
+		Room.RunUntil(() => MM.Get._gameState.GetFlag("gourmand_dead"), 300);
+		Assert.Equal(new Vector3(-2f, 0.5f, 0f), MM.Get._gameState._checkPoint._position);
+		Assert.Empty(Engine.Errors);
+	}
+
+	/// <summary>The Gourmand's order shown on his slot screens.</summary>
+	static GourmandFoodCrate.Type[] Order(Gourmand gourmand)
+	{
+		return (GourmandFoodCrate.Type[])BossHelpers.Field(gourmand, "_currentOrder");
+	}
+
 	/// <summary>The pile of china farthest from the player (out of the blast), or null when none stands.</summary>
 	static GameObject FarthestPile(PlayerBase player)
 	{
