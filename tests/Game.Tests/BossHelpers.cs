@@ -12,8 +12,8 @@ using Object = UnityEngine.Object;
 public static class BossHelpers
 {
 	/// <summary>
-	/// Adds to the level what every fight needs of the players: the grape they throw, the effect of their hurt, and
-	/// the Actor by which a conversation holds them (as the player prefab has them).
+	/// Adds to the level what every fight needs of the players: the grape they throw, the effects of their hurt and
+	/// of a broken vest, the vest's bar, and the Actor by which a conversation holds them (as the player prefab has them).
 	/// </summary>
 	public static void Players(GameObject root)
 	{
@@ -23,6 +23,8 @@ public static class BossHelpers
 			GameObject player = root.transform.Find(name).gameObject;
 			player.GetComponent<PlayerBase>()._gravityGrape = grape;
 			player.GetComponent<PlayerBase>()._hurtEffect = Prefab("HurtEffect");
+			player.GetComponent<PlayerBase>()._brokenVest = Prefab("BrokenVest");
+			player.transform.Find("_BackpackLifebar/_Graphics/_value").gameObject.AddComponent<MeshFilter>();
 			Actor actor = player.AddComponent<Actor>();
 			actor._isPlayer = true;
 			actor._anchor = Child(player, "_Anchor").AddComponent<Anchor>();
@@ -44,18 +46,89 @@ public static class BossHelpers
 	public static void GrapeInto(PlayerBase player, FunnelBase funnel)
 	{
 		float hands = player._aabb._position.y - player.transform.position.y;
+		GravityGrape thrown = Throw(player, () =>
+		{
+			Vector3 mouth = funnel.GetExitPoint();
+			player.Teleport(new Vector3(mouth.x - 1.2f, Mathf.Max(0f, mouth.y - hands), 0f), 1f, true);
+		});
+		Room.RunUntil(() => thrown == null, 60);
+	}
+
+	/// <summary>A bomb (the player's bomb prefab) that goes off where it is, on its fuse.</summary>
+	public static void BombAt(Vector3 position)
+	{
+		GameObject go = (GameObject)Object.Instantiate(Resources.Load("_Prefabs/Items/Bomb"), position, Quaternion.identity);
+		Bomb bomb = go.GetComponent<Bomb>();
+		bomb.Init(position, Vector3.zero, 1f, false, false);
+		bomb._fuseTime = 0f;
+		Room.RunUntil(() => go == null, 10);
+	}
+
+	/// <summary>A grape the player throws (the throw key, pressed as soon as he can throw again).</summary>
+	public static GravityGrape Throw(PlayerBase player)
+	{
+		return Throw(player, () => { });
+	}
+
+	/// <summary>A grape the player throws, each try made where aim puts him.</summary>
+	static GravityGrape Throw(PlayerBase player, Action aim)
+	{
 		List<GravityGrape> before = new List<GravityGrape>(GravityGrape._ALL_GRAPES);
 		GravityGrape thrown = null;
 		Room.RunUntil(() =>
 		{
-			Vector3 mouth = funnel.GetExitPoint();
-			player.Teleport(new Vector3(mouth.x - 1.2f, Mathf.Max(0f, mouth.y - hands), 0f), 1f, true);
+			aim();
 			Engine.Press(KeyCode.X);
 			Engine.RunFrame();
 			thrown = GravityGrape._ALL_GRAPES.Find(g => !before.Contains(g));
 			return thrown != null;
 		}, 60);
-		Room.RunUntil(() => thrown == null, 60);
+		return thrown;
+	}
+
+	/// <summary>The grape as it reaches the collider on its way: its next step takes it into the collider.</summary>
+	public static void Reach(GravityGrape grape, Collider target)
+	{
+		Vector3 way = ((Vector3)Field(grape, "_speed")).normalized;
+		RaycastHit hit;
+		Xunit.Assert.True(target.Raycast(new Ray(target.bounds.center - way * 10f, way), out hit, 20f));
+		grape.transform.position = hit.point - way * 0.02f;
+	}
+
+	/// <summary>
+	/// A bomb (the prefab that the player's bomb item throws) dropped onto the object: it goes off on the floor
+	/// beside it, and its blast touches what is near.
+	/// </summary>
+	public static void BombOnto(GameObject target)
+	{
+		Vector3 position = new Vector3(target.transform.position.x, 2f, 0f);
+		GameObject go = (GameObject)Object.Instantiate(Resources.Load("_Prefabs/Items/Bomb"), position, Quaternion.identity);
+		go.GetComponent<Bomb>().Init(position, Vector3.zero, 1f, false, true);
+		Room.RunUntil(() => go == null, 60);
+	}
+
+	/// <summary>
+	/// A player carries the crate of the food to the Gourmand's mouth and drops it in (a crate that is carried goes
+	/// where its carrier holds it).
+	/// </summary>
+	public static void Feed(Gourmand gourmand, GourmandFoodCrate.Type food)
+	{
+		GourmandFoodCrate crate = null;
+		Room.RunUntil(() =>
+		{
+			crate = null;
+			foreach (GourmandFoodCrate c in Object.FindObjectsOfType(typeof(GourmandFoodCrate)))
+			{
+				if (c._foodType == food && !c.BeingEaten && c.GetComponent<FoldBehavior>().GetT() == 1f) crate = c;
+			}
+			return crate != null;
+		}, 1200);
+		MovableObject carried = crate.GetComponent<MovableObject>();
+		carried.PlayerPickup();
+		crate.transform.position = gourmand._mouth.position + Vector3.up * 2f;
+		Engine.RunFrame();
+		carried.PlayerThrow(Vector3.zero);
+		Room.RunUntil(() => crate.BeingEaten, 60);
 	}
 
 	/// <summary>A field of the object, whatever its access (the state a script keeps to itself).</summary>
@@ -593,33 +666,126 @@ public static class BossHelpers
 	}
 
 	/// <summary>
-	/// A player carries the crate of the food to the Gourmand's mouth and drops it in (a crate that is carried goes
-	/// where its carrier holds it).
+	/// Ken's chase: the trigger the players walk into (x 3) and Ken (at x 10, out of their way) with his clips (the
+	/// button pressed over 3 s at half speed, the run and jump over 3 s, 1 s others), his hips, his collision and
+	/// event script, the explosions along the run, the tiles, the checkpoint (x -1) and the box whose players it
+	/// takes (x -2 to 6), the folds of the fall, and the conversation at the run's end (walked into at x 7: Dialog,
+	/// one line, DialogEnd).
 	/// </summary>
-	public static void Feed(Gourmand gourmand, GourmandFoodCrate.Type food)
+	public static void KenRun(GameObject root)
 	{
-		GourmandFoodCrate crate = null;
-		Room.RunUntil(() =>
-		{
-			crate = null;
-			foreach (GourmandFoodCrate c in Object.FindObjectsOfType(typeof(GourmandFoodCrate)))
-			{
-				if (c._foodType == food && !c.BeingEaten && c.GetComponent<FoldBehavior>().GetT() == 1f) crate = c;
-			}
-			return crate != null;
-		}, 1200);
-		MovableObject carried = crate.GetComponent<MovableObject>();
-		carried.PlayerPickup();
-		crate.transform.position = gourmand._mouth.position + Vector3.up * 2f;
-		Engine.RunFrame();
-		carried.PlayerThrow(Vector3.zero);
-		Room.RunUntil(() => crate.BeingEaten, 60);
+		GameObject arena = Template(root, "KenRun", Vector3.zero);
+
+		GameObject k = Child(arena, "Ken");
+		k.transform.position = new Vector3(10f, 0f, 0f);
+		Animation animation = Clips(k, 1f, "normal_talk_dialog", "normal_listen_dialog", "fall");
+		Clips(k, 3f, "push_the_button", "Ken_run_jump");
+		Child(k, "Slybot_Root/Slybot_Hips");
+		k.AddComponent<BoxCollider>().isTrigger = true;
+		k.AddComponent<CollisionBehavior>();
+		EventScript follow = k.AddComponent<EventScript>();
+		KenChase chase = k.AddComponent<KenChase>();
+		Sounds(chase);
+		chase._explosions = Child(arena, "Explosions").transform;
+		Spot(chase._explosions.gameObject, "Explosion0", new Vector3(4f, 1f, 0f));
+		chase._explosionEffect = Prefab("Explosion");
+		chase._tiles = Child(arena, "Tiles");
+		chase._checkPoint = Spot(arena, "CheckPoint", new Vector3(-1f, 0.5f, 0f));
+		GameObject box = Child(arena, "CheckPointBox");
+		box.transform.position = new Vector3(2f, 1f, 0f);
+		box.AddComponent<BoxCollider>().size = new Vector3(8f, 2f, 1f);
+		chase._checkPointCollider = box.collider;
+		chase._folds = new FoldBehavior[] { Child(arena, "FallFold").AddComponent<FoldBehavior>() };
+		chase._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
+		GameObject talk = Child(k, "KenDialog");
+		GameObject trigger = Child(talk, "_Collision");
+		trigger.transform.position = new Vector3(7f, 1f, 0f);
+		trigger.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		trigger.AddComponent<BoxCollider>().isTrigger = true;
+		trigger.AddComponent<CollisionBehavior>();
+		Child(talk, "PlayerTargetPosition0").transform.position = new Vector3(7f, 0f, 0f);
+		Child(talk, "PlayerTargetPosition1").transform.position = new Vector3(6f, 0f, 0f);
+		chase._dialog = Dialog(talk, "{\"script\":[{\"object\":0,\"call\":\"Dialog\"},{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"DialogEnd\"}]}", Npc(k), k);
+
+		GameObject area = Child(arena, "ChaseTrigger");
+		area.transform.position = new Vector3(3f, 1f, 0f);
+		area.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		area.AddComponent<BoxCollider>().isTrigger = true;
+		area.AddComponent<AreaTrigger>()._doesReset = false;
+		area.AddComponent<EventScript>().connections.Add(k.GetComponent<EventScript>());
 	}
 
-	/// <summary>A placed transform of the arena.</summary>
-	static Transform Spot(GameObject arena, string name, Vector3 position)
+	/// <summary>
+	/// Ken's siege: Ken (at x 10) with his fold, his clips (his eyes come off over 5 s, his walk loops each second,
+	/// moving him a unit), his collision (four units tall: he stands on the floors of the siege, two below the
+	/// room's) and sparks, and one of his eyes (its light roams x -15 to 15, y 0 to 8);
+	/// and the key man (at x -10) whose unlock takes 5 s (8 s on Hard) and then opens the door.
+	/// </summary>
+	public static void KenSiege(GameObject root)
 	{
-		Transform t = Child(arena, name).transform;
+		GameObject arena = Template(root, "KenSiege", Vector3.zero);
+
+		GameObject k = Child(arena, "Ken");
+		k.transform.position = new Vector3(10f, 0f, 0f);
+		Child(k, "_Fold").AddComponent<FoldBehavior>();
+		GameObject g = Child(k, "_Fold/_Rotate/_Graphics");
+		Clips(g, 1f, "Take 003");
+		Clips(g, 5f, "eye_off");
+		g.AddComponent<RootMotionCurve>()._positionX = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+		GameObject collision = Child(k, "_Fold/_Rotate/_Collision");
+		collision.transform.localPosition = Vector3.up * 2f;
+		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		BoxCollider body = collision.AddComponent<BoxCollider>();
+		body.size = new Vector3(1f, 4f, 1f);
+		body.isTrigger = true;
+		collision.AddComponent<CollisionBehavior>();
+		Ken ken = k.AddComponent<Ken>();
+		Sounds(ken);
+		ken._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
+		ken._meshEyeL = Child(g, "EyeL").transform;
+		ken._meshEyeR = Child(g, "EyeR").transform;
+		ken._sparksGameObject = Child(k, "Sparks");
+		ken._sparksGameObject.AddComponent<ParticleSystem>();
+
+		GameObject e = Child(arena, "KensEye");
+		e.transform.position = new Vector3(0f, 4f, 0f);
+		e.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		e.AddComponent<SphereCollider>().isTrigger = true;
+		Child(e, "_GraphicsCircle").AddComponent<MeshRenderer>();
+		GameObject cone = Child(e, "_GraphicsCone");
+		cone.AddComponent<MeshRenderer>();
+		cone.AddComponent<MeshFilter>();
+		GameObject opening = Child(arena, "KensEyeOpening");
+		opening.transform.position = new Vector3(0f, 6f, 0f);
+		Child(opening, "sparks").AddComponent<ParticleSystem>();
+		Child(opening, "conePoint");
+		KensEye eye = e.AddComponent<KensEye>();
+		Sounds(eye);
+		eye._opening = opening.transform;
+		eye._limitMin = new Vector3(-15f, 0f, 0f);
+		eye._limitMax = new Vector3(15f, 8f, 0f);
+		eye._damage = new Damage(Damage.DamageFlags.SpotLight, 1, Vector3.zero);
+		ken._eyes = new KensEye[] { eye };
+
+		GameObject door = Child(arena, "Door");
+		EventScript opens = door.AddComponent<EventScript>();
+		GameObject man = Child(arena, "KeyMan");
+		man.transform.position = new Vector3(-10f, 0f, 0f);
+		Clips(Child(man, "_Graphics"), 1f, "normal_idle_dialog", "normal_listen_dialog");
+		Lifebar(man, "_Lifebar");
+		man.AddComponent<EventScript>().connections.Add(opens);
+		KenKeyMan keyMan = man.AddComponent<KenKeyMan>();
+		Sounds(keyMan);
+		keyMan._secondsToUnlock = 5f;
+		keyMan._secondsToUnlockHard = 8f;
+		keyMan._barFadeAwayTime = 0.5f;
+		keyMan._teleportTo = Spot(arena, "KeyManTeleport", new Vector3(-12f, 0f, 0f));
+	}
+
+	/// <summary>A placed transform below the parent.</summary>
+	static Transform Spot(GameObject parent, string name, Vector3 position)
+	{
+		Transform t = Child(parent, name).transform;
 		t.position = position;
 		return t;
 	}
@@ -685,63 +851,8 @@ public static class BossHelpers
 		return bullet;
 	}
 
-	/// <summary>A bomb (the player's bomb prefab) that goes off where it is, on its fuse.</summary>
-	public static void BombAt(Vector3 position)
-	{
-		GameObject go = (GameObject)Object.Instantiate(Resources.Load("_Prefabs/Items/Bomb"), position, Quaternion.identity);
-		Bomb bomb = go.GetComponent<Bomb>();
-		bomb.Init(position, Vector3.zero, 1f, false, false);
-		bomb._fuseTime = 0f;
-		Room.RunUntil(() => go == null, 10);
-	}
-
-	/// <summary>A grape the player throws (the throw key, pressed as soon as he can throw again).</summary>
-	public static GravityGrape Throw(PlayerBase player)
-	{
-		List<GravityGrape> before = new List<GravityGrape>(GravityGrape._ALL_GRAPES);
-		GravityGrape thrown = null;
-		Room.RunUntil(() =>
-		{
-			Engine.Press(KeyCode.X);
-			Engine.RunFrame();
-			thrown = GravityGrape._ALL_GRAPES.Find(g => !before.Contains(g));
-			return thrown != null;
-		}, 60);
-		return thrown;
-	}
-
-	/// <summary>The grape as it reaches the collider on its way: its next step takes it into the collider.</summary>
-	public static void Reach(GravityGrape grape, Collider target)
-	{
-		Vector3 way = ((Vector3)Field(grape, "_speed")).normalized;
-		RaycastHit hit;
-		Xunit.Assert.True(target.Raycast(new Ray(target.bounds.center - way * 10f, way), out hit, 20f));
-		grape.transform.position = hit.point - way * 0.02f;
-	}
-
-	/// <summary>
-	/// A bomb (the prefab that the player's bomb item throws) dropped onto the object: it goes off on the floor
-	/// beside it, and its blast touches what is near.
-	/// </summary>
-	public static void BombOnto(GameObject target)
-	{
-		Vector3 position = new Vector3(target.transform.position.x, 2f, 0f);
-		GameObject go = (GameObject)Object.Instantiate(Resources.Load("_Prefabs/Items/Bomb"), position, Quaternion.identity);
-		go.GetComponent<Bomb>().Init(position, Vector3.zero, 1f, false, true);
-		Room.RunUntil(() => go == null, 60);
-	}
-
-	/// <summary>
-	/// A touch between two objects' collisions, as the engine reports one on both sides (the game's own
-	/// CollisionBehavior.TouchEachother): each side's listeners hear of the other's.
-	/// </summary>
-	public static void Touch(GameObject a, GameObject b)
-	{
-		a.GetComponent<CollisionBehavior>().TouchEachother(b.GetComponent<CollisionBehavior>(), CollisionBehavior.CollisionType.enter);
-	}
-
 	/// <summary>A respawn template of the level: it stays active wherever the camera looks.</summary>
-	public static GameObject Template(GameObject root, string name, Vector3 position)
+	static GameObject Template(GameObject root, string name, Vector3 position)
 	{
 		GameObject go = Child(root, name);
 		go.transform.position = position;
@@ -751,7 +862,7 @@ public static class BossHelpers
 	}
 
 	/// <summary>A conversation on go with the NPC, whose script calls the objects.</summary>
-	public static DialogController Dialog(GameObject go, string script, Actor npc, params GameObject[] objects)
+	static DialogController Dialog(GameObject go, string script, Actor npc, params GameObject[] objects)
 	{
 		DialogController dialog = go.AddComponent<DialogController>();
 		dialog._npcs = new Actor[] { npc };
@@ -761,7 +872,7 @@ public static class BossHelpers
 	}
 
 	/// <summary>A speaker of a conversation: its box hangs above it.</summary>
-	public static Actor Npc(GameObject go)
+	static Actor Npc(GameObject go)
 	{
 		Actor actor = go.AddComponent<Actor>();
 		actor._anchor = Child(go, "_Anchor").AddComponent<Anchor>();
@@ -770,18 +881,18 @@ public static class BossHelpers
 	}
 
 	/// <summary>A camera effect of the scene, under parent.</summary>
-	public static CameraModifier Modifier(GameObject parent, string name)
+	static CameraModifier Modifier(GameObject parent, string name)
 	{
 		return Child(parent, name).AddComponent<CameraModifier>();
 	}
 
 	/// <summary>A lifebar with its graphics (value, echo, background) as its prefab has them.</summary>
-	public static Lifebar Lifebar(GameObject parent, string name)
+	static Lifebar Lifebar(GameObject parent, string name)
 	{
 		return Bar<Lifebar>(parent, name);
 	}
 
-	public static T Bar<T>(GameObject parent, string name) where T : Lifebar
+	static T Bar<T>(GameObject parent, string name) where T : Lifebar
 	{
 		GameObject bar = Child(parent, name);
 		foreach (string part in new string[] { "_value", "_echo", "_background" })
@@ -794,7 +905,7 @@ public static class BossHelpers
 	}
 
 	/// <summary>An Animation on go with the clips, each of the length given (seconds).</summary>
-	public static Animation Clips(GameObject go, float length, params string[] names)
+	static Animation Clips(GameObject go, float length, params string[] names)
 	{
 		Animation animation = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
 		foreach (string name in names)
@@ -804,7 +915,7 @@ public static class BossHelpers
 		return animation;
 	}
 
-	public static AnimationClip Clip(string name, float length)
+	static AnimationClip Clip(string name, float length)
 	{
 		AnimationClip clip = new AnimationClip();
 		clip.name = name;
@@ -813,7 +924,7 @@ public static class BossHelpers
 	}
 
 	/// <summary>A clip in every sound slot of the component (clips are assets: a placeholder from Resources).</summary>
-	public static void Sounds(Component c)
+	static void Sounds(Component c)
 	{
 		AudioClip clip = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
 		for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
@@ -827,7 +938,7 @@ public static class BossHelpers
 	}
 
 	/// <summary>The object at a path below parent, made with the missing objects on the way, at their parent's place.</summary>
-	public static GameObject Child(GameObject parent, string path)
+	static GameObject Child(GameObject parent, string path)
 	{
 		Transform t = parent.transform;
 		foreach (string part in path.Split('/'))
@@ -845,13 +956,13 @@ public static class BossHelpers
 	}
 
 	/// <summary>A prefab: an object outside the scene that Instantiate copies into it.</summary>
-	public static GameObject Prefab(string name)
+	static GameObject Prefab(string name)
 	{
 		return Engine.Prefab(name);
 	}
 
 	/// <summary>An object at a path below a prefab (made as prefab parts are).</summary>
-	public static GameObject PrefabChild(GameObject prefab, string path)
+	static GameObject PrefabChild(GameObject prefab, string path)
 	{
 		Transform t = prefab.transform;
 		foreach (string part in path.Split('/'))

@@ -214,6 +214,74 @@ public class BossTests
 		Assert.Empty(Engine.Errors);
 	}
 
+	[Fact]
+	public void KensChaseRunsFromTheTriggerToItsEndSetsItsFlagAndCheckpointAndEndsInHisFall()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, root =>
+		{
+			BossHelpers.Players(root);
+			BossHelpers.KenRun(root);
+		});
+		PlayerBase player = Room.NewGame();
+		KenChase chase = (KenChase)Object.FindObjectOfType(typeof(KenChase));
+
+		// Walking in sets him off: he presses the button, then runs and jumps.
+		Engine.Hold(KeyCode.RightArrow, true);
+		Room.RunUntil(() => (bool)BossHelpers.Field(chase, "_hasStarted"), 120);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Assert.False(MM.Get._gameState.GetFlag("ken_fall_exit"));
+		Room.RunUntil(() => chase._animation.IsPlaying("Ken_run_jump"), 300);
+		Room.RunUntil(() => MM.Get._gameState.GetFlag("ken_fall_exit"), 300);
+		Assert.Equal(new Vector3(-1f, 0.5f, 0f), MM.Get._gameState._checkPoint._position);
+
+		// At the end of his run the player walks up to him; once he has talked, he falls.
+		Engine.Hold(KeyCode.RightArrow, true);
+		Room.RunUntil(() => chase._dialog.DialogActive, 300);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Room.RunUntil(() => chase._animation.IsPlaying("fall"), 900);
+		Assert.False(chase._dialog.DialogActive);
+		Assert.True(chase._folds[0].gameObject.active);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void KensSiegeStartsWithHisEyesAndHeHuntsTeleportingWhileTheKeyManOpensTheWay()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, root =>
+		{
+			BossHelpers.Players(root);
+			BossHelpers.KenSiege(root);
+		});
+		PlayerBase player = Room.NewGame();
+		Ken ken = (Ken)Object.FindObjectOfType(typeof(Ken));
+		KensEye eye = ken._eyes[0];
+		EventScript door = GameObject.Find("Door").GetComponent<EventScript>();
+		player.Teleport(new Vector3(-8f, 0f, 0f), 1f, true);
+		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.LifeVest, 1);
+
+		// His eyes come off and fly out; then he searches, walking on.
+		Room.RunUntil(() => BossHelpers.Field(ken, "_state").ToString() == "SEARCH", 600);
+		Assert.True(eye.gameObject.active);
+		float x = ken.transform.position.x;
+		Engine.RunFrames(60);
+		Assert.True(ken.transform.position.x < x);
+
+		// Walked out, he folds away and comes back near the player, on the floor below him, and walks at him: his
+		// touch costs the player his vest.
+		Room.RunUntil(() => BossHelpers.Field(ken, "_state").ToString() == "TELEPORTING", 1200);
+		Room.RunUntil(() => BossHelpers.Field(ken, "_state").ToString() == "SEARCH", 120);
+		Assert.Equal(-2f, ken.transform.position.y);
+		Assert.InRange(Mathf.Abs(ken.transform.position.x - player._aabb._position.x), 5f, 12f);
+		Room.RunUntil(() => MM.Get._gameState._backPacks[0].GetByType(BackpackItem.Type.LifeVest)._count == 0, 900);
+		Assert.True(player.IsAlive());
+
+		// Meanwhile the key man has unlocked the door.
+		Assert.Equal(1, door.activationCount);
+		Assert.Empty(Engine.Errors);
+	}
+
 	/// <summary>The Gourmand's order shown on his slot screens.</summary>
 	static GourmandFoodCrate.Type[] Order(Gourmand gourmand)
 	{
