@@ -1,0 +1,122 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// The level objects of the player's jobs, built in a Room as a level scene holds them.
+/// </summary>
+public static class PlayerHelpers
+{
+	/// <summary>A static block spanning x from x0 to x1 and y from y0 to y1.</summary>
+	public static GameObject Block(GameObject root, float x0, float x1, float y0, float y1)
+	{
+		GameObject block = Child(root, "Block", new Vector3((x0 + x1) * 0.5f, (y0 + y1) * 0.5f, 0f));
+		block.layer = LayerMask.NameToLayer("Static");
+		block.AddComponent<BoxCollider>().size = new Vector3(x1 - x0, y1 - y0, 4f);
+		return block;
+	}
+
+	/// <summary>The gravity grape prefab in the player templates' inspector field, as the player prefab holds it.</summary>
+	public static void Grapes(GameObject root)
+	{
+		GameObject grape = (GameObject)Resources.Load("_Prefabs/Items/GravityGrape");
+		// The beam centres and lets the player jump out; set here, as the stand-in's prefab lists cannot set a bool yet.
+		GravityBeam beam = grape.GetComponent<GravityGrape>()._beamObjectNormal.GetComponent<GravityBeam>();
+		beam._centralizeForce = beam._jumpOutOfBeam = true;
+		foreach (string player in new string[] { "Boy", "Girl" })
+			root.transform.Find(player).GetComponent<PlayerBase>()._gravityGrape = grape;
+	}
+
+	/// <summary>
+	/// A lever standing on the floor at x, with its prompt and its animations, pulled with the player's lever clips;
+	/// its event connection switches on a lamp that starts switched off (returned).
+	/// </summary>
+	public static GameObject Lever(GameObject root, float x)
+	{
+		GameObject lamp = Child(root, "Lamp", new Vector3(x, 3f, 0f));
+		lamp.AddComponent<EventScript>();
+		lamp.AddComponent<EventActivation>();
+		lamp.active = false;
+
+		GameObject lever = Child(root, "Lever", new Vector3(x, 0.5f, 0f));
+		Animation animation = lever.AddComponent<Animation>();
+		animation.AddClip(Clip("lever_pull"), "lever_pull");
+		animation.AddClip(Clip("lever_push"), "lever_push");
+		InteractableSwitch pull = lever.AddComponent<InteractableSwitch>();
+		pull._toggle = true;
+		pull.TRIGGER_DELAY = pull.DEACTIVATE_TRIGGER_DELAY = 0.3f;
+		pull._playerActivateAnimation = "lever_on";
+		pull._playerDeactivateAnimation = "lever_off";
+		pull._activateAnimation = "lever_pull";
+		pull._deactivateAnimation = "lever_push";
+		lever.AddComponent<EventScript>().connections.Add(lamp.GetComponent<EventScript>());
+		Child(lever, "InteractGUIObject", lever.transform.position + Vector3.up).AddComponent<GUIWorldScript>();
+		return lamp;
+	}
+
+	/// <summary>
+	/// A crate that can be carried, resting on the floor at x (its box 1 wide), and the hand bone of the player
+	/// templates that holds it.
+	/// </summary>
+	public static MovableObject Crate(GameObject root, float x)
+	{
+		string hand = "_Fold/_Graphics/Player_Root/Player_Hips/Player_Spine/Player_Spine1/Player_Spine2/Player_RightShoulder/Player_RightArm/Player_RightForeArm/Player_RightForeArmRoll/Player_RightHand";
+		foreach (string player in new string[] { "Boy", "Girl" })
+		{
+			Transform t = root.transform.Find(player);
+			foreach (string part in hand.Split('/'))
+				t = t.Find(part) ?? Child(t.gameObject, part, t.position).transform;
+			// The crate is held before the chest.
+			Child(t.gameObject, "box_align", t.position).transform.localPosition = new Vector3(0f, 1f, 0.6f);
+		}
+
+		GameObject crate = Child(root, "Crate", new Vector3(x, 0.5f, 0f));
+		GameObject collision = Child(crate, "_Collision", crate.transform.position);
+		collision.layer = LayerMask.NameToLayer("MovableObject");
+		collision.AddComponent<CollisionBehavior>();
+		collision.AddComponent<Rigidbody>().isKinematic = true;
+		collision.AddComponent<BoxCollider>();
+		// Reachable from beside the crate, wider than its box.
+		crate.AddComponent<CarryableObject>()._size = 2f;
+		return crate.AddComponent<MovableObject>();
+	}
+
+	/// <summary>
+	/// What the player templates need to be hit: the hurt puff and broken vest prefabs they instantiate, and the meshes
+	/// of the vest's lifebar (its delimiters copy the value bar's mesh).
+	/// </summary>
+	public static void Hurt(GameObject root)
+	{
+		foreach (string player in new string[] { "Boy", "Girl" })
+		{
+			PlayerBase pb = root.transform.Find(player).GetComponent<PlayerBase>();
+			pb._hurtEffect = Prefab("HurtEffect");
+			pb._brokenVest = Prefab("BrokenVest");
+			foreach (string bar in new string[] { "_value", "_echo", "_background" })
+				pb.transform.Find("_BackpackLifebar/_Graphics/" + bar).gameObject.AddComponent<MeshFilter>();
+		}
+	}
+
+	/// <summary>A prefab outside the scene, as the stand-in's Resources makes of a .prefab file (its internal asset constructor).</summary>
+	static GameObject Prefab(string name)
+	{
+		return (GameObject)Activator.CreateInstance(typeof(GameObject), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { name, true }, null);
+	}
+
+	static GameObject Child(GameObject parent, string name, Vector3 position)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.parent = parent.transform;
+		child.transform.position = position;
+		return child;
+	}
+
+	/// <summary>A clip half a second long.</summary>
+	static AnimationClip Clip(string name)
+	{
+		AnimationClip clip = new AnimationClip();
+		clip.name = name;
+		clip.SetCurve(string.Empty, typeof(Transform), "localPosition.y", AnimationCurve.Linear(0f, 0f, 0.5f, 0f));
+		return clip;
+	}
+}
