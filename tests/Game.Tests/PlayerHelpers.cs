@@ -97,6 +97,56 @@ public static class PlayerHelpers
 		}
 	}
 
+	/// <summary>
+	/// The art of the player templates' HUD prefab, as the prefab holds it: an icon slot for each item, the digit
+	/// textures of the counts, the frames and tags, the star, and the backpack's sounds.
+	/// </summary>
+	public static void HudArt(GameObject root)
+	{
+		foreach (string player in new string[] { "Boy", "Girl" })
+		{
+			HUD hud = root.transform.Find(player).GetComponent<PlayerBase>()._hudPrefab.GetComponent<HUD>();
+			// The backpack grid's 14 cells: the 11 items, then 3 quest items.
+			hud._items = new HUD.ItemSlot[14];
+			for (int i = 0; i < hud._items.Length; i++)
+			{
+				hud._items[i] = new HUD.ItemSlot();
+				hud._items[i]._questItem = i >= (int)BackpackItem.Type.None;
+				hud._items[i]._type = hud._items[i]._questItem ? BackpackItem.Type.None : (BackpackItem.Type)i;
+				hud._items[i]._normal = Texture(hud._items[i]._type + "Icon");
+				hud._items[i]._black = Texture(hud._items[i]._type + "IconBlack");
+			}
+			hud._numbers = new Texture2D[10];
+			for (int i = 0; i < 10; i++)
+				hud._numbers[i] = Texture("Number" + i);
+			foreach (FieldInfo f in typeof(HUD).GetFields())
+				if (f.FieldType == typeof(Texture2D) && f.GetValue(hud) == null) f.SetValue(hud, Texture(f.Name));
+			hud._openSound = (AudioClip)Resources.Load("Sounds/GUI/menu_open_GUI");
+			hud._closeSound = (AudioClip)Resources.Load("Sounds/GUI/menu_close_GUI");
+			hud._switchSound = (AudioClip)Resources.Load("Sounds/GUI/select_menu_GUI");
+			hud._flickSounds = new AudioClip[] { (AudioClip)Resources.Load("Sounds/GUI/flick_GUI") };
+			AudioClip select = (AudioClip)Resources.Load("Sounds/GUI/select_GUI");
+			hud._selectSounds = new AudioClip[] { select, select };
+		}
+	}
+
+	static Texture2D Texture(string name)
+	{
+		Texture2D texture = new Texture2D(1, 1);
+		texture.name = name;
+		return texture;
+	}
+
+	/// <summary>Audrey standing in the level at x as an actor, and the script that swaps her for player 2 there.</summary>
+	public static SpawnPlayer2Script Audrey(GameObject root, float x)
+	{
+		GameObject actor = Child(root, "Audrey", new Vector3(x, 0f, 0f));
+		actor.AddComponent<MeshRenderer>();
+		SpawnPlayer2Script spawn = Child(root, "SpawnPlayer2", new Vector3(x, 0.75f, 0f)).AddComponent<SpawnPlayer2Script>();
+		spawn._actor = actor;
+		return spawn;
+	}
+
 	/// <summary>A prefab outside the scene, as the stand-in's Resources makes of a .prefab file (its internal asset constructor).</summary>
 	static GameObject Prefab(string name)
 	{

@@ -200,6 +200,129 @@ public class PlayerTests
 		Assert.True(player.transform.position.x < 3f);
 		Assert.Empty(Engine.Errors);
 	}
+
+	[Fact]
+	public void InACoopGameAudreyJoinsAsPlayerTwoWhereSheStoodWhenHerEventSpawnsHer()
+	{
+		Fresh.Start();
+		SpawnPlayer2Script spawn = null;
+		Room.Register(Room.Landing, root => spawn = PlayerHelpers.Audrey(root, 3f));
+		Room.NewGame(Room.Landing, true);
+
+		// Until she joins, the boy plays alone and she is an actor in the level.
+		Assert.Equal(GameManager.PlayMode.BOY, MM.Get._gameManager.CurrentPlayMode);
+		Assert.True(Room.Girl == null);
+		Assert.True(spawn._actor.active);
+
+		spawn.Spawn();
+		Room.RunUntil(() => Room.Girl != null, 180);
+		Assert.False(spawn._actor.active);
+		Assert.Equal(GameManager.PlayMode.BOY_AND_GIRL, MM.Get._gameManager.CurrentPlayMode);
+		Assert.True(MM.Get._gameState.GetFlag("joinedAudrey"));
+		PlayerBase girl = Room.Girl;
+		Assert.True(girl.IsAlive());
+		Assert.Equal(new Vector3(3f, 0f, 0f), girl.transform.position);
+
+		// She unfolds into the level; then player two's keys move her.
+		Room.RunUntil(() => girl._fold.GetT() == 1f, 120);
+		Engine.Hold(KeyCode.Keypad3, true);
+		Engine.RunFrames(30);
+		Engine.Hold(KeyCode.Keypad3, false);
+		Assert.True(girl.transform.position.x > 4f);
+		Assert.Equal(0f, Room.Player.transform.position.x);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void WhenOneCoopPlayerDiesTheCameraFollowsTheOtherAndACheckpointRevivesHim()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, PlayerHelpers.Hurt);
+		PlayerBase boy = Room.NewGame(Room.Landing, true);
+		PlayerBase girl = Room.Girl;
+		CameraBase camera = MM.Get._cameraManager.GetCurrentCamera();
+		Engine.Hold(KeyCode.Keypad3, true);
+		Engine.RunFrames(60);
+		Engine.Hold(KeyCode.Keypad3, false);
+		Assert.Equal(0f, camera.LastTrackPosition.x, 1);
+
+		boy.TakeDamage(new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero));
+		Assert.False(boy.IsAlive());
+		Assert.Equal(1, MM.Get._gameManager.CurrentCameraController);
+		Engine.RunFrames(100);
+		Assert.True(camera.LastTrackPosition.x > 3f);
+		// He has folded away; the game goes on with her.
+		Assert.False(boy.gameObject.active);
+		Assert.True(MM.Get._playerManager.IsAlive());
+		Assert.Equal(Room.Landing, MM.Get._levelManager.CurrentLevel);
+
+		MM.Get._gameState.SetCheckPoint(new Vector3(6f, 0.5f, 0f), 1f);
+		Assert.True(boy.IsAlive());
+		Assert.Equal(new Vector3(6f, 0f, 0f), boy.transform.position);
+		Room.RunUntil(() => boy._fold.GetT() == 1f, 120);
+		Assert.True(boy.gameObject.active);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void ACoopPlayerLeftOutOfViewIsTeleportedToThePlayerTheCameraFollows()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, root => PlayerHelpers.Block(root, 20f, 60f, -1f, 0f));
+		PlayerBase boy = Room.NewGame(Room.Landing, true);
+		PlayerBase girl = Room.Girl;
+		CameraBase camera = MM.Get._cameraManager.GetCurrentCamera();
+
+		// They run apart; the camera stays with the boy.
+		Engine.Hold(KeyCode.RightArrow, true);
+		Engine.Hold(KeyCode.Keypad1, true);
+		Room.RunUntil(() => !camera.CheckPointVisible(girl.transform.position), 360);
+		Engine.Hold(KeyCode.Keypad1, false);
+		float gone = Time.time;
+		Room.RunUntil(() => girl.transform.position.x > 0f, 360);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Assert.InRange(Time.time - gone, 3f, 3.2f);
+		Assert.InRange(girl.transform.position.x, boy.transform.position.x - 1f, boy.transform.position.x + 1f);
+		Assert.True(camera.CheckPointVisible(girl.transform.position));
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void TheHudCountsCollectedStarsAndTheBackpackShowsEachItemWithItsCountForEquipping()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, PlayerHelpers.HudArt);
+		PlayerBase player = Room.NewGame();
+		Engine.RunFrame();
+		Assert.Empty(Engine.GuiText);
+
+		// Collected stars show on the counter for a few seconds.
+		player._backpack._starCount += 5;
+		Engine.RunFrames(10);
+		Assert.Equal(new string[] { "5" }, Engine.GuiText);
+		Engine.RunFrames(420);
+		Assert.Empty(Engine.GuiText);
+
+		// The backpack pauses the game and shows the bombs held out of their maximum; down selects them, D equips them.
+		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.Bomb, 2);
+		Engine.Press(KeyCode.A);
+		Room.RunUntil(() => Engine.GuiText.Contains("Backpack"), 120);
+		Assert.True(MM.Get._gameManager.IsPaused());
+		// Its grid takes a moment to open before it takes a selection.
+		Engine.RunFrames(60);
+		Assert.Equal(new string[] { "/", "2", "3" }, new string[] { Engine.GuiText[0], Engine.GuiText[1], Engine.GuiText[2] });
+		Engine.Hold(KeyCode.DownArrow, true);
+		Engine.RunFrames(5);
+		Engine.Hold(KeyCode.DownArrow, false);
+		Engine.RunFrame();
+		Assert.Contains("Bomb", Engine.GuiText);
+		Engine.Press(KeyCode.D);
+		Engine.RunFrame();
+		Engine.Press(KeyCode.A);
+		Room.RunUntil(() => !MM.Get._gameManager.IsPaused(), 120);
+		Assert.Equal(BackpackItem.Type.Bomb, player._backpack.GetCurrentItem(0)._type);
+		Assert.Empty(Engine.Errors);
+	}
 }
 public class PlayerExplore
 {
@@ -210,16 +333,18 @@ public class PlayerExplore
 	public void Explore()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, PlayerHelpers.Hurt);
+		Room.Register(Room.Landing, PlayerHelpers.HudArt);
 		PlayerBase player = Room.NewGame();
-		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.LifeVest, 1);
-		BackpackItem vest = player._backpack.GetByType(BackpackItem.Type.LifeVest);
-		_out.WriteLine("vest=" + vest._count + "/" + vest._maxCount);
-		for (int i = 0; i < 400; i++)
+		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.Bomb, 2);
+		Engine.Press(KeyCode.A);
+		var f = typeof(HUD).GetField("_currentSelectionIndex", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance);
+		var x = typeof(HUD).GetField("_xLerp", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance);
+		for (int i = 0; i < 150; i++)
 		{
-			if (i == 10 || i == 20 || i == 80) player.TakeDamage(new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero));
+			if (i == 100) Engine.Hold(KeyCode.DownArrow, true);
+			if (i == 110) Engine.Hold(KeyCode.DownArrow, false);
 			Engine.RunFrame();
-			if (i % 5 == 0 || (i > 8 && i < 25)) _out.WriteLine(i + " p=" + player.transform.position + " state=" + player._currentState + " alive=" + player.IsAlive() + " vest=" + vest._count + " pmalive=" + MM.Get._playerManager.IsAlive() + " lvl=" + MM.Get._levelManager.CurrentLevel + " menu=" + MM.Get._menuManager.IsMenuOpen());
+			if (i % 5 == 0) _out.WriteLine(i + " sel=" + f.GetValue(player._hud) + " x=" + x.GetValue(player._hud) + " dir=" + player.GetInput().GetDirection() + " active=" + (HUD.GetActiveHUD() == player._hud) + " " + string.Join("|", Engine.GuiText));
 		}
 		foreach (var e in Engine.Errors) _out.WriteLine("ERR " + e);
 	}
