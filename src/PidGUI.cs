@@ -186,13 +186,14 @@ public static class PidGUI
 	}
 
 	/// <summary>
-	/// Where a world point is seen by the game camera, in layout coordinates (y down); z is its distance from the
+	/// Where a world point is seen by the main camera, in layout coordinates (y down); z is its distance from the
 	/// camera.
 	/// </summary>
 	public static Vector3 WorldToScreenPoint(Vector3 world)
 	{
-		// The game camera keeps its Camera switched off (it renders it itself), so Camera.main does not find it.
-		Vector3 p = MM.Get._cameraManager.GetMainCamera().camera.WorldToScreenPoint(world);
+		// A level's game camera keeps its Camera switched off (it renders it itself), so Camera.main does not find it.
+		CameraBase game = MM.Get._cameraManager.GetMainCamera();
+		Vector3 p = (game != null ? game.camera : Camera.main).WorldToScreenPoint(world);
 		return new Vector3((p.x - _offset.x) / _scale, (Screen.height - p.y - _offset.y) / _scale, p.z);
 	}
 

@@ -1,4 +1,3 @@
-using System;
 using System.Reflection;
 using UnityEngine;
 
@@ -20,9 +19,6 @@ public static class PlayerHelpers
 	public static void Grapes(GameObject root)
 	{
 		GameObject grape = (GameObject)Resources.Load("_Prefabs/Items/GravityGrape");
-		// The beam centres and lets the player jump out; set here, as the stand-in's prefab lists cannot set a bool yet.
-		GravityBeam beam = grape.GetComponent<GravityGrape>()._beamObjectNormal.GetComponent<GravityBeam>();
-		beam._centralizeForce = beam._jumpOutOfBeam = true;
 		foreach (string player in new string[] { "Boy", "Girl" })
 			root.transform.Find(player).GetComponent<PlayerBase>()._gravityGrape = grape;
 	}
@@ -81,19 +77,29 @@ public static class PlayerHelpers
 		return crate.AddComponent<MovableObject>();
 	}
 
+	/// <summary>Spikes on the floor from x0 to x1, which hurt a player by one point on touching.</summary>
+	public static void Spikes(GameObject root, float x0, float x1)
+	{
+		GameObject spikes = Child(root, "Spikes", new Vector3((x0 + x1) * 0.5f, 0.25f, 0f));
+		spikes.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		BoxCollider box = spikes.AddComponent<BoxCollider>();
+		box.size = new Vector3(x1 - x0, 0.5f, 2f);
+		box.isTrigger = true;
+		spikes.AddComponent<StaticDamage>()._damage = new Damage(Damage.DamageFlags.Spike, 1, Vector3.zero);
+	}
+
 	/// <summary>
-	/// What the player templates need to be hit: the hurt puff and broken vest prefabs they instantiate, and the meshes
-	/// of the vest's lifebar (its delimiters copy the value bar's mesh).
+	/// What the player templates need to be hit: the hurt puff and broken vest prefabs they instantiate, and the mesh
+	/// of the vest lifebar's value bar (its delimiters copy it).
 	/// </summary>
 	public static void Hurt(GameObject root)
 	{
 		foreach (string player in new string[] { "Boy", "Girl" })
 		{
 			PlayerBase pb = root.transform.Find(player).GetComponent<PlayerBase>();
-			pb._hurtEffect = Prefab("HurtEffect");
-			pb._brokenVest = Prefab("BrokenVest");
-			foreach (string bar in new string[] { "_value", "_echo", "_background" })
-				pb.transform.Find("_BackpackLifebar/_Graphics/" + bar).gameObject.AddComponent<MeshFilter>();
+			pb._hurtEffect = Engine.Prefab("HurtEffect");
+			pb._brokenVest = Engine.Prefab("BrokenVest");
+			pb.transform.Find("_BackpackLifebar/_Graphics/_value").gameObject.AddComponent<MeshFilter>();
 		}
 	}
 
@@ -130,13 +136,6 @@ public static class PlayerHelpers
 		}
 	}
 
-	static Texture2D Texture(string name)
-	{
-		Texture2D texture = new Texture2D(1, 1);
-		texture.name = name;
-		return texture;
-	}
-
 	/// <summary>Audrey standing in the level at x as an actor, and the script that swaps her for player 2 there.</summary>
 	public static SpawnPlayer2Script Audrey(GameObject root, float x)
 	{
@@ -145,12 +144,6 @@ public static class PlayerHelpers
 		SpawnPlayer2Script spawn = Child(root, "SpawnPlayer2", new Vector3(x, 0.75f, 0f)).AddComponent<SpawnPlayer2Script>();
 		spawn._actor = actor;
 		return spawn;
-	}
-
-	/// <summary>A prefab outside the scene, as the stand-in's Resources makes of a .prefab file (its internal asset constructor).</summary>
-	static GameObject Prefab(string name)
-	{
-		return (GameObject)Activator.CreateInstance(typeof(GameObject), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { name, true }, null);
 	}
 
 	static GameObject Child(GameObject parent, string name, Vector3 position)
@@ -168,5 +161,13 @@ public static class PlayerHelpers
 		clip.name = name;
 		clip.SetCurve(string.Empty, typeof(Transform), "localPosition.y", AnimationCurve.Linear(0f, 0f, 0.5f, 0f));
 		return clip;
+	}
+
+	/// <summary>A blank texture of the name.</summary>
+	static Texture2D Texture(string name)
+	{
+		Texture2D texture = new Texture2D(1, 1);
+		texture.name = name;
+		return texture;
 	}
 }

@@ -2,8 +2,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The player's moves, items and co-op partner in a room built by the Room helper, entered by a new game: keys
-/// pressed through the stand-in's input, frames run.
+/// The player in a room built by the Room helper, entered by a new game: his moves, what he does with the level's
+/// objects, his hits, scripted control, the co-op partner and the HUD; keys pressed through the stand-in's input,
+/// frames run.
 /// </summary>
 public class PlayerTests
 {
@@ -27,11 +28,12 @@ public class PlayerTests
 		Assert.True(player.IsCrouching());
 		Assert.InRange(player.transform.position.x, 4.9f, 5.1f);
 
+		// Out from under it he gets up and runs on.
 		Room.RunUntil(() => !player.IsCrouching(), 120);
 		Assert.True(player.transform.position.x > 6f);
 		Engine.RunFrames(30);
+		Assert.True(player._isRunning);
 		Engine.Hold(KeyCode.RightArrow, false);
-		Assert.True(player._isRunning || player.transform.position.x > 8f);
 		Assert.Equal(0f, player.transform.position.y, 3);
 		Assert.Empty(Engine.Errors);
 	}
@@ -82,6 +84,24 @@ public class PlayerTests
 		Assert.True(beam.IsDisabled());
 		Room.RunUntil(player.IsOnGround, 120);
 		Assert.Equal(0f, player.transform.position.y, 3);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void WithNoBeamStandingCCancelsTheGrapeInFlightWhichThenMakesNone()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, PlayerHelpers.Grapes);
+		Room.NewGame();
+		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.GravityBeam, 1);
+
+		Engine.Press(KeyCode.X);
+		Engine.RunFrames(3);
+		Assert.Single(GravityGrape._ALL_GRAPES);
+		Engine.Press(KeyCode.C);
+		Engine.RunFrames(60);
+		Assert.Empty(GravityGrape._ALL_GRAPES);
+		Assert.Empty(GravityBeam._ALL_BEAMS);
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -148,27 +168,28 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void TheLifeVestTakesAHitThenAfterAMomentOfSafetyTheNextHitKillsThePlayer()
+	public void OnSpikesTheLifeVestTakesTheFirstHitThenAfterAMomentOfSafetyTheNextHitKillsThePlayer()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, PlayerHelpers.Hurt);
+		Room.Register(Room.Landing, root =>
+		{
+			PlayerHelpers.Hurt(root);
+			PlayerHelpers.Spikes(root, 1.5f, 10f);
+		});
 		PlayerBase player = Room.NewGame();
 		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.LifeVest, 1);
 		BackpackItem vest = player._backpack.GetByType(BackpackItem.Type.LifeVest);
 
-		player.TakeDamage(new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero));
+		Engine.Hold(KeyCode.RightArrow, true);
+		Room.RunUntil(() => vest._count == 0, 60);
+		float hit = Time.time;
 		Assert.True(player.IsAlive());
-		Assert.Equal(0, vest._count);
 		Assert.Equal(PlayerStateID.TakingDamage, player._currentState);
 
-		// Hit again at once, he is not hurt; once he is back on his feet, he is.
-		Engine.RunFrames(10);
-		player.TakeDamage(new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero));
-		Assert.True(player.IsAlive());
-		Room.RunUntil(player.IsOnGround, 120);
-		Engine.RunFrames(30);
-		player.TakeDamage(new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero));
-		Assert.False(player.IsAlive());
+		// Still on the spikes, he is safe for a moment, then the next hit kills him.
+		Room.RunUntil(() => !player.IsAlive(), 120);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Assert.InRange(Time.time - hit, 0.8f, 1.2f);
 		Assert.False(MM.Get._playerManager.IsAlive());
 		Assert.True(MM.Get._playerManager.GetPlayerSettings(0)._died);
 		Assert.Empty(Engine.Errors);
@@ -322,30 +343,5 @@ public class PlayerTests
 		Room.RunUntil(() => !MM.Get._gameManager.IsPaused(), 120);
 		Assert.Equal(BackpackItem.Type.Bomb, player._backpack.GetCurrentItem(0)._type);
 		Assert.Empty(Engine.Errors);
-	}
-}
-public class PlayerExplore
-{
-	readonly Xunit.Abstractions.ITestOutputHelper _out;
-	public PlayerExplore(Xunit.Abstractions.ITestOutputHelper o) { _out = o; }
-
-	[Fact]
-	public void Explore()
-	{
-		Fresh.Start();
-		Room.Register(Room.Landing, PlayerHelpers.HudArt);
-		PlayerBase player = Room.NewGame();
-		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.Bomb, 2);
-		Engine.Press(KeyCode.A);
-		var f = typeof(HUD).GetField("_currentSelectionIndex", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance);
-		var x = typeof(HUD).GetField("_xLerp", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance);
-		for (int i = 0; i < 150; i++)
-		{
-			if (i == 100) Engine.Hold(KeyCode.DownArrow, true);
-			if (i == 110) Engine.Hold(KeyCode.DownArrow, false);
-			Engine.RunFrame();
-			if (i % 5 == 0) _out.WriteLine(i + " sel=" + f.GetValue(player._hud) + " x=" + x.GetValue(player._hud) + " dir=" + player.GetInput().GetDirection() + " active=" + (HUD.GetActiveHUD() == player._hud) + " " + string.Join("|", Engine.GuiText));
-		}
-		foreach (var e in Engine.Errors) _out.WriteLine("ERR " + e);
 	}
 }
