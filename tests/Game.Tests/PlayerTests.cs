@@ -255,10 +255,14 @@ public class PlayerTests
 	}
 
 	[Fact]
-	public void WhenOneCoopPlayerDiesTheCameraFollowsTheOtherAndACheckpointRevivesHim()
+	public void WhenOneCoopPlayerDiesTheCameraFollowsTheOtherAndTheNextCheckpointRevivesHim()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, PlayerHelpers.Hurt);
+		Room.Register(Room.Landing, root =>
+		{
+			PlayerHelpers.Hurt(root);
+			Flow.CheckPoint(root, new Vector3(7f, 0.5f, 0f), true);
+		});
 		PlayerBase boy = Room.NewGame(Room.Landing, true);
 		PlayerBase girl = Room.Girl;
 		CameraBase camera = MM.Get._cameraManager.GetCurrentCamera();
@@ -277,9 +281,11 @@ public class PlayerTests
 		Assert.True(MM.Get._playerManager.IsAlive());
 		Assert.Equal(Room.Landing, MM.Get._levelManager.CurrentLevel);
 
-		MM.Get._gameState.SetCheckPoint(new Vector3(6f, 0.5f, 0f), 1f);
-		Assert.True(boy.IsAlive());
-		Assert.Equal(new Vector3(6f, 0f, 0f), boy.transform.position);
+		// She reaches a checkpoint: he comes back there.
+		Engine.Hold(KeyCode.Keypad3, true);
+		Room.RunUntil(boy.IsAlive, 60);
+		Engine.Hold(KeyCode.Keypad3, false);
+		Assert.Equal(new Vector3(7f, 0f, 0f), boy.transform.position);
 		Room.RunUntil(() => boy._fold.GetT() == 1f, 120);
 		Assert.True(boy.gameObject.active);
 		Assert.Empty(Engine.Errors);
