@@ -100,10 +100,7 @@ public static class Flow
 	/// pictures by its track's samples).</summary>
 	static AudioClip Clip(string name, float seconds)
 	{
-		AudioClip clip = (AudioClip)System.Activator.CreateInstance(typeof(AudioClip), true);
-		clip.name = name;
-		typeof(AudioClip).GetField("_samples", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(clip, (int)(seconds * clip.frequency));
-		return clip;
+		return AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false, false);
 	}
 
 	/// <summary>Opens the pause menu with the menu key (a moment after the loading screen closed).</summary>

@@ -8,6 +8,17 @@ namespace UnityEngine
 		/// <summary>A placeholder clip: one second at 44100 Hz.</summary>
 		internal AudioClip() { }
 
+		/// <summary>A silent clip of the given length, as the engine makes one for generated sound.</summary>
+		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool _3D, bool stream)
+		{
+			AudioClip clip = new AudioClip();
+			clip.name = name;
+			clip._samples = lengthSamples;
+			clip._channels = channels;
+			clip._frequency = frequency;
+			return clip;
+		}
+
 		public float length { get { return (float)_samples / _frequency; } }
 		public int samples { get { return _samples; } }
 		public int frequency { get { return _frequency; } }
