@@ -790,6 +790,8 @@ public class GameManager : StatefulManager
       _inTransition = true;
 
       GravityGrape.RemoveAll();
+      GravityBeam.RemoveAll();
+      BurstBeam.RemoveAll();
    }
    
    
