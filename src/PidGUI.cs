@@ -186,12 +186,14 @@ public static class PidGUI
 	}
 
 	/// <summary>
-	/// Where a world point is seen by the main camera, in layout coordinates (y down); z is its distance from the
-	/// camera.
+	/// Where a world point is seen by the game camera (in a level; the main camera elsewhere), in layout coordinates
+	/// (y down); z is its distance from the camera.
 	/// </summary>
 	public static Vector3 WorldToScreenPoint(Vector3 world)
 	{
-		Vector3 p = Camera.main.WorldToScreenPoint(world);
+		// The game camera is rendered by hand and left disabled, so Camera.main does not find it.
+		CameraBase game = MM.Get._cameraManager.GetCurrentCamera();
+		Vector3 p = (game != null ? game.camera : Camera.main).WorldToScreenPoint(world);
 		return new Vector3((p.x - _offset.x) / _scale, (Screen.height - p.y - _offset.y) / _scale, p.z);
 	}
 

@@ -1,0 +1,153 @@
+using UnityEngine;
+
+/// <summary>
+/// The scene objects of the story jobs, built as a level scene holds them: a talking NPC, ...
+/// </summary>
+public static class StoryHelpers
+{
+	/// <summary>
+	/// An InteractableNPC of the CommonNPCBehaviour entry, standing at x on the floor: its graphics with the clips its
+	/// behaviour names, its talk text above it, the mark the player walks to (targetX) and an interaction box 6 wide.
+	/// </summary>
+	public static InteractableNPC Npc(GameObject root, string behaviour, float x, float targetX)
+	{
+		GameObject o = Child(root, "NPC");
+		o.transform.position = new Vector3(x, 0f, 0f);
+		GameObject graphics = Child(o, "_Graphics");
+		Animation animation = graphics.AddComponent<Animation>();
+		foreach (string clip in new string[] { "idle", "idle_to_talk", "talk", "talk_to_idle" }) animation.AddClip(Clip(clip, 0.5f), clip);
+
+		GameObject text = Child(o, "InteractGUIText");
+		text.transform.localPosition = new Vector3(0f, 2f, 0f);
+		text.AddComponent<TextMesh>();
+		text.AddComponent<MeshRenderer>();
+		text.AddComponent<TextMeshScript>();
+
+		Child(o, "PlayerTargetPosition").transform.position = new Vector3(targetX, 0f, 0f);
+		GameObject box = Child(o, "InteractCollision");
+		box.transform.localPosition = new Vector3(0f, 1f, 0f);
+		box.transform.localScale = new Vector3(6f, 2f, 1f);
+
+		InteractableNPC npc = o.AddComponent<InteractableNPC>();
+		npc._name = behaviour;
+		npc._graphics = graphics;
+		npc._playerDirection = Mathf.Sign(x - targetX);
+		return npc;
+	}
+
+	/// <summary>The player template's Actor, as the player prefab carries it, with its text box anchored above him.</summary>
+	public static Actor PlayerActor(GameObject root, string template)
+	{
+		Actor actor = Speaker(Child(root, template));
+		actor._isPlayer = true;
+		return actor;
+	}
+
+	/// <summary>A speaking NPC standing on the floor at x.</summary>
+	public static Actor Speaker(GameObject root, string name, float x)
+	{
+		GameObject o = Child(root, name);
+		o.transform.position = new Vector3(x, 0f, 0f);
+		return Speaker(o);
+	}
+
+	static Actor Speaker(GameObject o)
+	{
+		Actor actor = o.AddComponent<Actor>();
+		GameObject anchor = Child(o, "Anchor");
+		anchor.transform.localPosition = new Vector3(0f, 2f, 0f);
+		actor._anchor = anchor.AddComponent<Anchor>();
+		actor._anchor._corner = Anchor.Corner.BOTTOM_LEFT;
+		return actor;
+	}
+
+	/// <summary>
+	/// A conversation at x: its script, its NPCs and script targets, the trigger a player starts it by touching
+	/// (1 wide, 2 high) and the marks the players stand on, the one who touched it at x and the other one unit left.
+	/// </summary>
+	public static DialogController Conversation(GameObject root, string name, float x, string script, Actor[] npcs, params GameObject[] objects)
+	{
+		GameObject o = Child(root, name);
+		o.transform.position = new Vector3(x, 0f, 0f);
+		GameObject trigger = Child(o, "_Collision");
+		trigger.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		trigger.transform.localPosition = new Vector3(0f, 1f, 0f);
+		BoxCollider box = trigger.AddComponent<BoxCollider>();
+		box.size = new Vector3(1f, 2f, 2f);
+		box.isTrigger = true;
+		trigger.AddComponent<CollisionBehavior>();
+		Child(o, "PlayerTargetPosition0");
+		Child(o, "PlayerTargetPosition1").transform.localPosition = new Vector3(-1f, 0f, 0f);
+
+		DialogController dialog = o.AddComponent<DialogController>();
+		dialog._script = new TextAsset(script);
+		dialog._npcs = npcs;
+		dialog._objects = objects;
+		return dialog;
+	}
+
+	/// <summary>
+	/// A backpack item pickup prefab, as a level's reward spawns it: it folds out, floats, and gives its item to the
+	/// player whose outer box touches its sphere.
+	/// </summary>
+	public static GameObject Pickup()
+	{
+		GameObject pickup = Engine.Prefab("ItemPickup");
+		pickup.AddComponent<FoldBehavior>()._startFolded = true;
+		BackpackItemPickup bip = pickup.AddComponent<BackpackItemPickup>();
+		bip._itemTextures = new Texture[System.Enum.GetValues(typeof(BackpackItem.Type)).Length];
+		bip._audioCollects = new BackpackItemPickup.AudioHolder[0];
+		bip._audioCollectDefault = bip._audioFull = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
+		GameObject collision = PrefabChild(pickup, "_Collision");
+		collision.layer = LayerMask.NameToLayer("CollisionBehaviourNoSelf");
+		SphereCollider sphere = collision.AddComponent<SphereCollider>();
+		sphere.radius = 0.5f;
+		sphere.isTrigger = true;
+		collision.AddComponent<CollisionBehavior>();
+		GameObject graphics = PrefabChild(pickup, "Graphics");
+		MeshRenderer icon = PrefabChild(graphics, "pickup").AddComponent<MeshRenderer>();
+		icon.sharedMaterials = new Material[] { icon.sharedMaterial, new Material(icon.sharedMaterial) };
+		return pickup;
+	}
+
+	/// <summary>A child of a prefab, outside the scene as its prefab is.</summary>
+	static GameObject PrefabChild(GameObject prefab, string name)
+	{
+		GameObject child = Engine.Prefab(name);
+		child.transform.parent = prefab.transform;
+		child.transform.localPosition = Vector3.zero;
+		return child;
+	}
+
+	public static bool Drawn(string text)
+	{
+		return Engine.GuiText.Contains(text);
+	}
+
+	/// <summary>A clip of a model, of the given length.</summary>
+	public static AnimationClip Clip(string name, float length)
+	{
+		AnimationClip clip = new AnimationClip();
+		clip.name = name;
+		clip.SetCurve(string.Empty, typeof(Transform), "localPosition.y", AnimationCurve.Linear(0f, 0f, length, 0f));
+		return clip;
+	}
+
+	/// <summary>The object at a path below parent, made with the missing objects on the way, at their parent's place.</summary>
+	public static GameObject Child(GameObject parent, string path)
+	{
+		Transform t = parent.transform;
+		foreach (string part in path.Split('/'))
+		{
+			Transform next = t.Find(part);
+			if (next == null)
+			{
+				next = new GameObject(part).transform;
+				next.parent = t;
+				next.localPosition = Vector3.zero;
+			}
+			t = next;
+		}
+		return t.gameObject;
+	}
+}
