@@ -110,6 +110,54 @@ public static class StoryHelpers
 		return pickup;
 	}
 
+	/// <summary>
+	/// The cave where the chest grants the gravity beam: the chest at x (an interaction box 6 wide; the clips of the
+	/// player's opening and of looking at his hands; its lid's clip; a root motion that keeps the player in place; the
+	/// NPC the player turns to), the cave's lights, burst, beam and pickups, a camera modifier that zooms the view in
+	/// (track distance 12) and one that shakes it, and the conversation after the burst, which calls back the cutscene.
+	/// </summary>
+	public static CutsceneCave Cave(GameObject root, float x, int id, string script)
+	{
+		GameObject o = Child(root, "Cave");
+		CutsceneCave cave = o.AddComponent<CutsceneCave>();
+		o.AddComponent<SaveObjectScript>()._uniqueID = id;
+		cave._lightingDark = Child(o, "LightingDark");
+		cave._lightingNormal = Child(o, "LightingNormal");
+		cave._chestBeam = Child(o, "ChestBeam");
+		cave._burstEffect = Child(o, "Burst");
+		cave._pickupContainer = Child(o, "Pickups");
+
+		CameraModifier zoom = Child(o, "ZoomIn").AddComponent<CameraModifier>();
+		CameraEffectSetValue distance = new CameraEffectSetValue();
+		distance._changeValue = CameraEffectSetValue.CameraModifyValue.TrackDistance;
+		distance._fValue = 12f;
+		zoom._cameraMutatorStatic = new CameraMutatorStatic(distance, 0.5f, 0.5f, 10f);
+		cave._cameraModifierZoomIn = zoom;
+		CameraModifier shake = Child(o, "Shake").AddComponent<CameraModifier>();
+		shake._cameraMutatorTimed = new CameraMutatorTimed(new CameraEffectShake(), 1f, 0.2f, 0.2f, 100f);
+		cave._cameraModifierShake = shake;
+
+		GameObject c = Child(o, "Chest");
+		c.transform.position = new Vector3(x, 0f, 0f);
+		Animation clips = c.AddComponent<Animation>();
+		clips.AddClip(Clip("opend_chest", 2.5f), "opend_chest");
+		clips.AddClip(Clip("look_at_hands", 1f), "look_at_hands");
+		Child(c, "_Graphics/chest").AddComponent<Animation>().AddClip(Clip("opend_chest", 2.5f), "opend_chest");
+		GameObject box = Child(c, "InteractCollision");
+		box.transform.localPosition = new Vector3(0f, 1f, 0f);
+		box.transform.localScale = new Vector3(6f, 2f, 1f);
+		RootMotionCurve motion = c.AddComponent<RootMotionCurve>();
+		motion._positionX = AnimationCurve.Linear(0f, 0f, 1f, 0f);
+		motion._positionY = AnimationCurve.Linear(0f, 0f, 1f, 0f);
+		InteractableChest chest = c.AddComponent<InteractableChest>();
+		chest._cutscene = cave;
+		chest._audio = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
+		cave._chest = chest;
+
+		cave._dialog = Conversation(root, "CaveDialog", x - 0.5f, script, new Actor[] { Speaker(c) }, o);
+		return cave;
+	}
+
 	/// <summary>A child of a prefab, outside the scene as its prefab is.</summary>
 	static GameObject PrefabChild(GameObject prefab, string name)
 	{

@@ -99,4 +99,88 @@ public class StoryTests
 		Room.RunUntil(() => StoryHelpers.Drawn("Mind the"), 300);
 		Assert.Empty(Engine.Errors);
 	}
+
+	[Fact]
+	public void TheLandingWakeUpHoldsThePlayerOnceAndNotAfterAReload()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, root =>
+		{
+			GameObject mark = StoryHelpers.Child(root, "WakeUpMark");
+			mark.transform.position = new Vector3(-3f, 0f, 0f);
+			// Level content: a template that a restart spawns again.
+			GameObject o = StoryHelpers.Child(root, "WakeUp");
+			o.AddComponent<ActivationControl>();
+			CutsceneLanding wakeUp = o.AddComponent<CutsceneLanding>();
+			wakeUp._wakeUpClip = StoryHelpers.Clip("wake_up", 1f);
+			wakeUp._wakeUpSound = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
+			wakeUp._playerPosition = mark.transform;
+		});
+		PlayerBase player = Room.NewGame();
+
+		// He lies on the mark, held still on the clip's first frame, for 4 s; then the clip plays and he gets up facing
+		// right, with control.
+		Assert.True(MM.Get._gameState.GetFlag("landing_wakeup_played"));
+		Assert.Equal(PlayerStateID.Control, player._currentState);
+		Assert.Equal(-3f, player.transform.position.x, 3);
+		Assert.True(player._animation.IsPlaying("wakeUp"));
+		Assert.Equal(0f, player._animation["wakeUp"].time);
+		Room.RunUntil(() => player._currentState == PlayerStateID.OnGround, 360);
+		Assert.Equal(1f, player._dir);
+		Assert.Null(player._animation["wakeUp"]);
+
+		// The flag is kept: the level reloaded (as a restart does) lets the player go from the door at once.
+		MM.Get._levelManager.LoadLevel(Room.Landing);
+		Room.RunUntil(() => Room.Player != null && Room.Player != player && Room.Player.IsAlive() && !MM.Get._gameManager.IsPaused());
+		Engine.RunFrame();
+		Assert.Equal(PlayerStateID.OnGround, Room.Player._currentState);
+		Assert.Equal(0f, Room.Player.transform.position.x, 3);
+		Assert.Empty(Object.FindObjectsOfType(typeof(CutsceneLanding)));
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void OpeningTheCaveChestGrantsTheGravityBeam()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, root =>
+		{
+			StoryHelpers.PlayerActor(root, "Boy");
+			StoryHelpers.Cave(root, 3f, 1234, "{\"script\":[{\"object\":0,\"call\":\"PlayHandAnim\"},{\"player\":0,\"text\":\"cave_hands_01\"},{\"object\":0,\"call\":\"FinishCutscene\"}]}");
+		});
+		PlayerBase player = Room.NewGame();
+		CameraBase cam = MM.Get._cameraManager.GetCurrentCamera();
+		GameObject cave = GameObject.Find("Cave");
+		Engine.RunFrame();
+
+		// INTERACT by the chest: the view zooms in (its modifier is spent), and the player walks to the chest and opens it.
+		Engine.Press(KeyCode.S);
+		Engine.RunFrames(30);
+		Assert.Equal(PlayerStateID.Control, player._currentState);
+		Assert.Equal(-12f, cam.transform.position.z, 1);
+		Assert.False(cave.transform.Find("ZoomIn").gameObject.active);
+		Room.RunUntil(() => player._animation.IsPlaying("cave_chest_open"), 120);
+		Assert.Equal(3f, player.transform.position.x, 1);
+
+		// The lid opens: the cave lights up, and the burst ends in a white flash that grants both players the beam and
+		// marks the chest opened.
+		Room.RunUntil(() => MM.Get._gameState._backPacks[0].GetByType(BackpackItem.Type.GravityBeam)._isAquired, 600);
+		Assert.Equal(Color.white, MM.Get._fade._flashColor);
+		Assert.True(MM.Get._fade.Flash > 0.9f);
+		Assert.True(cave.transform.Find("LightingNormal").gameObject.active);
+		Assert.False(cave.transform.Find("LightingDark").gameObject.active);
+		Assert.True(MM.Get._gameState._backPacks[1].GetByType(BackpackItem.Type.GravityBeam)._isAquired);
+		Assert.True(MM.Get._gameState.GetFlag("gravityBeam"));
+		Assert.True(MM.Get._gameState.GetFlag("1234"));
+
+		// Once the flash has faded he looks at his glowing hands and says so, and then he can move again.
+		Room.RunUntil(() => StoryHelpers.Drawn("My hands... they are glowing!"), 600);
+		Assert.Equal(PlayerStateID.Control, player._currentState);
+		Room.RunUntil(() => player._currentState == PlayerStateID.OnGround, 600);
+		Engine.Hold(KeyCode.RightArrow, true);
+		Room.RunUntil(() => player.transform.position.x > 3.5f, 600);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Assert.Null(player._animation["look_at_hands"]);
+		Assert.Empty(Engine.Errors);
+	}
 }
