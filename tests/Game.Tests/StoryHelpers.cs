@@ -62,20 +62,12 @@ public static class StoryHelpers
 	}
 
 	/// <summary>
-	/// A conversation at x: its script, its NPCs and script targets, the trigger a player starts it by touching
-	/// (1 wide, 2 high) and the marks the players stand on, the one who touched it at x and the other one unit left.
+	/// A conversation at x: its script, its NPCs and script targets, the trigger a player starts it by touching and
+	/// the marks the players stand on, the one who touched it at x and the other one unit left.
 	/// </summary>
 	public static DialogController Conversation(GameObject root, string name, float x, string script, Actor[] npcs, params GameObject[] objects)
 	{
-		GameObject o = Child(root, name);
-		o.transform.position = new Vector3(x, 0f, 0f);
-		GameObject trigger = Child(o, "_Collision");
-		trigger.layer = LayerMask.NameToLayer("CollisionBehaviour");
-		trigger.transform.localPosition = new Vector3(0f, 1f, 0f);
-		BoxCollider box = trigger.AddComponent<BoxCollider>();
-		box.size = new Vector3(1f, 2f, 2f);
-		box.isTrigger = true;
-		trigger.AddComponent<CollisionBehavior>();
+		GameObject o = Volume(root, name, x);
 		Child(o, "PlayerTargetPosition0");
 		Child(o, "PlayerTargetPosition1").transform.localPosition = new Vector3(-1f, 0f, 0f);
 
@@ -97,7 +89,7 @@ public static class StoryHelpers
 		BackpackItemPickup bip = pickup.AddComponent<BackpackItemPickup>();
 		bip._itemTextures = new Texture[System.Enum.GetValues(typeof(BackpackItem.Type)).Length];
 		bip._audioCollects = new BackpackItemPickup.AudioHolder[0];
-		bip._audioCollectDefault = bip._audioFull = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
+		bip._audioCollectDefault = bip._audioFull = Sound();
 		GameObject collision = PrefabChild(pickup, "_Collision");
 		collision.layer = LayerMask.NameToLayer("CollisionBehaviourNoSelf");
 		SphereCollider sphere = collision.AddComponent<SphereCollider>();
@@ -151,11 +143,41 @@ public static class StoryHelpers
 		motion._positionY = AnimationCurve.Linear(0f, 0f, 1f, 0f);
 		InteractableChest chest = c.AddComponent<InteractableChest>();
 		chest._cutscene = cave;
-		chest._audio = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
+		chest._audio = Sound();
 		cave._chest = chest;
 
 		cave._dialog = Conversation(root, "CaveDialog", x - 0.5f, script, new Actor[] { Speaker(c) }, o);
 		return cave;
+	}
+
+	/// <summary>A trigger volume at x: its "_Collision" child, 1 wide and 2 high on the floor, reports the players who touch it.</summary>
+	public static GameObject Volume(GameObject root, string name, float x)
+	{
+		GameObject o = Child(root, name);
+		o.transform.position = new Vector3(x, 0f, 0f);
+		GameObject trigger = Child(o, "_Collision");
+		trigger.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		trigger.transform.localPosition = new Vector3(0f, 1f, 0f);
+		BoxCollider box = trigger.AddComponent<BoxCollider>();
+		box.size = new Vector3(1f, 2f, 2f);
+		box.isTrigger = true;
+		trigger.AddComponent<CollisionBehavior>();
+		return o;
+	}
+
+	/// <summary>A tutorial volume at x with its script.</summary>
+	public static TutorialController Tutorial(GameObject root, string name, float x, string script)
+	{
+		TutorialController tutorial = Volume(root, name, x).AddComponent<TutorialController>();
+		tutorial._script = new TextAsset(script);
+		tutorial._inSound = tutorial._outSound = Sound();
+		return tutorial;
+	}
+
+	/// <summary>A sound clip (a placeholder from Resources: clips are assets).</summary>
+	public static AudioClip Sound()
+	{
+		return (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
 	}
 
 	/// <summary>A child of a prefab, outside the scene as its prefab is.</summary>
@@ -167,9 +189,20 @@ public static class StoryHelpers
 		return child;
 	}
 
+	/// <summary>Whether the text was drawn in the last frame, as one line.</summary>
 	public static bool Drawn(string text)
 	{
 		return Engine.GuiText.Contains(text);
+	}
+
+	/// <summary>Whether a text beginning so was drawn in the last frame (its first line).</summary>
+	public static bool Shown(string start)
+	{
+		foreach (string text in Engine.GuiText)
+		{
+			if (text.StartsWith(start)) return true;
+		}
+		return false;
 	}
 
 	/// <summary>A clip of a model, of the given length.</summary>

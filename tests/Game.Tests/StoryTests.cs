@@ -113,7 +113,7 @@ public class StoryTests
 			o.AddComponent<ActivationControl>();
 			CutsceneLanding wakeUp = o.AddComponent<CutsceneLanding>();
 			wakeUp._wakeUpClip = StoryHelpers.Clip("wake_up", 1f);
-			wakeUp._wakeUpSound = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
+			wakeUp._wakeUpSound = StoryHelpers.Sound();
 			wakeUp._playerPosition = mark.transform;
 		});
 		PlayerBase player = Room.NewGame();
@@ -181,6 +181,111 @@ public class StoryTests
 		Room.RunUntil(() => player.transform.position.x > 3.5f, 600);
 		Engine.Hold(KeyCode.RightArrow, false);
 		Assert.Null(player._animation["look_at_hands"]);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void ATimedTutorialShowsItsTextWhenThePlayerWalksInAndTimesOut()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, root =>
+		{
+			StoryHelpers.Tutorial(root, "JumpTutorial", 2f, "{\"timed\":true,\"time\":3,\"script\":[{\"text\":\"tutorial_jump\",\"x\":0.5,\"y\":1}]}");
+			StoryHelpers.Tutorial(root, "CoopTutorial", 2f, "{\"timed\":true,\"time\":3,\"script\":[{\"text\":\"tutorial_coop_jump\",\"x\":0.5,\"y\":0}]}")._coopOnly = true;
+		});
+		Room.NewGame();
+		// The co-op tutorial removes itself from a single player game.
+		Assert.Null(GameObject.Find("CoopTutorial"));
+
+		// Walking into the volume slides the box in, with the jump key named.
+		Engine.Hold(KeyCode.RightArrow, true);
+		Room.RunUntil(() => StoryHelpers.Drawn("Jump with Z."), 60);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Assert.True(MM.Get._dialogManager.DisplayingTutorial);
+		Assert.DoesNotContain("Jump onto each other with Z.", Engine.GuiText);
+
+		// It shows for its 3 s, then it is done, and stepping out and in again does not bring it back.
+		Engine.RunFrames(170);
+		Assert.True(StoryHelpers.Drawn("Jump with Z."));
+		Engine.RunFrames(15);
+		Assert.Empty(Engine.GuiText);
+		Assert.False(MM.Get._dialogManager.DisplayingTutorial);
+		Engine.Hold(KeyCode.LeftArrow, true);
+		Engine.RunFrames(30);
+		Engine.Hold(KeyCode.LeftArrow, false);
+		Engine.Hold(KeyCode.RightArrow, true);
+		Engine.RunFrames(30);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Engine.RunFrames(30);
+		Assert.Empty(Engine.GuiText);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void TheAreaTitleShowsOnceAPlayerWalksInOncePerArea()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, root =>
+		{
+			GameObject title = StoryHelpers.Volume(root, "IntroText", 2f);
+			title.AddComponent<ActivationControl>();
+			title.AddComponent<IntroTextController>()._sound = StoryHelpers.Sound();
+		});
+		PlayerBase player = Room.NewGame();
+
+		// Walking in shows the area's name for 4 s, and marks the area (by its short name) as introduced.
+		Engine.Hold(KeyCode.RightArrow, true);
+		Room.RunUntil(() => StoryHelpers.Drawn("The Landing"), 60);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Assert.True(MM.Get._gameState.GetFlag("Landing"));
+		Engine.RunFrames(230);
+		Assert.True(StoryHelpers.Drawn("The Landing"));
+		Engine.RunFrames(15);
+		Assert.Empty(Engine.GuiText);
+
+		// Back in the area (the level reloaded, as a restart does), the title is not shown again.
+		MM.Get._levelManager.LoadLevel(Room.Landing);
+		Room.RunUntil(() => Room.Player != null && Room.Player != player && Room.Player.IsAlive() && !MM.Get._gameManager.IsPaused());
+		Engine.RunFrame();
+		Assert.Empty(Object.FindObjectsOfType(typeof(IntroTextController)));
+		Engine.Hold(KeyCode.RightArrow, true);
+		Engine.RunFrames(40);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Assert.Empty(Engine.GuiText);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void AFirstItemsTipWaitsForTheTutorialThenShowsOneAtATime()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, root => StoryHelpers.Tutorial(root, "JumpTutorial", 2f, "{\"timed\":true,\"time\":3,\"script\":[{\"text\":\"tutorial_jump\",\"x\":0.5,\"y\":1}]}"));
+		Room.NewGame();
+		Engine.Hold(KeyCode.RightArrow, true);
+		Room.RunUntil(() => StoryHelpers.Drawn("Jump with Z."), 60);
+		Engine.Hold(KeyCode.RightArrow, false);
+
+		// Picked up while the tutorial shows: two new items and one already had, which brings no tip.
+		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.MusicalBox, 1);
+		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.LaserBeam, 1);
+		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.MusicalBox, 1);
+		Assert.Equal(2, MM.Get._playerManager.GetItemBoxesCount());
+		Engine.RunFrames(120);
+		Assert.True(StoryHelpers.Drawn("Jump with Z."));
+		Assert.False(StoryHelpers.Shown("You got a music box!"));
+
+		// Once the tutorial is done, the tips come up one after the other, 10 s each.
+		Room.RunUntil(() => StoryHelpers.Shown("You got a music box!"), 120);
+		Assert.False(MM.Get._dialogManager.DisplayingTutorial);
+		Engine.RunFrames(570);
+		Assert.True(StoryHelpers.Shown("You got a music box!"));
+		Assert.False(StoryHelpers.Shown("You got the laser beam!"));
+		Room.RunUntil(() => StoryHelpers.Shown("You got the laser beam!"), 60);
+		Engine.RunFrames(570);
+		Assert.True(StoryHelpers.Shown("You got the laser beam!"));
+		Engine.RunFrames(30);
+		Assert.Empty(Engine.GuiText);
+		Assert.Equal(0, MM.Get._playerManager.GetItemBoxesCount());
 		Assert.Empty(Engine.Errors);
 	}
 }
