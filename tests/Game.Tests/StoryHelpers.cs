@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
 using UnityEngine;
 
 /// <summary>
@@ -5,6 +8,35 @@ using UnityEngine;
 /// </summary>
 public static class StoryHelpers
 {
+	// The Steam stand-in reads its folder with getenv, which .NET's Environment.SetEnvironmentVariable does not reach.
+	[DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
+	[DllImport("libc")] static extern int unsetenv(string name);
+
+	/// <summary>
+	/// A fresh start whose game will run on Steam, on the plug-in stand-in with a folder of the test's own, as the Steam
+	/// tests run it.
+	/// </summary>
+	public static void OnSteam()
+	{
+		string dir = Fresh.Start();
+		// An earlier session's Steam object, let go by the fresh start, shuts the stand-in down in its finalizer: let it
+		// run now, while IsSteam is off.
+		GC.Collect();
+		GC.WaitForPendingFinalizers();
+		setenv("PIDSTEAM_DIR", Path.Combine(dir, "steam"), 1);
+	}
+
+	/// <summary>After a game on Steam: later tests run offline, and this session's Steam object is let go (and
+	/// finalized) now, while IsSteam is off, so that it does not shut down a later test's session.</summary>
+	public static void Offline()
+	{
+		unsetenv("PIDSTEAM_DIR");
+		if (!Platform.IsSteam) return;
+		Fresh.Start();
+		GC.Collect();
+		GC.WaitForPendingFinalizers();
+	}
+
 	/// <summary>
 	/// An InteractableNPC of the CommonNPCBehaviour entry, standing at x on the floor: its graphics with the clips its
 	/// behaviour names, its talk text above it, the mark the player walks to (targetX) and an interaction box 6 wide.
@@ -172,6 +204,58 @@ public static class StoryHelpers
 		tutorial._script = new TextAsset(script);
 		tutorial._inSound = tutorial._outSound = Sound();
 		return tutorial;
+	}
+
+	/// <summary>
+	/// The end of the game at x: the landing trigger (1 wide, 2 high) and its animation, the players' marks a unit
+	/// right of it, the view the landing switches from and the one it triggers, the moving platform the players ride
+	/// in on, the black hole (far above, shrinking nothing) and its death volume, the effects, the credit music, and
+	/// the ending images (3 images of 2 s, waiting to be started).
+	/// </summary>
+	public static CutsceneEnding Ending(GameObject root, float x)
+	{
+		GameObject o = Child(root, "Ending");
+		o.transform.position = new Vector3(x, 0f, 0f);
+		o.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		BoxCollider box = o.AddComponent<BoxCollider>();
+		box.center = new Vector3(0f, 1f, 0f);
+		box.size = new Vector3(1f, 2f, 2f);
+		box.isTrigger = true;
+		CutsceneEnding ending = o.AddComponent<CutsceneEnding>();
+
+		ending._animation = Child(o, "Landing").AddComponent<Animation>();
+		ending._animation.clip = Clip("ending_landing", 2f);
+		ending._animation.AddClip(ending._animation.clip, "ending_landing");
+		ending._playerPositions = new Transform[] { Child(o, "Mark0").transform, Child(o, "Mark1").transform };
+		ending._playerPositions[0].localPosition = new Vector3(1f, 0f, 0f);
+		ending._playerPositions[1].localPosition = new Vector3(2f, 0f, 0f);
+
+		ending._oldMod = Child(o, "OldView").AddComponent<CameraModifier>();
+		ending._oldMod._cameraMutatorStatic = new CameraMutatorStatic(new CameraEffectFixedLocation(new Vector3(x, 0f, 0f)), 1f, 1f, 10f);
+		ending._mod = Child(o, "EndView").AddComponent<CameraModifier>();
+		ending._mod._cameraMutatorTimed = new CameraMutatorTimed(new CameraEffectFixedLocation(new Vector3(x, 5f, 0f)), 60f, 1f, 1f, 20f);
+
+		GameObject platform = Child(o, "Platform");
+		GameObject point = Child(platform, "Point");
+		point.tag = "ControlPoint";
+		point.transform.localPosition = new Vector3(0f, 10f, 0f);
+		ending._movingPlatform = platform.AddComponent<MovingPlatform>();
+
+		GameObject hole = Child(o, "BlackHole");
+		hole.transform.position = new Vector3(x, 40f, 0f);
+		ending._blackHole = hole.AddComponent<BlackHoleController>();
+		ending._blackHole._sizeControllingTransform = hole.transform;
+		ending._deathVolume = Child(o, "DeathVolume");
+		ending._effects = Child(o, "Effects");
+		ending._creditMusic = ending._creditMusicLoop = (AudioClip)Resources.Load("Sounds/Music/credits_MUS", typeof(AudioClip));
+		ending._landingSound = Sound();
+
+		ImageController images = Child(o, "EndingImages").AddComponent<ImageController>();
+		images._active = false;
+		images._textures = new Texture2D[] { new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1) };
+		images._script = new TextAsset("{\"script\":[{\"image\":0,\"time\":2,\"fade\":0.5},{\"image\":1,\"time\":2,\"fade\":0.5},{\"image\":2,\"time\":2,\"fade\":0.5}]}");
+		ending._imageController = images;
+		return ending;
 	}
 
 	/// <summary>A sound clip (a placeholder from Resources: clips are assets).</summary>

@@ -1,8 +1,13 @@
 using UnityEngine;
 using Xunit;
 
-public class StoryTests
+public class StoryTests : System.IDisposable
 {
+	public void Dispose()
+	{
+		StoryHelpers.Offline();
+	}
+
 	[Fact]
 	public void AShopkeepersConversationSpawnsTheRewardThePlayerPicksUp()
 	{
@@ -286,6 +291,66 @@ public class StoryTests
 		Engine.RunFrames(30);
 		Assert.Empty(Engine.GuiText);
 		Assert.Equal(0, MM.Get._playerManager.GetItemBoxesCount());
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void TheEndingFreezesThePlayersThenRunsTheImagesCreditsAndStatisticsBackToTheMainMenu()
+	{
+		// On Steam, where trophies are kept (the game's stand-in folder, as the Steam tests run it).
+		StoryHelpers.OnSteam();
+		Room.Register(Room.Landing, root => StoryHelpers.Ending(root, 2f));
+		PlayerBase player = Room.NewGame();
+		CutsceneEnding ending = (CutsceneEnding)Object.FindObjectOfType(typeof(CutsceneEnding));
+		GameObject images = ending._imageController.gameObject;
+
+		// Landing in the trigger freezes the player on his mark, unlocks the last trophy and Hard, and ends the black
+		// hole's pull.
+		Engine.Hold(KeyCode.RightArrow, true);
+		Room.RunUntil(() => !player.enabled, 60);
+		Engine.RunFrames(40);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Assert.Equal(new Vector3(3f, 0f, 0f), player.transform.position);
+		Assert.True(player._animation.IsPlaying("1drama_idle_loop"));
+		Assert.True(MM.Get._trophyManager.GetTrophyData(TrophyManager.TrophyId.GOODBYE_LITTLE_GUEST).IsUnlocked());
+		Assert.True(MM.Get._userManager.HardUnlocked);
+		Assert.False(ending._blackHole._active);
+		Assert.False(ending._deathVolume.active);
+		Assert.False(ending._movingPlatform.enabled);
+
+		// 9 s on, the credit music starts and the ending images run with the game held.
+		Room.RunUntil(() => MM.Get._audioManager.GetCurrentMusic() == ending._creditMusic, 540);
+		Engine.RunFrame();
+		Assert.True(MM.Get._gameManager.IsPaused());
+		Assert.Equal(1f, MM.Get._dialogManager.ImageBG);
+		Assert.True(images);
+
+		// After the images, the credits: a screen per entry (OK goes on), then the rolling credits (OK speeds them
+		// up), then the statistics of the game.
+		Room.RunUntil(() => !images && StoryHelpers.Drawn("Design") && StoryHelpers.Drawn("The design team"), 420);
+		Assert.IsType<CreditsMenu>(Menus.Top);
+		Engine.RunFrames(30);
+		foreach (string next in new string[] { "Programming", "Art", "Music and sound", "Thank you for playing" })
+		{
+			Menus.Press(KeyCode.Return);
+			Assert.True(StoryHelpers.Drawn(next), next);
+		}
+		Assert.IsType<RollingCreditsMenu>(Menus.Top);
+		Engine.Hold(KeyCode.Return, true);
+		Room.RunUntil(() => StoryHelpers.Drawn("statistics"), 900);
+		Engine.Hold(KeyCode.Return, false);
+		Engine.RunFrames(30);
+		Assert.IsType<TableMenu>(Menus.Top);
+		Assert.True(StoryHelpers.Drawn("upload score"));
+
+		// Uploading them, then the news of Hard, and the game is left for the main menu.
+		Menus.Press(KeyCode.Return);
+		Room.RunUntil(() => StoryHelpers.Drawn("your score has been uploaded."), 300);
+		Menus.Press(KeyCode.Return);
+		Assert.True(StoryHelpers.Drawn("hard difficulty unlocked!"));
+		Menus.Press(KeyCode.Return);
+		Room.RunUntil(() => MM.Get._levelManager.CurrentLevel == LevelManager.MainMenu && Menus.Top is MainMenu, 600);
+		Assert.False(MM.Get.InGameState());
 		Assert.Empty(Engine.Errors);
 	}
 }
