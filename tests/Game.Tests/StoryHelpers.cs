@@ -4,7 +4,8 @@ using System.Runtime.InteropServices;
 using UnityEngine;
 
 /// <summary>
-/// The scene objects of the story jobs, built as a level scene holds them: a talking NPC, ...
+/// The scene objects of the story jobs, built as a level scene holds them (talking NPCs, conversations, a reward
+/// pickup, the cave chest, trigger volumes, the ending), and the Steam start of the ending.
 /// </summary>
 public static class StoryHelpers
 {
@@ -137,7 +138,7 @@ public static class StoryHelpers
 	/// <summary>
 	/// The cave where the chest grants the gravity beam: the chest at x (an interaction box 6 wide; the clips of the
 	/// player's opening and of looking at his hands; its lid's clip; a root motion that keeps the player in place; the
-	/// NPC the player turns to), the cave's lights, burst, beam and pickups, a camera modifier that zooms the view in
+	/// Actor the player turns to), the cave's lights, burst, beam and pickups, a camera modifier that zooms the view in
 	/// (track distance 12) and one that shakes it, and the conversation after the burst, which calls back the cutscene.
 	/// </summary>
 	public static CutsceneCave Cave(GameObject root, float x, int id, string script)
@@ -209,7 +210,7 @@ public static class StoryHelpers
 	/// <summary>
 	/// The end of the game at x: the landing trigger (1 wide, 2 high) and its animation, the players' marks a unit
 	/// right of it, the view the landing switches from and the one it triggers, the moving platform the players ride
-	/// in on, the black hole (far above, shrinking nothing) and its death volume, the effects, the credit music, and
+	/// in on, the black hole (far above, its pull reaching no one) and its death volume, the effects, the credit music, and
 	/// the ending images (3 images of 2 s, waiting to be started).
 	/// </summary>
 	public static CutsceneEnding Ending(GameObject root, float x)

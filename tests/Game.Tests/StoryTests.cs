@@ -1,6 +1,10 @@
 using UnityEngine;
 using Xunit;
 
+/// <summary>
+/// The story jobs in a room entered by a new game: NPC talks and conversations, cutscenes, tutorials, area titles and
+/// item tips, and the ending. Keys pressed through the stand-in's input, frames run, what is drawn read back.
+/// </summary>
 public class StoryTests : System.IDisposable
 {
 	public void Dispose()
@@ -8,53 +12,10 @@ public class StoryTests : System.IDisposable
 		StoryHelpers.Offline();
 	}
 
-	[Fact]
-	public void AShopkeepersConversationSpawnsTheRewardThePlayerPicksUp()
-	{
-		Fresh.Start();
-		DialogController dialog = null;
-		Room.Register(Room.Landing, root =>
-		{
-			StoryHelpers.PlayerActor(root, "Boy");
-			GameObject spawn = StoryHelpers.Child(root, "RewardSpawn");
-			spawn.transform.position = new Vector3(3f, 1f, 0f);
-			DialogItemSpawn reward = spawn.AddComponent<DialogItemSpawn>();
-			reward._spawnItem = StoryHelpers.Pickup().transform;
-			reward._type = BackpackItem.Type.Bomb;
-			reward._giveToAll = true;
-			dialog = StoryHelpers.Conversation(root, "Shop", 3f, "{\"script\":[{\"npc\":0,\"text\":\"shop_reward_01\"},{\"object\":0,\"call\":\"SpawnItem\"},{\"player\":0,\"text\":\"shop_reward_02\"}]}",
-				new Actor[] { StoryHelpers.Speaker(root, "Shopkeeper", 4.5f) }, spawn);
-		});
-		PlayerBase player = Room.NewGame();
-		// The level's script lets the players start it (as Gourmand and KenChase do).
-		dialog.ActivateObject();
-
-		// Walking into its trigger starts it: the player is taken to his mark and faces the shopkeeper.
-		Engine.Hold(KeyCode.RightArrow, true);
-		Room.RunUntil(() => dialog.DialogActive, 120);
-		Engine.Hold(KeyCode.RightArrow, false);
-		Room.RunUntil(() => StoryHelpers.Drawn("You look like you could use these."), 300);
-		Assert.Equal(PlayerStateID.Control, player._currentState);
-		Assert.Equal(3f, player.transform.position.x, 1);
-		Assert.True(player._dir > 0f);
-
-		// The script's call spawns the reward over the mark, which gives every player as many bombs as they can carry,
-		// and the player answers.
-		Room.RunUntil(() => StoryHelpers.Drawn("Thank you!"), 600);
-		Assert.Equal(3, MM.Get._gameState._backPacks[0].GetByType(BackpackItem.Type.Bomb)._count);
-		Assert.Equal(3, MM.Get._gameState._backPacks[1].GetByType(BackpackItem.Type.Bomb)._count);
-		Assert.Null(Object.FindObjectOfType(typeof(BackpackItemPickup)));
-
-		Room.RunUntil(() => !dialog.DialogActive, 600);
-		Engine.RunFrame();
-		Assert.Equal(PlayerStateID.OnGround, player._currentState);
-		Assert.Empty(Engine.Errors);
-	}
-
 	/// <summary>
 	/// INTERACT by an NPC: the player walks to its mark and turns to it, the NPC goes from idle into its talk loop and
-	/// its line (the behaviour's MainText) types out over its head; the line stays a while and fades, and then the player
-	/// has control again and the NPC goes back to idling.
+	/// its line (the behaviour's MainText) types out over its head; the line stays a while and fades, and then the
+	/// player has control again and the NPC goes back to idling.
 	/// </summary>
 	[Fact]
 	public void InteractingWithAnNpcWalksThePlayerToItsMarkAndShowsItsLine()
@@ -105,6 +66,58 @@ public class StoryTests : System.IDisposable
 		Assert.Empty(Engine.Errors);
 	}
 
+	/// <summary>
+	/// An NPC that gives an item: walking into its conversation's trigger takes the player to his mark facing the
+	/// shopkeeper, the lines show in their boxes one after the other, and the script's call to DialogItemSpawn spawns
+	/// the reward, which fills every player's bombs; then the player has control again.
+	/// </summary>
+	[Fact]
+	public void AShopkeepersConversationSpawnsTheRewardThePlayerPicksUp()
+	{
+		Fresh.Start();
+		DialogController dialog = null;
+		Room.Register(Room.Landing, root =>
+		{
+			StoryHelpers.PlayerActor(root, "Boy");
+			GameObject spawn = StoryHelpers.Child(root, "RewardSpawn");
+			spawn.transform.position = new Vector3(3f, 1f, 0f);
+			DialogItemSpawn reward = spawn.AddComponent<DialogItemSpawn>();
+			reward._spawnItem = StoryHelpers.Pickup().transform;
+			reward._type = BackpackItem.Type.Bomb;
+			reward._giveToAll = true;
+			dialog = StoryHelpers.Conversation(root, "Shop", 3f, "{\"script\":[{\"npc\":0,\"text\":\"shop_reward_01\"},{\"object\":0,\"call\":\"SpawnItem\"},{\"player\":0,\"text\":\"shop_reward_02\"}]}",
+				new Actor[] { StoryHelpers.Speaker(root, "Shopkeeper", 4.5f) }, spawn);
+		});
+		PlayerBase player = Room.NewGame();
+		// The level's script lets the players start it (as Gourmand and KenChase do).
+		dialog.ActivateObject();
+
+		// Walking into its trigger starts it: the player is taken to his mark and faces the shopkeeper.
+		Engine.Hold(KeyCode.RightArrow, true);
+		Room.RunUntil(() => dialog.DialogActive, 120);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Room.RunUntil(() => StoryHelpers.Drawn("You look like you could use these."), 300);
+		Assert.Equal(PlayerStateID.Control, player._currentState);
+		Assert.Equal(3f, player.transform.position.x, 1);
+		Assert.True(player._dir > 0f);
+
+		// The script's call spawns the reward over the mark, which gives every player as many bombs as they can carry,
+		// and the player answers.
+		Room.RunUntil(() => StoryHelpers.Drawn("Thank you!"), 600);
+		Assert.Equal(3, MM.Get._gameState._backPacks[0].GetByType(BackpackItem.Type.Bomb)._count);
+		Assert.Equal(3, MM.Get._gameState._backPacks[1].GetByType(BackpackItem.Type.Bomb)._count);
+		Assert.Null(Object.FindObjectOfType(typeof(BackpackItemPickup)));
+
+		Room.RunUntil(() => !dialog.DialogActive, 600);
+		Engine.RunFrame();
+		Assert.Equal(PlayerStateID.OnGround, player._currentState);
+		Assert.Empty(Engine.Errors);
+	}
+
+	/// <summary>
+	/// The landing's wake-up: the player is held lying on the mark while the clip waits, then plays it and gets up; its
+	/// flag keeps it from playing again when the level's content is spawned again.
+	/// </summary>
 	[Fact]
 	public void TheLandingWakeUpHoldsThePlayerOnceAndNotAfterAReload()
 	{
@@ -144,6 +157,11 @@ public class StoryTests : System.IDisposable
 		Assert.Empty(Engine.Errors);
 	}
 
+	/// <summary>
+	/// The cave chest (scripted control, camera modifiers, an Actor dialog, the cutscene's flags): INTERACT walks the
+	/// player to the chest and opens it; the burst grants the beam, and the player's line about his hands closes the
+	/// scene.
+	/// </summary>
 	[Fact]
 	public void OpeningTheCaveChestGrantsTheGravityBeam()
 	{
@@ -189,6 +207,10 @@ public class StoryTests : System.IDisposable
 		Assert.Empty(Engine.Errors);
 	}
 
+	/// <summary>
+	/// A timed tutorial volume shows its script's box when a player walks in, for its time, once; a co-op-only one is
+	/// gone from a single player game.
+	/// </summary>
 	[Fact]
 	public void ATimedTutorialShowsItsTextWhenThePlayerWalksInAndTimesOut()
 	{
@@ -226,6 +248,10 @@ public class StoryTests : System.IDisposable
 		Assert.Empty(Engine.Errors);
 	}
 
+	/// <summary>
+	/// The area's title shows when a player walks into its volume, and its flag (the area's short name) keeps it from
+	/// showing again in that area.
+	/// </summary>
 	[Fact]
 	public void TheAreaTitleShowsOnceAPlayerWalksInOncePerArea()
 	{
@@ -260,6 +286,10 @@ public class StoryTests : System.IDisposable
 		Assert.Empty(Engine.Errors);
 	}
 
+	/// <summary>
+	/// The tip of a first pickup waits while a tutorial shows, then the tips come up one at a time for 10 s each; an item
+	/// already had brings none.
+	/// </summary>
 	[Fact]
 	public void AFirstItemsTipWaitsForTheTutorialThenShowsOneAtATime()
 	{
@@ -294,6 +324,11 @@ public class StoryTests : System.IDisposable
 		Assert.Empty(Engine.Errors);
 	}
 
+	/// <summary>
+	/// The ending: the landing freezes the players on their marks and unlocks the last trophy and Hard; 9 s later the
+	/// credit music and the ending images, then the credits, the rolling credits, the statistics (uploaded on Steam), the
+	/// news of Hard and the main menu.
+	/// </summary>
 	[Fact]
 	public void TheEndingFreezesThePlayersThenRunsTheImagesCreditsAndStatisticsBackToTheMainMenu()
 	{
