@@ -7,7 +7,7 @@ using UnityEngine;
 /// a "script" array of nodes said or done in order. {"npc": 0, "text": "key"} has _npcs[0] say the Dialog text of
 /// the key, {"player": 1, "text": "key"} has player 1 say it, and {"object": 1, "call": "DialogEnd"} sends the message
 /// to _objects[1]. A conversation starts from a scene (ActivateScene), from a player (Interact), or when a player
-/// touches the "_Collision" child while the trigger is active (_active, as it starts; ActivateObject) and the
+/// touches the "_Collision" child while the trigger is active (_active, as the scene sets it; ActivateObject) and the
 /// component enabled. While it runs the players are held where they stand (those whose Actor locks them); INTERACT or
 /// JUMP shows a line whole, then goes on to the next.
 /// </summary>
@@ -42,7 +42,7 @@ public class DialogController : MonoBehaviour, ICollisionBehaviour
 	/// A player touching the trigger starts the conversation (ActivateObject and DeactivateObject switch this), while
 	/// the component is enabled.
 	/// </summary>
-	public bool _active = true;
+	public bool _active;
 	private PlayerBase _interactingPlayer;
 	private List<PlayerBase> _players = new List<PlayerBase>();
 	private int _playersWalking;

@@ -98,6 +98,15 @@ public class DialogManager : StaticManager
 	public override void Initialize()
 	{
 		MM.Get.RegisterGUIHook(GUI_PRIORITY, OnGUI);
+		MM.Get.OnStateLeaving += OnStateLeaving;
+	}
+
+	/// <summary>
+	/// The backdrop of story images belongs to the game that showed them: the ending leaves it opaque.
+	/// </summary>
+	private void OnStateLeaving(StateMetaData meta)
+	{
+		ImageBG = 0.0f;
 	}
 
 	public override void Reset()
@@ -113,6 +122,7 @@ public class DialogManager : StaticManager
 	public override void OnDestroy()
 	{
 		MM.Get.FreeGUIHook(OnGUI);
+		MM.Get.OnStateLeaving -= OnStateLeaving;
 	}
 
 	public override void InternalUpdate(float time, float deltaTime)

@@ -393,6 +393,7 @@ public static class BossHelpers
 		Child(handOver, "PlayerTargetPosition0").transform.position = new Vector3(10f, 0f, 0f);
 		Child(handOver, "PlayerTargetPosition1").transform.position = new Vector3(9f, 0f, 0f);
 		defeated._dialog = Dialog(handOver, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_02\"},{\"object\":0,\"call\":\"GiveKey\"}]}", Npc(bd), bd);
+		defeated._dialog._active = true;
 		director._briceDefeated = defeated;
 	}
 
@@ -583,6 +584,7 @@ public static class BossHelpers
 		Child(talk, "PlayerTargetPosition0").transform.position = new Vector3(-3f, 0f, 0f);
 		Child(talk, "PlayerTargetPosition1").transform.position = new Vector3(-4f, 0f, 0f);
 		gourmand._dialog = Dialog(talk, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"ActivateBottomSwitch\"}]}", Npc(go), go);
+		gourmand._dialog._active = true;
 
 		gourmand._dispensers = new GourmandDispenser[4];
 		for (int i = 0; i < 4; i++)

@@ -19,11 +19,12 @@ public static class SteamHelpers
 	/// <summary>A fresh start through the host's scenes on Steam, on a new folder or on an earlier test's; returns the folder.</summary>
 	public static string Host(string steamDir = null)
 	{
-		// An earlier session's Steam object shuts the stand-in down in its finalizer: let it run now, while IsSteam is off.
+		string work = Fresh.Start();
+		// An earlier session's Steam object, let go by the fresh start, shuts the stand-in down in its finalizer: let it
+		// run now, while IsSteam is off.
 		GC.Collect();
 		GC.WaitForPendingFinalizers();
-		string dir = steamDir ?? Path.Combine(Fresh.Start(), "steam");
-		if (steamDir != null) Fresh.Start();
+		string dir = steamDir ?? Path.Combine(work, "steam");
 		// The scene's LevelRoot starts MM, and with it Steam, as the scene loads.
 		setenv("PIDSTEAM_DIR", dir, 1);
 		Scenes.Register();
