@@ -25,12 +25,10 @@ namespace UnityEngine
 		public static AsyncOperation LoadLevelAsync(int index) { return Engine.QueueLoad(index); }
 		public static AsyncOperation LoadLevelAdditiveAsync(string name) { return Engine.QueueLoad(name, true); }
 		public static string loadedLevelName { get { return _loadedLevelName; } }
-		public static int levelCount { get { return Engine.SceneCount; } }
 		public static void Quit() { Engine.RequestQuit(); }
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
 		public static string unityVersion { get { return "3.5.7f6"; } }
-		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 	}
 
 	public static class Time
@@ -67,8 +65,6 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		public static bool isDebugBuild { get { return false; } }
-
 		public static void Log(object message) { Write(LogType.Log, message); }
 		public static void Log(object message, Object context) { Write(LogType.Log, message); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message); }
@@ -81,7 +77,6 @@ namespace UnityEngine
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
 		public static void DrawRay(Vector3 start, Vector3 dir) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-		public static void Break() { }
 
 		static void Write(LogType type, object message)
 		{

@@ -89,8 +89,6 @@ namespace UnityEngine
 		internal bool _isDone;
 		public bool isDone { get { return _isDone; } }
 		public float progress { get { return _isDone ? 1f : 0f; } }
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -115,9 +113,6 @@ namespace UnityEngine
 		}
 
 		public void Invoke(string methodName, float time) { _invokes.Add(new KeyValuePair<float, string>(Time.time + time, methodName)); }
-		public void CancelInvoke() { _invokes.Clear(); }
-		public void CancelInvoke(string methodName) { _invokes.RemoveAll(i => i.Value == methodName); }
-		public bool IsInvoking(string methodName) { return _invokes.Exists(i => i.Value == methodName); }
 
 		public static void print(object message) { Debug.Log(message); }
 	}

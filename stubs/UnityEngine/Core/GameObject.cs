@@ -130,13 +130,5 @@ namespace UnityEngine
 			}
 			return null;
 		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> found = new List<GameObject>();
-			foreach (GameObject o in Engine.SceneObjects())
-				if (o._active && o.tag == tag) found.Add(o);
-			return found.ToArray();
-		}
 	}
 }

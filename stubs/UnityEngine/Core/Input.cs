@@ -278,8 +278,6 @@ namespace UnityEngine
 		public static bool GetKey(string name) { return GetKey(KeyFromName(name)); }
 		public static bool GetKeyDown(string name) { return GetKeyDown(KeyFromName(name)); }
 		public static bool GetKeyUp(string name) { return GetKeyUp(KeyFromName(name)); }
-		public static bool anyKey { get { return _held.Count > 0; } }
-		public static bool anyKeyDown { get { foreach (KeyCode k in _held) if (!_previous.Contains(k)) return true; return false; } }
 
 		/// <summary>Unity's key names: "a", "1", "up", "return", "[1]" for the keypad, "joystick 1 button 0".</summary>
 		static KeyCode KeyFromName(string name)
@@ -328,12 +326,6 @@ namespace UnityEngine
 		{
 			string[] axis = Axis(buttonName);
 			return axis.Length >= 3 && GetKey(KeyFromName(axis[2]));
-		}
-
-		public static bool GetButtonDown(string buttonName)
-		{
-			string[] axis = Axis(buttonName);
-			return axis.Length >= 3 && GetKeyDown(KeyFromName(axis[2]));
 		}
 
 		public static string[] GetJoystickNames() { return new string[0]; }

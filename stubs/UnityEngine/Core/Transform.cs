@@ -42,13 +42,11 @@ namespace UnityEngine
 
 		static float Divide(float a, float b) { return b == 0f ? a : a / b; }
 
-		public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
 		public int childCount { get { return _children.Count; } }
 		public int GetChildCount() { return _children.Count; }
 		public Transform GetChild(int index) { return _children[index]; }
 		public IEnumerator GetEnumerator() { return Children().GetEnumerator(); }
 		public bool IsChildOf(Transform other) { for (Transform t = this; t != null; t = t._parent) if (t == other) return true; return false; }
-		public void DetachChildren() { foreach (Transform c in Children()) c.parent = null; }
 
 		public Transform Find(string name)
 		{
@@ -95,7 +93,6 @@ namespace UnityEngine
 				return _parent == null ? local : _parent.localToWorldMatrix * local;
 			}
 		}
-		public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
