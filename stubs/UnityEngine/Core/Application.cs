@@ -78,10 +78,22 @@ namespace UnityEngine
 		public static void DrawRay(Vector3 start, Vector3 dir) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 
+		static string _last;
+		static int _repeats;
+
+		/// <summary>The console collapses a message repeated at once into a count, as the editor's console can.</summary>
 		static void Write(LogType type, object message)
 		{
 			string text = "[" + type + "] " + (message == null ? "Null" : message.ToString());
 			if (type == LogType.Error || type == LogType.Exception) Engine.Errors.Add(text);
+			if (text == _last)
+			{
+				++_repeats;
+				return;
+			}
+			if (_repeats > 0) Console.Error.WriteLine("(repeated " + _repeats + " more times)");
+			_last = text;
+			_repeats = 0;
 			Console.Error.WriteLine(text);
 		}
 	}
