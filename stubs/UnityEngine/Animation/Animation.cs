@@ -76,7 +76,6 @@ namespace UnityEngine
 
 		public void AddMixingTransform(Transform mix) { AddMixingTransform(mix, true); }
 		public void AddMixingTransform(Transform mix, bool recursive) { if (!_mixing.Contains(mix)) _mixing.Add(mix); }
-		public void RemoveMixingTransform(Transform mix) { _mixing.Remove(mix); }
 
 		/// <summary>The wrap mode in effect: Default reads the Animation's, and Default there plays once.</summary>
 		internal WrapMode Wrap
@@ -113,9 +112,8 @@ namespace UnityEngine
 		List<AnimationState> _states = new List<AnimationState>();
 
 		public AnimationClip clip { get; set; }
-		public bool playAutomatically { get; set; } = true;
+		internal bool playAutomatically { get; set; } = true;
 		public AnimationCullingType cullingType { get; set; }
-		public bool animatePhysics { get; set; }
 
 		/// <summary>Sets the wrap mode of every state, as the engine does.</summary>
 		public WrapMode wrapMode
@@ -135,8 +133,6 @@ namespace UnityEngine
 		public bool IsPlaying(string name) { return _states.Exists(s => s._enabled && (s._name == name || s._queuedFrom == name)); }
 
 		public IEnumerator GetEnumerator() { return new List<AnimationState>(_states).GetEnumerator(); }
-
-		public int GetClipCount() { return _states.FindAll(s => s._queuedFrom == null).Count; }
 
 		public AnimationClip GetClip(string name)
 		{

@@ -10,10 +10,10 @@ namespace UnityEngine
 	{
 		public float time { get; set; }
 		public string functionName { get; set; } = string.Empty;
-		public string stringParameter { get; set; } = string.Empty;
-		public float floatParameter { get; set; }
-		public int intParameter { get; set; }
-		public Object objectReferenceParameter { get; set; }
+		internal string stringParameter { get; set; } = string.Empty;
+		internal float floatParameter { get; set; }
+		internal int intParameter { get; set; }
+		internal Object objectReferenceParameter { get; set; }
 
 		/// <summary>The value the function receives: the parameter that was set, else the event itself.</summary>
 		internal object Parameter
@@ -40,7 +40,6 @@ namespace UnityEngine
 		List<AnimationEvent> _events = new List<AnimationEvent>();
 
 		public float length { get { return _length; } }
-		public float frameRate { get; set; } = 60f;
 		public WrapMode wrapMode { get; set; }
 
 		public AnimationEvent[] events
@@ -78,9 +77,8 @@ namespace UnityEngine
 		}
 	}
 
-	public struct Keyframe
+	internal struct Keyframe
 	{
-		public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
 		public Keyframe(float time, float value, float inTangent, float outTangent)
 		{
 			this.time = time;
@@ -102,49 +100,19 @@ namespace UnityEngine
 		Keyframe[] _keys;
 
 		public AnimationCurve() : this(new Keyframe[0]) { }
-		public AnimationCurve(params Keyframe[] keys)
+		internal AnimationCurve(params Keyframe[] keys)
 		{
 			_keys = (Keyframe[])keys.Clone();
 			Array.Sort(_keys, (a, b) => a.time.CompareTo(b.time));
 		}
 
-		public Keyframe[] keys { get { return (Keyframe[])_keys.Clone(); } set { _keys = new AnimationCurve(value)._keys; } }
 		public int length { get { return _keys.Length; } }
-		public Keyframe this[int index] { get { return _keys[index]; } }
+		internal Keyframe this[int index] { get { return _keys[index]; } }
 
 		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
 		{
 			float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
 			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-		}
-
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-		}
-
-		/// <summary>Adds a key with smooth tangents (the slope between its neighbours); -1 when a key has that time already.</summary>
-		public int AddKey(float time, float value)
-		{
-			int index = AddKey(new Keyframe(time, value));
-			if (index > 0 && index < _keys.Length - 1)
-			{
-				Keyframe before = _keys[index - 1], after = _keys[index + 1];
-				float slope = (after.value - before.value) / (after.time - before.time);
-				_keys[index].inTangent = _keys[index].outTangent = slope;
-			}
-			return index;
-		}
-
-		public int AddKey(Keyframe key)
-		{
-			int index = 0;
-			while (index < _keys.Length && _keys[index].time < key.time) ++index;
-			if (index < _keys.Length && _keys[index].time == key.time) return -1;
-			List<Keyframe> list = new List<Keyframe>(_keys);
-			list.Insert(index, key);
-			_keys = list.ToArray();
-			return index;
 		}
 
 		public float Evaluate(float time)

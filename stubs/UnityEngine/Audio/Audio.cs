@@ -3,7 +3,7 @@ namespace UnityEngine
 {
 	public sealed class AudioClip : Object
 	{
-		int _samples = 44100, _frequency = 44100, _channels = 1;
+		int _samples = 44100, _frequency = 44100;
 
 		/// <summary>A placeholder clip: one second at 44100 Hz.</summary>
 		internal AudioClip() { }
@@ -14,7 +14,6 @@ namespace UnityEngine
 			AudioClip clip = new AudioClip();
 			clip.name = name;
 			clip._samples = lengthSamples;
-			clip._channels = channels;
 			clip._frequency = frequency;
 			return clip;
 		}
@@ -22,7 +21,6 @@ namespace UnityEngine
 		public float length { get { return (float)_samples / _frequency; } }
 		public int samples { get { return _samples; } }
 		public int frequency { get { return _frequency; } }
-		public int channels { get { return _channels; } }
 	}
 
 	/// <summary>
@@ -34,7 +32,6 @@ namespace UnityEngine
 		AudioClip _clip;
 		/// <summary>Kept in double so that a clip ends on the frame its length is reached.</summary>
 		double _time;
-		float _oneShotLeft;
 		bool _playing, _paused;
 
 		public AudioClip clip
@@ -53,11 +50,11 @@ namespace UnityEngine
 		public bool loop { get; set; }
 		public bool mute { get; set; }
 		public int priority { get; set; } = 128;
-		public bool playOnAwake { get; set; } = true;
+		internal bool playOnAwake { get; set; } = true;
 		public float minDistance { get; set; } = 1f;
 		public float maxDistance { get; set; } = 500f;
 
-		public bool isPlaying { get { return _playing || _oneShotLeft > 0f; } }
+		public bool isPlaying { get { return _playing; } }
 
 		public float time
 		{
@@ -85,12 +82,6 @@ namespace UnityEngine
 			_paused = false;
 		}
 
-		public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-		public void PlayOneShot(AudioClip clip, float volumeScale)
-		{
-			if (clip != null && Running) _oneShotLeft = Mathf.Max(_oneShotLeft, clip.length);
-		}
-
 		public void Pause()
 		{
 			if (!_playing) return;
@@ -102,7 +93,6 @@ namespace UnityEngine
 		{
 			_playing = _paused = false;
 			_time = 0f;
-			_oneShotLeft = 0f;
 		}
 
 		internal override void EngineEnabled()
@@ -116,7 +106,6 @@ namespace UnityEngine
 		{
 			if (AudioListener.pause) return;
 			float step = Engine.FrameTime * pitch;
-			if (_oneShotLeft > 0f) _oneShotLeft -= step;
 			if (!_playing) return;
 			float length = _clip.length;
 			_time += step;

@@ -107,12 +107,6 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Tells every script that the window gained or lost focus.</summary>
-		public static void SetFocus(bool focus)
-		{
-			foreach (GameObject o in SceneObjects()) Send(o, "OnApplicationFocus", focus, false);
-		}
-
 		/// <summary>A new object outside the scene, as a prefab asset is: its scripts do not run, and Instantiate makes
 		/// live copies of it (its children are made the same way and parented under it).</summary>
 		public static GameObject Prefab(string name) { return new GameObject(name, true); }

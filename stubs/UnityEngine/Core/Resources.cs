@@ -22,8 +22,8 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		/// <summary>The folder that Load reads; next to the program unless the host or a test points it elsewhere.</summary>
-		public static string Folder = Path.Combine(AppContext.BaseDirectory, "Resources");
+		/// <summary>The folder that Load reads, next to the program.</summary>
+		static readonly string Folder = Path.Combine(AppContext.BaseDirectory, "Resources");
 
 		static readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
 

@@ -27,25 +27,14 @@ namespace UnityEngine
 		internal static void BeginRepaint() { _current = new Event(EventType.Repaint); }
 	}
 
-	public sealed class GUISkin : ScriptableObject
-	{
-		public Font font { get; set; }
-		public GUIStyle label { get; set; } = new GUIStyle { wordWrap = true };
-		public GUIStyle box { get; set; } = new GUIStyle { alignment = TextAnchor.UpperCenter };
-		public GUIStyle button { get; set; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
-	}
-
 	public static class GUI
 	{
-		static GUISkin _skin;
-
 		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 		public static Color color { get; set; } = Color.white;
 		public static Color backgroundColor { get; set; } = Color.white;
-		public static Color contentColor { get; set; } = Color.white;
+		internal static Color contentColor { get; set; } = Color.white;
 		public static int depth { get; set; }
 		public static bool enabled { get; set; } = true;
-		public static GUISkin skin { get { return _skin ?? (_skin = new GUISkin()); } set { _skin = value; } }
 
 		public static void Label(Rect position, string text) { Draw(text, null); }
 		public static void Label(Rect position, GUIContent content) { Draw(content, null); }
@@ -84,21 +73,6 @@ namespace UnityEngine
 			depth = 0;
 			enabled = true;
 			Event.BeginRepaint();
-		}
-	}
-
-	public static class GUIUtility
-	{
-		public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
-		{
-			Vector3 pivot = pivotPoint;
-			GUI.matrix = Matrix4x4.TRS(pivot, Quaternion.Euler(0f, 0f, angle), Vector3.one) * Matrix4x4.TRS(-pivot, Quaternion.identity, Vector3.one) * GUI.matrix;
-		}
-
-		public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint)
-		{
-			Vector3 pivot = pivotPoint;
-			GUI.matrix = Matrix4x4.TRS(pivot, Quaternion.identity, new Vector3(scale.x, scale.y, 1f)) * Matrix4x4.TRS(-pivot, Quaternion.identity, Vector3.one) * GUI.matrix;
 		}
 	}
 

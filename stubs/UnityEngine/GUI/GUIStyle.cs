@@ -16,32 +16,18 @@ namespace UnityEngine
 	{
 		public GUIContent() : this(string.Empty, null) { }
 		public GUIContent(string text) : this(text, null) { }
-		public GUIContent(Texture image) : this(string.Empty, image) { }
-		public GUIContent(string text, Texture image)
+		internal GUIContent(string text, Texture image)
 		{
 			this.text = text;
 			this.image = image;
 		}
-		public GUIContent(GUIContent src) : this(src.text, src.image) { tooltip = src.tooltip; }
-
-		public static GUIContent none { get { return new GUIContent(); } }
 
 		public string text { get; set; }
-		public Texture image { get; set; }
-		public string tooltip { get; set; } = string.Empty;
+		internal Texture image { get; set; }
 	}
 
-	public class RectOffset
+	internal class RectOffset
 	{
-		public RectOffset() { }
-		public RectOffset(int left, int right, int top, int bottom)
-		{
-			this.left = left;
-			this.right = right;
-			this.top = top;
-			this.bottom = bottom;
-		}
-
 		public int left { get; set; }
 		public int right { get; set; }
 		public int top { get; set; }
@@ -58,27 +44,13 @@ namespace UnityEngine
 
 	public class GUIStyle
 	{
-		public GUIStyle() { }
-		public GUIStyle(GUIStyle other)
-		{
-			name = other.name;
-			font = other.font;
-			fontSize = other.fontSize;
-			alignment = other.alignment;
-			wordWrap = other.wordWrap;
-			normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
-			padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
-			margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
-		}
-
 		public string name { get; set; } = string.Empty;
 		public Font font { get; set; }
 		public int fontSize { get; set; }
 		public TextAnchor alignment { get; set; }
 		public bool wordWrap { get; set; }
 		public GUIStyleState normal { get; set; } = new GUIStyleState();
-		public RectOffset padding { get; set; } = new RectOffset();
-		public RectOffset margin { get; set; } = new RectOffset();
+		internal RectOffset padding { get; set; } = new RectOffset();
 
 		float Size { get { return fontSize > 0 ? fontSize : Font.DefaultSize; } }
 		float CharWidth { get { return Size * 0.5f; } }
@@ -112,17 +84,6 @@ namespace UnityEngine
 			float height = Wrap(content.text ?? string.Empty, width - padding.horizontal).Count * lineHeight;
 			if (content.image != null) height = Mathf.Max(height, content.image.height);
 			return height + padding.vertical;
-		}
-
-		/// <summary>The widest the content gets (one line per paragraph) and, when words wrap, the narrowest (its longest word).</summary>
-		public void CalcMinMaxWidth(GUIContent content, out float minWidth, out float maxWidth)
-		{
-			maxWidth = CalcSize(content).x;
-			minWidth = maxWidth;
-			if (!wordWrap) return;
-			float longest = 0f;
-			foreach (string word in (content.text ?? string.Empty).Split(' ', '\n')) longest = Mathf.Max(longest, word.Length * CharWidth);
-			minWidth = longest + padding.horizontal;
 		}
 
 		/// <summary>The lines of a text wrapped to a width: at spaces, a word wider than the width cut at characters.</summary>

@@ -8,7 +8,6 @@ namespace UnityEngine
 		public int fontSize { get; set; }
 		public TextAnchor anchor { get; set; }
 		public Color color { get; set; } = Color.white;
-		public Vector2 pixelOffset { get; set; }
 	}
 
 	public class TextMesh : Component
@@ -16,8 +15,6 @@ namespace UnityEngine
 		public string text { get; set; } = string.Empty;
 		public Font font { get; set; }
 		public int fontSize { get; set; }
-		public float characterSize { get; set; } = 1f;
-		public float lineSpacing { get; set; } = 1f;
 		public TextAnchor anchor { get; set; }
 		public Color color { get; set; } = Color.white;
 	}

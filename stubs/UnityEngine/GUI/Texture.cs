@@ -50,8 +50,6 @@ namespace UnityEngine
 			_pixels[Index(x, y)] = color;
 		}
 
-		public Color GetPixel(int x, int y) { return _pixels == null ? Color.clear : _pixels[Index(x, y)]; }
-
 		public void Apply() { }
 
 		internal override Object CloneAsset()

@@ -10,10 +10,10 @@ namespace UnityEngine
 	/// </summary>
 	public struct Matrix4x4
 	{
-		public float m00, m10, m20, m30;
-		public float m01, m11, m21, m31;
-		public float m02, m12, m22, m32;
-		public float m03, m13, m23, m33;
+		internal float m00, m10, m20, m30;
+		internal float m01, m11, m21, m31;
+		internal float m02, m12, m22, m32;
+		internal float m03, m13, m23, m33;
 
 		public float this[int row, int column]
 		{
@@ -152,31 +152,6 @@ namespace UnityEngine
 			return m;
 		}
 
-		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-		{
-			Matrix4x4 m = identity;
-			m.m00 = 2f / (right - left);
-			m.m03 = -(right + left) / (right - left);
-			m.m11 = 2f / (top - bottom);
-			m.m13 = -(top + bottom) / (top - bottom);
-			m.m22 = -2f / (zFar - zNear);
-			m.m23 = -(zFar + zNear) / (zFar - zNear);
-			return m;
-		}
-
-		public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-		{
-			float cotangent = 1f / MathF.Tan(fov * Mathf.Deg2Rad * 0.5f);
-			float deltaZ = zNear - zFar;
-			Matrix4x4 m = new Matrix4x4();
-			m.m00 = cotangent / aspect;
-			m.m11 = cotangent;
-			m.m22 = (zFar + zNear) / deltaZ;
-			m.m23 = 2f * zNear * zFar / deltaZ;
-			m.m32 = -1f;
-			return m;
-		}
-
 		public Vector3 MultiplyPoint(Vector3 v)
 		{
 			Vector3 r;
@@ -195,7 +170,7 @@ namespace UnityEngine
 				m20 * v.x + m21 * v.y + m22 * v.z + m23);
 		}
 
-		public Vector3 MultiplyVector(Vector3 v)
+		internal Vector3 MultiplyVector(Vector3 v)
 		{
 			return new Vector3(
 				m00 * v.x + m01 * v.y + m02 * v.z,

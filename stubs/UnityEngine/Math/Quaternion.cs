@@ -10,7 +10,7 @@ namespace UnityEngine
 	/// </summary>
 	public struct Quaternion
 	{
-		public const float kEpsilon = 1e-6f;
+		const float kEpsilon = 1e-6f;
 
 		public float x;
 		public float y;
@@ -202,7 +202,7 @@ namespace UnityEngine
 		/// The shortest rotation that turns fromDirection onto toDirection; opposite directions turn
 		/// half a turn about an axis square to them.
 		/// </summary>
-		public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
+		internal static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
 		{
 			float fromMag = fromDirection.magnitude;
 			float toMag = toDirection.magnitude;

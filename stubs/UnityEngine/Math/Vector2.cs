@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	public struct Vector2
 	{
-		public const float kEpsilon = 1e-5f;
+		const float kEpsilon = 1e-5f;
 
 		public float x;
 		public float y;
@@ -105,13 +105,6 @@ namespace UnityEngine
 			if (dist <= maxDistanceDelta || dist == 0f)
 				return target;
 			return current + toVector / dist * maxDistanceDelta;
-		}
-
-		public static Vector2 ClampMagnitude(Vector2 vector, float maxLength)
-		{
-			if (vector.sqrMagnitude > maxLength * maxLength)
-				return vector.normalized * maxLength;
-			return vector;
 		}
 
 		public static Vector2 Min(Vector2 lhs, Vector2 rhs)

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	public struct Vector3
 	{
-		public const float kEpsilon = 1e-5f;
+		internal const float kEpsilon = 1e-5f;
 
 		public float x;
 		public float y;
@@ -165,7 +165,7 @@ namespace UnityEngine
 			return current + toVector / dist * maxDistanceDelta;
 		}
 
-		public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
+		internal static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
 		{
 			if (vector.sqrMagnitude > maxLength * maxLength)
 				return vector.normalized * maxLength;

@@ -6,8 +6,6 @@ namespace UnityEngine
 {
 	public struct Vector4
 	{
-		public const float kEpsilon = 1e-5f;
-
 		public float x;
 		public float y;
 		public float z;

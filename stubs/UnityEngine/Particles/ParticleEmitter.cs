@@ -45,7 +45,7 @@ namespace UnityEngine
 		public Vector3 rndVelocity { get; set; }
 		public float angularVelocity { get; set; }
 		public float rndAngularVelocity { get; set; }
-		public bool rndRotation { get; set; }
+		internal bool rndRotation { get; set; }
 
 		public int particleCount { get { return _particles.Count; } }
 
@@ -138,6 +138,5 @@ namespace UnityEngine
 	{
 		public int uvAnimationXTile { get; set; } = 1;
 		public int uvAnimationYTile { get; set; } = 1;
-		public float uvAnimationCycles { get; set; } = 1f;
 	}
 }

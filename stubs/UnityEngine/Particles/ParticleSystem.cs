@@ -15,7 +15,6 @@ namespace UnityEngine
 			public float angularVelocity { get; set; }
 			public float size { get; set; }
 			public float lifetime { get; set; }
-			public float startLifetime { get; set; }
 			public Color32 color { get; set; }
 		}
 
@@ -25,9 +24,9 @@ namespace UnityEngine
 
 		public float emissionRate { get; set; } = 10f;
 		public bool enableEmission { get; set; } = true;
-		public bool playOnAwake { get; set; } = true;
-		public float startLifetime { get; set; } = 5f;
-		public float startSpeed { get; set; } = 5f;
+		internal bool playOnAwake { get; set; } = true;
+		internal float startLifetime { get; set; } = 5f;
+		internal float startSpeed { get; set; } = 5f;
 		public float startSize { get; set; } = 1f;
 
 		public bool isPlaying { get { return _playing; } }
@@ -46,7 +45,7 @@ namespace UnityEngine
 				p.position = transform.position;
 				p.velocity = transform.forward * startSpeed;
 				p.size = startSize;
-				p.lifetime = p.startLifetime = startLifetime;
+				p.lifetime = startLifetime;
 				p.color = new Color32(255, 255, 255, 255);
 				_particles.Add(p);
 			}

@@ -42,12 +42,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector3 ClosestPointOnBounds(Vector3 position)
-		{
-			Bounds b = bounds;
-			return Vector3.Max(b.min, Vector3.Min(b.max, position));
-		}
-
 		/// <summary>A ray against this collider alone.</summary>
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
 		{

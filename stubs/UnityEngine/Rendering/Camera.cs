@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
 	public sealed class Camera : Behaviour
 	{
 		float _aspect = -1f;
@@ -14,28 +12,23 @@ namespace UnityEngine
 
 		public float fieldOfView { get; set; } = 60f;
 		public float fov { get { return fieldOfView; } set { fieldOfView = value; } }
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
-		public bool orthographic { get; set; }
-		public float orthographicSize { get; set; } = 5f;
+		internal bool orthographic { get; set; }
+		internal float orthographicSize { get; set; } = 5f;
 		public float depth { get; set; }
-		public int cullingMask { get; set; } = -1;
+		internal int cullingMask { get; set; } = -1;
 		public Color backgroundColor { get; set; } = new Color(49f / 255f, 77f / 255f, 121f / 255f, 5f / 255f);
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		/// <summary>The part of the screen the camera draws to, from 0 to 1, from the bottom left.</summary>
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
-		public Rect pixelRect
+		internal Rect pixelRect
 		{
 			get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); }
-			set { rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
 		}
-		public float pixelWidth { get { return pixelRect.width; } }
-		public float pixelHeight { get { return pixelRect.height; } }
+		internal float pixelWidth { get { return pixelRect.width; } }
+		internal float pixelHeight { get { return pixelRect.height; } }
 
 		/// <summary>Width over height: the screen's until it is set.</summary>
 		public float aspect { get { return _aspect > 0f ? _aspect : pixelWidth / pixelHeight; } set { _aspect = value; } }
-		public void ResetAspect() { _aspect = -1f; }
 
 		/// <summary>The camera rendering now, while it sends its render messages.</summary>
 		public static Camera current { get; private set; }
@@ -51,7 +44,7 @@ namespace UnityEngine
 			}
 		}
 
-		public static Camera[] allCameras
+		internal static Camera[] allCameras
 		{
 			get
 			{
@@ -129,27 +122,11 @@ namespace UnityEngine
 		}
 
 		public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
-		public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
 
-		public Vector3 ViewportToScreenPoint(Vector3 position)
+		internal Vector3 ViewportToScreenPoint(Vector3 position)
 		{
 			Rect r = pixelRect;
 			return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
 		}
-
-		public Vector3 ScreenToViewportPoint(Vector3 position)
-		{
-			Rect r = pixelRect;
-			return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
-		}
-
-		/// <summary>A ray from the near plane through the point (along the view axis for an orthographic camera).</summary>
-		public Ray ViewportPointToRay(Vector3 position)
-		{
-			Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-			return new Ray(origin, orthographic ? transform.forward : origin - transform.position);
-		}
-
-		public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
 	}
 }

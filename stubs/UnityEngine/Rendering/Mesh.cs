@@ -1,5 +1,5 @@
 // Part of a stand-in for the Unity engine: meshes. A mesh keeps its arrays (copied in and out, as the engine does)
-// and computes its bounds, normals and combinations for real.
+// and computes its bounds and combinations for real.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,7 +7,6 @@ namespace UnityEngine
 	public struct CombineInstance
 	{
 		public Mesh mesh { get; set; }
-		public int subMeshIndex { get; set; }
 		public Matrix4x4 transform { get; set; }
 	}
 
@@ -62,22 +61,6 @@ namespace UnityEngine
 			Bounds b = new Bounds(_vertices[0], Vector3.zero);
 			foreach (Vector3 v in _vertices) b.Encapsulate(v);
 			_bounds = b;
-		}
-
-		/// <summary>Each vertex gets the normalised sum of the (area-weighted) normals of its triangles.</summary>
-		public void RecalculateNormals()
-		{
-			Vector3[] normals = new Vector3[_vertices.Length];
-			for (int i = 0; i + 2 < _triangles.Length; i += 3)
-			{
-				int a = _triangles[i], b = _triangles[i + 1], c = _triangles[i + 2];
-				Vector3 n = Vector3.Cross(_vertices[b] - _vertices[a], _vertices[c] - _vertices[a]);
-				normals[a] += n;
-				normals[b] += n;
-				normals[c] += n;
-			}
-			for (int i = 0; i < normals.Length; ++i) normals[i] = normals[i].normalized;
-			_normals = normals;
 		}
 
 		/// <summary>Reorders the mesh for the GPU: nothing to do here.</summary>
