@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -11,27 +10,6 @@ using Object = UnityEngine.Object;
 /// </summary>
 public static class BossHelpers
 {
-	/// <summary>
-	/// Adds to the level what every fight needs of the players: the grape they throw, the effects of their hurt and
-	/// of a broken vest, the vest's bar, and the Actor by which a conversation holds them (as the player prefab has them).
-	/// </summary>
-	public static void Players(GameObject root)
-	{
-		GameObject grape = Grape();
-		foreach (string name in new string[] { "Boy", "Girl" })
-		{
-			GameObject player = root.transform.Find(name).gameObject;
-			player.GetComponent<PlayerBase>()._gravityGrape = grape;
-			player.GetComponent<PlayerBase>()._hurtEffect = Prefab("HurtEffect");
-			player.GetComponent<PlayerBase>()._brokenVest = Prefab("BrokenVest");
-			player.transform.Find("_BackpackLifebar/_Graphics/_value").gameObject.AddComponent<MeshFilter>();
-			Actor actor = player.AddComponent<Actor>();
-			actor._isPlayer = true;
-			actor._anchor = Child(player, "_Anchor").AddComponent<Anchor>();
-			actor._anchor.transform.localPosition = Vector3.up * 2.0f;
-		}
-	}
-
 	/// <summary>Gives the players the gravity beam, as the cave's cutscene does.</summary>
 	public static void GiveBeam()
 	{
@@ -89,7 +67,7 @@ public static class BossHelpers
 	/// <summary>The grape as it reaches the collider on its way: its next step takes it into the collider.</summary>
 	public static void Reach(GravityGrape grape, Collider target)
 	{
-		Vector3 way = ((Vector3)Field(grape, "_speed")).normalized;
+		Vector3 way = ((Vector3)Assets.Field(grape, "_speed")).normalized;
 		RaycastHit hit;
 		Xunit.Assert.True(target.Raycast(new Ray(target.bounds.center - way * 10f, way), out hit, 20f));
 		grape.transform.position = hit.point - way * 0.02f;
@@ -131,34 +109,6 @@ public static class BossHelpers
 		Room.RunUntil(() => crate.BeingEaten, 60);
 	}
 
-	/// <summary>A field of the object, whatever its access (the state a script keeps to itself).</summary>
-	public static object Field(object o, string name)
-	{
-		for (Type t = o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (f != null) return f.GetValue(o);
-		}
-		throw new ArgumentException(name);
-	}
-
-	/// <summary>The player's gravity grape: its collision, and the ball that fades when it is cancelled.</summary>
-	static GameObject Grape()
-	{
-		GameObject grape = Prefab("GravityGrape");
-		grape.AddComponent<Rigidbody>().isKinematic = true;
-		GameObject collision = PrefabChild(grape, "_Collision");
-		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
-		collision.AddComponent<SphereCollider>().radius = 0.2f;
-		collision.AddComponent<CollisionBehavior>();
-		PrefabChild(grape, "sphere").AddComponent<MeshRenderer>();
-		GravityGrape gg = grape.AddComponent<GravityGrape>();
-		Sounds(gg);
-		gg._beamObjectNormal = Prefab("GravityBeam");
-		gg._beamObjectBurst = Prefab("BurstBeam");
-		return grape;
-	}
-
 	/// <summary>
 	/// The Butler's hall: the director with its camera shakes, the china prefab and its limits (x -15 to 15), the
 	/// enemy death volumes far off, the appearing platform; the Butler (at the origin, bounds x -12 to 12) with its
@@ -170,98 +120,98 @@ public static class BossHelpers
 	{
 		GameObject arena = Template(root, "ButlerHall", Vector3.zero);
 
-		GameObject d = Child(arena, "ButlerEventDirector");
+		GameObject d = Assets.Child(arena, "ButlerEventDirector");
 		foreach (string shake in new string[] { "FlyIn", "FlyOut", "FunnelHit", "FunnelDestroy", "Figure8", "Died", "DiedCollide" })
 		{
 			Modifier(d, "_Shake" + shake);
 		}
 		ButlerEventDirector director = d.AddComponent<ButlerEventDirector>();
-		Sounds(director);
+		Assets.Sounds(director);
 		director._chinaPrefab = ChinaPiles();
-		director._chinaLimitLeft = Child(arena, "ChinaLimitLeft").transform;
+		director._chinaLimitLeft = Assets.Child(arena, "ChinaLimitLeft").transform;
 		director._chinaLimitLeft.position = new Vector3(-15f, 0f, 0f);
-		director._chinaLimitRight = Child(arena, "ChinaLimitRight").transform;
+		director._chinaLimitRight = Assets.Child(arena, "ChinaLimitRight").transform;
 		director._chinaLimitRight.position = new Vector3(15f, 0f, 0f);
-		director._appearingPlatform = Child(arena, "AppearingPlatform");
+		director._appearingPlatform = Assets.Child(arena, "AppearingPlatform");
 		director._pushSpeed = 10f;
 		director._enemyDeathVolumes = new DeathVolume[2];
 		for (int i = 0; i < 2; i++)
 		{
-			GameObject volume = Child(arena, "EnemyDeathVolume" + i);
+			GameObject volume = Assets.Child(arena, "EnemyDeathVolume" + i);
 			volume.transform.position = new Vector3(i == 0 ? -60f : 60f, 0f, 0f);
 			volume.AddComponent<BoxCollider>().isTrigger = true;
 			director._enemyDeathVolumes[i] = volume.AddComponent<DeathVolume>();
 		}
 
-		GameObject b = Child(arena, "Butler");
-		GameObject g = Child(b, "_Graphics");
-		Clips(g, 1f, "normal_idle", "sweep_loop_attack", "sweep_attack_to_idle", "fly_to_sweep", "detect", "head_fire", "explode",
+		GameObject b = Assets.Child(arena, "Butler");
+		GameObject g = Assets.Child(b, "_Graphics");
+		Assets.Clips(g, 1f, "normal_idle", "sweep_loop_attack", "sweep_attack_to_idle", "fly_to_sweep", "detect", "head_fire", "explode",
 			"enter_player_layer", "enter_player_layer_attack", "sweep_loop_hurt_right", "sweep_loop_hurt_left", "sweep_left_hurt",
 			"sweep_middle_hurt", "sweep_right_hurt", "sweep_to_idle", "hurt", "figure_8", "figur_8_to_idle");
-		Clips(g, 4f, "sweep_loop");
-		Child(g, "Butler_Root/Butler_Hips/Butler_Spine/Butler_Spine1/Butler_Spine2/Butler_Neck");
-		Child(g, "butler").AddComponent<SkinnedMeshRenderer>();
+		Assets.Clips(g, 4f, "sweep_loop");
+		Assets.Child(g, "Butler_Root/Butler_Hips/Butler_Spine/Butler_Spine1/Butler_Spine2/Butler_Neck");
+		Assets.Child(g, "butler").AddComponent<SkinnedMeshRenderer>();
 		// The hand that sweeps the china away, high above the players' throws.
-		GameObject hand = Child(g, "Butler_Root/Butler_Hips/HandTrigger");
+		GameObject hand = Assets.Child(g, "Butler_Root/Butler_Hips/HandTrigger");
 		hand.transform.localPosition = new Vector3(0f, 8f, 0f);
 		hand.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		hand.AddComponent<BoxCollider>();
 		hand.AddComponent<CollisionBehavior>();
 		hand.AddComponent<ButlerTrigger>();
-		Child(b, "_SoundPoint");
+		Assets.Child(b, "_SoundPoint");
 
 		Butler butler = b.AddComponent<Butler>();
-		Sounds(butler);
+		Assets.Sounds(butler);
 		butler._director = director;
 		butler._boundsMin = -12f;
 		butler._boundsMax = 12f;
 		butler._funnels = new Funnel[4];
 		for (int i = 0; i < 4; i++)
 		{
-			GameObject f = Child(g, "Funnel" + i);
+			GameObject f = Assets.Child(g, "Funnel" + i);
 			f.transform.localPosition = new Vector3(-4.5f + 3f * i, -0.6f, 0f);
 			f.transform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
-			Child(f, "funnel/spinner");
-			Child(f, "funnelBroken");
+			Assets.Child(f, "funnel/spinner");
+			Assets.Child(f, "funnelBroken");
 			Funnel funnel = f.AddComponent<Funnel>();
 			funnel._idleSound = new AudioClip[0];
 			funnel._distanceCheckIs2D = true;
-			funnel._lifebar = Lifebar(f, "_Lifebar");
+			funnel._lifebar = Assets.Lifebar<Lifebar>(f, "_Lifebar");
 			funnel._listener = b;
 			butler._funnels[i] = funnel;
 		}
-		butler._funnelbotSpawnLidL = Clips(Child(b, "LidL"), 0.5f, "ButlerLidOpening", "ButlerLidClosing");
-		butler._funnelbotSpawnLidR = Clips(Child(b, "LidR"), 0.5f, "ButlerLidOpening", "ButlerLidClosing");
-		butler._funnelbotSpawnPointL = Child(b, "FunnelbotSpawnL").transform;
-		butler._funnelbotSpawnPointR = Child(b, "FunnelbotSpawnR").transform;
-		butler._missileSpawnPointL = Child(b, "MissileSpawnL").transform;
-		butler._missileSpawnPointR = Child(b, "MissileSpawnR").transform;
-		butler._missilePrefab = Prefab("ButlerHomingMissile");
-		butler._noseExplosion = Prefab("NoseExplosion");
-		butler._dieExplosion = Prefab("DieExplosion");
-		butler._dieExplosionPoints = new Transform[] { Child(b, "DieExplosionPoint").transform };
-		butler._funnelEffectHurt = Prefab("FunnelHurt");
-		butler._funnelEffectFinalHurt = Prefab("FunnelFinalHurt");
-		butler._transformDustpan = Child(g, "Dustpan").transform;
-		butler._transformBrush = Child(g, "Brush").transform;
-		butler._effectDustpanExplosion = Prefab("DustpanExplosion");
-		butler._effectBrushExplosion = Prefab("BrushExplosion");
-		butler._transformHandL = Child(g, "HandL").transform;
-		butler._transformHandR = Child(g, "HandR").transform;
+		butler._funnelbotSpawnLidL = Assets.Clips(Assets.Child(b, "LidL"), 0.5f, "ButlerLidOpening", "ButlerLidClosing");
+		butler._funnelbotSpawnLidR = Assets.Clips(Assets.Child(b, "LidR"), 0.5f, "ButlerLidOpening", "ButlerLidClosing");
+		butler._funnelbotSpawnPointL = Assets.Child(b, "FunnelbotSpawnL").transform;
+		butler._funnelbotSpawnPointR = Assets.Child(b, "FunnelbotSpawnR").transform;
+		butler._missileSpawnPointL = Assets.Child(b, "MissileSpawnL").transform;
+		butler._missileSpawnPointR = Assets.Child(b, "MissileSpawnR").transform;
+		butler._missilePrefab = Engine.Prefab("ButlerHomingMissile");
+		butler._noseExplosion = Engine.Prefab("NoseExplosion");
+		butler._dieExplosion = Engine.Prefab("DieExplosion");
+		butler._dieExplosionPoints = new Transform[] { Assets.Child(b, "DieExplosionPoint").transform };
+		butler._funnelEffectHurt = Engine.Prefab("FunnelHurt");
+		butler._funnelEffectFinalHurt = Engine.Prefab("FunnelFinalHurt");
+		butler._transformDustpan = Assets.Child(g, "Dustpan").transform;
+		butler._transformBrush = Assets.Child(g, "Brush").transform;
+		butler._effectDustpanExplosion = Engine.Prefab("DustpanExplosion");
+		butler._effectBrushExplosion = Engine.Prefab("BrushExplosion");
+		butler._transformHandL = Assets.Child(g, "HandL").transform;
+		butler._transformHandR = Assets.Child(g, "HandR").transform;
 		director._butler = butler;
 
-		GameObject bd = Child(arena, "ButlerDefeated");
-		Clips(Child(bd, "_Graphics"), 1f, "normal_idle_dialog", "lastword", "normal_enter_dialog", "normal_listen_dialog", "dialog_normal_talk");
-		Sounds(Child(bd, "_Ambience").AddComponent<SceneAudio>());
-		Child(bd, "_EnemySpawnPoint");
+		GameObject bd = Assets.Child(arena, "ButlerDefeated");
+		Assets.Clips(Assets.Child(bd, "_Graphics"), 1f, "normal_idle_dialog", "lastword", "normal_enter_dialog", "normal_listen_dialog", "dialog_normal_talk");
+		Assets.Sounds(Assets.Child(bd, "_Ambience").AddComponent<SceneAudio>());
+		Assets.Child(bd, "_EnemySpawnPoint");
 		ButlerDefeated defeated = bd.AddComponent<ButlerDefeated>();
-		Sounds(defeated);
+		Assets.Sounds(defeated);
 		defeated._lastWordTriggerX = 100f;
-		defeated._enemy = Prefab("Funnelbot");
+		defeated._enemy = Engine.Prefab("Funnelbot");
 		defeated._enemy.AddComponent<ActivationControl>();
 		defeated._enemy.AddComponent<SpawnOnDestroy>();
-		defeated._playerOne = Child(bd, "PlayerOne").transform;
-		defeated._playerTwo = Child(bd, "PlayerTwo").transform;
+		defeated._playerOne = Assets.Child(bd, "PlayerOne").transform;
+		defeated._playerTwo = Assets.Child(bd, "PlayerTwo").transform;
 		director._butlerDefeated = defeated;
 	}
 
@@ -271,27 +221,27 @@ public static class BossHelpers
 	/// </summary>
 	static GameObject ChinaPiles()
 	{
-		GameObject piles = Prefab("ChinaPiles");
+		GameObject piles = Engine.Prefab("ChinaPiles");
 		for (int i = 0; i < 2; i++)
 		{
-			GameObject pile = PrefabChild(piles, "Pile" + i);
+			GameObject pile = Assets.PrefabChild(piles, "Pile" + i);
 			pile.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f);
-			GameObject g = PrefabChild(pile, "_Graphics");
-			g.AddComponent<Animation>().AddClip(Clip("DishPile", 1f), "DishPile");
+			GameObject g = Assets.PrefabChild(pile, "_Graphics");
+			g.AddComponent<Animation>().AddClip(Assets.Clip("DishPile", 1f), "DishPile");
 			for (int dish = 0; dish < 3; dish++)
 			{
-				GameObject d = PrefabChild(g, "Dish" + dish);
+				GameObject d = Assets.PrefabChild(g, "Dish" + dish);
 				d.transform.localPosition = new Vector3(0f, 0.5f * dish, 0f);
 				d.AddComponent<MeshRenderer>();
 			}
-			GameObject collision = PrefabChild(pile, "_Collision");
+			GameObject collision = Assets.PrefabChild(pile, "_Collision");
 			collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
 			collision.AddComponent<BoxCollider>().isTrigger = true;
 			collision.AddComponent<CollisionBehavior>();
 			BreakableChina china = pile.AddComponent<BreakableChina>();
-			Sounds(china);
-			china._shatterEffect = Prefab("ChinaShatter");
-			china._landEffect = Prefab("ChinaLand");
+			Assets.Sounds(china);
+			china._shatterEffect = Engine.Prefab("ChinaShatter");
+			china._landEffect = Engine.Prefab("ChinaLand");
 		}
 		return piles;
 	}
@@ -307,28 +257,28 @@ public static class BossHelpers
 	{
 		GameObject arena = Template(root, "BriceCave", Vector3.zero);
 
-		GameObject d = Child(arena, "BriceEventDirector");
+		GameObject d = Assets.Child(arena, "BriceEventDirector");
 		BriceEventDirector director = d.AddComponent<BriceEventDirector>();
-		Sounds(director);
+		Assets.Sounds(director);
 		director._introductionTriggerY = 5f;
 		director._timeToWaitBeforeCrawlUp = 1f;
 		director._cameraModifierAfterDefeat = Modifier(arena, "CameraAfterDefeat");
 		director._cameraModifierFight = Modifier(arena, "CameraFight");
 		director._cameraModifierCave = Modifier(arena, "CameraCave");
 		director._cameraModifierPostFight = Modifier(arena, "CameraPostFight");
-		director._checkPoint = Child(arena, "CheckPoint").AddComponent<CheckPointVolume>();
+		director._checkPoint = Assets.Child(arena, "CheckPoint").AddComponent<CheckPointVolume>();
 
-		GameObject b = Child(arena, "Brice");
+		GameObject b = Assets.Child(arena, "Brice");
 		b.transform.position = new Vector3(6f, 5f, 0f);
-		Clips(Child(b, "_Graphics"), 1f, "normal_idle", "angry_idle", "falling_loop", "falling_start", "in_place", "normal_idle_dialog",
+		Assets.Clips(Assets.Child(b, "_Graphics"), 1f, "normal_idle", "angry_idle", "falling_loop", "falling_start", "in_place", "normal_idle_dialog",
 			"normal_talk_dialog", "normal_listen_dialog", "damage", "open_shield");
-		GameObject collision = Child(b, "_Collision");
+		GameObject collision = Assets.Child(b, "_Collision");
 		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		SphereCollider body = collision.AddComponent<SphereCollider>();
 		body.isTrigger = true;
 		// An id left empty in the inspector is an empty string.
 		collision.AddComponent<CollisionBehavior>()._id = string.Empty;
-		GameObject hurt = Child(b, "_CollisionHurtPlayer");
+		GameObject hurt = Assets.Child(b, "_CollisionHurtPlayer");
 		hurt.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		hurt.AddComponent<SphereCollider>().isTrigger = true;
 		hurt.AddComponent<CollisionBehavior>()._id = "hurtPlayer";
@@ -338,61 +288,61 @@ public static class BossHelpers
 		{
 			for (int i = 0; i < 2; i++)
 			{
-				GameObject part = Child(b, "_Shield/" + rings[layer] + "/part" + i);
+				GameObject part = Assets.Child(b, "_Shield/" + rings[layer] + "/part" + i);
 				part.transform.localPosition = new Vector3((i == 0 ? -1f : 1f) * (1.5f + layer), 0f, 0f);
 				part.AddComponent<MeshRenderer>();
-				GameObject partCollision = Child(part, "_Collision");
+				GameObject partCollision = Assets.Child(part, "_Collision");
 				partCollision.AddComponent<BoxCollider>();
 				partCollision.AddComponent<CollisionBehavior>();
 				BriceShieldPart shieldPart = part.AddComponent<BriceShieldPart>();
-				Sounds(shieldPart);
+				Assets.Sounds(shieldPart);
 				shieldPart._brice = brice;
 				shieldPart._layer = layer;
 			}
 		}
-		Child(b, "_ShieldGP");
-		Child(b, "_ShieldProtect");
+		Assets.Child(b, "_ShieldGP");
+		Assets.Child(b, "_ShieldProtect");
 		Modifier(b, "_Shakes/Hit");
 		Modifier(b, "_Shakes/HitFinal");
-		Sounds(brice);
+		Assets.Sounds(brice);
 		brice._director = director;
 		brice._centerPosition = new Vector3(0f, 8f, 0f);
-		brice._lifebar = Lifebar(b, "_Lifebar");
+		brice._lifebar = Assets.Lifebar<Lifebar>(b, "_Lifebar");
 		brice._prefabBriceBullet = BriceBullet();
 		brice._pickupPrefab = (GameObject)Resources.Load("_Prefabs/BackpackItemPickup");
-		brice._pickupSpawnPoints = new Transform[] { Child(arena, "PickupSpawn0").transform, Child(arena, "PickupSpawn1").transform };
+		brice._pickupSpawnPoints = new Transform[] { Assets.Child(arena, "PickupSpawn0").transform, Assets.Child(arena, "PickupSpawn1").transform };
 		brice._pickupSpawnPoints[0].position = new Vector3(-10f, 1f, 0f);
 		brice._pickupSpawnPoints[1].position = new Vector3(-14f, 1f, 0f);
-		brice._effectHit = Prefab("BriceHit");
-		brice._effectHitFinal = Prefab("BriceHitFinal");
+		brice._effectHit = Engine.Prefab("BriceHit");
+		brice._effectHitFinal = Engine.Prefab("BriceHitFinal");
 		brice._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
-		brice._lightFight = Child(arena, "LightFight");
-		brice._lightPostFight = Child(arena, "LightPostFight");
-		GameObject talk = Child(arena, "BriceDialog");
-		Child(talk, "PlayerTargetPosition0").transform.position = new Vector3(2f, 0f, 0f);
-		Child(talk, "PlayerTargetPosition1").transform.position = new Vector3(1f, 0f, 0f);
-		brice._dialog = Dialog(talk, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"StartFight\"}]}", Npc(b), b);
+		brice._lightFight = Assets.Child(arena, "LightFight");
+		brice._lightPostFight = Assets.Child(arena, "LightPostFight");
+		GameObject talk = Assets.Child(arena, "BriceDialog");
+		Assets.Child(talk, "PlayerTargetPosition0").transform.position = new Vector3(2f, 0f, 0f);
+		Assets.Child(talk, "PlayerTargetPosition1").transform.position = new Vector3(1f, 0f, 0f);
+		brice._dialog = Dialog(talk, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"StartFight\"}]}", Assets.Speaker(b), b);
 		director._brice = brice;
 
-		GameObject bd = Child(arena, "BriceDefeated");
+		GameObject bd = Assets.Child(arena, "BriceDefeated");
 		bd.transform.position = new Vector3(12f, 0f, 0f);
-		Child(bd, "_Fold").AddComponent<FoldBehavior>();
-		Clips(Child(bd, "_Fold/_Graphics"), 1f, "crawl_up", "normal_idle_dialog", "normal_talk_dialog", "normal_listen_dialog");
+		Assets.Child(bd, "_Fold").AddComponent<FoldBehavior>();
+		Assets.Clips(Assets.Child(bd, "_Fold/_Graphics"), 1f, "crawl_up", "normal_idle_dialog", "normal_talk_dialog", "normal_listen_dialog");
 		BriceDefeated defeated = bd.AddComponent<BriceDefeated>();
-		Sounds(defeated);
+		Assets.Sounds(defeated);
 		defeated._director = director;
-		defeated._keyPrefab = Prefab("Key");
-		defeated._keyHole = Child(arena, "KeyHole").AddComponent<KeyHole>();
+		defeated._keyPrefab = Engine.Prefab("Key");
+		defeated._keyHole = Assets.Child(arena, "KeyHole").AddComponent<KeyHole>();
 		defeated._dropKeyPosition = new Vector3(10f, 1f, 0f);
 		defeated._smokeAndEffects = new GameObject[0];
-		GameObject handOver = Child(bd, "Dialog");
-		GameObject trigger = Child(handOver, "_Collision");
+		GameObject handOver = Assets.Child(bd, "Dialog");
+		GameObject trigger = Assets.Child(handOver, "_Collision");
 		trigger.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		trigger.AddComponent<BoxCollider>().isTrigger = true;
 		trigger.AddComponent<CollisionBehavior>();
-		Child(handOver, "PlayerTargetPosition0").transform.position = new Vector3(10f, 0f, 0f);
-		Child(handOver, "PlayerTargetPosition1").transform.position = new Vector3(9f, 0f, 0f);
-		defeated._dialog = Dialog(handOver, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_02\"},{\"object\":0,\"call\":\"GiveKey\"}]}", Npc(bd), bd);
+		Assets.Child(handOver, "PlayerTargetPosition0").transform.position = new Vector3(10f, 0f, 0f);
+		Assets.Child(handOver, "PlayerTargetPosition1").transform.position = new Vector3(9f, 0f, 0f);
+		defeated._dialog = Dialog(handOver, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_02\"},{\"object\":0,\"call\":\"GiveKey\"}]}", Assets.Speaker(bd), bd);
 		defeated._dialog._active = true;
 		director._briceDefeated = defeated;
 	}
@@ -400,16 +350,16 @@ public static class BossHelpers
 	/// <summary>Brice's bullet: its collision (off until it bursts), and its bullet, explosion and falloff graphics.</summary>
 	static GameObject BriceBullet()
 	{
-		GameObject bullet = Prefab("BriceBullet");
-		GameObject collision = PrefabChild(bullet, "_Collision");
+		GameObject bullet = Engine.Prefab("BriceBullet");
+		GameObject collision = Assets.PrefabChild(bullet, "_Collision");
 		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		collision.AddComponent<SphereCollider>().isTrigger = true;
 		collision.AddComponent<CollisionBehavior>();
-		PrefabChild(bullet, "_Graphics/_Bullet").AddComponent<MeshRenderer>();
-		PrefabChild(bullet, "_Graphics/_Explosion").AddComponent<MeshRenderer>();
-		PrefabChild(bullet, "_Graphics/_Falloff").AddComponent<MeshRenderer>();
+		Assets.PrefabChild(bullet, "_Graphics/_Bullet").AddComponent<MeshRenderer>();
+		Assets.PrefabChild(bullet, "_Graphics/_Explosion").AddComponent<MeshRenderer>();
+		Assets.PrefabChild(bullet, "_Graphics/_Falloff").AddComponent<MeshRenderer>();
 		BriceBullet bb = bullet.AddComponent<BriceBullet>();
-		Sounds(bb);
+		Assets.Sounds(bb);
 		bb._damage = new Damage(Damage.DamageFlags.Explosion, 1, Vector3.zero);
 		return bullet;
 	}
@@ -425,10 +375,10 @@ public static class BossHelpers
 	{
 		GameObject arena = Template(root, "CrookLair", Vector3.zero);
 
-		GameObject c = Child(arena, "Crook");
-		GameObject g = Child(c, "Graphics");
+		GameObject c = Assets.Child(arena, "Crook");
+		GameObject g = Assets.Child(c, "Graphics");
 		Crook crook = c.AddComponent<Crook>();
-		crook._animation = Clips(g, 1f, "idle", "loading", "load_shoot_ones", "load_shoot_many", "angry_pose", "hurt_bomb", "dizzy",
+		crook._animation = Assets.Clips(g, 1f, "idle", "loading", "load_shoot_ones", "load_shoot_many", "angry_pose", "hurt_bomb", "dizzy",
 			"dizzy_angry", "lift", "lock", "looking_intro", "loading_intro_1", "normal_listen_dialog", "normal_talk_dialog");
 		Mesh[] meshes = new Mesh[2];
 		for (int i = 0; i < meshes.Length; i++)
@@ -439,40 +389,40 @@ public static class BossHelpers
 		crook._collisionMeshes = meshes;
 		foreach (string name in new string[] { "Collision", "Collision2" })
 		{
-			GameObject collision = Child(g, name);
+			GameObject collision = Assets.Child(g, name);
 			collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
 			collision.AddComponent<MeshCollider>().sharedMesh = new Mesh();
 			collision.GetComponent<MeshCollider>().sharedMesh.bounds = new Bounds(Vector3.zero, Vector3.one * 0.1f);
 			collision.AddComponent<CollisionBehavior>();
 		}
 		string hips = "Graphics/crook_Root/crook_Hips";
-		crook._hipJoint = Child(c, hips).transform;
-		crook._bombJoint = Child(c, hips + "/crook_RightUpLeg").transform;
-		Child(c, hips + "/crook_RightUpLeg/SpawnBomb");
-		crook._spineJoint = Child(c, hips + "/crook_Spine").transform;
-		crook._spine1Joint = Child(c, hips + "/crook_Spine/crook_Spine1").transform;
-		crook._lidJoint = Child(c, hips + "/crook_Spine/crook_Spine1/crook_Lid").transform;
-		crook._leftEye = Child(c, hips + "/crook_Spine/crook_Spine1/crook_LeftEye").transform;
-		crook._rightEye = Child(c, hips + "/crook_Spine/crook_Spine1/crook_RightEye").transform;
-		crook._gunJoint = Child(c, "Graphics/gun_Root").transform;
-		Child(c, "Graphics/gun_Root/gun_Pipe/SpawnBullet");
+		crook._hipJoint = Assets.Child(c, hips).transform;
+		crook._bombJoint = Assets.Child(c, hips + "/crook_RightUpLeg").transform;
+		Assets.Child(c, hips + "/crook_RightUpLeg/SpawnBomb");
+		crook._spineJoint = Assets.Child(c, hips + "/crook_Spine").transform;
+		crook._spine1Joint = Assets.Child(c, hips + "/crook_Spine/crook_Spine1").transform;
+		crook._lidJoint = Assets.Child(c, hips + "/crook_Spine/crook_Spine1/crook_Lid").transform;
+		crook._leftEye = Assets.Child(c, hips + "/crook_Spine/crook_Spine1/crook_LeftEye").transform;
+		crook._rightEye = Assets.Child(c, hips + "/crook_Spine/crook_Spine1/crook_RightEye").transform;
+		crook._gunJoint = Assets.Child(c, "Graphics/gun_Root").transform;
+		Assets.Child(c, "Graphics/gun_Root/gun_Pipe/SpawnBullet");
 		// The funnel sits in world units under the lid, above his body (the model is drawn fifteen times its size).
-		GameObject holder = Child(crook._lidJoint.gameObject, "FunnelHolder");
+		GameObject holder = Assets.Child(crook._lidJoint.gameObject, "FunnelHolder");
 		holder.transform.localPosition = Vector3.up * 0.15f;
 		holder.transform.localScale = Vector3.one / 15f;
-		GameObject f = Child(holder, "CrookFunnel");
+		GameObject f = Assets.Child(holder, "CrookFunnel");
 		f.transform.localScale = Vector3.one;
 		f.transform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
-		Child(f, "funnel/_Graphics");
+		Assets.Child(f, "funnel/_Graphics");
 		CrookFunnel funnel = f.AddComponent<CrookFunnel>();
 		funnel._crook = crook;
-		funnel._explosion = Prefab("FunnelExplosion");
+		funnel._explosion = Engine.Prefab("FunnelExplosion");
 		funnel._idleSound = new AudioClip[0];
 		funnel._distanceCheckIs2D = true;
 
-		Sounds(crook);
-		crook._deathEffect = Child(c, "DeathEffect");
-		crook._lifeBar = Bar<EnemyLifebar>(c, "_Lifebar");
+		Assets.Sounds(crook);
+		crook._deathEffect = Assets.Child(c, "DeathEffect");
+		crook._lifeBar = Assets.Lifebar<EnemyLifebar>(c, "_Lifebar");
 		crook._startPoint = Spot(arena, "StartPoint", new Vector3(0f, 8f, 0f));
 		crook._shootingPoint = Spot(arena, "ShootingPoint", new Vector3(0f, 6f, 0f));
 		crook._playerPosition = Spot(arena, "PlayerPosition", new Vector3(-8f, 0f, 0f));
@@ -495,28 +445,28 @@ public static class BossHelpers
 		crook._bombPrefab = CrookBomb("CrookBomb").transform;
 		crook._redBombPrefab = CrookBomb("CrookBombRed").transform;
 		crook._bulletPrefab = CrookBullet().transform;
-		crook._smokePrefab = Prefab("GunSmoke").transform;
+		crook._smokePrefab = Engine.Prefab("GunSmoke").transform;
 		crook._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
 
-		GameObject cin = Child(arena, "CrookCinematic");
+		GameObject cin = Assets.Child(arena, "CrookCinematic");
 		foreach (string zone in new string[] { "Look", "Shoot" })
 		{
-			GameObject z = Child(cin, zone == "Look" ? "_Collision1" : "_Collision2");
+			GameObject z = Assets.Child(cin, zone == "Look" ? "_Collision1" : "_Collision2");
 			z.transform.position = new Vector3(zone == "Look" ? 3.5f : 6.5f, 1f, 0f);
 			z.layer = LayerMask.NameToLayer("CollisionBehaviour");
 			z.AddComponent<BoxCollider>().isTrigger = true;
 			z.AddComponent<CollisionBehavior>()._id = zone;
 		}
 		CrookCinematic cinematic = cin.AddComponent<CrookCinematic>();
-		Sounds(cinematic);
+		Assets.Sounds(cinematic);
 		cinematic._crook = crook;
 		cinematic._lookPosition = Spot(arena, "LookPosition", new Vector3(10f, 2f, 0f));
 		cinematic._playerPosition = crook._playerPosition;
 		cinematic._shootSpline = Path(arena, "ShootSpline", false, new Vector3(12f, 10f, 0f), new Vector3(8f, 8f, 0f), new Vector3(2f, 8f, 0f));
 		cinematic._shootShake = crook._shootShake;
 		cinematic._wakeUpMod = Modifier(arena, "CameraWakeUp");
-		cinematic._wakeUpClip = Clip("wakeUp", 3f);
-		cinematic._dialog = Dialog(Child(arena, "CrookDialog"), "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"}]}", Npc(c));
+		cinematic._wakeUpClip = Assets.Clip("wakeUp", 3f);
+		cinematic._dialog = Dialog(Assets.Child(arena, "CrookDialog"), "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"}]}", Assets.Speaker(c));
 	}
 
 	/// <summary>
@@ -531,18 +481,18 @@ public static class BossHelpers
 	{
 		GameObject arena = Template(root, "DiningHall", Vector3.zero);
 
-		GameObject go = Child(arena, "Gourmand");
+		GameObject go = Assets.Child(arena, "Gourmand");
 		go.transform.position = new Vector3(-10f, 0f, 0f);
-		GameObject g = Child(go, "_Graphics");
-		Clips(g, 1f, "normal_idle_open_mouth", "angry_idle_open_mouth", "pull_levers", "open_mouth_beam", "angry_close_mouth", "chew",
+		GameObject g = Assets.Child(go, "_Graphics");
+		Assets.Clips(g, 1f, "normal_idle_open_mouth", "angry_idle_open_mouth", "pull_levers", "open_mouth_beam", "angry_close_mouth", "chew",
 			"angry_chew_II", "rumble", "angry_rumble", "fall_through_floor", "open_mouth", "spit", "normal_idle_dialog", "angry_idle_dialog");
-		Child(g, "gourmand").AddComponent<SkinnedMeshRenderer>();
-		GameObject body = Child(go, "_Collision");
+		Assets.Child(g, "gourmand").AddComponent<SkinnedMeshRenderer>();
+		GameObject body = Assets.Child(go, "_Collision");
 		body.transform.position = new Vector3(-10f, 1f, 0f);
 		body.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		body.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
 		body.AddComponent<CollisionBehavior>();
-		GameObject mouth = Child(go, "_Mouth");
+		GameObject mouth = Assets.Child(go, "_Mouth");
 		mouth.transform.position = new Vector3(-6f, 1.5f, 0f);
 		mouth.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		BoxCollider mouthBox = mouth.AddComponent<BoxCollider>();
@@ -551,23 +501,23 @@ public static class BossHelpers
 		mouth.AddComponent<CollisionBehavior>()._id = "mouth";
 		go.AddComponent<EventScript>();
 		Gourmand gourmand = go.AddComponent<Gourmand>();
-		Sounds(gourmand);
+		Assets.Sounds(gourmand);
 		gourmand._mouth = mouth.transform;
-		gourmand._jaw = Child(g, "Jaw").transform;
-		gourmand._spitPos = Child(g, "Jaw/SpitPos").transform;
-		gourmand._spit = Prefab("Spit").transform;
+		gourmand._jaw = Assets.Child(g, "Jaw").transform;
+		gourmand._spitPos = Assets.Child(g, "Jaw/SpitPos").transform;
+		gourmand._spit = Engine.Prefab("Spit").transform;
 		gourmand._spitMats = new Material[] { new Material(Shader.Find("Diffuse")), new Material(Shader.Find("Diffuse")), new Material(Shader.Find("Diffuse")), new Material(Shader.Find("Diffuse")) };
 		gourmand._redMaterial = new Material(Shader.Find("Diffuse"));
-		gourmand._beamPrefab = Prefab("GourmandBeam");
+		gourmand._beamPrefab = Engine.Prefab("GourmandBeam");
 		gourmand._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
-		gourmand._inhale = Child(go, "Inhale");
+		gourmand._inhale = Assets.Child(go, "Inhale");
 		gourmand._angryShake = Modifier(arena, "ShakeAngry");
 		gourmand._deathShake = Modifier(arena, "ShakeDeath");
-		gourmand._preCombatLighting = Child(arena, "LightingPreCombat");
-		gourmand._postCombatLighting = Child(arena, "LightingPostCombat");
+		gourmand._preCombatLighting = Assets.Child(arena, "LightingPreCombat");
+		gourmand._postCombatLighting = Assets.Child(arena, "LightingPostCombat");
 		gourmand._checkPoint = Spot(arena, "CheckPoint", new Vector3(-2f, 0.5f, 0f));
 
-		GameObject f = Child(go, "GourmandFunnel");
+		GameObject f = Assets.Child(go, "GourmandFunnel");
 		f.transform.position = new Vector3(-8f, 4f, 0f);
 		f.transform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
 		GourmandFunnel funnel = f.AddComponent<GourmandFunnel>();
@@ -575,62 +525,62 @@ public static class BossHelpers
 		funnel._idleSound = new AudioClip[0];
 		funnel._distanceCheckIs2D = true;
 
-		GameObject talk = Child(arena, "GourmandDialog");
-		GameObject trigger = Child(talk, "_Collision");
+		GameObject talk = Assets.Child(arena, "GourmandDialog");
+		GameObject trigger = Assets.Child(talk, "_Collision");
 		trigger.transform.position = new Vector3(-2f, 1f, 0f);
 		trigger.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		trigger.AddComponent<BoxCollider>().isTrigger = true;
 		trigger.AddComponent<CollisionBehavior>();
-		Child(talk, "PlayerTargetPosition0").transform.position = new Vector3(-3f, 0f, 0f);
-		Child(talk, "PlayerTargetPosition1").transform.position = new Vector3(-4f, 0f, 0f);
-		gourmand._dialog = Dialog(talk, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"ActivateBottomSwitch\"}]}", Npc(go), go);
+		Assets.Child(talk, "PlayerTargetPosition0").transform.position = new Vector3(-3f, 0f, 0f);
+		Assets.Child(talk, "PlayerTargetPosition1").transform.position = new Vector3(-4f, 0f, 0f);
+		gourmand._dialog = Dialog(talk, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"ActivateBottomSwitch\"}]}", Assets.Speaker(go), go);
 		gourmand._dialog._active = true;
 
 		gourmand._dispensers = new GourmandDispenser[4];
 		for (int i = 0; i < 4; i++)
 		{
-			GameObject d = Child(arena, "Dispenser" + i);
+			GameObject d = Assets.Child(arena, "Dispenser" + i);
 			d.transform.position = new Vector3(8f + 2f * i, 4f, 0f);
-			Child(d, "_SpawnPoint");
+			Assets.Child(d, "_SpawnPoint");
 			GourmandDispenser dispenser = d.AddComponent<GourmandDispenser>();
-			Sounds(dispenser);
+			Assets.Sounds(dispenser);
 			dispenser._crate = Crate((GourmandFoodCrate.Type)i);
 			gourmand._dispensers[i] = dispenser;
 		}
-		GameObject slots = Child(arena, "Slots");
+		GameObject slots = Assets.Child(arena, "Slots");
 		gourmand._slots = new SlotWheel[3];
 		gourmand._screens = new Renderer[3];
 		for (int i = 0; i < 3; i++)
 		{
-			gourmand._slots[i] = Child(slots, "Wheel" + i).AddComponent<SlotWheel>();
-			gourmand._screens[i] = Child(slots, "Screen" + i).AddComponent<MeshRenderer>();
+			gourmand._slots[i] = Assets.Child(slots, "Wheel" + i).AddComponent<SlotWheel>();
+			gourmand._screens[i] = Assets.Child(slots, "Screen" + i).AddComponent<MeshRenderer>();
 		}
 		gourmand._conveyorBelts = new ConveyorBelt[4];
 		for (int i = 0; i < 4; i++)
 		{
-			GameObject belt = Child(arena, "ConveyorBelt" + i);
+			GameObject belt = Assets.Child(arena, "ConveyorBelt" + i);
 			belt.transform.position = new Vector3(-12f + 8f * i, 12f, 0f);
 			ConveyorBelt cb = belt.AddComponent<ConveyorBelt>();
-			cb._endA = Child(belt, "EndA").transform;
-			cb._endB = Child(belt, "EndB").transform;
+			cb._endA = Assets.Child(belt, "EndA").transform;
+			cb._endB = Assets.Child(belt, "EndB").transform;
 			cb._endB.localPosition = Vector3.right * 4f;
-			Child(belt, "_Collision").AddComponent<CollisionBehavior>();
-			Child(belt, "_Graphics/part/belt").AddComponent<MeshRenderer>();
-			cb._endAGraphicsWheel = Child(belt, "WheelA").transform;
-			cb._endBGraphicsWheel = Child(belt, "WheelB").transform;
-			Sounds(cb);
+			Assets.Child(belt, "_Collision").AddComponent<CollisionBehavior>();
+			Assets.Child(belt, "_Graphics/part/belt").AddComponent<MeshRenderer>();
+			cb._endAGraphicsWheel = Assets.Child(belt, "WheelA").transform;
+			cb._endBGraphicsWheel = Assets.Child(belt, "WheelB").transform;
+			Assets.Sounds(cb);
 			gourmand._conveyorBelts[i] = cb;
 		}
 		gourmand._spikeSetOne = new ConveyorBeltSpike[] { Spike(arena, "SpikeOne", gourmand._conveyorBelts[0]) };
 		gourmand._spikeSetTwo = new ConveyorBeltSpike[] { Spike(arena, "SpikeTwo", gourmand._conveyorBelts[0]) };
-		gourmand._foldOutCombat = new FoldBehavior[] { Child(arena, "LaserFold").AddComponent<FoldBehavior>() };
-		gourmand._dispenserFoldBehaviours = new FoldBehavior[] { Child(arena, "EnemyDispenserFold").AddComponent<FoldBehavior>() };
-		gourmand._bottomDispenser = Child(arena, "BottomDispenser").AddComponent<EventScript>();
-		GourmandLaserField field = Child(arena, "LaserField").AddComponent<GourmandLaserField>();
+		gourmand._foldOutCombat = new FoldBehavior[] { Assets.Child(arena, "LaserFold").AddComponent<FoldBehavior>() };
+		gourmand._dispenserFoldBehaviours = new FoldBehavior[] { Assets.Child(arena, "EnemyDispenserFold").AddComponent<FoldBehavior>() };
+		gourmand._bottomDispenser = Assets.Child(arena, "BottomDispenser").AddComponent<EventScript>();
+		GourmandLaserField field = Assets.Child(arena, "LaserField").AddComponent<GourmandLaserField>();
 		field._normalRect = new Rect(-4f, 0f, 8f, 3f);
 		field._wasFedRect = new Rect(-16f, 0f, 32f, 3f);
 		gourmand._laserField = field;
-		GameObject floor = Child(arena, "GourmandFloor");
+		GameObject floor = Assets.Child(arena, "GourmandFloor");
 		floor.transform.position = new Vector3(-10f, -2f, 0f);
 		floor.AddComponent<BoxCollider>();
 		gourmand._floor = floor.AddComponent<GourmandFloor>();
@@ -639,8 +589,8 @@ public static class BossHelpers
 	/// <summary>A food crate: a movable crate of its food that unfolds as it is dropped.</summary>
 	static GameObject Crate(GourmandFoodCrate.Type type)
 	{
-		GameObject crate = Prefab("FoodCrate" + type);
-		GameObject collision = PrefabChild(crate, "_Collision");
+		GameObject crate = Engine.Prefab("FoodCrate" + type);
+		GameObject collision = Assets.PrefabChild(crate, "_Collision");
 		collision.layer = LayerMask.NameToLayer("MovableObject");
 		collision.AddComponent<Rigidbody>().isKinematic = true;
 		collision.AddComponent<BoxCollider>();
@@ -654,9 +604,9 @@ public static class BossHelpers
 	/// <summary>A spike that rides a conveyor belt, folded away until its set comes out.</summary>
 	static ConveyorBeltSpike Spike(GameObject arena, string name, ConveyorBelt belt)
 	{
-		GameObject spike = Child(arena, name);
+		GameObject spike = Assets.Child(arena, name);
 		spike.transform.position = belt.transform.position;
-		GameObject collision = Child(spike, "_Collision");
+		GameObject collision = Assets.Child(spike, "_Collision");
 		collision.AddComponent<BoxCollider>().isTrigger = true;
 		collision.AddComponent<CollisionBehavior>();
 		collision.AddComponent<MeshRenderer>();
@@ -678,38 +628,38 @@ public static class BossHelpers
 	{
 		GameObject arena = Template(root, "KenRun", Vector3.zero);
 
-		GameObject k = Child(arena, "Ken");
+		GameObject k = Assets.Child(arena, "Ken");
 		k.transform.position = new Vector3(10f, 0f, 0f);
-		Animation animation = Clips(k, 1f, "normal_talk_dialog", "normal_listen_dialog", "fall");
-		Clips(k, 3f, "push_the_button", "Ken_run_jump");
-		Child(k, "Slybot_Root/Slybot_Hips");
+		Animation animation = Assets.Clips(k, 1f, "normal_talk_dialog", "normal_listen_dialog", "fall");
+		Assets.Clips(k, 3f, "push_the_button", "Ken_run_jump");
+		Assets.Child(k, "Slybot_Root/Slybot_Hips");
 		k.AddComponent<BoxCollider>().isTrigger = true;
 		k.AddComponent<CollisionBehavior>();
 		EventScript follow = k.AddComponent<EventScript>();
 		KenChase chase = k.AddComponent<KenChase>();
-		Sounds(chase);
-		chase._explosions = Child(arena, "Explosions").transform;
+		Assets.Sounds(chase);
+		chase._explosions = Assets.Child(arena, "Explosions").transform;
 		Spot(chase._explosions.gameObject, "Explosion0", new Vector3(4f, 1f, 0f));
-		chase._explosionEffect = Prefab("Explosion");
-		chase._tiles = Child(arena, "Tiles");
+		chase._explosionEffect = Engine.Prefab("Explosion");
+		chase._tiles = Assets.Child(arena, "Tiles");
 		chase._checkPoint = Spot(arena, "CheckPoint", new Vector3(-1f, 0.5f, 0f));
-		GameObject box = Child(arena, "CheckPointBox");
+		GameObject box = Assets.Child(arena, "CheckPointBox");
 		box.transform.position = new Vector3(2f, 1f, 0f);
 		box.AddComponent<BoxCollider>().size = new Vector3(8f, 2f, 1f);
 		chase._checkPointCollider = box.collider;
-		chase._folds = new FoldBehavior[] { Child(arena, "FallFold").AddComponent<FoldBehavior>() };
+		chase._folds = new FoldBehavior[] { Assets.Child(arena, "FallFold").AddComponent<FoldBehavior>() };
 		chase._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
-		GameObject talk = Child(k, "KenDialog");
-		GameObject trigger = Child(talk, "_Collision");
+		GameObject talk = Assets.Child(k, "KenDialog");
+		GameObject trigger = Assets.Child(talk, "_Collision");
 		trigger.transform.position = new Vector3(7f, 1f, 0f);
 		trigger.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		trigger.AddComponent<BoxCollider>().isTrigger = true;
 		trigger.AddComponent<CollisionBehavior>();
-		Child(talk, "PlayerTargetPosition0").transform.position = new Vector3(7f, 0f, 0f);
-		Child(talk, "PlayerTargetPosition1").transform.position = new Vector3(6f, 0f, 0f);
-		chase._dialog = Dialog(talk, "{\"script\":[{\"object\":0,\"call\":\"Dialog\"},{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"DialogEnd\"}]}", Npc(k), k);
+		Assets.Child(talk, "PlayerTargetPosition0").transform.position = new Vector3(7f, 0f, 0f);
+		Assets.Child(talk, "PlayerTargetPosition1").transform.position = new Vector3(6f, 0f, 0f);
+		chase._dialog = Dialog(talk, "{\"script\":[{\"object\":0,\"call\":\"Dialog\"},{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"DialogEnd\"}]}", Assets.Speaker(k), k);
 
-		GameObject area = Child(arena, "ChaseTrigger");
+		GameObject area = Assets.Child(arena, "ChaseTrigger");
 		area.transform.position = new Vector3(3f, 1f, 0f);
 		area.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		area.AddComponent<BoxCollider>().isTrigger = true;
@@ -727,14 +677,14 @@ public static class BossHelpers
 	{
 		GameObject arena = Template(root, "KenSiege", Vector3.zero);
 
-		GameObject k = Child(arena, "Ken");
+		GameObject k = Assets.Child(arena, "Ken");
 		k.transform.position = new Vector3(10f, 0f, 0f);
-		Child(k, "_Fold").AddComponent<FoldBehavior>();
-		GameObject g = Child(k, "_Fold/_Rotate/_Graphics");
-		Clips(g, 1f, "Take 003");
-		Clips(g, 5f, "eye_off");
+		Assets.Child(k, "_Fold").AddComponent<FoldBehavior>();
+		GameObject g = Assets.Child(k, "_Fold/_Rotate/_Graphics");
+		Assets.Clips(g, 1f, "Take 003");
+		Assets.Clips(g, 5f, "eye_off");
 		g.AddComponent<RootMotionCurve>()._positionX = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-		GameObject collision = Child(k, "_Fold/_Rotate/_Collision");
+		GameObject collision = Assets.Child(k, "_Fold/_Rotate/_Collision");
 		collision.transform.localPosition = Vector3.up * 2f;
 		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		BoxCollider body = collision.AddComponent<BoxCollider>();
@@ -742,42 +692,42 @@ public static class BossHelpers
 		body.isTrigger = true;
 		collision.AddComponent<CollisionBehavior>();
 		Ken ken = k.AddComponent<Ken>();
-		Sounds(ken);
+		Assets.Sounds(ken);
 		ken._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
-		ken._meshEyeL = Child(g, "EyeL").transform;
-		ken._meshEyeR = Child(g, "EyeR").transform;
-		ken._sparksGameObject = Child(k, "Sparks");
+		ken._meshEyeL = Assets.Child(g, "EyeL").transform;
+		ken._meshEyeR = Assets.Child(g, "EyeR").transform;
+		ken._sparksGameObject = Assets.Child(k, "Sparks");
 		ken._sparksGameObject.AddComponent<ParticleSystem>();
 
-		GameObject e = Child(arena, "KensEye");
+		GameObject e = Assets.Child(arena, "KensEye");
 		e.transform.position = new Vector3(0f, 4f, 0f);
 		e.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		e.AddComponent<SphereCollider>().isTrigger = true;
-		Child(e, "_GraphicsCircle").AddComponent<MeshRenderer>();
-		GameObject cone = Child(e, "_GraphicsCone");
+		Assets.Child(e, "_GraphicsCircle").AddComponent<MeshRenderer>();
+		GameObject cone = Assets.Child(e, "_GraphicsCone");
 		cone.AddComponent<MeshRenderer>();
 		cone.AddComponent<MeshFilter>();
-		GameObject opening = Child(arena, "KensEyeOpening");
+		GameObject opening = Assets.Child(arena, "KensEyeOpening");
 		opening.transform.position = new Vector3(0f, 6f, 0f);
-		Child(opening, "sparks").AddComponent<ParticleSystem>();
-		Child(opening, "conePoint");
+		Assets.Child(opening, "sparks").AddComponent<ParticleSystem>();
+		Assets.Child(opening, "conePoint");
 		KensEye eye = e.AddComponent<KensEye>();
-		Sounds(eye);
+		Assets.Sounds(eye);
 		eye._opening = opening.transform;
 		eye._limitMin = new Vector3(-15f, 0f, 0f);
 		eye._limitMax = new Vector3(15f, 8f, 0f);
 		eye._damage = new Damage(Damage.DamageFlags.SpotLight, 1, Vector3.zero);
 		ken._eyes = new KensEye[] { eye };
 
-		GameObject door = Child(arena, "Door");
+		GameObject door = Assets.Child(arena, "Door");
 		EventScript opens = door.AddComponent<EventScript>();
-		GameObject man = Child(arena, "KeyMan");
+		GameObject man = Assets.Child(arena, "KeyMan");
 		man.transform.position = new Vector3(-10f, 0f, 0f);
-		Clips(Child(man, "_Graphics"), 1f, "normal_idle_dialog", "normal_listen_dialog");
-		Lifebar(man, "_Lifebar");
+		Assets.Clips(Assets.Child(man, "_Graphics"), 1f, "normal_idle_dialog", "normal_listen_dialog");
+		Assets.Lifebar<Lifebar>(man, "_Lifebar");
 		man.AddComponent<EventScript>().connections.Add(opens);
 		KenKeyMan keyMan = man.AddComponent<KenKeyMan>();
-		Sounds(keyMan);
+		Assets.Sounds(keyMan);
 		keyMan._secondsToUnlock = 5f;
 		keyMan._secondsToUnlockHard = 8f;
 		keyMan._barFadeAwayTime = 0.5f;
@@ -787,7 +737,7 @@ public static class BossHelpers
 	/// <summary>A placed transform below the parent.</summary>
 	static Transform Spot(GameObject parent, string name, Vector3 position)
 	{
-		Transform t = Child(parent, name).transform;
+		Transform t = Assets.Child(parent, name).transform;
 		t.position = position;
 		return t;
 	}
@@ -795,10 +745,10 @@ public static class BossHelpers
 	/// <summary>A spline through the points (its children, in order).</summary>
 	static Spline Path(GameObject arena, string name, bool looping, params Vector3[] points)
 	{
-		GameObject path = Child(arena, name);
+		GameObject path = Assets.Child(arena, name);
 		for (int i = 0; i < points.Length; i++)
 		{
-			Child(path, "Point" + i).transform.position = points[i];
+			Assets.Child(path, "Point" + i).transform.position = points[i];
 		}
 		Spline spline = path.AddComponent<Spline>();
 		spline._looping = looping;
@@ -808,45 +758,45 @@ public static class BossHelpers
 	/// <summary>A minion the Crook drops: a spring spike with its graphics, its hurting top and its takeoff box.</summary>
 	static GameObject Minion(string name)
 	{
-		GameObject minion = Prefab(name);
+		GameObject minion = Engine.Prefab(name);
 		minion.AddComponent<ActivationControl>();
-		PrefabChild(minion, "_Graphics").AddComponent<Animation>().AddClip(Clip("Take 001", 1f), "Take 001");
-		GameObject top = PrefabChild(minion, "_Graphics/springTop/_Collision");
+		Assets.PrefabChild(minion, "_Graphics").AddComponent<Animation>().AddClip(Assets.Clip("Take 001", 1f), "Take 001");
+		GameObject top = Assets.PrefabChild(minion, "_Graphics/springTop/_Collision");
 		top.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		top.AddComponent<BoxCollider>().isTrigger = true;
 		top.AddComponent<CollisionBehavior>();
-		PrefabChild(minion, "_TakeoffBox").AddComponent<BoxCollider>();
+		Assets.PrefabChild(minion, "_TakeoffBox").AddComponent<BoxCollider>();
 		SpringSpike spike = minion.AddComponent<SpringSpike>();
-		Sounds(spike);
-		spike._trail = Prefab("SpringTrail").transform;
+		Assets.Sounds(spike);
+		spike._trail = Engine.Prefab("SpringTrail").transform;
 		return minion;
 	}
 
 	/// <summary>The Crook's bomb, as the player's bomb prefab is built: its collision, and its blast.</summary>
 	static GameObject CrookBomb(string name)
 	{
-		GameObject bomb = Prefab(name);
-		GameObject collision = PrefabChild(bomb, "_Collision");
+		GameObject bomb = Engine.Prefab(name);
+		GameObject collision = Assets.PrefabChild(bomb, "_Collision");
 		collision.AddComponent<SphereCollider>().isTrigger = true;
 		collision.AddComponent<CollisionBehavior>();
-		GameObject explosion = PrefabChild(bomb, "_Explosion");
+		GameObject explosion = Assets.PrefabChild(bomb, "_Explosion");
 		explosion.AddComponent<SphereCollider>().isTrigger = true;
 		explosion.AddComponent<InstantDamage>();
 		explosion.AddComponent<TimedDestructScript>();
-		Sounds(bomb.AddComponent<CrookBomb>());
+		Assets.Sounds(bomb.AddComponent<CrookBomb>());
 		return bomb;
 	}
 
 	/// <summary>The Crook's bullet: its collision and its trail.</summary>
 	static GameObject CrookBullet()
 	{
-		GameObject bullet = Prefab("CrookBullet");
-		GameObject collision = PrefabChild(bullet, "Collision");
+		GameObject bullet = Engine.Prefab("CrookBullet");
+		GameObject collision = Assets.PrefabChild(bullet, "Collision");
 		collision.AddComponent<SphereCollider>().isTrigger = true;
 		collision.AddComponent<CollisionBehavior>();
 		CrookBullet cb = bullet.AddComponent<CrookBullet>();
-		Sounds(cb);
-		GameObject trail = Prefab("BulletTrail");
+		Assets.Sounds(cb);
+		GameObject trail = Engine.Prefab("BulletTrail");
 		trail.AddComponent<TrailRenderer>();
 		cb._trailPrefab = trail.transform;
 		cb._damage = new Damage(Damage.DamageFlags.Bullet, 1, Vector3.zero);
@@ -856,7 +806,7 @@ public static class BossHelpers
 	/// <summary>A respawn template of the level: it stays active wherever the camera looks.</summary>
 	static GameObject Template(GameObject root, string name, Vector3 position)
 	{
-		GameObject go = Child(root, name);
+		GameObject go = Assets.Child(root, name);
 		go.transform.position = position;
 		ActivationControl control = go.AddComponent<ActivationControl>();
 		control._activationDistance = new Vector2(1000f, 1000f);
@@ -873,111 +823,9 @@ public static class BossHelpers
 		return dialog;
 	}
 
-	/// <summary>A speaker of a conversation: its box hangs above it.</summary>
-	static Actor Npc(GameObject go)
-	{
-		Actor actor = go.AddComponent<Actor>();
-		actor._anchor = Child(go, "_Anchor").AddComponent<Anchor>();
-		actor._anchor.transform.localPosition = Vector3.up * 2.0f;
-		return actor;
-	}
-
 	/// <summary>A camera effect of the scene, under parent.</summary>
 	static CameraModifier Modifier(GameObject parent, string name)
 	{
-		return Child(parent, name).AddComponent<CameraModifier>();
-	}
-
-	/// <summary>A lifebar with its graphics (value, echo, background) as its prefab has them.</summary>
-	static Lifebar Lifebar(GameObject parent, string name)
-	{
-		return Bar<Lifebar>(parent, name);
-	}
-
-	static T Bar<T>(GameObject parent, string name) where T : Lifebar
-	{
-		GameObject bar = Child(parent, name);
-		foreach (string part in new string[] { "_value", "_echo", "_background" })
-		{
-			GameObject g = Child(bar, "_Graphics/" + part);
-			g.AddComponent<MeshRenderer>();
-			g.AddComponent<MeshFilter>().sharedMesh = new Mesh();
-		}
-		return bar.AddComponent<T>();
-	}
-
-	/// <summary>An Animation on go with the clips, each of the length given (seconds).</summary>
-	static Animation Clips(GameObject go, float length, params string[] names)
-	{
-		Animation animation = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
-		foreach (string name in names)
-		{
-			animation.AddClip(Clip(name, length), name);
-		}
-		return animation;
-	}
-
-	static AnimationClip Clip(string name, float length)
-	{
-		AnimationClip clip = new AnimationClip();
-		clip.name = name;
-		clip.SetCurve(string.Empty, typeof(Transform), "localPosition.y", AnimationCurve.Linear(0f, 0f, length, 0f));
-		return clip;
-	}
-
-	/// <summary>A clip in every sound slot of the component (clips are assets: a placeholder from Resources).</summary>
-	static void Sounds(Component c)
-	{
-		AudioClip clip = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
-		for (Type t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-		{
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
-			{
-				if (f.FieldType == typeof(AudioClip)) f.SetValue(c, clip);
-				else if (f.FieldType == typeof(AudioClip[])) f.SetValue(c, new AudioClip[] { clip, clip, clip, clip });
-			}
-		}
-	}
-
-	/// <summary>The object at a path below parent, made with the missing objects on the way, at their parent's place.</summary>
-	static GameObject Child(GameObject parent, string path)
-	{
-		Transform t = parent.transform;
-		foreach (string part in path.Split('/'))
-		{
-			Transform next = t.Find(part);
-			if (next == null)
-			{
-				next = new GameObject(part).transform;
-				next.parent = t;
-				next.localPosition = Vector3.zero;
-			}
-			t = next;
-		}
-		return t.gameObject;
-	}
-
-	/// <summary>A prefab: an object outside the scene that Instantiate copies into it.</summary>
-	static GameObject Prefab(string name)
-	{
-		return Engine.Prefab(name);
-	}
-
-	/// <summary>An object at a path below a prefab (made as prefab parts are).</summary>
-	static GameObject PrefabChild(GameObject prefab, string path)
-	{
-		Transform t = prefab.transform;
-		foreach (string part in path.Split('/'))
-		{
-			Transform next = t.Find(part);
-			if (next == null)
-			{
-				GameObject child = Prefab(part);
-				child.transform.parent = t;
-				next = child.transform;
-			}
-			t = next;
-		}
-		return t.gameObject;
+		return Assets.Child(parent, name).AddComponent<CameraModifier>();
 	}
 }

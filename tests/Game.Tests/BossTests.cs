@@ -11,11 +11,7 @@ public class BossTests
 	public void ButlersFightStartsOnBrokenChinaAndHisFourFunnelsFilledDefeatHim()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			BossHelpers.Players(root);
-			BossHelpers.ButlerHall(root);
-		});
+		Room.Register(Room.Landing, BossHelpers.ButlerHall);
 		PlayerBase player = Room.NewGame();
 		BossHelpers.GiveBeam();
 		Butler butler = (Butler)Object.FindObjectOfType(typeof(Butler));
@@ -38,7 +34,7 @@ public class BossTests
 			if (i == 3) break;
 			// Hurt, he flies back to the background; the next broken pile brings him again.
 			Assert.False(butler.IsDead());
-			Room.RunUntil(() => BossHelpers.Field(butler, "_state").ToString() == "IDLE_BACKGROUND" && butler._animation.IsPlaying("normal_idle"), 1200);
+			Room.RunUntil(() => Assets.Field(butler, "_state").ToString() == "IDLE_BACKGROUND" && butler._animation.IsPlaying("normal_idle"), 1200);
 			Room.RunUntil(() => FarthestPile(player) != null, 600);
 			BossHelpers.BombOnto(FarthestPile(player));
 		}
@@ -53,11 +49,7 @@ public class BossTests
 	public void BricesOuterShieldBrokenThreeGrapesIntoHimDefeatHimAndTheDefeatedBriceGivesTheKey()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			BossHelpers.Players(root);
-			BossHelpers.BriceCave(root);
-		});
+		Room.Register(Room.Landing, BossHelpers.BriceCave);
 		PlayerBase player = Room.NewGame();
 		BossHelpers.GiveBeam();
 		// His bullets do not harm the player: the fight's phases are what is tested.
@@ -70,13 +62,13 @@ public class BossTests
 		BriceShieldPart[] parts = brice.GetComponentsInChildren<BriceShieldPart>();
 		for (int health = 3; health > 0; health--)
 		{
-			Room.RunUntil(() => (bool)BossHelpers.Field(brice, "_canTakeDamage"), 2400);
+			Room.RunUntil(() => (bool)Assets.Field(brice, "_canTakeDamage"), 2400);
 			if (health == 3)
 			{
 				// Behind a whole outer ring a grape into him does nothing.
 				BossHelpers.Throw(player).transform.position = brice.transform.position;
 				Engine.RunFrames(10);
-				Assert.Equal(3, (int)BossHelpers.Field(brice, "_health"));
+				Assert.Equal(3, (int)Assets.Field(brice, "_health"));
 			}
 			foreach (BriceShieldPart part in parts)
 			{
@@ -90,7 +82,7 @@ public class BossTests
 			GravityGrape grape = BossHelpers.Throw(player);
 			grape.transform.position = brice.transform.position;
 			int before = health;
-			Room.RunUntil(() => (int)BossHelpers.Field(brice, "_health") == before - 1, 10);
+			Room.RunUntil(() => (int)Assets.Field(brice, "_health") == before - 1, 10);
 		}
 		Room.RunUntil(() => MM.Get._gameState.GetFlag("brice_defeated"), 900);
 		Assert.True(brice == null);
@@ -111,11 +103,7 @@ public class BossTests
 	public void TheCrookStealsTheItemsABombOpensHisHeadGrapesInItDefeatHimAndTheItemsRainBack()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			BossHelpers.Players(root);
-			BossHelpers.CrookLair(root);
-		});
+		Room.Register(Room.Landing, BossHelpers.CrookLair);
 		PlayerBase player = Room.NewGame();
 		BossHelpers.GiveBeam();
 		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.Bomb, 3);
@@ -136,7 +124,7 @@ public class BossTests
 		CrookFunnel funnel = crook.GetComponentInChildren<CrookFunnel>();
 		for (int health = 9; health > 0; health--)
 		{
-			Assert.Equal(health, (float)BossHelpers.Field(crook, "_health"));
+			Assert.Equal(health, (float)Assets.Field(crook, "_health"));
 			BossHelpers.GrapeInto(player, funnel);
 		}
 		Assert.True(MM.Get._gameState.GetFlag("crook_defeated"));
@@ -156,11 +144,7 @@ public class BossTests
 	public void TheGourmandFedTwoOrdersTurnsAngryAndForcedOpenAndFedTwiceMoreFallsToHisDeath()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			BossHelpers.Players(root);
-			BossHelpers.DiningHall(root);
-		});
+		Room.Register(Room.Landing, BossHelpers.DiningHall);
 		PlayerBase player = Room.NewGame();
 		BossHelpers.GiveBeam();
 		// His lasers and spikes do not harm the player: the fight's phases are what is tested.
@@ -181,7 +165,7 @@ public class BossTests
 			{
 				BossHelpers.Feed(gourmand, food);
 			}
-			Room.RunUntil(() => (int)BossHelpers.Field(gourmand, "_timesFed") == meal, 120);
+			Room.RunUntil(() => (int)Assets.Field(gourmand, "_timesFed") == meal, 120);
 		}
 		Assert.True(MM.Get._gameState.GetFlag("gourmand_full"));
 		Assert.False(gourmand._mouthOpen);
@@ -206,7 +190,7 @@ public class BossTests
 			{
 				BossHelpers.Feed(gourmand, food);
 			}
-			Room.RunUntil(() => (int)BossHelpers.Field(gourmand, "_timesFed") == 3 + round, 120);
+			Room.RunUntil(() => (int)Assets.Field(gourmand, "_timesFed") == 3 + round, 120);
 		}
 		Room.RunUntil(() => MM.Get._gameState.GetFlag("gourmand_dead"), 300);
 		Assert.Equal(new Vector3(-2f, 0.5f, 0f), MM.Get._gameState._checkPoint._position);
@@ -217,17 +201,13 @@ public class BossTests
 	public void KensChaseRunsFromTheTriggerToItsEndSetsItsFlagAndCheckpointAndEndsInHisFall()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			BossHelpers.Players(root);
-			BossHelpers.KenRun(root);
-		});
+		Room.Register(Room.Landing, BossHelpers.KenRun);
 		PlayerBase player = Room.NewGame();
 		KenChase chase = (KenChase)Object.FindObjectOfType(typeof(KenChase));
 
 		// Walking in sets him off: he presses the button, then runs and jumps.
 		Engine.Hold(KeyCode.RightArrow, true);
-		Room.RunUntil(() => (bool)BossHelpers.Field(chase, "_hasStarted"), 120);
+		Room.RunUntil(() => (bool)Assets.Field(chase, "_hasStarted"), 120);
 		Engine.Hold(KeyCode.RightArrow, false);
 		Assert.False(MM.Get._gameState.GetFlag("ken_fall_exit"));
 		Room.RunUntil(() => chase._animation.IsPlaying("Ken_run_jump"), 300);
@@ -248,11 +228,7 @@ public class BossTests
 	public void KensSiegeStartsWithHisEyesAndHeHuntsTeleportingWhileTheKeyManOpensTheWay()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			BossHelpers.Players(root);
-			BossHelpers.KenSiege(root);
-		});
+		Room.Register(Room.Landing, BossHelpers.KenSiege);
 		PlayerBase player = Room.NewGame();
 		Ken ken = (Ken)Object.FindObjectOfType(typeof(Ken));
 		KensEye eye = ken._eyes[0];
@@ -261,7 +237,7 @@ public class BossTests
 		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.LifeVest, 1);
 
 		// His eyes come off and fly out; then he searches, walking on.
-		Room.RunUntil(() => BossHelpers.Field(ken, "_state").ToString() == "SEARCH", 600);
+		Room.RunUntil(() => Assets.Field(ken, "_state").ToString() == "SEARCH", 600);
 		Assert.True(eye.gameObject.active);
 		float x = ken.transform.position.x;
 		Engine.RunFrames(60);
@@ -269,8 +245,8 @@ public class BossTests
 
 		// Walked out, he folds away and comes back near the player, on the floor below him, and walks at him: his
 		// touch costs the player his vest.
-		Room.RunUntil(() => BossHelpers.Field(ken, "_state").ToString() == "TELEPORTING", 1200);
-		Room.RunUntil(() => BossHelpers.Field(ken, "_state").ToString() == "SEARCH", 120);
+		Room.RunUntil(() => Assets.Field(ken, "_state").ToString() == "TELEPORTING", 1200);
+		Room.RunUntil(() => Assets.Field(ken, "_state").ToString() == "SEARCH", 120);
 		Assert.Equal(-2f, ken.transform.position.y);
 		Assert.InRange(Mathf.Abs(ken.transform.position.x - player._aabb._position.x), 5f, 12f);
 		Room.RunUntil(() => MM.Get._gameState._backPacks[0].GetByType(BackpackItem.Type.LifeVest)._count == 0, 900);
@@ -284,7 +260,7 @@ public class BossTests
 	/// <summary>The Gourmand's order shown on his slot screens.</summary>
 	static GourmandFoodCrate.Type[] Order(Gourmand gourmand)
 	{
-		return (GourmandFoodCrate.Type[])BossHelpers.Field(gourmand, "_currentOrder");
+		return (GourmandFoodCrate.Type[])Assets.Field(gourmand, "_currentOrder");
 	}
 
 	/// <summary>The pile of china farthest from the player (out of the blast), or null when none stands.</summary>

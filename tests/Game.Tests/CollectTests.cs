@@ -5,13 +5,18 @@ using Xunit;
 /// The backpack, stars, souvenirs, quest items, item pickups and secret areas, in a room built by the Room helper and
 /// played with the player's keys.
 /// </summary>
-public class CollectTests
+public class CollectTests : System.IDisposable
 {
+	public void Dispose()
+	{
+		SteamHelpers.Offline();
+	}
+
 	[Fact]
 	public void TheBackpackPausesTheGameShowsTheItemsAndEquipsTheSelectedOnesToBothSlots()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, Collect.Hud);
+		Room.Register(Room.Landing);
 		PlayerBase player = Room.NewGame();
 		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.Bomb, 2);
 		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.TimedBomb, 1);
@@ -55,7 +60,7 @@ public class CollectTests
 	public void InCoopTheSecondPlayersBackpackWaitsForTheFirstsAndTheGameStaysPausedUntilBothAreClosed()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, Collect.Hud);
+		Room.Register(Room.Landing);
 		PlayerBase boy = Room.NewGame(Room.Landing, true);
 		PlayerBase girl = Room.Girl;
 
@@ -85,7 +90,7 @@ public class CollectTests
 	public void TheSouvenirPageOpensWithInteractInTheBackpackOnceASouvenirIsFound()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, Collect.Hud);
+		Room.Register(Room.Landing);
 		Room.NewGame();
 
 		// Locked: interact leaves the backpack on its items.
@@ -129,13 +134,13 @@ public class CollectTests
 	[Fact]
 	public void WalkingIntoSecretAreasFlagsAndCountsThemUnlocksTheTrophiesAtTheirThresholdsAndRemovesThem()
 	{
-		Fresh.Start();
+		SteamHelpers.Start();
 		Room.Register(Room.Landing, root =>
 		{
 			Collect.SecretArea(root, 7, new Vector3(3f, 1f, 0f), GameManager.Statistic.SECRET_ROOMS);
 			Collect.SecretArea(root, 8, new Vector3(6f, 1f, 0f), GameManager.Statistic.SECRET_CONSTELLATIONS);
 		});
-		using (Collect.OnSteam()) Room.NewGame();
+		Room.NewGame();
 		// Nine rooms found before this one.
 		MM.Get._gameManager.SetStatistic(GameManager.Statistic.SECRET_ROOMS, 9f);
 
@@ -160,8 +165,6 @@ public class CollectTests
 		Fresh.Start();
 		Room.Register(Room.Landing, root =>
 		{
-			Collect.Hud(root);
-			Collect.PayingClips(root);
 			// A secret star, worth two and found once, and a common one.
 			Collect.Star(root, 11, new Vector3(2f, 0.8f, 0f), 2, true);
 			Collect.Star(root, 12, new Vector3(3f, 0.8f, 0f), 2, false);
@@ -200,9 +203,9 @@ public class CollectTests
 	[Fact]
 	public void ASouvenirGoesIntoBothBackpacksAndUnlocksItsPageAndTheFirstMemoryTrophy()
 	{
-		Fresh.Start();
+		SteamHelpers.Start();
 		Room.Register(Room.Landing, root => Collect.Souvenir(root, 21, new Vector3(2f, 0.8f, 0f), BackpackSouvenir.Type.Crayons));
-		using (Collect.OnSteam()) Room.NewGame();
+		Room.NewGame();
 
 		Engine.Hold(KeyCode.RightArrow, true);
 		Engine.RunFrames(40);
@@ -228,7 +231,6 @@ public class CollectTests
 		Fresh.Start();
 		Room.Register(Room.Landing, root =>
 		{
-			Collect.Hud(root);
 			// The first a robot limb, remembered for the level too.
 			Collect.QuestItem(root, 31, new Vector3(2f, 0.8f, 0f), "RobotLimb", true);
 			Collect.QuestItem(root, 32, new Vector3(3.5f, 0.8f, 0f), "RobotLimb", false);
@@ -316,7 +318,6 @@ public class CollectTests
 		Fresh.Start();
 		Room.Register(Room.Landing, root =>
 		{
-			Collect.CarryingHands(root);
 			Collect.Key(root, new Vector3(0.8f, 0.5f, 0f));
 			Collect.KeyHole(root, new Vector3(6f, 1f, 0f), "door_unlocked");
 		});
@@ -383,7 +384,6 @@ public class CollectTests
 		Fresh.Start();
 		Room.Register(Room.Landing, root =>
 		{
-			Collect.PayingClips(root);
 			Collect.Dispenser(root, new Vector3(3f, 0f, 0f), BackpackItem.Type.Bomb, 4);
 		});
 		PlayerBase player = Room.NewGame();

@@ -1,5 +1,3 @@
-using System;
-using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -9,20 +7,6 @@ using UnityEngine;
 /// </summary>
 public static class EnemyHelpers
 {
-	/// <summary>
-	/// Registers the Room's level with the job's objects; the player templates get the hurt effect that the player
-	/// prefab carries (a hit instantiates it).
-	/// </summary>
-	public static void Register(Action<GameObject> build)
-	{
-		Room.Register(Room.Landing, root =>
-		{
-			foreach (string player in new string[] { "Boy", "Girl" })
-				root.transform.Find(player).GetComponent<PlayerBase>()._hurtEffect = Engine.Prefab("HurtEffect");
-			build(root);
-		});
-	}
-
 	/// <summary>The live copy of a template (a template is kept inactive), or null.</summary>
 	public static T Live<T>() where T : Component
 	{
@@ -32,7 +16,7 @@ public static class EnemyHelpers
 	/// <summary>A navigation node of the level at a place.</summary>
 	public static NavigationNode Node(GameObject root, string name, Vector3 position)
 	{
-		GameObject node = Child(root, name);
+		GameObject node = Assets.Child(root, name);
 		node.transform.position = position;
 		return node.AddComponent<NavigationNode>();
 	}
@@ -44,7 +28,7 @@ public static class EnemyHelpers
 	/// </summary>
 	public static GameObject Oldbot(GameObject root, int behaviorType, params NavigationNode[] nodes)
 	{
-		GameObject bot = Child(root, "Oldbot");
+		GameObject bot = Assets.Child(root, "Oldbot");
 		bot.transform.position = nodes[0].transform.position;
 		bot.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		bot.AddComponent<ActivationControl>();
@@ -55,20 +39,20 @@ public static class EnemyHelpers
 		box.size = new Vector3(1.6f, 2.9f, 1f);
 		bot.AddComponent<CollisionBehavior>();
 
-		Child(bot, "_Fold").AddComponent<FoldBehavior>();
-		GameObject graphics = Child(bot, "_Fold/_Graphics");
-		Clips(graphics.AddComponent<Animation>(), "colide_up", "fall_beam", "hurt", "idle", "idle_to_look", "idle_to_walk",
+		Assets.Child(bot, "_Fold").AddComponent<FoldBehavior>();
+		GameObject graphics = Assets.Child(bot, "_Fold/_Graphics");
+		Assets.Clips(graphics, 1f, "colide_up", "fall_beam", "hurt", "idle", "idle_to_look", "idle_to_walk",
 			"landing_beam", "levitate_back", "levitate_forward", "levitate_up", "look_down", "look_front", "look_to_idle",
 			"look_up", "teleport_landing", "turn", "turn_walk", "walk", "walk_down", "walk_up");
-		Child(bot, "_Fold/_Graphics/Oldbot_Root/Oldbot_Hips");
-		Lifebar(bot);
+		Assets.Child(bot, "_Fold/_Graphics/Oldbot_Root/Oldbot_Hips");
+		Assets.Lifebar<EnemyLifebar>(bot, "_Lifebar");
 
 		Oldbot oldbot = bot.AddComponent<Oldbot>();
 		oldbot._behaviorType = behaviorType;
 		oldbot._waypoints = nodes;
 		oldbot._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
 		oldbot._landEffect = Engine.Prefab("LandEffect");
-		Sounds(oldbot);
+		Assets.Sounds(oldbot);
 		return bot;
 	}
 
@@ -79,15 +63,15 @@ public static class EnemyHelpers
 	/// </summary>
 	public static EnemyTurret Turret(GameObject root, float x, BulletBuilder.BulletType type)
 	{
-		GameObject turret = Child(root, "Turret");
+		GameObject turret = Assets.Child(root, "Turret");
 		turret.transform.position = new Vector3(x, 0f, 0f);
 		turret.AddComponent<ActivationControl>();
-		GameObject graphics = Child(turret, "_Graphics");
+		GameObject graphics = Assets.Child(turret, "_Graphics");
 		graphics.AddComponent<FoldBehavior>();
-		Clips(graphics.AddComponent<Animation>(), "charge_up", "fire", "hurt");
-		GameObject stick = Child(turret, "_Graphics/stick");
+		Assets.Clips(graphics, 1f, "charge_up", "fire", "hurt");
+		GameObject stick = Assets.Child(turret, "_Graphics/stick");
 		stick.transform.localPosition = new Vector3(0f, 1f, 0f);
-		GameObject collision = Child(turret, "_Collision");
+		GameObject collision = Assets.Child(turret, "_Collision");
 		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		collision.AddComponent<SphereCollider>().isTrigger = true;
 		collision.AddComponent<CollisionBehavior>();
@@ -99,22 +83,19 @@ public static class EnemyHelpers
 		// A serialized field, which the scene holds (EnemyTurret's own Start does not make it, as EnemyBase's does).
 		script._aabb = new BVAABB();
 		script._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
-		Sounds(script);
+		Assets.Sounds(script);
 		return script;
 	}
 
 	/// <summary>
-	/// A gravity beam standing up from the floor at x, as a thrown grape leaves one in the level (it lasts its life
-	/// of 5 s, then is disabled and removed).
+	/// A gravity beam standing up from the floor at x, as a thrown grape leaves its beam prefab in the level (it lasts
+	/// its life of 5 s, then is disabled and removed).
 	/// </summary>
 	public static GravityBeam Beam(float x)
 	{
-		GameObject beam = new GameObject("GravityBeam");
-		beam.transform.position = new Vector3(x, 0f, 0f);
+		GameObject beam = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("_Prefabs/Items/GravityBeam"), new Vector3(x, 0f, 0f), Quaternion.identity);
 		beam.transform.parent = MM.Get._levelManager.GetLevelRoot().transform;
-		GravityBeam script = beam.AddComponent<GravityBeam>();
-		Sounds(script);
-		return script;
+		return beam.GetComponent<GravityBeam>();
 	}
 
 	/// <summary>
@@ -149,23 +130,23 @@ public static class EnemyHelpers
 	/// </summary>
 	public static SpotLight Spotlight(GameObject root, params Vector3[] path)
 	{
-		GameObject light = Child(root, "SpotLight");
+		GameObject light = Assets.Child(root, "SpotLight");
 		light.transform.position = path[0];
 		light.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		SphereCollider disk = light.AddComponent<SphereCollider>();
 		disk.isTrigger = true;
 		disk.radius = 2.5f;
-		GameObject spline = Child(light, "_Spline");
+		GameObject spline = Assets.Child(light, "_Spline");
 		spline.AddComponent<Spline>()._looping = true;
 		for (int i = 0; i < path.Length; ++i)
-			Child(spline, "Point" + i).transform.position = path[i];
-		Child(light, "_Opening").transform.position = path[0] + new Vector3(0f, 12f, 0f);
-		Child(light, "_GraphicsCircle").AddComponent<MeshRenderer>();
-		GameObject cone = Child(light, "_GraphicsCone");
+			Assets.Child(spline, "Point" + i).transform.position = path[i];
+		Assets.Child(light, "_Opening").transform.position = path[0] + new Vector3(0f, 12f, 0f);
+		Assets.Child(light, "_GraphicsCircle").AddComponent<MeshRenderer>();
+		GameObject cone = Assets.Child(light, "_GraphicsCone");
 		cone.AddComponent<MeshRenderer>();
 		cone.AddComponent<MeshFilter>();
 		SpotLight script = light.AddComponent<SpotLight>();
-		Sounds(script);
+		Assets.Sounds(script);
 		return script;
 	}
 
@@ -175,7 +156,7 @@ public static class EnemyHelpers
 	/// </summary>
 	public static NoiseTrigger Noise(GameObject root, float x)
 	{
-		GameObject noise = Child(root, "NoiseTrigger");
+		GameObject noise = Assets.Child(root, "NoiseTrigger");
 		noise.transform.position = new Vector3(x, 1.5f, 0f);
 		noise.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		BoxCollider box = noise.AddComponent<BoxCollider>();
@@ -183,56 +164,7 @@ public static class EnemyHelpers
 		box.size = new Vector3(4f, 3f, 2f);
 		noise.AddComponent<EventScript>();
 		NoiseTrigger trigger = noise.AddComponent<NoiseTrigger>();
-		Sounds(trigger);
+		Assets.Sounds(trigger);
 		return trigger;
-	}
-
-	/// <summary>A lifebar below an enemy, as EnemyBase finds it (its graphics as the Lifebar reads them).</summary>
-	static void Lifebar(GameObject enemy)
-	{
-		Child(enemy, "_Lifebar").AddComponent<EnemyLifebar>();
-		foreach (string bar in new string[] { "_value", "_echo", "_background" })
-			Child(enemy, "_Lifebar/_Graphics/" + bar).AddComponent<MeshRenderer>();
-	}
-
-	/// <summary>A clip in every sound slot of a script (a placeholder from Resources: clips are assets).</summary>
-	static void Sounds(MonoBehaviour script)
-	{
-		AudioClip clip = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
-		foreach (FieldInfo f in script.GetType().GetFields())
-		{
-			if (f.FieldType == typeof(AudioClip)) f.SetValue(script, clip);
-			else if (f.FieldType == typeof(AudioClip[])) f.SetValue(script, new AudioClip[] { clip, clip });
-		}
-	}
-
-	/// <summary>Clips of a model, each a second long.</summary>
-	static void Clips(Animation animation, params string[] names)
-	{
-		foreach (string name in names)
-		{
-			AnimationClip clip = new AnimationClip();
-			clip.name = name;
-			clip.SetCurve(string.Empty, typeof(Transform), "localPosition.z", AnimationCurve.Linear(0f, 0f, 1f, 0f));
-			animation.AddClip(clip, name);
-		}
-	}
-
-	/// <summary>The object at a path below parent, made with the missing objects on the way, at their parent's place.</summary>
-	public static GameObject Child(GameObject parent, string path)
-	{
-		Transform t = parent.transform;
-		foreach (string part in path.Split('/'))
-		{
-			Transform next = t.Find(part);
-			if (next == null)
-			{
-				next = new GameObject(part).transform;
-				next.parent = t;
-				next.localPosition = Vector3.zero;
-			}
-			t = next;
-		}
-		return t.gameObject;
 	}
 }

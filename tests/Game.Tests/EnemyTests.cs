@@ -11,7 +11,7 @@ public class EnemyTests
 	public void AnOldbotRegistersAndPatrolsItsCommandsBetweenItsNodes()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
 			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(6f, 0.5f, 0f));
 			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(12f, 0.5f, 0f));
@@ -43,7 +43,7 @@ public class EnemyTests
 	public void AnOldbotWalkingIntoThePlayerKillsHim()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
 			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(5f, 0.5f, 0f));
 			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(-8f, 0.5f, 0f));
@@ -61,7 +61,7 @@ public class EnemyTests
 	public void ABeamLiftsAnOldbotOutOfItsPatrolAndAfterwardsItFoldsAwayAndReappearsAtItsNextCommand()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
 			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(6f, 0.5f, 0f));
 			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(12f, 0.5f, 0f));
@@ -90,10 +90,10 @@ public class EnemyTests
 	{
 		Fresh.Start();
 		GameObject block = null;
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
 			EnemyHelpers.Oldbot(root, 1004, EnemyHelpers.Node(root, "A", new Vector3(6f, 0.5f, 0f)));
-			block = EnemyHelpers.Child(root, "Crusher");
+			block = Assets.Child(root, "Crusher");
 			block.layer = LayerMask.NameToLayer("Static");
 			block.transform.position = new Vector3(6f, 5f, 0f);
 			block.AddComponent<BoxCollider>().size = new Vector3(4f, 2f, 4f);
@@ -120,12 +120,12 @@ public class EnemyTests
 	public void AnOldbotWalkingIntoADeathVolumeIsDestroyed()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
 			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(6f, 0.5f, 0f));
 			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(12f, 0.5f, 0f));
 			EnemyHelpers.Oldbot(root, 1, a, b);
-			GameObject volume = EnemyHelpers.Child(root, "DeathVolume");
+			GameObject volume = Assets.Child(root, "DeathVolume");
 			volume.transform.position = new Vector3(10f, 1f, 0f);
 			BoxCollider box = volume.AddComponent<BoxCollider>();
 			box.isTrigger = true;
@@ -150,7 +150,7 @@ public class EnemyTests
 	public void AMusicBoxSlowsAnOldbotsWalkWhileItPlays()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
 			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(4f, 0.5f, 0f));
 			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(16f, 0.5f, 0f));
@@ -179,7 +179,7 @@ public class EnemyTests
 	public void ATurretFiresAPooledShotThatFoldsAwayPastItsRangeAndGoesBackToThePool()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
 			// Turned round: it fires right, away from the player.
 			EnemyHelpers.Turret(root, 3f, BulletBuilder.BulletType.NORMAL).transform.rotation = Quaternion.AngleAxis(180f, Vector3.up);
@@ -215,10 +215,10 @@ public class EnemyTests
 	public void ATurretShotBurstsOnAWall()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
 			EnemyHelpers.Turret(root, 3f, BulletBuilder.BulletType.NORMAL).transform.rotation = Quaternion.AngleAxis(180f, Vector3.up);
-			GameObject wall = EnemyHelpers.Child(root, "Wall");
+			GameObject wall = Assets.Child(root, "Wall");
 			wall.layer = LayerMask.NameToLayer("Static");
 			wall.transform.position = new Vector3(8.5f, 2f, 0f);
 			wall.AddComponent<BoxCollider>().size = new Vector3(1f, 4f, 4f);
@@ -241,7 +241,7 @@ public class EnemyTests
 	{
 		Fresh.Start();
 		// A turret on the wall up right, firing left over the player's head.
-		EnemyHelpers.Register(root => EnemyHelpers.Turret(root, 10f, BulletBuilder.BulletType.HOMING).transform.position = new Vector3(10f, 3f, 0f));
+		Room.Register(Room.Landing, root => EnemyHelpers.Turret(root, 10f, BulletBuilder.BulletType.HOMING).transform.position = new Vector3(10f, 3f, 0f));
 		PlayerBase player = Room.NewGame();
 		EnemyHelpers.Smoke(player.transform.position);
 		float smoked = Time.time;
@@ -268,12 +268,12 @@ public class EnemyTests
 	{
 		Fresh.Start();
 		GameObject net = null;
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
 			// Round from the right to the left along the floor and back over the top, in 10 s.
 			EnemyHelpers.Spotlight(root, new Vector3(12f, 1f, 0f), new Vector3(-12f, 1f, 0f), new Vector3(0f, 4f, 0f))._timeInSpotLight = 0.5f;
 			// A net between the player's place and the camera in front (at z -24).
-			net = EnemyHelpers.Child(root, "BlockNet");
+			net = Assets.Child(root, "BlockNet");
 			net.layer = LayerMask.NameToLayer("Block");
 			net.transform.position = new Vector3(0f, 1f, -2f);
 			net.AddComponent<BoxCollider>().size = new Vector3(3f, 4f, 0.5f);
@@ -299,7 +299,7 @@ public class EnemyTests
 	public void ABeamInANoiseTriggerSetsOffTheAlarmAndTheGameIsOver()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root => EnemyHelpers.Noise(root, 8f));
+		Room.Register(Room.Landing, root => EnemyHelpers.Noise(root, 8f));
 		PlayerBase player = Room.NewGame();
 		Engine.RunFrames(60);
 		Assert.Equal(0, MM.Get._gameManager.GetStatistic(GameManager.Statistic.TIMES_DIED));

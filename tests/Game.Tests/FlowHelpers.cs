@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -56,22 +55,6 @@ public static class Flow
 		return death.AddComponent<DeathVolume>();
 	}
 
-	/// <summary>A star to pick up, a template of the level as the placed stars are, saved under its id.</summary>
-	public static void Star(GameObject root, Vector3 position, int id)
-	{
-		GameObject star = new GameObject("Star");
-		star.layer = LayerMask.NameToLayer("CollisionBehaviour");
-		star.transform.parent = root.transform;
-		star.transform.position = position;
-		star.AddComponent<ActivationControl>();
-		star.AddComponent<SaveObjectScript>()._uniqueID = id;
-		star.AddComponent<SphereCollider>().isTrigger = true;
-		AudioClip clip = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
-		Collectable collectable = star.AddComponent<Collectable>();
-		collectable._audioPull = clip;
-		collectable._audioCollect = new AudioClip[] { clip };
-	}
-
 	/// <summary>The upsell's pictures and music, as the demo levels hold them.</summary>
 	public static void Upsell(GameObject root)
 	{
@@ -80,8 +63,9 @@ public static class Flow
 		resources._popUpImages = new Texture2D[16];
 		for (int i = 0; i < resources._popUpImages.Length; ++i) resources._popUpImages[i] = new Texture2D(256, 144);
 		resources._advertisementImages = new Texture2D[] { new Texture2D(512, 512) };
-		resources._appearClip = Clip("upsell_appear", 10f);
-		resources._appearClipLoop = Clip("upsell_loop", 10f);
+		// The upsell times its pictures by its music's samples: a track of 10 s.
+		resources._appearClip = Assets.Sound("upsell_appear", 10f);
+		resources._appearClipLoop = Assets.Sound("upsell_loop", 10f);
 	}
 
 	/// <summary>
@@ -92,15 +76,8 @@ public static class Flow
 	{
 		ButlerEventDirector director = new GameObject("ButlerEventDirector").AddComponent<ButlerEventDirector>();
 		director.enabled = false;
-		director._music = director._musicLoop = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
+		director._music = director._musicLoop = Assets.Sound("butler_MUS");
 		return director;
-	}
-
-	/// <summary>A music clip of the given length (the stand-in's placeholder clips last a second; the upsell times its
-	/// pictures by its track's samples).</summary>
-	static AudioClip Clip(string name, float seconds)
-	{
-		return AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false, false);
 	}
 
 	/// <summary>Opens the pause menu with the menu key (a moment after the loading screen closed).</summary>
@@ -128,12 +105,6 @@ public static class Flow
 	/// <summary>The fades queued in the level's fade manager; the first runs and is drawn.</summary>
 	public static System.Collections.Generic.Queue<Fade> Fades()
 	{
-		return Field<System.Collections.Generic.Queue<Fade>>(MM.Get._fade, "_fade");
-	}
-
-	/// <summary>A private field of the game's object.</summary>
-	public static T Field<T>(object o, string name)
-	{
-		return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+		return (System.Collections.Generic.Queue<Fade>)Assets.Field(MM.Get._fade, "_fade");
 	}
 }

@@ -124,7 +124,7 @@ public class FlowTests
 		Assert.Equal(Reception, MM.Get._gameState._checkPoint._level);
 		Assert.NotNull(GameObject.Find("Autosave Indicator"));
 		// The lock icon, drawn until a while after the save is written.
-		AutosaveIndicator.AutosaveIcon icon = Flow.Field<AutosaveIndicator.AutosaveIcon>(Object.FindObjectOfType(typeof(AutosaveIndicator)), "_icon");
+		AutosaveIndicator.AutosaveIcon icon = (AutosaveIndicator.AutosaveIcon)Assets.Field(Object.FindObjectOfType(typeof(AutosaveIndicator)), "_icon");
 		Assert.Equal(Color.white, icon.Tint);
 		Room.RunUntil(() => GameObject.Find("Autosave Indicator") == null, 600);
 		StateMetaData[] slots = new StateMetaData[3];
@@ -300,7 +300,7 @@ public class FlowTests
 		Room.Register(Room.Landing, root =>
 		{
 			Flow.CheckPoint(root, new Vector3(4f, 0.5f, 0f), true);
-			Flow.Star(root, new Vector3(7f, 0.5f, 0f), 17);
+			Collect.Star(root, 17, new Vector3(7f, 0.5f, 0f), 1, true);
 			Flow.Death(root, new Vector3(10f, 1f, 0f), new Vector3(1f, 2f, 4f));
 		});
 		Room.NewGame();
@@ -310,7 +310,7 @@ public class FlowTests
 		Room.RunUntil(() => !Room.Player.IsAlive(), 300);
 		Engine.Hold(KeyCode.RightArrow, false);
 		Assert.Equal(1, Room.Player._backpack._starCount);
-		Assert.Null(GameObject.Find("Star"));
+		Assert.Null(GameObject.Find("Star17"));
 		float playTime = MM.Get._gameManager.GetStatistic(GameManager.Statistic.PLAY_TIME);
 		Flow.Reentered();
 
@@ -318,7 +318,7 @@ public class FlowTests
 		Assert.Equal(0, Room.Player._backpack._starCount);
 		Assert.Equal(0f, MM.Get._gameManager.GetStatistic(GameManager.Statistic.STARS_COLLECTED));
 		Assert.False(MM.Get._gameState.GetFlag("17"));
-		Assert.NotNull(GameObject.Find("Star"));
+		Assert.NotNull(GameObject.Find("Star17"));
 		Assert.Equal(1f, MM.Get._gameManager.GetStatistic(GameManager.Statistic.TIMES_DIED));
 		Assert.True(MM.Get._gameManager.GetStatistic(GameManager.Statistic.PLAY_TIME) >= playTime);
 		Assert.Empty(Engine.Errors);

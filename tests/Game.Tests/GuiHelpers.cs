@@ -33,13 +33,7 @@ public static class GuiHelpers
 	{
 		GameObject o = new GameObject(name);
 		o.transform.position = position;
-		Actor actor = o.AddComponent<Actor>();
-		GameObject anchor = new GameObject(name + " Anchor");
-		anchor.transform.parent = o.transform;
-		anchor.transform.localPosition = Vector3.up * 2.0f;
-		actor._anchor = anchor.AddComponent<Anchor>();
-		actor._anchor._corner = Anchor.Corner.BOTTOM_LEFT;
-		return actor;
+		return Assets.Speaker(o);
 	}
 
 	public static DialogController Conversation(string script, params Actor[] npcs)
@@ -60,11 +54,6 @@ public static class GuiHelpers
 			Engine.RunFrame();
 		}
 		return condition();
-	}
-
-	public static bool Drawn(string text)
-	{
-		return Engine.GuiText.Contains(text);
 	}
 
 	public static void AssertRect(Rect expected, Rect actual)

@@ -19,20 +19,20 @@ public class GuiTests
 		Assert.Same(dialog, guard._controller);
 
 		// Ken's box opens and shows his line word by word, then whole; the guard has said nothing yet.
-		Assert.True(GuiHelpers.RunUntil(() => GuiHelpers.Drawn("Hello"), 60));
-		Assert.False(GuiHelpers.Drawn("there."));
-		Assert.True(GuiHelpers.RunUntil(() => GuiHelpers.Drawn("Hello there."), 60));
-		Assert.False(GuiHelpers.Drawn("Good"));
+		Assert.True(GuiHelpers.RunUntil(() => StoryHelpers.Drawn("Hello"), 60));
+		Assert.False(StoryHelpers.Drawn("there."));
+		Assert.True(GuiHelpers.RunUntil(() => StoryHelpers.Drawn("Hello there."), 60));
+		Assert.False(StoryHelpers.Drawn("Good"));
 
 		// The guard answers and Ken's box closes.
-		Assert.True(GuiHelpers.RunUntil(() => GuiHelpers.Drawn("Good morning to you."), 300));
-		Assert.False(GuiHelpers.Drawn("Hello there."));
+		Assert.True(GuiHelpers.RunUntil(() => StoryHelpers.Drawn("Good morning to you."), 300));
+		Assert.False(StoryHelpers.Drawn("Hello there."));
 		Assert.True(dialog.DialogActive);
 
 		Assert.True(GuiHelpers.RunUntil(() => !dialog.DialogActive, 300));
 		Assert.False(dialog.WasAborted);
 		Engine.RunFrames(30);
-		Assert.False(GuiHelpers.Drawn("Good morning to you."));
+		Assert.False(StoryHelpers.Drawn("Good morning to you."));
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -84,15 +84,15 @@ public class GuiTests
 		box._currentWord = 4;
 		MM.Get._dialogManager.AddBox(box);
 		Engine.RunFrame();
-		Assert.True(GuiHelpers.Drawn("one two"));
-		Assert.True(GuiHelpers.Drawn("three"));
-		Assert.True(GuiHelpers.Drawn("four"));
-		Assert.False(GuiHelpers.Drawn("four five"));
-		Assert.False(GuiHelpers.Drawn("six"));
+		Assert.True(StoryHelpers.Drawn("one two"));
+		Assert.True(StoryHelpers.Drawn("three"));
+		Assert.True(StoryHelpers.Drawn("four"));
+		Assert.False(StoryHelpers.Drawn("four five"));
+		Assert.False(StoryHelpers.Drawn("six"));
 
 		// A box is shown only in the frames it is handed over.
 		Engine.RunFrame();
-		Assert.False(GuiHelpers.Drawn("one two"));
+		Assert.False(StoryHelpers.Drawn("one two"));
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -102,13 +102,13 @@ public class GuiTests
 		Fresh.Host();
 		EditorInterface.Get._showDebug = true;
 		Engine.RunFrames(240);
-		Assert.True(GuiHelpers.RunUntil(() => { Engine.Press(KeyCode.Return); Engine.RunFrames(60); return GuiHelpers.Drawn("(debug)"); }, 5));
+		Assert.True(GuiHelpers.RunUntil(() => { Engine.Press(KeyCode.Return); Engine.RunFrames(60); return StoryHelpers.Drawn("(debug)"); }, 5));
 
 		Engine.Press(KeyCode.LeftArrow);
 		Engine.RunFrames(30);
 		Engine.Press(KeyCode.Return);
 		Engine.RunFrames(60);
-		Assert.True(GuiHelpers.Drawn("level carousel on"));
+		Assert.True(StoryHelpers.Drawn("level carousel on"));
 
 		Engine.Press(KeyCode.Return);
 		Engine.RunFrames(60);

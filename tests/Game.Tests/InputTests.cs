@@ -117,7 +117,7 @@ public class InputTests
 		for (int frame = 1; frame <= 52; ++frame)
 		{
 			Engine.RunFrame();
-			moves.UnionWith(Playing("flick_GUI"));
+			moves.UnionWith(Assets.Playing("flick_GUI"));
 			if (frame == 20 || frame == 30 || frame == 40 || frame == 52) counts.Add(moves.Count);
 		}
 		// One move at once, the first repeat after 0.35 s, then one every 0.2 s.
@@ -127,7 +127,7 @@ public class InputTests
 		for (int frame = 0; frame < 40; ++frame)
 		{
 			Engine.RunFrame();
-			moves.UnionWith(Playing("flick_GUI"));
+			moves.UnionWith(Assets.Playing("flick_GUI"));
 		}
 		Assert.Equal(4, moves.Count);
 		Assert.Empty(Engine.Errors);
@@ -139,28 +139,19 @@ public class InputTests
 		Fresh.Host();
 		Engine.RunFrames(2);
 		// The startup splash is a silent menu: the menu ambience loops under it.
-		AudioObject splashAmbience = Assert.Single(Playing("gui_AMB"));
+		AudioObject splashAmbience = Assert.Single(Assets.Playing("gui_AMB"));
 		Assert.True(splashAmbience._source.loop);
-		Assert.Empty(Playing("menu_open_GUI"));
+		Assert.Empty(Assets.Playing("menu_open_GUI"));
 
 		// The splash closes, the last menu: its ambience fades out. The title menu opens with its sound and an
 		// ambience of its own.
-		RunUntil(() => Playing("menu_open_GUI").Count > 0);
+		RunUntil(() => Assets.Playing("menu_open_GUI").Count > 0);
 		Engine.RunFrames(60);
-		AudioObject titleAmbience = Assert.Single(Playing("gui_AMB"));
+		AudioObject titleAmbience = Assert.Single(Assets.Playing("gui_AMB"));
 		Assert.NotSame(splashAmbience, titleAmbience);
 		Assert.Equal(0f, splashAmbience.InterpolationValue);
 		Assert.Equal(1f, titleAmbience.InterpolationValue);
 		Assert.Empty(Engine.Errors);
-	}
-
-	/// <summary>The game's audio objects that are playing the clip.</summary>
-	static List<AudioObject> Playing(string clip)
-	{
-		List<AudioObject> playing = new List<AudioObject>();
-		foreach (AudioObject o in UnityEngine.Object.FindObjectsOfType(typeof(AudioObject)))
-			if (o._source.isPlaying && o._source.clip != null && o._source.clip.name == clip) playing.Add(o);
-		return playing;
 	}
 
 	/// <summary>A rumble source as CameraEffectShake is one: a plain object with a value for each player.</summary>

@@ -23,7 +23,7 @@ public class ItemTests
 	public void AGrapeThrownOnTheFloorMakesAGravityBeamThatLiftsThePlayerWhoWalksIntoIt()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, ItemHelpers.Templates);
+		Room.Register(Room.Landing);
 		PlayerBase player = Room.NewGame();
 		ItemHelpers.Equip(BackpackItem.Type.GravityBeam, 1);
 
@@ -49,7 +49,7 @@ public class ItemTests
 	public void AntiGravityBootsLetThePlayerWalkThroughABeamUntilTheyRunOut()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, ItemHelpers.Templates);
+		Room.Register(Room.Landing);
 		PlayerBase player = Room.NewGame();
 		ItemHelpers.Equip(BackpackItem.Type.GravityBeam, 1);
 		BackpackItem boots = ItemHelpers.Equip(BackpackItem.Type.AntiGravityBoots, 3);
@@ -79,7 +79,7 @@ public class ItemTests
 		Assert.Equal(2, boots._count);
 
 		Room.RunUntil(() => player.BeamEffect, 600);
-		Assert.True(ItemHelpers.Playing("boots_off"));
+		Assert.NotEmpty(Assets.Playing("bootsOff"));
 		Assert.False(player._leftFootLight.active);
 		Assert.Empty(Engine.Errors);
 	}
@@ -88,11 +88,7 @@ public class ItemTests
 	public void ASmokeBombsCloudHidesThePlayerFromEnemiesAndKeepsHimFromHarm()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			ItemHelpers.Templates(root);
-			ItemHelpers.Spikes(3f);
-		});
+		Room.Register(Room.Landing, root => PlayerHelpers.Spikes(root, 3f, 4f));
 		PlayerBase player = Room.NewGame();
 		BackpackItem smoke = ItemHelpers.Equip(BackpackItem.Type.SmokeBomb, 3);
 
@@ -118,11 +114,7 @@ public class ItemTests
 	public void TheSlingshotShootsAGrapeAlongTheAimRaisedWhileItsKeyIsHeld()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			ItemHelpers.Templates(root);
-			ItemHelpers.Wall(6f);
-		});
+		Room.Register(Room.Landing, root => PlayerHelpers.Block(root, 6f, 7f, 0f, 10f));
 		PlayerBase player = Room.NewGame();
 		ItemHelpers.Equip(BackpackItem.Type.GravityBeam, 1);
 		BackpackItem slingshot = ItemHelpers.Equip(BackpackItem.Type.Slingshot, 1);
@@ -151,7 +143,7 @@ public class ItemTests
 	public void ALaserChargeStandsUpAsALaserWallThatKillsWhoWalksIntoIt()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, ItemHelpers.Templates);
+		Room.Register(Room.Landing);
 		PlayerBase player = Room.NewGame();
 		BackpackItem laser = ItemHelpers.Equip(BackpackItem.Type.LaserBeam, 3);
 
@@ -174,11 +166,7 @@ public class ItemTests
 	public void TheLifeVestTakesAHitInsteadOfThePlayer()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			ItemHelpers.Templates(root);
-			ItemHelpers.Spikes(2f);
-		});
+		Room.Register(Room.Landing, root => PlayerHelpers.Spikes(root, 2f, 3f));
 		PlayerBase player = Room.NewGame();
 		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.LifeVest, 3);
 		BackpackItem vest = MM.Get._gameState._backPacks[0].GetByType(BackpackItem.Type.LifeVest);
@@ -195,7 +183,7 @@ public class ItemTests
 	public void ABurstBeamThrownAtThePlayersFeetFlingsHimHighUp()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, ItemHelpers.Templates);
+		Room.Register(Room.Landing);
 		PlayerBase player = Room.NewGame();
 		BackpackItem burst = ItemHelpers.Equip(BackpackItem.Type.BurstBeam, 3);
 
@@ -222,11 +210,7 @@ public class ItemTests
 	{
 		Fresh.Start();
 		GameObject block = null;
-		Room.Register(Room.Landing, root =>
-		{
-			ItemHelpers.Templates(root);
-			block = ItemHelpers.Block(4f);
-		});
+		Room.Register(Room.Landing, root => block = RestHelpers.Block(4f));
 		PlayerBase player = Room.NewGame();
 		BackpackItem bomb = ItemHelpers.Equip(BackpackItem.Type.Bomb, 3);
 
@@ -251,11 +235,7 @@ public class ItemTests
 	{
 		Fresh.Start();
 		GameObject block = null;
-		Room.Register(Room.Landing, root =>
-		{
-			ItemHelpers.Templates(root);
-			block = ItemHelpers.Block(3f);
-		});
+		Room.Register(Room.Landing, root => block = RestHelpers.Block(3f));
 		PlayerBase player = Room.NewGame();
 		BackpackItem timed = ItemHelpers.Equip(BackpackItem.Type.TimedBomb, 3, 1);
 
@@ -277,7 +257,7 @@ public class ItemTests
 	public void AMusicBoxSlowsTheEnemiesForTenSecondsThenFoldsAway()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, ItemHelpers.Templates);
+		Room.Register(Room.Landing);
 		Room.NewGame();
 		BackpackItem box = ItemHelpers.Equip(BackpackItem.Type.MusicalBox, 3);
 
@@ -299,7 +279,7 @@ public class ItemTests
 	public void GravelIsThrownAsOneBurstAtATimeCarryingHalfThePlayersSpeed()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, ItemHelpers.Templates);
+		Room.Register(Room.Landing);
 		PlayerBase player = Room.NewGame();
 		BackpackItem gravel = ItemHelpers.Equip(BackpackItem.Type.BagOfGravel, 1);
 
@@ -329,7 +309,7 @@ public class ItemTests
 	public void TheLastItemIsUsedUpAndItsKeyThenDoesNothing()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, ItemHelpers.Templates);
+		Room.Register(Room.Landing);
 		Room.NewGame();
 		BackpackItem box = ItemHelpers.Equip(BackpackItem.Type.MusicalBox, 1);
 

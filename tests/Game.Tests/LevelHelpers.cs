@@ -26,7 +26,7 @@ public static class LevelHelpers
 		meta._areaID = LevelRoot.Area.Landing;
 		MM.Get.EnterGameState(meta, null);
 
-		for (int i = 0; i < 1200 && Copy("Crate") == null; ++i)
+		for (int i = 0; i < 1200 && Room.Copy("Crate") == null; ++i)
 		{
 			Engine.RunFrame();
 		}
@@ -42,19 +42,6 @@ public static class LevelHelpers
 		Engine.RegisterScene(Landing, BuildLanding);
 		Engine.Start();
 		Engine.RunFrame();
-	}
-
-	/// <summary>The spawned copy of a template: the object of that name under the level root.</summary>
-	public static GameObject Copy(string name)
-	{
-		foreach (ActivationControl c in Object.FindObjectsOfType(typeof(ActivationControl)))
-		{
-			if (c.name == name && c.transform.parent != null && c.transform.parent.name == Landing)
-			{
-				return c.gameObject;
-			}
-		}
-		return null;
 	}
 
 	/// <summary>
@@ -73,28 +60,20 @@ public static class LevelHelpers
 		cam.AddComponent<Camera>();
 		cam.AddComponent<CameraBase>();
 
-		Child("DoorEntryPointStart", level.transform, Vector3.zero);
+		Assets.Child(level, "DoorEntryPointStart", Vector3.zero);
 
-		GameObject crate = Child("Crate", level.transform, Vector3.zero);
+		GameObject crate = Assets.Child(level, "Crate", Vector3.zero);
 		crate.AddComponent<ActivationControl>();
 		crate.AddComponent<LevelPartScript>();
-		GameObject sparks = Child("Sparks", crate.transform, Vector3.zero);
-		Child("Hidden", crate.transform, Vector3.zero).active = false;
-		Child("Lid", crate.transform, Vector3.zero).AddComponent<ActivationControl>();
+		GameObject sparks = Assets.Child(crate, "Sparks", Vector3.zero);
+		Assets.Child(crate, "Hidden", Vector3.zero).active = false;
+		Assets.Child(crate, "Lid", Vector3.zero).AddComponent<ActivationControl>();
 
-		GameObject far = Child("FarCrate", level.transform, new Vector3(1000f, 0f, 0f));
+		GameObject far = Assets.Child(level, "FarCrate", new Vector3(1000f, 0f, 0f));
 		far.AddComponent<ActivationControl>();
 		far.AddComponent<LevelPartScript>();
 
-		Child("KenCallback", level.transform, Vector3.zero).AddComponent<KenAnimationCallback>()._particleSparks = sparks;
-	}
-
-	public static GameObject Child(string name, Transform parent, Vector3 position)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent;
-		go.transform.position = position;
-		return go;
+		Assets.Child(level, "KenCallback", Vector3.zero).AddComponent<KenAnimationCallback>()._particleSparks = sparks;
 	}
 
 	/// <summary>The template registered for the spawn control, by name.</summary>

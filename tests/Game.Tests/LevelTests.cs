@@ -7,7 +7,7 @@ public class LevelTests
 	/// <summary>An object placed at x with a script, given an ActivationControl at run time.</summary>
 	static ActivationControl Runtime(string name, float x)
 	{
-		GameObject go = LevelHelpers.Child(name, MM.Get._levelManager.GetLevelRoot().transform, new Vector3(x, 0f, 0f));
+		GameObject go = Assets.Child(MM.Get._levelManager.GetLevelRoot().gameObject, name, new Vector3(x, 0f, 0f));
 		go.AddComponent<LevelPartScript>();
 		return go.AddComponent<ActivationControl>();
 	}
@@ -35,14 +35,14 @@ public class LevelTests
 		Assert.Equal("RespawnTemplates", template.transform.parent.name);
 
 		// The copy stands where the template stood, as it was placed.
-		GameObject copy = LevelHelpers.Copy("Crate");
+		GameObject copy = Room.Copy("Crate");
 		Assert.NotNull(copy);
 		Assert.NotSame(template, copy);
 		Assert.Same(copy, template.GetComponent<ActivationControl>().CurrentInstance);
 		Assert.True(copy.active);
 		Assert.True(copy.transform.Find("Sparks").gameObject.active);
 		Assert.False(copy.transform.Find("Hidden").gameObject.active);
-		Assert.NotNull(LevelHelpers.Copy("FarCrate"));
+		Assert.NotNull(Room.Copy("FarCrate"));
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -52,7 +52,7 @@ public class LevelTests
 		LevelHelpers.LoadLanding();
 
 		GameObject template = LevelHelpers.Template("Crate");
-		GameObject copy = LevelHelpers.Copy("Crate");
+		GameObject copy = Room.Copy("Crate");
 		Transform sparks = copy.transform.Find("Sparks");
 
 		Assert.Same(sparks, ActivationControl.ResolveReference(template.transform.Find("Sparks")));
@@ -94,7 +94,7 @@ public class LevelTests
 		// Switching the object off switches off its children too, and brings them back.
 		ActivationControl whole = Runtime("Whole", 1000f);
 		whole._deactivateGameObject = true;
-		GameObject child = LevelHelpers.Child("Part", whole.transform, new Vector3(1000f, 0f, 0f));
+		GameObject child = Assets.Child(whole.gameObject, "Part", new Vector3(1000f, 0f, 0f));
 		Engine.RunFrame();
 		Assert.False(whole.gameObject.active);
 		Assert.False(child.active);

@@ -69,8 +69,8 @@ public static class Menus
 		get
 		{
 			List<MenuBase> menus = new List<MenuBase>();
-			foreach (object entry in (IEnumerable)Field(MM.Get._menuManager, "_menuStack"))
-				menus.Add((MenuBase)Field(entry, "_menu"));
+			foreach (object entry in (IEnumerable)Assets.Field(MM.Get._menuManager, "_menuStack"))
+				menus.Add((MenuBase)Assets.Field(entry, "_menu"));
 			return menus;
 		}
 	}
@@ -81,7 +81,7 @@ public static class Menus
 	public static List<PidUIMenuButton> Buttons()
 	{
 		List<PidUIMenuButton> buttons = new List<PidUIMenuButton>();
-		if (Top != null) Walk(Field(Top, "_elements"), buttons, new HashSet<object>());
+		if (Top != null) Walk(Assets.Field(Top, "_elements"), buttons, new HashSet<object>());
 		return buttons;
 	}
 
@@ -99,7 +99,7 @@ public static class Menus
 	public static List<string> Texts()
 	{
 		List<PidUITextElement> texts = new List<PidUITextElement>();
-		if (Top != null) Walk(Field(Top, "_elements"), texts, new HashSet<object>());
+		if (Top != null) Walk(Assets.Field(Top, "_elements"), texts, new HashSet<object>());
 		return texts.ConvertAll(t => t.Text);
 	}
 
@@ -129,15 +129,5 @@ public static class Menus
 				if (f.Name != "_speratorTemplate" && f.Name != "_updatables" && !typeof(Delegate).IsAssignableFrom(f.FieldType)
 					&& !(o is PidUIMenuButton && f.FieldType == typeof(PidUIMenuButton)))
 					Walk(f.GetValue(o), found, seen);
-	}
-
-	static object Field(object o, string name)
-	{
-		for (Type t = o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(name, Fields);
-			if (f != null) return f.GetValue(o);
-		}
-		throw new MissingFieldException(o.GetType().Name, name);
 	}
 }

@@ -42,7 +42,7 @@ public class PlayerTests
 	public void AThrownGrapeMakesABeamThatLiftsThePlayerWhoJumpsOutOfItAndCancelsIt()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, PlayerHelpers.Grapes);
+		Room.Register(Room.Landing);
 		PlayerBase player = Room.NewGame();
 		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.GravityBeam, 1);
 
@@ -91,7 +91,7 @@ public class PlayerTests
 	public void WithNoBeamStandingCCancelsTheGrapeInFlightWhichThenMakesNone()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, PlayerHelpers.Grapes);
+		Room.Register(Room.Landing);
 		Room.NewGame();
 		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.GravityBeam, 1);
 
@@ -171,11 +171,7 @@ public class PlayerTests
 	public void OnSpikesTheLifeVestTakesTheFirstHitThenAfterAMomentOfSafetyTheNextHitKillsThePlayer()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			PlayerHelpers.Hurt(root);
-			PlayerHelpers.Spikes(root, 1.5f, 10f);
-		});
+		Room.Register(Room.Landing, root => PlayerHelpers.Spikes(root, 1.5f, 10f));
 		PlayerBase player = Room.NewGame();
 		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.LifeVest, 1);
 		BackpackItem vest = player._backpack.GetByType(BackpackItem.Type.LifeVest);
@@ -258,11 +254,7 @@ public class PlayerTests
 	public void WhenOneCoopPlayerDiesTheCameraFollowsTheOtherAndTheNextCheckpointRevivesHim()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			PlayerHelpers.Hurt(root);
-			Flow.CheckPoint(root, new Vector3(7f, 0.5f, 0f), true);
-		});
+		Room.Register(Room.Landing, root => Flow.CheckPoint(root, new Vector3(7f, 0.5f, 0f), true));
 		PlayerBase boy = Room.NewGame(Room.Landing, true);
 		PlayerBase girl = Room.Girl;
 		CameraBase camera = MM.Get._cameraManager.GetCurrentCamera();
@@ -318,7 +310,7 @@ public class PlayerTests
 	public void TheHudCountsCollectedStarsAndTheBackpackShowsEachItemWithItsCountForEquipping()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, PlayerHelpers.HudArt);
+		Room.Register(Room.Landing);
 		PlayerBase player = Room.NewGame();
 		Engine.RunFrame();
 		Assert.Empty(Engine.GuiText);

@@ -40,11 +40,11 @@ public static class Room
 			camera.AddComponent<PidBlur>();
 			camera.AddComponent<CameraBase>();
 
-			GameObject door = Child(root, "DoorStart");
+			GameObject door = Assets.Child(root, "DoorStart");
 			door.transform.position = new Vector3(-2f, 0f, 0f);
-			Child(door, "DoorEntryPointStart").transform.position = new Vector3(0f, 0.2f, 0f);
+			Assets.Child(door, "DoorEntryPointStart").transform.position = new Vector3(0f, 0.2f, 0f);
 
-			GameObject floor = Child(root, "Floor");
+			GameObject floor = Assets.Child(root, "Floor");
 			floor.layer = LayerMask.NameToLayer("Static");
 			floor.transform.position = new Vector3(0f, -0.5f, 0f);
 			floor.AddComponent<BoxCollider>().size = new Vector3(40f, 1f, 4f);
@@ -112,66 +112,70 @@ public static class Room
 
 	/// <summary>
 	/// A player template: what PlayerBase looks up below it (fold, graphics with its animation clips and bones, the
-	/// colliders, sound and vest lifebar) and the prefabs it instantiates on spawning, walking and jumping. The prefabs
-	/// of the items (the grapes) are a job's own.
+	/// hands at chest height with the right one's hold point, the colliders, sound and vest lifebar), the Actor by which
+	/// a conversation holds him, and the prefabs it instantiates: the HUD with its art, the slingshot, the grapes it
+	/// throws, and the effects of spawning, walking, jumping and of a hit.
 	/// </summary>
 	static void PlayerTemplate(GameObject root, string name, int playerNum, ActivationControl.SpawnControl spawnControl, string renderer)
 	{
-		GameObject player = Child(root, name);
+		GameObject player = Assets.Child(root, name);
 		player.transform.position = new Vector3(-5f, 0f, 0f);
 		player.AddComponent<ActivationControl>()._spawnControl = spawnControl;
 		player.AddComponent<Rigidbody>().isKinematic = true;
 
-		Child(player, "_Fold").AddComponent<FoldBehavior>();
-		GameObject graphics = Child(player, "_Fold/_Graphics");
+		Assets.Child(player, "_Fold").AddComponent<FoldBehavior>();
+		GameObject graphics = Assets.Child(player, "_Fold/_Graphics");
 		Animation animation = graphics.AddComponent<Animation>();
 		// Set before the clips are added, so that a state the game gives no wrap mode loops, as the model's do.
 		animation.wrapMode = WrapMode.Loop;
-		foreach (string clip in Clips) animation.AddClip(Clip(clip), clip);
+		Assets.Clips(graphics, 0.5f, Clips);
 		string spine = "_Fold/_Graphics/Player_Root/Player_Hips/Player_Spine/Player_Spine1";
 		string arm = spine + "/Player_Spine2/Player_{0}Shoulder/Player_{0}Arm/Player_{0}ForeArm/Player_{0}ForeArmRoll";
-		Child(player, spine + "/LightBall");
-		Child(player, spine + "/Player_Spine2/Player_Neck/Player_Head/Player_Hat");
-		Child(player, string.Format(arm, "Left") + "/Player_LeftHand");
-		Child(player, string.Format(arm, "Left") + "/Glow");
-		Child(player, string.Format(arm, "Right") + "/Glow");
-		Child(player, "_Fold/_Graphics/vest").AddComponent<SkinnedMeshRenderer>();
-		Child(player, "_Fold/_Graphics/glovesGlow");
-		Child(player, "_Fold/_Graphics/glovesNoGlow");
-		Child(player, "_Fold/_Graphics/" + renderer).AddComponent<SkinnedMeshRenderer>();
+		Assets.Child(player, spine + "/LightBall");
+		Assets.Child(player, spine + "/Player_Spine2/Player_Neck/Player_Head/Player_Hat");
+		// The slingshot shoots from the left hand; the right one holds what he carries before his chest.
+		Assets.Child(player, string.Format(arm, "Left") + "/Player_LeftHand").transform.localPosition = Vector3.up;
+		Assets.Child(player, string.Format(arm, "Right") + "/Player_RightHand/box_align").transform.localPosition = new Vector3(0f, 1f, 0.6f);
+		Assets.Child(player, string.Format(arm, "Left") + "/Glow");
+		Assets.Child(player, string.Format(arm, "Right") + "/Glow");
+		Assets.Child(player, "_Fold/_Graphics/vest").AddComponent<SkinnedMeshRenderer>();
+		Assets.Child(player, "_Fold/_Graphics/glovesGlow");
+		Assets.Child(player, "_Fold/_Graphics/glovesNoGlow");
+		Assets.Child(player, "_Fold/_Graphics/" + renderer).AddComponent<SkinnedMeshRenderer>();
 
-		GameObject collision = Child(player, "_Fold/_Collision");
+		GameObject collision = Assets.Child(player, "_Fold/_Collision");
 		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		collision.AddComponent<CapsuleCollider>();
 		collision.AddComponent<CollisionBehavior>();
-		GameObject outer = Child(player, "_Fold/_CollisionOuter");
+		GameObject outer = Assets.Child(player, "_Fold/_CollisionOuter");
 		outer.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		outer.AddComponent<BoxCollider>();
 		outer.AddComponent<CollisionBehavior>();
 
-		Sounds(Child(player, "_Sound").AddComponent<PlayerSound>());
-		Child(player, "_BackpackLifebar").AddComponent<Lifebar>();
-		foreach (string bar in new string[] { "_value", "_echo", "_background" })
-			Child(player, "_BackpackLifebar/_Graphics/" + bar).AddComponent<MeshRenderer>();
+		Sounds(Assets.Child(player, "_Sound").AddComponent<PlayerSound>());
+		Assets.Lifebar<Lifebar>(player, "_BackpackLifebar");
 
 		PlayerBase pb = player.AddComponent<PlayerBase>();
 		pb._playerNum = playerNum;
 		pb._standard = new Texture2D(1, 1);
 		pb._gravityProof = new Texture2D(1, 1);
-		pb._leftFootLight = Child(player, "_Fold/_Graphics/leftFootLight");
-		pb._rightFootLight = Child(player, "_Fold/_Graphics/rightFootLight");
+		pb._leftFootLight = Assets.Child(player, "_Fold/_Graphics/leftFootLight");
+		pb._rightFootLight = Assets.Child(player, "_Fold/_Graphics/rightFootLight");
 		pb._hudPrefab = Engine.Prefab("HUD");
-		pb._hudPrefab.AddComponent<HUD>();
+		Art(pb._hudPrefab.AddComponent<HUD>());
 		pb._slingshotPrefab = Engine.Prefab("Slingshot");
-		Animation slingshot = PrefabChild(pb._slingshotPrefab, "slingshot_Root").AddComponent<Animation>();
-		foreach (string clip in new string[] { "sling_shoot_enter", "sling_shoot_loop", "sling_shoot_exit", "sling_shoot_out" })
-			slingshot.AddClip(Clip(clip), clip);
+		Assets.Clips(Assets.PrefabChild(pb._slingshotPrefab, "slingshot_Root"), 0.5f, "sling_shoot_enter", "sling_shoot_loop", "sling_shoot_exit", "sling_shoot_out");
 		pb._slingshotAimPrefab = Engine.Prefab("SlingshotAim");
 		pb._slingshotAimPrefab.AddComponent<SlingshotAim>();
-		PrefabChild(pb._slingshotAimPrefab, "_Middle").AddComponent<MeshRenderer>();
+		Assets.PrefabChild(pb._slingshotAimPrefab, "_Middle").AddComponent<MeshRenderer>();
+		pb._gravityGrape = (GameObject)Resources.Load("_Prefabs/Items/GravityGrape");
+		pb._burstGrape = BurstGrape();
 		pb._jumpEffect = Engine.Prefab("JumpEffect");
 		pb._landEffect = Engine.Prefab("LandEffect");
 		pb._runEffect = Engine.Prefab("RunEffect");
+		pb._hurtEffect = Engine.Prefab("HurtEffect");
+		pb._brokenVest = Engine.Prefab("BrokenVest");
+		Assets.Speaker(player)._isPlayer = true;
 	}
 
 	/// <summary>The clips of the player's model that PlayerBase and its states play by name.</summary>
@@ -190,60 +194,102 @@ public static class Room
 		"backpack_open", "backpack_close", "lever_on", "lever_off", "caps_turn", "base_ball_exit",
 		"vent_idle", "vent_to_vent_idle",
 		"box_idle", "box_idle_up", "box_idle_down", "box_walk", "box_walk_up", "box_walk_down",
-		"box_lift", "box_landing_still", "box_enter_jump", "box_jump_loop", "box_enter_fall", "box_fall_loop"
+		"box_lift", "box_landing_still", "box_enter_jump", "box_jump_loop", "box_enter_fall", "box_fall_loop",
+		"temp_box_idle", "temp_box_walk", "float", "backpack_loop", "temp_idle"
 	};
 
-	/// <summary>A clip of the model, half a second long.</summary>
-	static AnimationClip Clip(string name)
-	{
-		AnimationClip clip = new AnimationClip();
-		clip.name = name;
-		clip.SetCurve(string.Empty, typeof(Transform), "localPosition.y", AnimationCurve.Linear(0f, 0f, 0.5f, 0f));
-		return clip;
-	}
-
-	/// <summary>A clip in every sound slot of the player's sound set (a placeholder from Resources: clips are assets).</summary>
+	/// <summary>A sound in every sound slot of the player's sound set, as the player prefab has them.</summary>
 	static void Sounds(PlayerSound sound)
 	{
-		AudioClip clip = (AudioClip)Resources.Load("Sounds/interact_Y_GUI", typeof(AudioClip));
-		AudioClip[] clips = { clip, clip, clip, clip, clip };
-		foreach (FieldInfo f in typeof(PlayerSound).GetFields())
-		{
-			if (f.FieldType == typeof(AudioClip)) f.SetValue(sound, clip);
-			else if (f.FieldType == typeof(AudioClip[])) f.SetValue(sound, clips);
-		}
+		Assets.Sounds(sound);
 		sound._turn = sound._stop = sound._jump = sound._land = new PlayerSound.SoundHolder();
-		sound._turn._neutral = clip;
+		sound._turn._neutral = Assets.Sound("turn");
 		sound._step = new PlayerSound.SoundHolderMultiple();
-		sound._step._neutral = clips;
-	}
-
-	/// <summary>The object at a path below parent, made with the missing objects on the way, at their parent's place.</summary>
-	static GameObject Child(GameObject parent, string path)
-	{
-		Transform t = parent.transform;
-		foreach (string part in path.Split('/'))
-		{
-			Transform next = t.Find(part);
-			if (next == null)
-			{
-				next = new GameObject(part).transform;
-				next.parent = t;
-				next.localPosition = Vector3.zero;
-			}
-			t = next;
-		}
-		return t.gameObject;
+		AudioClip step = Assets.Sound("step");
+		sound._step._neutral = new AudioClip[] { step, step, step, step, step };
 	}
 
 	/// <summary>
-	/// A prefab: an object outside the scene that Instantiate copies into it, as the stand-in's Resources makes of a
-	/// .prefab file (its internal asset constructor; the stand-in has no public one).
+	/// The art of the HUD prefab: the backpack grid's 14 cells (the 11 items, then 3 quest items) and the souvenir
+	/// page's slots, each with its icons, the digits of the counts, the frames, tags and star, the fonts and the
+	/// backpack's sounds.
 	/// </summary>
-	static GameObject PrefabChild(GameObject prefab, string name)
+	static void Art(HUD hud)
 	{
-		GameObject child = Engine.Prefab(name);
-		child.transform.parent = prefab.transform;
-		return child;
+		hud._items = new HUD.ItemSlot[14];
+		for (int i = 0; i < hud._items.Length; i++)
+		{
+			hud._items[i] = new HUD.ItemSlot();
+			hud._items[i]._questItem = i >= (int)BackpackItem.Type.None;
+			hud._items[i]._type = hud._items[i]._questItem ? BackpackItem.Type.None : (BackpackItem.Type)i;
+			hud._items[i]._normal = Assets.Texture(hud._items[i]._type + "Icon");
+			hud._items[i]._black = Assets.Texture(hud._items[i]._type + "IconBlack");
+		}
+		hud._souvenirs = new HUD.SouvenirSlot[Enum.GetValues(typeof(BackpackSouvenir.Type)).Length];
+		for (int i = 0; i < hud._souvenirs.Length; i++)
+		{
+			hud._souvenirs[i] = new HUD.SouvenirSlot();
+			hud._souvenirs[i]._type = (BackpackSouvenir.Type)i;
+			hud._souvenirs[i]._normal = Assets.Texture(hud._souvenirs[i]._type + "Icon");
+			hud._souvenirs[i]._black = Assets.Texture(hud._souvenirs[i]._type + "IconBlack");
+		}
+		hud._numbers = new Texture2D[10];
+		for (int i = 0; i < 10; i++) hud._numbers[i] = Assets.Texture("Number" + i);
+		foreach (FieldInfo f in typeof(HUD).GetFields())
+			if (f.FieldType == typeof(Texture2D) && f.GetValue(hud) == null) f.SetValue(hud, Assets.Texture(f.Name));
+		Font font = (Font)Resources.Load("_Typefaces/PidFont Medium", typeof(Font));
+		hud._fontItalicSmall = hud._fontItalicMedium = hud._fontItalicBig = hud._fontRegularBig = font;
+		hud._openSound = (AudioClip)Resources.Load("Sounds/GUI/menu_open_GUI");
+		hud._closeSound = (AudioClip)Resources.Load("Sounds/GUI/menu_close_GUI");
+		hud._switchSound = (AudioClip)Resources.Load("Sounds/GUI/select_menu_GUI");
+		hud._flickSounds = new AudioClip[] { (AudioClip)Resources.Load("Sounds/GUI/flick_GUI") };
+		AudioClip select = (AudioClip)Resources.Load("Sounds/GUI/select_GUI");
+		hud._selectSounds = new AudioClip[] { select, select };
+	}
+
+	/// <summary>
+	/// The burst grape (a gravity grape as the shipped prefab is) and the burst beam it makes where it lands: the
+	/// beam's collision box, its graphics with the rays, its camera shake and the stars it sends off, each a piece from
+	/// the pool. It is built here: the stars' list of pieces is more than the stand-in's .prefab lines can hold.
+	/// </summary>
+	static GameObject BurstGrape()
+	{
+		GameObject beam = Engine.Prefab("BurstBeam");
+		GameObject box = Assets.PrefabChild(beam, "_Collision");
+		box.AddComponent<BoxCollider>().size = new Vector3(2f, 4f, 2f);
+		box.AddComponent<CollisionBehavior>();
+		Assets.PrefabChild(beam, "_Graphics/_Scaling");
+		Assets.PrefabChild(beam, "_Graphics/rays").AddComponent<MeshRenderer>();
+		Assets.PrefabChild(beam, "shake").AddComponent<CameraModifier>();
+		BurstBeam bb = beam.AddComponent<BurstBeam>();
+		bb._effectStars = Stars("Stars");
+		bb._effectStarsUp = Stars("StarsUp");
+
+		GameObject grape = Engine.Prefab("BurstGrape");
+		grape.AddComponent<Rigidbody>().isKinematic = true;
+		GameObject collision = Assets.PrefabChild(grape, "_Collision");
+		collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
+		collision.AddComponent<SphereCollider>().radius = 0.2f;
+		collision.AddComponent<CollisionBehavior>();
+		Assets.PrefabChild(grape, "sphere").AddComponent<MeshRenderer>();
+		GravityGrape gg = grape.AddComponent<GravityGrape>();
+		Assets.Sounds(gg);
+		gg._beamObjectBurst = beam;
+		return grape;
+	}
+
+	static GameObject Stars(string name)
+	{
+		GameObject stars = Engine.Prefab(name);
+		stars.AddComponent<MeshExplosionScript>()._meshes.Add(Engine.Prefab("Star"));
+		return stars;
+	}
+
+	/// <summary>The spawned copy of a template of the level, by name (the level root's child of that name).</summary>
+	public static GameObject Copy(string name)
+	{
+		foreach (ActivationControl c in UnityEngine.Object.FindObjectsOfType(typeof(ActivationControl)))
+			if (c.name == name && c.transform.parent != null && c.transform.parent.GetComponent<LevelRoot>() != null) return c.gameObject;
+		return null;
 	}
 }

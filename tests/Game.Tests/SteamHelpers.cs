@@ -1,14 +1,12 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using UnityEngine;
 
 /// <summary>
-/// The Steam jobs' start: the Steam plug-in stand-in on a folder of the test's own, and a look at the menus the game
-/// keeps on its stack.
+/// The start of a game on Steam: the Steam plug-in stand-in on a folder of the test's own (or an earlier test's), and
+/// offline again after the test; and the steps of the Steam jobs through the menus.
 /// </summary>
 public static class SteamHelpers
 {
@@ -16,8 +14,11 @@ public static class SteamHelpers
 	[DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
 	[DllImport("libc")] static extern int unsetenv(string name);
 
-	/// <summary>A fresh start through the host's scenes on Steam, on a new folder or on an earlier test's; returns the folder.</summary>
-	public static string Host(string steamDir = null)
+	/// <summary>
+	/// A fresh start whose game runs on Steam (MM starts Steam as the game's first scene loads), on a new folder or on
+	/// an earlier test's; returns the folder. Offline after the test.
+	/// </summary>
+	public static string Start(string steamDir = null)
 	{
 		string work = Fresh.Start();
 		// An earlier session's Steam object, let go by the fresh start, shuts the stand-in down in its finalizer: let it
@@ -25,44 +26,35 @@ public static class SteamHelpers
 		GC.Collect();
 		GC.WaitForPendingFinalizers();
 		string dir = steamDir ?? Path.Combine(work, "steam");
-		// The scene's LevelRoot starts MM, and with it Steam, as the scene loads.
 		setenv("PIDSTEAM_DIR", dir, 1);
+		return dir;
+	}
+
+	/// <summary>A fresh start on Steam through the host's scenes, on a new folder or on an earlier test's; returns the folder.</summary>
+	public static string Host(string steamDir = null)
+	{
+		string dir = Start(steamDir);
 		Scenes.Register();
 		Engine.Start();
 		return dir;
 	}
 
-	/// <summary>Later tests run offline.</summary>
+	/// <summary>After a test: later tests run offline, and a Steam session of this one is let go (and finalized) now,
+	/// while IsSteam is off, so that it does not shut down a later test's session.</summary>
 	public static void Offline()
 	{
 		unsetenv("PIDSTEAM_DIR");
-	}
-
-	/// <summary>The menu on top of the MenuManager's stack.</summary>
-	public static MenuBase Top
-	{
-		get
-		{
-			foreach (object entry in (IEnumerable)Field(MM.Get._menuManager, "_menuStack")) return (MenuBase)Field(entry, "_menu");
-			return null;
-		}
-	}
-
-	public static object Field(object o, string name)
-	{
-		for (Type t = o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-			if (f != null) return f.GetValue(o);
-		}
-		throw new MissingFieldException(o.GetType().Name, name);
+		if (!Platform.IsSteam) return;
+		Fresh.Start();
+		GC.Collect();
+		GC.WaitForPendingFinalizers();
 	}
 
 	/// <summary>Passes the splash screens and presses start once the title takes it: the main menu is shown.</summary>
 	public static void ToMainMenu()
 	{
 		Engine.RunFrames(240);
-		for (int i = 0; i < 20 && !(Top is MainMenu); ++i) Press(KeyCode.Return, 30);
+		for (int i = 0; i < 20 && !(Menus.Top is MainMenu); ++i) Press(KeyCode.Return, 30);
 		Engine.RunFrames(60);
 	}
 

@@ -44,10 +44,10 @@ public class SteamTests : IDisposable
 		SteamHelpers.Press(KeyCode.RightArrow, 10);
 		SteamHelpers.Press(KeyCode.RightArrow, 10);
 		SteamHelpers.Press(KeyCode.Return, 60);
-		TrophyMenu menu = Assert.IsType<TrophyMenu>(SteamHelpers.Top);
+		TrophyMenu menu = Assert.IsType<TrophyMenu>(Menus.Top);
 		SteamHelpers.AssertDrawn("achievements", "Bag Lady", "Find all 12 souvenirs and finish the game.");
-		object first = ((Array)SteamHelpers.Field(menu, "_trophies")).GetValue(0);
-		Assert.True(((TrophyManager.TrophyData)SteamHelpers.Field(first, "_data")).IsUnlocked());
+		object first = ((Array)Assets.Field(menu, "_trophies")).GetValue(0);
+		Assert.True(((TrophyManager.TrophyData)Assets.Field(first, "_data")).IsUnlocked());
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -65,24 +65,24 @@ public class SteamTests : IDisposable
 
 		SteamHelpers.Press(KeyCode.RightArrow, 10);
 		SteamHelpers.Press(KeyCode.Return, 60);
-		LeaderboardMenu menu = Assert.IsType<LeaderboardMenu>(SteamHelpers.Top);
+		LeaderboardMenu menu = Assert.IsType<LeaderboardMenu>(Menus.Top);
 		SteamHelpers.AssertDrawn("rank", "name", "time", "1", "Player", "0:01:15", "S normal, single player");
 		Assert.DoesNotContain("0:01:20", Engine.GuiText);
 
 		// OK on the row: the statistics of that game, from the score's details.
 		SteamHelpers.Press(KeyCode.Return, 30);
-		Assert.IsType<TableMenu>(SteamHelpers.Top);
+		Assert.IsType<TableMenu>(Menus.Top);
 		SteamHelpers.AssertDrawn("times defeated", "37");
 		SteamHelpers.Press(KeyCode.Escape, 30);
-		Assert.Same(menu, SteamHelpers.Top);
+		Assert.Same(menu, Menus.Top);
 
 		// The filter prompt (interact): hard, single player, a board with no score.
 		SteamHelpers.Press(KeyCode.S, 30);
-		Assert.IsType<MultiOptionMenu>(SteamHelpers.Top);
+		Assert.IsType<MultiOptionMenu>(Menus.Top);
 		SteamHelpers.Press(KeyCode.RightArrow, 10);
 		SteamHelpers.Press(KeyCode.RightArrow, 10);
 		SteamHelpers.Press(KeyCode.Return, 60);
-		Assert.Same(menu, SteamHelpers.Top);
+		Assert.Same(menu, Menus.Top);
 		SteamHelpers.AssertDrawn("S hard, single player", "there are no scores on this leaderboard yet.");
 		Assert.DoesNotContain("Player", Engine.GuiText);
 		Assert.Empty(Engine.Errors);
@@ -125,10 +125,10 @@ public class SteamTests : IDisposable
 
 		// Start game: the slot screen reads the slots from the cloud.
 		SteamHelpers.Press(KeyCode.Return, 60);
-		SaveSlotMenu slots = Assert.IsType<SaveSlotMenu>(SteamHelpers.Top);
+		SaveSlotMenu slots = Assert.IsType<SaveSlotMenu>(Menus.Top);
 		Assert.Equal(new[] { SavegameManager.LoadResult.LOAD_FILE_NOT_FOUND, SavegameManager.LoadResult.LOAD_SUCCESS, SavegameManager.LoadResult.LOAD_FILE_NOT_FOUND },
-			(SavegameManager.LoadResult[])SteamHelpers.Field(slots, "_results"));
-		Assert.Equal(GameManager.PlayMode.BOY_AND_GIRL, ((StateMetaData[])SteamHelpers.Field(slots, "_meta"))[1]._playMode);
+			(SavegameManager.LoadResult[])Assets.Field(slots, "_results"));
+		Assert.Equal(GameManager.PlayMode.BOY_AND_GIRL, ((StateMetaData[])Assets.Field(slots, "_meta"))[1]._playMode);
 
 		// Continue reads and decodes the whole file; delete removes it.
 		SavegameManager.LoadResult loaded = SavegameManager.LoadResult.LOAD_FAILED;

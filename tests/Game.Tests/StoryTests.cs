@@ -9,7 +9,7 @@ public class StoryTests : System.IDisposable
 {
 	public void Dispose()
 	{
-		StoryHelpers.Offline();
+		SteamHelpers.Offline();
 	}
 
 	/// <summary>
@@ -78,8 +78,7 @@ public class StoryTests : System.IDisposable
 		DialogController dialog = null;
 		Room.Register(Room.Landing, root =>
 		{
-			StoryHelpers.PlayerActor(root, "Boy");
-			GameObject spawn = StoryHelpers.Child(root, "RewardSpawn");
+			GameObject spawn = Assets.Child(root, "RewardSpawn");
 			spawn.transform.position = new Vector3(3f, 1f, 0f);
 			DialogItemSpawn reward = spawn.AddComponent<DialogItemSpawn>();
 			reward._spawnItem = StoryHelpers.Pickup().transform;
@@ -124,14 +123,14 @@ public class StoryTests : System.IDisposable
 		Fresh.Start();
 		Room.Register(Room.Landing, root =>
 		{
-			GameObject mark = StoryHelpers.Child(root, "WakeUpMark");
+			GameObject mark = Assets.Child(root, "WakeUpMark");
 			mark.transform.position = new Vector3(-3f, 0f, 0f);
 			// Level content: a template that a restart spawns again.
-			GameObject o = StoryHelpers.Child(root, "WakeUp");
+			GameObject o = Assets.Child(root, "WakeUp");
 			o.AddComponent<ActivationControl>();
 			CutsceneLanding wakeUp = o.AddComponent<CutsceneLanding>();
-			wakeUp._wakeUpClip = StoryHelpers.Clip("wake_up", 1f);
-			wakeUp._wakeUpSound = StoryHelpers.Sound();
+			wakeUp._wakeUpClip = Assets.Clip("wake_up", 1f);
+			wakeUp._wakeUpSound = Assets.Sound("wake_up");
 			wakeUp._playerPosition = mark.transform;
 		});
 		PlayerBase player = Room.NewGame();
@@ -168,7 +167,6 @@ public class StoryTests : System.IDisposable
 		Fresh.Start();
 		Room.Register(Room.Landing, root =>
 		{
-			StoryHelpers.PlayerActor(root, "Boy");
 			StoryHelpers.Cave(root, 3f, 1234, "{\"script\":[{\"object\":0,\"call\":\"PlayHandAnim\"},{\"player\":0,\"text\":\"cave_hands_01\"},{\"object\":0,\"call\":\"FinishCutscene\"}]}");
 		});
 		PlayerBase player = Room.NewGame();
@@ -260,7 +258,7 @@ public class StoryTests : System.IDisposable
 		{
 			GameObject title = StoryHelpers.Volume(root, "IntroText", 2f);
 			title.AddComponent<ActivationControl>();
-			title.AddComponent<IntroTextController>()._sound = StoryHelpers.Sound();
+			title.AddComponent<IntroTextController>()._sound = Assets.Sound("intro");
 		});
 		PlayerBase player = Room.NewGame();
 
@@ -333,7 +331,7 @@ public class StoryTests : System.IDisposable
 	public void TheEndingFreezesThePlayersThenRunsTheImagesCreditsAndStatisticsBackToTheMainMenu()
 	{
 		// On Steam, where trophies are kept (the game's stand-in folder, as the Steam tests run it).
-		StoryHelpers.OnSteam();
+		SteamHelpers.Start();
 		Room.Register(Room.Landing, root => StoryHelpers.Ending(root, 2f));
 		PlayerBase player = Room.NewGame();
 		CutsceneEnding ending = (CutsceneEnding)Object.FindObjectOfType(typeof(CutsceneEnding));

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -8,19 +6,10 @@ using UnityEngine;
 /// </summary>
 public static class WorldHelpers
 {
-	/// <summary>An object of the level, placed below parent.</summary>
-	public static GameObject Child(GameObject parent, string name, Vector3 position)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.parent = parent.transform;
-		go.transform.position = position;
-		return go;
-	}
-
 	/// <summary>A gameplay object: a respawn template of the level.</summary>
 	public static GameObject Template(GameObject root, string name, Vector3 position)
 	{
-		GameObject go = Child(root, name, position);
+		GameObject go = Assets.Child(root, name, position);
 		go.AddComponent<ActivationControl>();
 		return go;
 	}
@@ -32,7 +21,7 @@ public static class WorldHelpers
 	/// </summary>
 	public static GameObject Collision(GameObject parent, Vector3 position, Vector3 size, string layer)
 	{
-		GameObject collision = Child(parent, "_Collision", position);
+		GameObject collision = Assets.Child(parent, "_Collision", position);
 		collision.layer = LayerMask.NameToLayer(layer);
 		collision.AddComponent<BoxCollider>().size = size;
 		collision.AddComponent<CollisionBehavior>();
@@ -61,72 +50,5 @@ public static class WorldHelpers
 		Room.RunUntil(() => left == null && MM.Get.InLevel() && Room.Player != null && Room.Player.IsAlive() && !MM.Get._gameManager.IsPaused());
 		// The level's copies start with the next frame.
 		Engine.RunFrame();
-	}
-
-	/// <summary>The spawned copy of a template of the level, by name.</summary>
-	public static GameObject Copy(string name)
-	{
-		foreach (ActivationControl c in Object.FindObjectsOfType(typeof(ActivationControl)))
-			if (c.name == name && c.transform.parent != null && c.transform.parent.GetComponent<LevelRoot>() != null) return c.gameObject;
-		return null;
-	}
-
-	/// <summary>An animation clip of a level object's model, of the given length.</summary>
-	public static AnimationClip AnimationClip(string name, float length)
-	{
-		AnimationClip clip = new AnimationClip();
-		clip.name = name;
-		clip.SetCurve(string.Empty, typeof(Transform), "localPosition.y", AnimationCurve.Linear(0f, 0f, length, 0f));
-		return clip;
-	}
-
-	/// <summary>A clip asset of the level, by name (a copy of a placeholder clip from Resources: clips are assets).</summary>
-	public static AudioClip Clip(string name)
-	{
-		AudioClip clip = (AudioClip)Object.Instantiate(Resources.Load("Sounds/GUI/gui_AMB", typeof(AudioClip)));
-		clip.name = name;
-		return clip;
-	}
-
-	/// <summary>The prefab of a gravity beam.</summary>
-	public static GameObject BeamPrefab()
-	{
-		GameObject beam = Engine.Prefab("GravityBeam");
-		Sounds(beam.AddComponent<GravityBeam>());
-		return beam;
-	}
-
-	/// <summary>A clip in each of the script's sound fields, as its prefab has them.</summary>
-	public static void Sounds(MonoBehaviour script)
-	{
-		foreach (FieldInfo f in script.GetType().GetFields())
-			if (f.FieldType == typeof(AudioClip)) f.SetValue(script, Clip(f.Name.TrimStart('_')));
-	}
-
-	/// <summary>The game's audio objects that are playing the clip.</summary>
-	public static List<AudioObject> Playing(string clip)
-	{
-		List<AudioObject> playing = new List<AudioObject>();
-		foreach (AudioObject o in Object.FindObjectsOfType(typeof(AudioObject)))
-			if (o._source.isPlaying && o._source.clip != null && o._source.clip.name == clip) playing.Add(o);
-		return playing;
-	}
-
-	/// <summary>
-	/// Gives the boy the gravity beam, with the grape he throws: a prefab with its collision child, whose normal beam is
-	/// a prefab of its own.
-	/// </summary>
-	public static void GiveGravityBeam(PlayerBase player)
-	{
-		GameObject beam = BeamPrefab();
-		GameObject grape = Engine.Prefab("GravityGrape");
-		GameObject collision = Engine.Prefab("_Collision");
-		collision.transform.parent = grape.transform;
-		collision.AddComponent<CollisionBehavior>();
-		GravityGrape gravityGrape = grape.AddComponent<GravityGrape>();
-		Sounds(gravityGrape);
-		gravityGrape._beamObjectNormal = beam;
-		player._gravityGrape = grape;
-		MM.Get._gameState.AcquireItem(player._playerNum, BackpackItem.Type.GravityBeam, 1);
 	}
 }

@@ -16,7 +16,7 @@ public class WorldTests
 			// A slab set in the floor under the start, that slides 4 units right and stops there.
 			GameObject platform = WorldHelpers.Template(root, "Platform", new Vector3(0f, -0.25f, 0f));
 			WorldHelpers.Collision(platform, new Vector3(0f, -0.25f, 0f), new Vector3(2f, 0.5f, 2f), "MovingPlatform");
-			WorldHelpers.Child(platform, "End", new Vector3(4f, -0.25f, 0f)).tag = "ControlPoint";
+			Assets.Child(platform, "End", new Vector3(4f, -0.25f, 0f)).tag = "ControlPoint";
 			MovingPlatform moving = platform.AddComponent<MovingPlatform>();
 			moving._mode = MovingPlatform.Mode.PINGPONG;
 			moving._stopAfterPath = true;
@@ -27,7 +27,7 @@ public class WorldTests
 		});
 		PlayerBase player = Room.NewGame();
 		float start = player.transform.position.x;
-		Transform platform = WorldHelpers.Copy("Platform").transform;
+		Transform platform = Room.Copy("Platform").transform;
 
 		Engine.RunFrames(60);
 		Assert.InRange(player.transform.position.x - start, 1.5f, 2.5f);
@@ -51,9 +51,9 @@ public class WorldTests
 			doorEvents.triggersRequired = 2;
 			doorEvents.activateOnce = false;
 			Door doorScript = door.AddComponent<Door>();
-			WorldHelpers.Sounds(doorScript);
-			doorScript._doorObject = WorldHelpers.Child(door, "Leaf", new Vector3(6f, 0f, 0f));
-			GameObject blocker = WorldHelpers.Child(door, "Blocker", new Vector3(6f, 2f, 0f));
+			Assets.Sounds(doorScript);
+			doorScript._doorObject = Assets.Child(door, "Leaf", new Vector3(6f, 0f, 0f));
+			GameObject blocker = Assets.Child(door, "Blocker", new Vector3(6f, 2f, 0f));
 			blocker.layer = LayerMask.NameToLayer("Static");
 			blocker.AddComponent<BoxCollider>().size = new Vector3(0.5f, 4f, 2f);
 			blocker.AddComponent<CollisionBehavior>();
@@ -61,9 +61,7 @@ public class WorldTests
 			// The lever at x 3.
 			GameObject lever = WorldHelpers.Template(root, "Lever", new Vector3(3f, 0.75f, 0f));
 			WorldHelpers.Events(lever, doorEvents);
-			Animation leverAnimation = lever.AddComponent<Animation>();
-			leverAnimation.AddClip(WorldHelpers.AnimationClip("lever_pull", 0.5f), "lever_pull");
-			leverAnimation.AddClip(WorldHelpers.AnimationClip("lever_push", 0.5f), "lever_push");
+			Assets.Clips(lever, 0.5f, "lever_pull", "lever_push");
 			InteractableSwitch leverSwitch = lever.AddComponent<InteractableSwitch>();
 			leverSwitch._activateAnimation = "lever_pull";
 			leverSwitch._deactivateAnimation = "lever_push";
@@ -71,21 +69,21 @@ public class WorldTests
 			leverSwitch._playerDeactivateAnimation = "lever_off";
 			leverSwitch.TRIGGER_DELAY = 0.3f;
 			leverSwitch.DEACTIVATE_TRIGGER_DELAY = 0.3f;
-			WorldHelpers.Sounds(leverSwitch);
+			Assets.Sounds(leverSwitch);
 			// The pressure button at x -3, its plate below the event script it reports to.
 			GameObject button = WorldHelpers.Template(root, "Button", new Vector3(-3f, 0f, 0f));
 			WorldHelpers.Events(button, doorEvents);
-			GameObject plate = WorldHelpers.Child(button, "Plate", new Vector3(-3f, 0f, 0f));
-			GameObject plateCollision = WorldHelpers.Child(plate, "_Collision", new Vector3(-3f, 0.15f, 0f));
+			GameObject plate = Assets.Child(button, "Plate", new Vector3(-3f, 0f, 0f));
+			GameObject plateCollision = Assets.Child(plate, "_Collision", new Vector3(-3f, 0.15f, 0f));
 			plateCollision.layer = LayerMask.NameToLayer("CollisionBehaviour");
 			BoxCollider plateBox = plateCollision.AddComponent<BoxCollider>();
 			plateBox.size = new Vector3(1.5f, 0.3f, 2f);
 			plateBox.isTrigger = true;
 			plateCollision.AddComponent<CollisionBehavior>();
-			WorldHelpers.Sounds(plate.AddComponent<PressureButton>());
+			Assets.Sounds(plate.AddComponent<PressureButton>());
 			// A crate dropped onto it.
 			GameObject crate = WorldHelpers.Template(root, "Crate", new Vector3(-3f, 3f, 0f));
-			GameObject crateCollision = WorldHelpers.Child(crate, "_Collision", new Vector3(-3f, 3f, 0f));
+			GameObject crateCollision = Assets.Child(crate, "_Collision", new Vector3(-3f, 3f, 0f));
 			crateCollision.layer = LayerMask.NameToLayer("MovableObject");
 			crateCollision.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 1f);
 			crateCollision.AddComponent<CollisionBehavior>();
@@ -93,8 +91,8 @@ public class WorldTests
 			crate.AddComponent<MovableObject>();
 		});
 		PlayerBase player = Room.NewGame();
-		EventScript doorEvents = WorldHelpers.Copy("Door").GetComponent<EventScript>();
-		GameObject blocker = WorldHelpers.Copy("Door").transform.Find("Blocker").gameObject;
+		EventScript doorEvents = Room.Copy("Door").GetComponent<EventScript>();
+		GameObject blocker = Room.Copy("Door").transform.Find("Blocker").gameObject;
 		// The crate lands on the button: one of the two.
 		Room.RunUntil(() => doorEvents.activationCount == 1, 120);
 		Assert.True(blocker.active);
@@ -122,16 +120,16 @@ public class WorldTests
 			// A block on the floor a little ahead of the boy: his grape lands before it and its beam rises across it.
 			GameObject block = WorldHelpers.Template(root, "Block", new Vector3(3f, 1f, 0f));
 			block.AddComponent<SaveObjectScript>()._uniqueID = 12;
-			GameObject collision = WorldHelpers.Child(block, "_Collision", new Vector3(3f, 1f, 0f));
+			GameObject collision = Assets.Child(block, "_Collision", new Vector3(3f, 1f, 0f));
 			collision.layer = LayerMask.NameToLayer("Static");
 			collision.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 2f);
-			WorldHelpers.Child(block, "_Broken", new Vector3(3f, 1f, 0f));
-			block.AddComponent<GravityBlock>()._audioBreak = new AudioClip[] { WorldHelpers.Clip("creak_SFX") };
+			Assets.Child(block, "_Broken", new Vector3(3f, 1f, 0f));
+			block.AddComponent<GravityBlock>()._audioBreak = new AudioClip[] { Assets.Sound("creak_SFX") };
 		});
-		PlayerBase player = Room.NewGame();
-		WorldHelpers.GiveGravityBeam(player);
+		Room.NewGame();
+		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.GravityBeam, 1);
 		Engine.Press(KeyCode.X);
-		Room.RunUntil(() => WorldHelpers.Copy("Block") == null, 60);
+		Room.RunUntil(() => Room.Copy("Block") == null, 60);
 		// Its debris stays in the level; the game state keeps it broken.
 		Assert.True(GameObject.Find("_Broken").active);
 		Assert.True(MM.Get._gameState.GetFlag("12"));
@@ -140,7 +138,7 @@ public class WorldTests
 		Engine.Press(KeyCode.C);
 		Room.RunUntil(() => GravityBeam._ALL_BEAMS.Count == 0, 300);
 		WorldHelpers.ChangeStage(Room.Landing);
-		Assert.Null(WorldHelpers.Copy("Block"));
+		Assert.Null(Room.Copy("Block"));
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -153,13 +151,13 @@ public class WorldTests
 			// The exit pipe high up at x 8, pointing down; the entrance at x 3, its mouth facing the boy.
 			GameObject exit = WorldHelpers.Template(root, "PipeExit", new Vector3(8f, 6f, 0f));
 			exit.transform.rotation = Quaternion.LookRotation(Vector3.down, Vector3.forward);
-			WorldHelpers.Child(exit, "_Graphics", new Vector3(8f, 6f, 0f));
+			Assets.Child(exit, "_Graphics", new Vector3(8f, 6f, 0f));
 			GravityPipe exitPipe = exit.AddComponent<GravityPipe>();
 			exitPipe._eatsGrapes = false;
-			exitPipe._spawnObject = WorldHelpers.BeamPrefab();
+			exitPipe._spawnObject = (GameObject)Resources.Load("_Prefabs/Items/GravityBeam");
 			GameObject entrance = WorldHelpers.Template(root, "PipeEntrance", new Vector3(3f, 1f, 0f));
 			entrance.transform.rotation = Quaternion.LookRotation(Vector3.left, Vector3.up);
-			WorldHelpers.Child(entrance, "_Graphics", new Vector3(3f, 1f, 0f));
+			Assets.Child(entrance, "_Graphics", new Vector3(3f, 1f, 0f));
 			GravityPipe entrancePipe = entrance.AddComponent<GravityPipe>();
 			entrancePipe._exitPipes = new GravityPipe[] { exitPipe };
 			GravityPipe.Delay delay = new GravityPipe.Delay();
@@ -170,12 +168,12 @@ public class WorldTests
 			exitPipe._delays = new GravityPipe.Delay[0];
 			foreach (GravityPipe pipe in new GravityPipe[] { exitPipe, entrancePipe })
 			{
-				WorldHelpers.Sounds(pipe);
+				Assets.Sounds(pipe);
 				pipe._idleSound = new AudioClip[0];
 			}
 		});
-		PlayerBase player = Room.NewGame();
-		WorldHelpers.GiveGravityBeam(player);
+		Room.NewGame();
+		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.GravityBeam, 1);
 		Engine.Press(KeyCode.X);
 		Engine.RunFrame();
 		Assert.Single(GravityGrape._ALL_GRAPES);
@@ -186,7 +184,7 @@ public class WorldTests
 		// A second later the exit holds a beam of the pipe's own, out of its mouth and pointing its way.
 		Room.RunUntil(() => GravityBeam._ALL_BEAMS.Count == 2, 90);
 		GravityBeam beam = GravityBeam._ALL_BEAMS[1];
-		GravityPipe exit = WorldHelpers.Copy("PipeExit").GetComponent<GravityPipe>();
+		GravityPipe exit = Room.Copy("PipeExit").GetComponent<GravityPipe>();
 		Assert.Equal(-1, beam._ownerID);
 		Assert.Same(beam.gameObject, exit.HeldObject);
 		Assert.Equal(exit.GetCenter(), beam.transform.position);
@@ -227,12 +225,12 @@ public class WorldTests
 			GameObject scenery = WorldHelpers.Template(root, "Scenery", new Vector3(8f, 0f, 0f));
 			ActivateOnFlag onFlag = scenery.AddComponent<ActivateOnFlag>();
 			onFlag._flagName = "GateOpen";
-			onFlag._activate = WorldHelpers.Child(scenery, "Open", new Vector3(8f, 0f, 0f));
-			onFlag._deactivate = WorldHelpers.Child(scenery, "Closed", new Vector3(8f, 0f, 0f));
+			onFlag._activate = Assets.Child(scenery, "Open", new Vector3(8f, 0f, 0f));
+			onFlag._deactivate = Assets.Child(scenery, "Closed", new Vector3(8f, 0f, 0f));
 		});
 		Room.NewGame();
-		Assert.True(WorldHelpers.Copy("Scenery").transform.Find("Closed").gameObject.active);
-		Assert.False(WorldHelpers.Copy("Scenery").transform.Find("Open").gameObject.active);
+		Assert.True(Room.Copy("Scenery").transform.Find("Closed").gameObject.active);
+		Assert.False(Room.Copy("Scenery").transform.Find("Open").gameObject.active);
 
 		Engine.Hold(KeyCode.RightArrow, true);
 		Room.RunUntil(() => Room.Player.transform.position.x > 3.6f, 120);
@@ -245,9 +243,9 @@ public class WorldTests
 
 		// The next visit starts with the stored trigger passing its activation on, and the scenery as the flag has it.
 		WorldHelpers.ChangeStage(Room.Landing);
-		Assert.Equal(1, WorldHelpers.Copy("Gate").GetComponent<EventScript>().activationCount);
-		Assert.True(WorldHelpers.Copy("Scenery").transform.Find("Open").gameObject.active);
-		Assert.False(WorldHelpers.Copy("Scenery").transform.Find("Closed").gameObject.active);
+		Assert.Equal(1, Room.Copy("Gate").GetComponent<EventScript>().activationCount);
+		Assert.True(Room.Copy("Scenery").transform.Find("Open").gameObject.active);
+		Assert.False(Room.Copy("Scenery").transform.Find("Closed").gameObject.active);
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -257,7 +255,7 @@ public class WorldTests
 		Fresh.Start();
 		Room.Register(Room.Landing, root =>
 		{
-			GameObject volume = WorldHelpers.Child(root, "CameraVolume", new Vector3(8f, 2f, 0f));
+			GameObject volume = Assets.Child(root, "CameraVolume", new Vector3(8f, 2f, 0f));
 			BoxCollider box = volume.AddComponent<BoxCollider>();
 			box.isTrigger = true;
 			box.size = new Vector3(4f, 6f, 4f);
@@ -297,16 +295,16 @@ public class WorldTests
 			GameObject start = WorldHelpers.Template(root, "StartAudio", new Vector3(0f, 1f, 0f));
 			start.AddComponent<BoxCollider>().size = new Vector3(6f, 4f, 4f);
 			AmbienceAudio startAudio = start.AddComponent<AmbienceAudio>();
-			startAudio._rightMusicClip = WorldHelpers.Clip("landing_MUS");
-			startAudio._rightAmbianceClip = WorldHelpers.Clip("wind_AMB");
+			startAudio._rightMusicClip = Assets.Sound("landing_MUS");
+			startAudio._rightAmbianceClip = Assets.Sound("wind_AMB");
 			// Crossing x 6 swaps the ambience.
 			GameObject zone = WorldHelpers.Template(root, "AmbienceZone", new Vector3(6f, 1f, 0f));
 			zone.AddComponent<BoxCollider>().size = new Vector3(4f, 4f, 4f);
 			AmbienceAudio zoneAudio = zone.AddComponent<AmbienceAudio>();
 			zoneAudio._onStartup = false;
 			zoneAudio._interpolationTime = 1f;
-			zoneAudio._leftAmbianceClip = WorldHelpers.Clip("wind_AMB");
-			zoneAudio._rightAmbianceClip = WorldHelpers.Clip("cave_AMB");
+			zoneAudio._leftAmbianceClip = Assets.Sound("wind_AMB");
+			zoneAudio._rightAmbianceClip = Assets.Sound("cave_AMB");
 			// A prop whose animation creaks a little after it starts.
 			GameObject prop = WorldHelpers.Template(root, "Prop", new Vector3(3f, 0f, 0f));
 			AnimationClip swing = new AnimationClip();
@@ -318,17 +316,17 @@ public class WorldTests
 			Animation animation = prop.AddComponent<Animation>();
 			animation.AddClip(swing, "swing");
 			animation.clip = swing;
-			prop.AddComponent<PlaySoundOnAnimationEvent>()._audio0 = new AudioClip[] { WorldHelpers.Clip("creak_SFX") };
+			prop.AddComponent<PlaySoundOnAnimationEvent>()._audio0 = new AudioClip[] { Assets.Sound("creak_SFX") };
 		});
 		Room.Register(Reception);
 		Room.NewGame();
-		AudioObject music = Assert.Single(WorldHelpers.Playing("landing_MUS"));
-		Assert.Single(WorldHelpers.Playing("wind_AMB"));
+		AudioObject music = Assert.Single(Assets.Playing("landing_MUS"));
+		Assert.Single(Assets.Playing("wind_AMB"));
 		Assert.Equal(AudioType.Category.Music, music.Category);
 		float landingVolume = music._source.volume;
 		// The prop's creak is an effect of its kind, with that kind's priority and distances.
 		Engine.RunFrames(20);
-		AudioObject creak = Assert.Single(WorldHelpers.Playing("creak_SFX"));
+		AudioObject creak = Assert.Single(Assets.Playing("creak_SFX"));
 		Assert.Equal(AudioType.Category.DynamicObjects, creak.Category);
 		Assert.Equal(155, creak._source.priority);
 		Assert.Equal(4f, creak._source.minDistance);
@@ -338,15 +336,15 @@ public class WorldTests
 		Room.RunUntil(() => Room.Player.transform.position.x > 7f, 120);
 		Engine.Hold(KeyCode.RightArrow, false);
 		Engine.RunFrames(60);
-		Assert.Empty(WorldHelpers.Playing("wind_AMB"));
-		Assert.Equal(1f, Assert.Single(WorldHelpers.Playing("cave_AMB")).InterpolationValue);
+		Assert.Empty(Assets.Playing("wind_AMB"));
+		Assert.Equal(1f, Assert.Single(Assets.Playing("cave_AMB")).InterpolationValue);
 
 		// In the next stage the music and the ambience play on, the music at that level's volume.
 		WorldHelpers.ChangeStage(Reception);
-		music = Assert.Single(WorldHelpers.Playing("landing_MUS"));
+		music = Assert.Single(Assets.Playing("landing_MUS"));
 		Assert.Equal(1f, music.InterpolationValue);
 		Assert.Equal(landingVolume * 0.6f / 0.8f, music._source.volume, 4);
-		Assert.Single(WorldHelpers.Playing("cave_AMB"));
+		Assert.Single(Assets.Playing("cave_AMB"));
 		Assert.Equal(0.5f, MM.Get._audioManager.KurtVolume);
 		Assert.Empty(Engine.Errors);
 	}
@@ -360,12 +358,12 @@ public class WorldTests
 			GameObject start = WorldHelpers.Template(root, "StartAudio", new Vector3(0f, 1f, 0f));
 			start.AddComponent<BoxCollider>().size = new Vector3(6f, 4f, 4f);
 			AmbienceAudio startAudio = start.AddComponent<AmbienceAudio>();
-			startAudio._rightMusicClip = WorldHelpers.Clip("landing_MUS");
-			startAudio._rightAmbianceClip = WorldHelpers.Clip("wind_AMB");
+			startAudio._rightMusicClip = Assets.Sound("landing_MUS");
+			startAudio._rightAmbianceClip = Assets.Sound("wind_AMB");
 		});
 		Room.NewGame();
-		AudioObject music = Assert.Single(WorldHelpers.Playing("landing_MUS"));
-		AudioObject ambience = Assert.Single(WorldHelpers.Playing("wind_AMB"));
+		AudioObject music = Assert.Single(Assets.Playing("landing_MUS"));
+		AudioObject ambience = Assert.Single(Assets.Playing("wind_AMB"));
 		// Escape opens the pause menu once the level has faded in.
 		Engine.RunFrames(100);
 		Engine.Press(KeyCode.Escape);
