@@ -137,8 +137,7 @@ public static class BossHelpers
 		director._enemyDeathVolumes = new DeathVolume[2];
 		for (int i = 0; i < 2; i++)
 		{
-			GameObject volume = Assets.Child(arena, "EnemyDeathVolume" + i);
-			volume.transform.position = new Vector3(i == 0 ? -60f : 60f, 0f, 0f);
+			GameObject volume = Assets.Child(arena, "EnemyDeathVolume" + i, new Vector3(i == 0 ? -60f : 60f, 0f, 0f));
 			volume.AddComponent<BoxCollider>().isTrigger = true;
 			director._enemyDeathVolumes[i] = volume.AddComponent<DeathVolume>();
 		}
@@ -268,8 +267,7 @@ public static class BossHelpers
 		director._cameraModifierPostFight = Modifier(arena, "CameraPostFight");
 		director._checkPoint = Assets.Child(arena, "CheckPoint").AddComponent<CheckPointVolume>();
 
-		GameObject b = Assets.Child(arena, "Brice");
-		b.transform.position = new Vector3(6f, 5f, 0f);
+		GameObject b = Assets.Child(arena, "Brice", new Vector3(6f, 5f, 0f));
 		Assets.Clips(Assets.Child(b, "_Graphics"), 1f, "normal_idle", "angry_idle", "falling_loop", "falling_start", "in_place", "normal_idle_dialog",
 			"normal_talk_dialog", "normal_listen_dialog", "damage", "open_shield");
 		GameObject collision = Assets.Child(b, "_Collision");
@@ -319,13 +317,12 @@ public static class BossHelpers
 		brice._lightFight = Assets.Child(arena, "LightFight");
 		brice._lightPostFight = Assets.Child(arena, "LightPostFight");
 		GameObject talk = Assets.Child(arena, "BriceDialog");
-		Assets.Child(talk, "PlayerTargetPosition0").transform.position = new Vector3(2f, 0f, 0f);
-		Assets.Child(talk, "PlayerTargetPosition1").transform.position = new Vector3(1f, 0f, 0f);
-		brice._dialog = Dialog(talk, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"StartFight\"}]}", Assets.Speaker(b), b);
+		Assets.Child(talk, "PlayerTargetPosition0", new Vector3(2f, 0f, 0f));
+		Assets.Child(talk, "PlayerTargetPosition1", new Vector3(1f, 0f, 0f));
+		brice._dialog = Assets.Dialog(talk, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"StartFight\"}]}", new Actor[] { Assets.Speaker(b) }, b);
 		director._brice = brice;
 
-		GameObject bd = Assets.Child(arena, "BriceDefeated");
-		bd.transform.position = new Vector3(12f, 0f, 0f);
+		GameObject bd = Assets.Child(arena, "BriceDefeated", new Vector3(12f, 0f, 0f));
 		Assets.Child(bd, "_Fold").AddComponent<FoldBehavior>();
 		Assets.Clips(Assets.Child(bd, "_Fold/_Graphics"), 1f, "crawl_up", "normal_idle_dialog", "normal_talk_dialog", "normal_listen_dialog");
 		BriceDefeated defeated = bd.AddComponent<BriceDefeated>();
@@ -340,9 +337,9 @@ public static class BossHelpers
 		trigger.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		trigger.AddComponent<BoxCollider>().isTrigger = true;
 		trigger.AddComponent<CollisionBehavior>();
-		Assets.Child(handOver, "PlayerTargetPosition0").transform.position = new Vector3(10f, 0f, 0f);
-		Assets.Child(handOver, "PlayerTargetPosition1").transform.position = new Vector3(9f, 0f, 0f);
-		defeated._dialog = Dialog(handOver, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_02\"},{\"object\":0,\"call\":\"GiveKey\"}]}", Assets.Speaker(bd), bd);
+		Assets.Child(handOver, "PlayerTargetPosition0", new Vector3(10f, 0f, 0f));
+		Assets.Child(handOver, "PlayerTargetPosition1", new Vector3(9f, 0f, 0f));
+		defeated._dialog = Assets.Dialog(handOver, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_02\"},{\"object\":0,\"call\":\"GiveKey\"}]}", new Actor[] { Assets.Speaker(bd) }, bd);
 		defeated._dialog._active = true;
 		director._briceDefeated = defeated;
 	}
@@ -451,8 +448,7 @@ public static class BossHelpers
 		GameObject cin = Assets.Child(arena, "CrookCinematic");
 		foreach (string zone in new string[] { "Look", "Shoot" })
 		{
-			GameObject z = Assets.Child(cin, zone == "Look" ? "_Collision1" : "_Collision2");
-			z.transform.position = new Vector3(zone == "Look" ? 3.5f : 6.5f, 1f, 0f);
+			GameObject z = Assets.Child(cin, zone == "Look" ? "_Collision1" : "_Collision2", new Vector3(zone == "Look" ? 3.5f : 6.5f, 1f, 0f));
 			z.layer = LayerMask.NameToLayer("CollisionBehaviour");
 			z.AddComponent<BoxCollider>().isTrigger = true;
 			z.AddComponent<CollisionBehavior>()._id = zone;
@@ -466,7 +462,7 @@ public static class BossHelpers
 		cinematic._shootShake = crook._shootShake;
 		cinematic._wakeUpMod = Modifier(arena, "CameraWakeUp");
 		cinematic._wakeUpClip = Assets.Clip("wakeUp", 3f);
-		cinematic._dialog = Dialog(Assets.Child(arena, "CrookDialog"), "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"}]}", Assets.Speaker(c));
+		cinematic._dialog = Assets.Dialog(Assets.Child(arena, "CrookDialog"), "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"}]}", new Actor[] { Assets.Speaker(c) });
 	}
 
 	/// <summary>
@@ -481,19 +477,16 @@ public static class BossHelpers
 	{
 		GameObject arena = Template(root, "DiningHall", Vector3.zero);
 
-		GameObject go = Assets.Child(arena, "Gourmand");
-		go.transform.position = new Vector3(-10f, 0f, 0f);
+		GameObject go = Assets.Child(arena, "Gourmand", new Vector3(-10f, 0f, 0f));
 		GameObject g = Assets.Child(go, "_Graphics");
 		Assets.Clips(g, 1f, "normal_idle_open_mouth", "angry_idle_open_mouth", "pull_levers", "open_mouth_beam", "angry_close_mouth", "chew",
 			"angry_chew_II", "rumble", "angry_rumble", "fall_through_floor", "open_mouth", "spit", "normal_idle_dialog", "angry_idle_dialog");
 		Assets.Child(g, "gourmand").AddComponent<SkinnedMeshRenderer>();
-		GameObject body = Assets.Child(go, "_Collision");
-		body.transform.position = new Vector3(-10f, 1f, 0f);
+		GameObject body = Assets.Child(go, "_Collision", new Vector3(-10f, 1f, 0f));
 		body.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		body.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
 		body.AddComponent<CollisionBehavior>();
-		GameObject mouth = Assets.Child(go, "_Mouth");
-		mouth.transform.position = new Vector3(-6f, 1.5f, 0f);
+		GameObject mouth = Assets.Child(go, "_Mouth", new Vector3(-6f, 1.5f, 0f));
 		mouth.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		BoxCollider mouthBox = mouth.AddComponent<BoxCollider>();
 		mouthBox.size = new Vector3(2f, 2f, 2f);
@@ -517,8 +510,7 @@ public static class BossHelpers
 		gourmand._postCombatLighting = Assets.Child(arena, "LightingPostCombat");
 		gourmand._checkPoint = Spot(arena, "CheckPoint", new Vector3(-2f, 0.5f, 0f));
 
-		GameObject f = Assets.Child(go, "GourmandFunnel");
-		f.transform.position = new Vector3(-8f, 4f, 0f);
+		GameObject f = Assets.Child(go, "GourmandFunnel", new Vector3(-8f, 4f, 0f));
 		f.transform.localRotation = Quaternion.Euler(-90f, 0f, 0f);
 		GourmandFunnel funnel = f.AddComponent<GourmandFunnel>();
 		funnel._gourmand = gourmand;
@@ -526,21 +518,19 @@ public static class BossHelpers
 		funnel._distanceCheckIs2D = true;
 
 		GameObject talk = Assets.Child(arena, "GourmandDialog");
-		GameObject trigger = Assets.Child(talk, "_Collision");
-		trigger.transform.position = new Vector3(-2f, 1f, 0f);
+		GameObject trigger = Assets.Child(talk, "_Collision", new Vector3(-2f, 1f, 0f));
 		trigger.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		trigger.AddComponent<BoxCollider>().isTrigger = true;
 		trigger.AddComponent<CollisionBehavior>();
-		Assets.Child(talk, "PlayerTargetPosition0").transform.position = new Vector3(-3f, 0f, 0f);
-		Assets.Child(talk, "PlayerTargetPosition1").transform.position = new Vector3(-4f, 0f, 0f);
-		gourmand._dialog = Dialog(talk, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"ActivateBottomSwitch\"}]}", Assets.Speaker(go), go);
+		Assets.Child(talk, "PlayerTargetPosition0", new Vector3(-3f, 0f, 0f));
+		Assets.Child(talk, "PlayerTargetPosition1", new Vector3(-4f, 0f, 0f));
+		gourmand._dialog = Assets.Dialog(talk, "{\"script\":[{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"ActivateBottomSwitch\"}]}", new Actor[] { Assets.Speaker(go) }, go);
 		gourmand._dialog._active = true;
 
 		gourmand._dispensers = new GourmandDispenser[4];
 		for (int i = 0; i < 4; i++)
 		{
-			GameObject d = Assets.Child(arena, "Dispenser" + i);
-			d.transform.position = new Vector3(8f + 2f * i, 4f, 0f);
+			GameObject d = Assets.Child(arena, "Dispenser" + i, new Vector3(8f + 2f * i, 4f, 0f));
 			Assets.Child(d, "_SpawnPoint");
 			GourmandDispenser dispenser = d.AddComponent<GourmandDispenser>();
 			Assets.Sounds(dispenser);
@@ -558,8 +548,7 @@ public static class BossHelpers
 		gourmand._conveyorBelts = new ConveyorBelt[4];
 		for (int i = 0; i < 4; i++)
 		{
-			GameObject belt = Assets.Child(arena, "ConveyorBelt" + i);
-			belt.transform.position = new Vector3(-12f + 8f * i, 12f, 0f);
+			GameObject belt = Assets.Child(arena, "ConveyorBelt" + i, new Vector3(-12f + 8f * i, 12f, 0f));
 			ConveyorBelt cb = belt.AddComponent<ConveyorBelt>();
 			cb._endA = Assets.Child(belt, "EndA").transform;
 			cb._endB = Assets.Child(belt, "EndB").transform;
@@ -580,8 +569,7 @@ public static class BossHelpers
 		field._normalRect = new Rect(-4f, 0f, 8f, 3f);
 		field._wasFedRect = new Rect(-16f, 0f, 32f, 3f);
 		gourmand._laserField = field;
-		GameObject floor = Assets.Child(arena, "GourmandFloor");
-		floor.transform.position = new Vector3(-10f, -2f, 0f);
+		GameObject floor = Assets.Child(arena, "GourmandFloor", new Vector3(-10f, -2f, 0f));
 		floor.AddComponent<BoxCollider>();
 		gourmand._floor = floor.AddComponent<GourmandFloor>();
 	}
@@ -604,8 +592,7 @@ public static class BossHelpers
 	/// <summary>A spike that rides a conveyor belt, folded away until its set comes out.</summary>
 	static ConveyorBeltSpike Spike(GameObject arena, string name, ConveyorBelt belt)
 	{
-		GameObject spike = Assets.Child(arena, name);
-		spike.transform.position = belt.transform.position;
+		GameObject spike = Assets.Child(arena, name, belt.transform.position);
 		GameObject collision = Assets.Child(spike, "_Collision");
 		collision.AddComponent<BoxCollider>().isTrigger = true;
 		collision.AddComponent<CollisionBehavior>();
@@ -628,8 +615,7 @@ public static class BossHelpers
 	{
 		GameObject arena = Template(root, "KenRun", Vector3.zero);
 
-		GameObject k = Assets.Child(arena, "Ken");
-		k.transform.position = new Vector3(10f, 0f, 0f);
+		GameObject k = Assets.Child(arena, "Ken", new Vector3(10f, 0f, 0f));
 		Animation animation = Assets.Clips(k, 1f, "normal_talk_dialog", "normal_listen_dialog", "fall");
 		Assets.Clips(k, 3f, "push_the_button", "Ken_run_jump");
 		Assets.Child(k, "Slybot_Root/Slybot_Hips");
@@ -643,24 +629,21 @@ public static class BossHelpers
 		chase._explosionEffect = Engine.Prefab("Explosion");
 		chase._tiles = Assets.Child(arena, "Tiles");
 		chase._checkPoint = Spot(arena, "CheckPoint", new Vector3(-1f, 0.5f, 0f));
-		GameObject box = Assets.Child(arena, "CheckPointBox");
-		box.transform.position = new Vector3(2f, 1f, 0f);
+		GameObject box = Assets.Child(arena, "CheckPointBox", new Vector3(2f, 1f, 0f));
 		box.AddComponent<BoxCollider>().size = new Vector3(8f, 2f, 1f);
 		chase._checkPointCollider = box.collider;
 		chase._folds = new FoldBehavior[] { Assets.Child(arena, "FallFold").AddComponent<FoldBehavior>() };
 		chase._damage = new Damage(Damage.DamageFlags.EnemyTouch, 1, Vector3.zero);
 		GameObject talk = Assets.Child(k, "KenDialog");
-		GameObject trigger = Assets.Child(talk, "_Collision");
-		trigger.transform.position = new Vector3(7f, 1f, 0f);
+		GameObject trigger = Assets.Child(talk, "_Collision", new Vector3(7f, 1f, 0f));
 		trigger.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		trigger.AddComponent<BoxCollider>().isTrigger = true;
 		trigger.AddComponent<CollisionBehavior>();
-		Assets.Child(talk, "PlayerTargetPosition0").transform.position = new Vector3(7f, 0f, 0f);
-		Assets.Child(talk, "PlayerTargetPosition1").transform.position = new Vector3(6f, 0f, 0f);
-		chase._dialog = Dialog(talk, "{\"script\":[{\"object\":0,\"call\":\"Dialog\"},{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"DialogEnd\"}]}", Assets.Speaker(k), k);
+		Assets.Child(talk, "PlayerTargetPosition0", new Vector3(7f, 0f, 0f));
+		Assets.Child(talk, "PlayerTargetPosition1", new Vector3(6f, 0f, 0f));
+		chase._dialog = Assets.Dialog(talk, "{\"script\":[{\"object\":0,\"call\":\"Dialog\"},{\"npc\":0,\"text\":\"test_dialog_01\"},{\"object\":0,\"call\":\"DialogEnd\"}]}", new Actor[] { Assets.Speaker(k) }, k);
 
-		GameObject area = Assets.Child(arena, "ChaseTrigger");
-		area.transform.position = new Vector3(3f, 1f, 0f);
+		GameObject area = Assets.Child(arena, "ChaseTrigger", new Vector3(3f, 1f, 0f));
 		area.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		area.AddComponent<BoxCollider>().isTrigger = true;
 		area.AddComponent<AreaTrigger>()._doesReset = false;
@@ -677,8 +660,7 @@ public static class BossHelpers
 	{
 		GameObject arena = Template(root, "KenSiege", Vector3.zero);
 
-		GameObject k = Assets.Child(arena, "Ken");
-		k.transform.position = new Vector3(10f, 0f, 0f);
+		GameObject k = Assets.Child(arena, "Ken", new Vector3(10f, 0f, 0f));
 		Assets.Child(k, "_Fold").AddComponent<FoldBehavior>();
 		GameObject g = Assets.Child(k, "_Fold/_Rotate/_Graphics");
 		Assets.Clips(g, 1f, "Take 003");
@@ -699,16 +681,14 @@ public static class BossHelpers
 		ken._sparksGameObject = Assets.Child(k, "Sparks");
 		ken._sparksGameObject.AddComponent<ParticleSystem>();
 
-		GameObject e = Assets.Child(arena, "KensEye");
-		e.transform.position = new Vector3(0f, 4f, 0f);
+		GameObject e = Assets.Child(arena, "KensEye", new Vector3(0f, 4f, 0f));
 		e.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		e.AddComponent<SphereCollider>().isTrigger = true;
 		Assets.Child(e, "_GraphicsCircle").AddComponent<MeshRenderer>();
 		GameObject cone = Assets.Child(e, "_GraphicsCone");
 		cone.AddComponent<MeshRenderer>();
 		cone.AddComponent<MeshFilter>();
-		GameObject opening = Assets.Child(arena, "KensEyeOpening");
-		opening.transform.position = new Vector3(0f, 6f, 0f);
+		GameObject opening = Assets.Child(arena, "KensEyeOpening", new Vector3(0f, 6f, 0f));
 		Assets.Child(opening, "sparks").AddComponent<ParticleSystem>();
 		Assets.Child(opening, "conePoint");
 		KensEye eye = e.AddComponent<KensEye>();
@@ -721,8 +701,7 @@ public static class BossHelpers
 
 		GameObject door = Assets.Child(arena, "Door");
 		EventScript opens = door.AddComponent<EventScript>();
-		GameObject man = Assets.Child(arena, "KeyMan");
-		man.transform.position = new Vector3(-10f, 0f, 0f);
+		GameObject man = Assets.Child(arena, "KeyMan", new Vector3(-10f, 0f, 0f));
 		Assets.Clips(Assets.Child(man, "_Graphics"), 1f, "normal_idle_dialog", "normal_listen_dialog");
 		Assets.Lifebar<Lifebar>(man, "_Lifebar");
 		man.AddComponent<EventScript>().connections.Add(opens);
@@ -737,9 +716,7 @@ public static class BossHelpers
 	/// <summary>A placed transform below the parent.</summary>
 	static Transform Spot(GameObject parent, string name, Vector3 position)
 	{
-		Transform t = Assets.Child(parent, name).transform;
-		t.position = position;
-		return t;
+		return Assets.Child(parent, name, position).transform;
 	}
 
 	/// <summary>A spline through the points (its children, in order).</summary>
@@ -748,7 +725,7 @@ public static class BossHelpers
 		GameObject path = Assets.Child(arena, name);
 		for (int i = 0; i < points.Length; i++)
 		{
-			Assets.Child(path, "Point" + i).transform.position = points[i];
+			Assets.Child(path, "Point" + i, points[i]);
 		}
 		Spline spline = path.AddComponent<Spline>();
 		spline._looping = looping;
@@ -806,21 +783,10 @@ public static class BossHelpers
 	/// <summary>A respawn template of the level: it stays active wherever the camera looks.</summary>
 	static GameObject Template(GameObject root, string name, Vector3 position)
 	{
-		GameObject go = Assets.Child(root, name);
-		go.transform.position = position;
+		GameObject go = Assets.Child(root, name, position);
 		ActivationControl control = go.AddComponent<ActivationControl>();
 		control._activationDistance = new Vector2(1000f, 1000f);
 		return go;
-	}
-
-	/// <summary>A conversation on go with the NPC, whose script calls the objects.</summary>
-	static DialogController Dialog(GameObject go, string script, Actor npc, params GameObject[] objects)
-	{
-		DialogController dialog = go.AddComponent<DialogController>();
-		dialog._npcs = new Actor[] { npc };
-		dialog._objects = objects;
-		dialog._script = new TextAsset(script);
-		return dialog;
 	}
 
 	/// <summary>A camera effect of the scene, under parent.</summary>

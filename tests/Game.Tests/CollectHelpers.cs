@@ -2,8 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The level objects of the collect jobs, built as a level scene holds them: stars, pickups, a dispenser, keys, secret
-/// areas. The collectables are respawn templates (ActivationControl),
-/// spawned anew each time the level is entered.
+/// areas. The collectables are respawn templates (ActivationControl), spawned anew each time the level is entered.
 /// </summary>
 public static class Collect
 {

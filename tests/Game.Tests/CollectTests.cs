@@ -363,7 +363,7 @@ public class CollectTests : System.IDisposable
 
 		// Entered again, the level spawns its objects anew from their templates.
 		MM.Get._levelManager.LoadLevel(Room.Landing);
-		Room.RunUntil(() => MM.Get.InLevel() && Room.Player != null && Room.Player != player && Room.Player.IsAlive() && !MM.Get._gameManager.IsPaused());
+		Room.RunUntil(() => Room.Player != player && Room.Running);
 		Engine.RunFrames(10);
 
 		Assert.Null(Object.FindObjectOfType(typeof(Collectable)));

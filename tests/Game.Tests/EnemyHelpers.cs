@@ -16,8 +16,7 @@ public static class EnemyHelpers
 	/// <summary>A navigation node of the level at a place.</summary>
 	public static NavigationNode Node(GameObject root, string name, Vector3 position)
 	{
-		GameObject node = Assets.Child(root, name);
-		node.transform.position = position;
+		GameObject node = Assets.Child(root, name, position);
 		return node.AddComponent<NavigationNode>();
 	}
 
@@ -28,8 +27,7 @@ public static class EnemyHelpers
 	/// </summary>
 	public static GameObject Oldbot(GameObject root, int behaviorType, params NavigationNode[] nodes)
 	{
-		GameObject bot = Assets.Child(root, "Oldbot");
-		bot.transform.position = nodes[0].transform.position;
+		GameObject bot = Assets.Child(root, "Oldbot", nodes[0].transform.position);
 		bot.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		bot.AddComponent<ActivationControl>();
 		bot.AddComponent<Rigidbody>().isKinematic = true;
@@ -56,6 +54,12 @@ public static class EnemyHelpers
 		return bot;
 	}
 
+	/// <summary>An Oldbot template running one of its behaviour types between the nodes A at ax and B at bx.</summary>
+	public static GameObject Patrol(GameObject root, int behaviorType, float ax, float bx)
+	{
+		return Oldbot(root, behaviorType, Node(root, "A", new Vector3(ax, 0.5f, 0f)), Node(root, "B", new Vector3(bx, 0.5f, 0f)));
+	}
+
 	/// <summary>
 	/// An EnemyTurret template on the floor at x, firing a shot a second from its stick 1 above, along -right (left,
 	/// toward the player's start, unless turned). What it looks up: the graphics with its clips and fold, the collision
@@ -63,8 +67,7 @@ public static class EnemyHelpers
 	/// </summary>
 	public static EnemyTurret Turret(GameObject root, float x, BulletBuilder.BulletType type)
 	{
-		GameObject turret = Assets.Child(root, "Turret");
-		turret.transform.position = new Vector3(x, 0f, 0f);
+		GameObject turret = Assets.Child(root, "Turret", new Vector3(x, 0f, 0f));
 		turret.AddComponent<ActivationControl>();
 		GameObject graphics = Assets.Child(turret, "_Graphics");
 		graphics.AddComponent<FoldBehavior>();
@@ -130,8 +133,7 @@ public static class EnemyHelpers
 	/// </summary>
 	public static SpotLight Spotlight(GameObject root, params Vector3[] path)
 	{
-		GameObject light = Assets.Child(root, "SpotLight");
-		light.transform.position = path[0];
+		GameObject light = Assets.Child(root, "SpotLight", path[0]);
 		light.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		SphereCollider disk = light.AddComponent<SphereCollider>();
 		disk.isTrigger = true;
@@ -139,8 +141,8 @@ public static class EnemyHelpers
 		GameObject spline = Assets.Child(light, "_Spline");
 		spline.AddComponent<Spline>()._looping = true;
 		for (int i = 0; i < path.Length; ++i)
-			Assets.Child(spline, "Point" + i).transform.position = path[i];
-		Assets.Child(light, "_Opening").transform.position = path[0] + new Vector3(0f, 12f, 0f);
+			Assets.Child(spline, "Point" + i, path[i]);
+		Assets.Child(light, "_Opening", path[0] + new Vector3(0f, 12f, 0f));
 		Assets.Child(light, "_GraphicsCircle").AddComponent<MeshRenderer>();
 		GameObject cone = Assets.Child(light, "_GraphicsCone");
 		cone.AddComponent<MeshRenderer>();
@@ -156,8 +158,7 @@ public static class EnemyHelpers
 	/// </summary>
 	public static NoiseTrigger Noise(GameObject root, float x)
 	{
-		GameObject noise = Assets.Child(root, "NoiseTrigger");
-		noise.transform.position = new Vector3(x, 1.5f, 0f);
+		GameObject noise = Assets.Child(root, "NoiseTrigger", new Vector3(x, 1.5f, 0f));
 		noise.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		BoxCollider box = noise.AddComponent<BoxCollider>();
 		box.isTrigger = true;

@@ -13,10 +13,8 @@ public class EnemyTests
 		Fresh.Start();
 		Room.Register(Room.Landing, root =>
 		{
-			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(6f, 0.5f, 0f));
-			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(12f, 0.5f, 0f));
 			// Walk to B, look up there for 4 s, walk back, look ahead at A.
-			EnemyHelpers.Oldbot(root, 1, a, b);
+			EnemyHelpers.Patrol(root, 1, 6f, 12f);
 		});
 		Room.NewGame();
 		Engine.RunFrame();
@@ -43,12 +41,7 @@ public class EnemyTests
 	public void AnOldbotWalkingIntoThePlayerKillsHim()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(5f, 0.5f, 0f));
-			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(-8f, 0.5f, 0f));
-			EnemyHelpers.Oldbot(root, 1, a, b);
-		});
+		Room.Register(Room.Landing, root => EnemyHelpers.Patrol(root, 1, 5f, -8f));
 		PlayerBase player = Room.NewGame();
 		Oldbot bot = EnemyHelpers.Live<Oldbot>();
 
@@ -61,12 +54,7 @@ public class EnemyTests
 	public void ABeamLiftsAnOldbotOutOfItsPatrolAndAfterwardsItFoldsAwayAndReappearsAtItsNextCommand()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(6f, 0.5f, 0f));
-			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(12f, 0.5f, 0f));
-			EnemyHelpers.Oldbot(root, 1, a, b);
-		});
+		Room.Register(Room.Landing, root => EnemyHelpers.Patrol(root, 1, 6f, 12f));
 		Room.NewGame();
 		Oldbot bot = EnemyHelpers.Live<Oldbot>();
 		EnemyHelpers.Beam(8f);
@@ -122,11 +110,8 @@ public class EnemyTests
 		Fresh.Start();
 		Room.Register(Room.Landing, root =>
 		{
-			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(6f, 0.5f, 0f));
-			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(12f, 0.5f, 0f));
-			EnemyHelpers.Oldbot(root, 1, a, b);
-			GameObject volume = Assets.Child(root, "DeathVolume");
-			volume.transform.position = new Vector3(10f, 1f, 0f);
+			EnemyHelpers.Patrol(root, 1, 6f, 12f);
+			GameObject volume = Assets.Child(root, "DeathVolume", new Vector3(10f, 1f, 0f));
 			BoxCollider box = volume.AddComponent<BoxCollider>();
 			box.isTrigger = true;
 			box.size = new Vector3(1f, 2f, 2f);
@@ -150,12 +135,7 @@ public class EnemyTests
 	public void AMusicBoxSlowsAnOldbotsWalkWhileItPlays()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(4f, 0.5f, 0f));
-			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(16f, 0.5f, 0f));
-			EnemyHelpers.Oldbot(root, 333, a, b);
-		});
+		Room.Register(Room.Landing, root => EnemyHelpers.Patrol(root, 333, 4f, 16f));
 		Room.NewGame();
 		Oldbot bot = EnemyHelpers.Live<Oldbot>();
 		Room.RunUntil(() => bot.transform.position.x > 5f, 300);
@@ -218,10 +198,7 @@ public class EnemyTests
 		Room.Register(Room.Landing, root =>
 		{
 			EnemyHelpers.Turret(root, 3f, BulletBuilder.BulletType.NORMAL).transform.rotation = Quaternion.AngleAxis(180f, Vector3.up);
-			GameObject wall = Assets.Child(root, "Wall");
-			wall.layer = LayerMask.NameToLayer("Static");
-			wall.transform.position = new Vector3(8.5f, 2f, 0f);
-			wall.AddComponent<BoxCollider>().size = new Vector3(1f, 4f, 4f);
+			PlayerHelpers.Block(root, 8f, 9f, 0f, 4f);
 		});
 		Room.NewGame();
 
@@ -309,7 +286,7 @@ public class EnemyTests
 		// A second's scream, then the game over fades out and restarts the level at its checkpoint.
 		Assert.Equal(0, MM.Get._gameManager.GetStatistic(GameManager.Statistic.TIMES_DIED));
 		Room.RunUntil(() => MM.Get._gameManager.GetStatistic(GameManager.Statistic.TIMES_DIED) == 1, 120);
-		Room.RunUntil(() => MM.Get.InLevel() && Room.Player != null && Room.Player.IsAlive() && !MM.Get._gameManager.IsPaused());
+		Room.RunUntil(() => Room.Running);
 		Assert.NotSame(player, Room.Player);
 		Assert.Empty(Engine.Errors);
 	}

@@ -91,7 +91,7 @@ public static class Flow
 	public static void Reentered()
 	{
 		Room.RunUntil(() => !MM.Get.InLevel());
-		Room.RunUntil(() => MM.Get.InLevel() && Room.Player != null && Room.Player.IsAlive() && !MM.Get._gameManager.IsPaused());
+		Room.RunUntil(() => Room.Running);
 	}
 
 	/// <summary>Runs right until the player is past x.</summary>

@@ -144,7 +144,7 @@ public class FlowTests
 		Menus.Choose("challenge rooms");
 		Menus.Choose("04");
 		Menus.Choose("04_07");
-		Room.RunUntil(() => MM.Get.InLevel() && Room.Player != null && Room.Player.IsAlive() && !MM.Get._gameManager.IsPaused());
+		Room.RunUntil(() => Room.Running);
 
 		Flow.RunRightTo(5.6f);
 		Room.RunUntil(() => !MM.Get.InGameState(), 60);
@@ -232,7 +232,7 @@ public class FlowTests
 		Menus.Choose("start game");
 		Menus.Choose("single player");
 		Menus.Choose("normal");
-		Room.RunUntil(() => MM.Get.InLevel() && Room.Player != null && Room.Player.IsAlive() && !MM.Get._gameManager.IsPaused());
+		Room.RunUntil(() => Room.Running);
 
 		float x = Room.Player.transform.position.x;
 		Flow.ButlerDirector().BeginMusic();

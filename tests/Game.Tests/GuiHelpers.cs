@@ -36,15 +36,6 @@ public static class GuiHelpers
 		return Assets.Speaker(o);
 	}
 
-	public static DialogController Conversation(string script, params Actor[] npcs)
-	{
-		DialogController dialog = new GameObject("Dialog").AddComponent<DialogController>();
-		dialog._npcs = npcs;
-		dialog._objects = new GameObject[0];
-		dialog._script = new TextAsset(script);
-		return dialog;
-	}
-
 	/// <summary>Runs frames until the condition holds, at most the number given; true if it came to hold.</summary>
 	public static bool RunUntil(Func<bool> condition, int maxFrames)
 	{

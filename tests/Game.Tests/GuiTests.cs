@@ -10,8 +10,8 @@ public class GuiTests
 		GuiHelpers.MainCamera();
 		Actor ken = GuiHelpers.Npc("Ken", new Vector3(-2.0f, 0.0f, 0.0f));
 		Actor guard = GuiHelpers.Npc("Guard", new Vector3(2.0f, 0.0f, 0.0f));
-		DialogController dialog = GuiHelpers.Conversation(
-			"{ \"script\": [ { \"npc\": 0, \"text\": \"test_dialog_01\" }, { \"npc\": 1, \"text\": \"test_dialog_02\" } ] }", ken, guard);
+		DialogController dialog = Assets.Dialog(new GameObject("Dialog"),
+			"{ \"script\": [ { \"npc\": 0, \"text\": \"test_dialog_01\" }, { \"npc\": 1, \"text\": \"test_dialog_02\" } ] }", new Actor[] { ken, guard });
 		Engine.RunFrame();
 
 		dialog.ActivateScene();

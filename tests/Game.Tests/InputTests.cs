@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -171,7 +170,7 @@ public class InputTests
 	/// <summary>The start and stop times that the controller manager records for each player (it has no hardware to drive).</summary>
 	static float[] Times(string field)
 	{
-		return (float[])typeof(ControllerManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Controllers);
+		return (float[])Assets.Field(Controllers, field);
 	}
 
 	/// <summary>

@@ -19,6 +19,9 @@ public static class Room
 	/// <summary>The spawned girl of a co-op game.</summary>
 	public static PlayerBase Girl { get { return MM.Get._playerManager.GetPlayerSettings(1)._instance; } }
 
+	/// <summary>Whether a level is entered with the boy alive and the game running (the loading screen closed).</summary>
+	public static bool Running { get { return MM.Get.InLevel() && Player != null && Player.IsAlive() && !MM.Get._gameManager.IsPaused(); } }
+
 	/// <summary>
 	/// Registers the level scene. The floor's top is at y 0 from x -20 to 20; the start door's entry point is just
 	/// above it at x 0, right of its door, so a player enters there facing right. build gets the level's root object,
@@ -40,9 +43,8 @@ public static class Room
 			camera.AddComponent<PidBlur>();
 			camera.AddComponent<CameraBase>();
 
-			GameObject door = Assets.Child(root, "DoorStart");
-			door.transform.position = new Vector3(-2f, 0f, 0f);
-			Assets.Child(door, "DoorEntryPointStart").transform.position = new Vector3(0f, 0.2f, 0f);
+			GameObject door = Assets.Child(root, "DoorStart", new Vector3(-2f, 0f, 0f));
+			Assets.Child(door, "DoorEntryPointStart", new Vector3(0f, 0.2f, 0f));
 
 			GameObject floor = Assets.Child(root, "Floor");
 			floor.layer = LayerMask.NameToLayer("Static");
@@ -100,7 +102,7 @@ public static class Room
 		game._areaID = LevelRoot.Area.Landing;
 		game._savedate = DateTime.Now;
 		menu.OnGameCreated(game, 0);
-		RunUntil(() => MM.Get.InLevel() && Player != null && Player.IsAlive() && !MM.Get._gameManager.IsPaused());
+		RunUntil(() => Running);
 		return Player;
 	}
 
@@ -108,6 +110,14 @@ public static class Room
 	{
 		for (int frame = 0; frame < frames && !done(); frame++) Engine.RunFrame();
 		Assert.True(done());
+	}
+
+	/// <summary>The spawned copy of a template of the level, by name (the level root's child of that name).</summary>
+	public static GameObject Copy(string name)
+	{
+		foreach (ActivationControl c in UnityEngine.Object.FindObjectsOfType(typeof(ActivationControl)))
+			if (c.name == name && c.transform.parent != null && c.transform.parent.GetComponent<LevelRoot>() != null) return c.gameObject;
+		return null;
 	}
 
 	/// <summary>
@@ -118,16 +128,14 @@ public static class Room
 	/// </summary>
 	static void PlayerTemplate(GameObject root, string name, int playerNum, ActivationControl.SpawnControl spawnControl, string renderer)
 	{
-		GameObject player = Assets.Child(root, name);
-		player.transform.position = new Vector3(-5f, 0f, 0f);
+		GameObject player = Assets.Child(root, name, new Vector3(-5f, 0f, 0f));
 		player.AddComponent<ActivationControl>()._spawnControl = spawnControl;
 		player.AddComponent<Rigidbody>().isKinematic = true;
 
 		Assets.Child(player, "_Fold").AddComponent<FoldBehavior>();
 		GameObject graphics = Assets.Child(player, "_Fold/_Graphics");
-		Animation animation = graphics.AddComponent<Animation>();
 		// Set before the clips are added, so that a state the game gives no wrap mode loops, as the model's do.
-		animation.wrapMode = WrapMode.Loop;
+		graphics.AddComponent<Animation>().wrapMode = WrapMode.Loop;
 		Assets.Clips(graphics, 0.5f, Clips);
 		string spine = "_Fold/_Graphics/Player_Root/Player_Hips/Player_Spine/Player_Spine1";
 		string arm = spine + "/Player_Spine2/Player_{0}Shoulder/Player_{0}Arm/Player_{0}ForeArm/Player_{0}ForeArmRoll";
@@ -157,8 +165,8 @@ public static class Room
 
 		PlayerBase pb = player.AddComponent<PlayerBase>();
 		pb._playerNum = playerNum;
-		pb._standard = new Texture2D(1, 1);
-		pb._gravityProof = new Texture2D(1, 1);
+		pb._standard = Assets.Texture("standard");
+		pb._gravityProof = Assets.Texture("gravityProof");
 		pb._leftFootLight = Assets.Child(player, "_Fold/_Graphics/leftFootLight");
 		pb._rightFootLight = Assets.Child(player, "_Fold/_Graphics/rightFootLight");
 		pb._hudPrefab = Engine.Prefab("HUD");
@@ -273,8 +281,9 @@ public static class Room
 		collision.AddComponent<CollisionBehavior>();
 		Assets.PrefabChild(grape, "sphere").AddComponent<MeshRenderer>();
 		GravityGrape gg = grape.AddComponent<GravityGrape>();
-		Assets.Sounds(gg);
 		gg._beamObjectBurst = beam;
+		gg._audioFunnel = Assets.Sound("gravity_grape_funnel");
+		gg._audioCancel = Assets.Sound("gravity_grape_cancel");
 		return grape;
 	}
 
@@ -283,13 +292,5 @@ public static class Room
 		GameObject stars = Engine.Prefab(name);
 		stars.AddComponent<MeshExplosionScript>()._meshes.Add(Engine.Prefab("Star"));
 		return stars;
-	}
-
-	/// <summary>The spawned copy of a template of the level, by name (the level root's child of that name).</summary>
-	public static GameObject Copy(string name)
-	{
-		foreach (ActivationControl c in UnityEngine.Object.FindObjectsOfType(typeof(ActivationControl)))
-			if (c.name == name && c.transform.parent != null && c.transform.parent.GetComponent<LevelRoot>() != null) return c.gameObject;
-		return null;
 	}
 }

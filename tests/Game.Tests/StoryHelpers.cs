@@ -12,8 +12,7 @@ public static class StoryHelpers
 	/// </summary>
 	public static InteractableNPC Npc(GameObject root, string behaviour, float x, float targetX)
 	{
-		GameObject o = Assets.Child(root, "NPC");
-		o.transform.position = new Vector3(x, 0f, 0f);
+		GameObject o = Assets.Child(root, "NPC", new Vector3(x, 0f, 0f));
 		GameObject graphics = Assets.Child(o, "_Graphics");
 		Assets.Clips(graphics, 0.5f, "idle", "idle_to_talk", "talk", "talk_to_idle");
 
@@ -23,7 +22,7 @@ public static class StoryHelpers
 		text.AddComponent<MeshRenderer>();
 		text.AddComponent<TextMeshScript>();
 
-		Assets.Child(o, "PlayerTargetPosition").transform.position = new Vector3(targetX, 0f, 0f);
+		Assets.Child(o, "PlayerTargetPosition", new Vector3(targetX, 0f, 0f));
 		GameObject box = Assets.Child(o, "InteractCollision");
 		box.transform.localPosition = new Vector3(0f, 1f, 0f);
 		box.transform.localScale = new Vector3(6f, 2f, 1f);
@@ -38,8 +37,7 @@ public static class StoryHelpers
 	/// <summary>A speaking NPC standing on the floor at x.</summary>
 	public static Actor Speaker(GameObject root, string name, float x)
 	{
-		GameObject o = Assets.Child(root, name);
-		o.transform.position = new Vector3(x, 0f, 0f);
+		GameObject o = Assets.Child(root, name, new Vector3(x, 0f, 0f));
 		return Assets.Speaker(o);
 	}
 
@@ -52,12 +50,7 @@ public static class StoryHelpers
 		GameObject o = Volume(root, name, x);
 		Assets.Child(o, "PlayerTargetPosition0");
 		Assets.Child(o, "PlayerTargetPosition1").transform.localPosition = new Vector3(-1f, 0f, 0f);
-
-		DialogController dialog = o.AddComponent<DialogController>();
-		dialog._script = new TextAsset(script);
-		dialog._npcs = npcs;
-		dialog._objects = objects;
-		return dialog;
+		return Assets.Dialog(o, script, npcs, objects);
 	}
 
 	/// <summary>
@@ -111,8 +104,7 @@ public static class StoryHelpers
 		shake._cameraMutatorTimed = new CameraMutatorTimed(new CameraEffectShake(), 1f, 0.2f, 0.2f, 100f);
 		cave._cameraModifierShake = shake;
 
-		GameObject c = Assets.Child(o, "Chest");
-		c.transform.position = new Vector3(x, 0f, 0f);
+		GameObject c = Assets.Child(o, "Chest", new Vector3(x, 0f, 0f));
 		Assets.Clips(c, 2.5f, "opend_chest");
 		Assets.Clips(c, 1f, "look_at_hands");
 		Assets.Clips(Assets.Child(c, "_Graphics/chest"), 2.5f, "opend_chest");
@@ -134,8 +126,7 @@ public static class StoryHelpers
 	/// <summary>A trigger volume at x: its "_Collision" child, 1 wide and 2 high on the floor, reports the players who touch it.</summary>
 	public static GameObject Volume(GameObject root, string name, float x)
 	{
-		GameObject o = Assets.Child(root, name);
-		o.transform.position = new Vector3(x, 0f, 0f);
+		GameObject o = Assets.Child(root, name, new Vector3(x, 0f, 0f));
 		GameObject trigger = Assets.Child(o, "_Collision");
 		trigger.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		trigger.transform.localPosition = new Vector3(0f, 1f, 0f);
@@ -163,8 +154,7 @@ public static class StoryHelpers
 	/// </summary>
 	public static CutsceneEnding Ending(GameObject root, float x)
 	{
-		GameObject o = Assets.Child(root, "Ending");
-		o.transform.position = new Vector3(x, 0f, 0f);
+		GameObject o = Assets.Child(root, "Ending", new Vector3(x, 0f, 0f));
 		o.layer = LayerMask.NameToLayer("CollisionBehaviour");
 		BoxCollider box = o.AddComponent<BoxCollider>();
 		box.center = new Vector3(0f, 1f, 0f);
@@ -190,8 +180,7 @@ public static class StoryHelpers
 		point.transform.localPosition = new Vector3(0f, 10f, 0f);
 		ending._movingPlatform = platform.AddComponent<MovingPlatform>();
 
-		GameObject hole = Assets.Child(o, "BlackHole");
-		hole.transform.position = new Vector3(x, 40f, 0f);
+		GameObject hole = Assets.Child(o, "BlackHole", new Vector3(x, 40f, 0f));
 		ending._blackHole = hole.AddComponent<BlackHoleController>();
 		ending._blackHole._sizeControllingTransform = hole.transform;
 		ending._deathVolume = Assets.Child(o, "DeathVolume");
@@ -201,7 +190,7 @@ public static class StoryHelpers
 
 		ImageController images = Assets.Child(o, "EndingImages").AddComponent<ImageController>();
 		images._active = false;
-		images._textures = new Texture2D[] { new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1) };
+		images._textures = new Texture2D[] { Assets.Texture("ending0"), Assets.Texture("ending1"), Assets.Texture("ending2") };
 		images._script = new TextAsset("{\"script\":[{\"image\":0,\"time\":2,\"fade\":0.5},{\"image\":1,\"time\":2,\"fade\":0.5},{\"image\":2,\"time\":2,\"fade\":0.5}]}");
 		ending._imageController = images;
 		return ending;

@@ -78,8 +78,7 @@ public class StoryTests : System.IDisposable
 		DialogController dialog = null;
 		Room.Register(Room.Landing, root =>
 		{
-			GameObject spawn = Assets.Child(root, "RewardSpawn");
-			spawn.transform.position = new Vector3(3f, 1f, 0f);
+			GameObject spawn = Assets.Child(root, "RewardSpawn", new Vector3(3f, 1f, 0f));
 			DialogItemSpawn reward = spawn.AddComponent<DialogItemSpawn>();
 			reward._spawnItem = StoryHelpers.Pickup().transform;
 			reward._type = BackpackItem.Type.Bomb;
@@ -123,8 +122,7 @@ public class StoryTests : System.IDisposable
 		Fresh.Start();
 		Room.Register(Room.Landing, root =>
 		{
-			GameObject mark = Assets.Child(root, "WakeUpMark");
-			mark.transform.position = new Vector3(-3f, 0f, 0f);
+			GameObject mark = Assets.Child(root, "WakeUpMark", new Vector3(-3f, 0f, 0f));
 			// Level content: a template that a restart spawns again.
 			GameObject o = Assets.Child(root, "WakeUp");
 			o.AddComponent<ActivationControl>();

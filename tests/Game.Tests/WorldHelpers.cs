@@ -39,6 +39,16 @@ public static class WorldHelpers
 		return events;
 	}
 
+	/// <summary>The zone around the start, which starts the level's music (landing_MUS) and ambience (wind_AMB).</summary>
+	public static void StartAudio(GameObject root)
+	{
+		GameObject start = Template(root, "StartAudio", new Vector3(0f, 1f, 0f));
+		start.AddComponent<BoxCollider>().size = new Vector3(6f, 4f, 4f);
+		AmbienceAudio audio = start.AddComponent<AmbienceAudio>();
+		audio._rightMusicClip = Assets.Sound("landing_MUS");
+		audio._rightAmbianceClip = Assets.Sound("wind_AMB");
+	}
+
 	/// <summary>
 	/// Changes the stage as a door does, to the level's start door, and runs frames until the level is entered again
 	/// with the boy alive and the game running.
@@ -47,7 +57,7 @@ public static class WorldHelpers
 	{
 		PlayerBase left = Room.Player;
 		MM.Get._gameManager.TransitionStage(levelName, "DoorEntryPointStart");
-		Room.RunUntil(() => left == null && MM.Get.InLevel() && Room.Player != null && Room.Player.IsAlive() && !MM.Get._gameManager.IsPaused());
+		Room.RunUntil(() => left == null && Room.Running);
 		// The level's copies start with the next frame.
 		Engine.RunFrame();
 	}

@@ -291,12 +291,7 @@ public class WorldTests
 		Fresh.Start();
 		Room.Register(Room.Landing, root =>
 		{
-			// The zone around the start starts the level's music and ambience.
-			GameObject start = WorldHelpers.Template(root, "StartAudio", new Vector3(0f, 1f, 0f));
-			start.AddComponent<BoxCollider>().size = new Vector3(6f, 4f, 4f);
-			AmbienceAudio startAudio = start.AddComponent<AmbienceAudio>();
-			startAudio._rightMusicClip = Assets.Sound("landing_MUS");
-			startAudio._rightAmbianceClip = Assets.Sound("wind_AMB");
+			WorldHelpers.StartAudio(root);
 			// Crossing x 6 swaps the ambience.
 			GameObject zone = WorldHelpers.Template(root, "AmbienceZone", new Vector3(6f, 1f, 0f));
 			zone.AddComponent<BoxCollider>().size = new Vector3(4f, 4f, 4f);
@@ -353,14 +348,7 @@ public class WorldTests
 	public void ThePauseMenuHoldsTheLevelsMusicAndAmbienceAndClosingItResumesThem()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing, root =>
-		{
-			GameObject start = WorldHelpers.Template(root, "StartAudio", new Vector3(0f, 1f, 0f));
-			start.AddComponent<BoxCollider>().size = new Vector3(6f, 4f, 4f);
-			AmbienceAudio startAudio = start.AddComponent<AmbienceAudio>();
-			startAudio._rightMusicClip = Assets.Sound("landing_MUS");
-			startAudio._rightAmbianceClip = Assets.Sound("wind_AMB");
-		});
+		Room.Register(Room.Landing, WorldHelpers.StartAudio);
 		Room.NewGame();
 		AudioObject music = Assert.Single(Assets.Playing("landing_MUS"));
 		AudioObject ambience = Assert.Single(Assets.Playing("wind_AMB"));
