@@ -11,12 +11,10 @@ public class EnemyTests
 	public void AnOldbotRegistersAndPatrolsItsCommandsBetweenItsNodes()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
-			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(6f, 0.5f, 0f));
-			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(12f, 0.5f, 0f));
 			// Walk to B, look up there for 4 s, walk back, look ahead at A.
-			EnemyHelpers.Oldbot(root, 1, a, b);
+			EnemyHelpers.Patrol(root, 1, 6f, 12f);
 		});
 		Room.NewGame();
 		Engine.RunFrame();
@@ -43,12 +41,7 @@ public class EnemyTests
 	public void AnOldbotWalkingIntoThePlayerKillsHim()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root =>
-		{
-			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(5f, 0.5f, 0f));
-			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(-8f, 0.5f, 0f));
-			EnemyHelpers.Oldbot(root, 1, a, b);
-		});
+		Room.Register(Room.Landing, root => EnemyHelpers.Patrol(root, 1, 5f, -8f));
 		PlayerBase player = Room.NewGame();
 		Oldbot bot = EnemyHelpers.Live<Oldbot>();
 
@@ -61,12 +54,7 @@ public class EnemyTests
 	public void ABeamLiftsAnOldbotOutOfItsPatrolAndAfterwardsItFoldsAwayAndReappearsAtItsNextCommand()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root =>
-		{
-			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(6f, 0.5f, 0f));
-			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(12f, 0.5f, 0f));
-			EnemyHelpers.Oldbot(root, 1, a, b);
-		});
+		Room.Register(Room.Landing, root => EnemyHelpers.Patrol(root, 1, 6f, 12f));
 		Room.NewGame();
 		Oldbot bot = EnemyHelpers.Live<Oldbot>();
 		EnemyHelpers.Beam(8f);
@@ -90,10 +78,10 @@ public class EnemyTests
 	{
 		Fresh.Start();
 		GameObject block = null;
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
 			EnemyHelpers.Oldbot(root, 1004, EnemyHelpers.Node(root, "A", new Vector3(6f, 0.5f, 0f)));
-			block = EnemyHelpers.Child(root, "Crusher");
+			block = Assets.Child(root, "Crusher");
 			block.layer = LayerMask.NameToLayer("Static");
 			block.transform.position = new Vector3(6f, 5f, 0f);
 			block.AddComponent<BoxCollider>().size = new Vector3(4f, 2f, 4f);
@@ -120,13 +108,10 @@ public class EnemyTests
 	public void AnOldbotWalkingIntoADeathVolumeIsDestroyed()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
-			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(6f, 0.5f, 0f));
-			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(12f, 0.5f, 0f));
-			EnemyHelpers.Oldbot(root, 1, a, b);
-			GameObject volume = EnemyHelpers.Child(root, "DeathVolume");
-			volume.transform.position = new Vector3(10f, 1f, 0f);
+			EnemyHelpers.Patrol(root, 1, 6f, 12f);
+			GameObject volume = Assets.Child(root, "DeathVolume", new Vector3(10f, 1f, 0f));
 			BoxCollider box = volume.AddComponent<BoxCollider>();
 			box.isTrigger = true;
 			box.size = new Vector3(1f, 2f, 2f);
@@ -150,12 +135,7 @@ public class EnemyTests
 	public void AMusicBoxSlowsAnOldbotsWalkWhileItPlays()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root =>
-		{
-			NavigationNode a = EnemyHelpers.Node(root, "A", new Vector3(4f, 0.5f, 0f));
-			NavigationNode b = EnemyHelpers.Node(root, "B", new Vector3(16f, 0.5f, 0f));
-			EnemyHelpers.Oldbot(root, 333, a, b);
-		});
+		Room.Register(Room.Landing, root => EnemyHelpers.Patrol(root, 333, 4f, 16f));
 		Room.NewGame();
 		Oldbot bot = EnemyHelpers.Live<Oldbot>();
 		Room.RunUntil(() => bot.transform.position.x > 5f, 300);
@@ -179,7 +159,7 @@ public class EnemyTests
 	public void ATurretFiresAPooledShotThatFoldsAwayPastItsRangeAndGoesBackToThePool()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
 			// Turned round: it fires right, away from the player.
 			EnemyHelpers.Turret(root, 3f, BulletBuilder.BulletType.NORMAL).transform.rotation = Quaternion.AngleAxis(180f, Vector3.up);
@@ -215,13 +195,10 @@ public class EnemyTests
 	public void ATurretShotBurstsOnAWall()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
 			EnemyHelpers.Turret(root, 3f, BulletBuilder.BulletType.NORMAL).transform.rotation = Quaternion.AngleAxis(180f, Vector3.up);
-			GameObject wall = EnemyHelpers.Child(root, "Wall");
-			wall.layer = LayerMask.NameToLayer("Static");
-			wall.transform.position = new Vector3(8.5f, 2f, 0f);
-			wall.AddComponent<BoxCollider>().size = new Vector3(1f, 4f, 4f);
+			PlayerHelpers.Block(root, 8f, 9f, 0f, 4f);
 		});
 		Room.NewGame();
 
@@ -241,7 +218,7 @@ public class EnemyTests
 	{
 		Fresh.Start();
 		// A turret on the wall up right, firing left over the player's head.
-		EnemyHelpers.Register(root => EnemyHelpers.Turret(root, 10f, BulletBuilder.BulletType.HOMING).transform.position = new Vector3(10f, 3f, 0f));
+		Room.Register(Room.Landing, root => EnemyHelpers.Turret(root, 10f, BulletBuilder.BulletType.HOMING).transform.position = new Vector3(10f, 3f, 0f));
 		PlayerBase player = Room.NewGame();
 		EnemyHelpers.Smoke(player.transform.position);
 		float smoked = Time.time;
@@ -268,12 +245,12 @@ public class EnemyTests
 	{
 		Fresh.Start();
 		GameObject net = null;
-		EnemyHelpers.Register(root =>
+		Room.Register(Room.Landing, root =>
 		{
 			// Round from the right to the left along the floor and back over the top, in 10 s.
 			EnemyHelpers.Spotlight(root, new Vector3(12f, 1f, 0f), new Vector3(-12f, 1f, 0f), new Vector3(0f, 4f, 0f))._timeInSpotLight = 0.5f;
 			// A net between the player's place and the camera in front (at z -24).
-			net = EnemyHelpers.Child(root, "BlockNet");
+			net = Assets.Child(root, "BlockNet");
 			net.layer = LayerMask.NameToLayer("Block");
 			net.transform.position = new Vector3(0f, 1f, -2f);
 			net.AddComponent<BoxCollider>().size = new Vector3(3f, 4f, 0.5f);
@@ -299,7 +276,7 @@ public class EnemyTests
 	public void ABeamInANoiseTriggerSetsOffTheAlarmAndTheGameIsOver()
 	{
 		Fresh.Start();
-		EnemyHelpers.Register(root => EnemyHelpers.Noise(root, 8f));
+		Room.Register(Room.Landing, root => EnemyHelpers.Noise(root, 8f));
 		PlayerBase player = Room.NewGame();
 		Engine.RunFrames(60);
 		Assert.Equal(0, MM.Get._gameManager.GetStatistic(GameManager.Statistic.TIMES_DIED));
@@ -309,7 +286,7 @@ public class EnemyTests
 		// A second's scream, then the game over fades out and restarts the level at its checkpoint.
 		Assert.Equal(0, MM.Get._gameManager.GetStatistic(GameManager.Statistic.TIMES_DIED));
 		Room.RunUntil(() => MM.Get._gameManager.GetStatistic(GameManager.Statistic.TIMES_DIED) == 1, 120);
-		Room.RunUntil(() => MM.Get.InLevel() && Room.Player != null && Room.Player.IsAlive() && !MM.Get._gameManager.IsPaused());
+		Room.RunUntil(() => Room.Running);
 		Assert.NotSame(player, Room.Player);
 		Assert.Empty(Engine.Errors);
 	}
