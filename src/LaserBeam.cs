@@ -8,7 +8,7 @@ using UnityEngine;
 public class LaserBeam : MonoBehaviour, ICollisionBehaviour
 {
 	private const float LaserWidth = 0.4f;
-	public Damage _damage = new Damage(Damage.DamageFlags.Laser, 1, Vector3.zero);
+	public Damage _damage;
 
 	public float _lifeLength = 1.0f;
 
