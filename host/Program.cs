@@ -49,7 +49,11 @@ public static class Program
 	static void Print(string line)
 	{
 		Console.WriteLine("> " + line);
-		foreach (string text in Engine.GuiText)
-			if (text.Trim().Length > 0) Console.WriteLine(text);
+		for (int i = 0; i < Engine.GuiText.Count; ++i)
+		{
+			string text = Engine.GuiText[i];
+			// The menus draw the button that has the selection in the selected colour.
+			if (text.Trim().Length > 0) Console.WriteLine((Engine.GuiTextColors[i].Equals(PidGUI.SelectedColor) ? "* " : "") + text);
+		}
 	}
 }

@@ -62,7 +62,8 @@ namespace UnityEngine
 		/// <summary>Text drawn fully transparent is not seen, and not kept.</summary>
 		static void Draw(string text, GUIStyle style)
 		{
-			if (color.a * contentColor.a * (style == null ? 1f : style.normal.textColor.a) > 0f) Engine.Drawn(text);
+			Color drawn = color * contentColor * (style == null ? Color.white : style.normal.textColor);
+			if (drawn.a > 0f) Engine.Drawn(text, drawn);
 		}
 
 		/// <summary>The engine sets the GUI state back at the start of each GUI pass.</summary>
@@ -79,23 +80,33 @@ namespace UnityEngine
 	public static partial class Engine
 	{
 		static readonly List<string> _guiText = new List<string>();
+		static readonly List<Color> _guiTextColors = new List<Color>();
 
 		/// <summary>The text drawn in the last frame (GUIText, TextMesh, then GUI labels, boxes and buttons), in draw order.</summary>
 		public static IList<string> GuiText { get { return _guiText.AsReadOnly(); } }
 
-		internal static void Drawn(string text) { if (!string.IsNullOrEmpty(text)) _guiText.Add(text); }
+		/// <summary>The colour each text of GuiText was drawn in.</summary>
+		public static IList<Color> GuiTextColors { get { return _guiTextColors.AsReadOnly(); } }
+
+		internal static void Drawn(string text, Color color)
+		{
+			if (string.IsNullOrEmpty(text)) return;
+			_guiText.Add(text);
+			_guiTextColors.Add(color);
+		}
 
 		/// <summary>The engine's render pass, between LateUpdate and OnGUI: the cameras render, then the GUI pass starts.</summary>
 		static partial void OnBeginGUI()
 		{
 			_guiText.Clear();
+			_guiTextColors.Clear();
 			Camera.RenderAll();
 			foreach (GameObject o in SceneObjects())
 				foreach (Component c in o._components)
 				{
 					if (!c.Running) continue;
-					if (c is GUIText) Drawn(((GUIText)c).text);
-					else if (c is TextMesh && (o.renderer == null || o.renderer.enabled)) Drawn(((TextMesh)c).text);
+					if (c is GUIText) Drawn(((GUIText)c).text, ((GUIText)c).color);
+					else if (c is TextMesh && (o.renderer == null || o.renderer.enabled)) Drawn(((TextMesh)c).text, ((TextMesh)c).color);
 				}
 			GUI.BeginFrame();
 		}
