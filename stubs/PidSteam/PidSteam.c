@@ -1,4 +1,5 @@
-/* Stand-in for the native Steam plug-in (PidSteam) that src/Steam.cs imports; it keeps its data in the folder named by PIDSTEAM_DIR. */
+/* Stand-in for the native Steam plug-in (PidSteam) that src/Steam.cs imports; it keeps its data in the folder named by PIDSTEAM_DIR,
+   each user's stats, achievements and remote files in a folder named by the user's ID. */
 #include <stdarg.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -10,6 +11,7 @@
 /* Steam.cs marshals bool as a 4-byte Win32 BOOL. */
 typedef int32_t BOOL;
 
+/* The first user's ID; each user after it has the next. */
 #define USER_ID 76561197960265729ULL
 #define DETAILS_SIZE 256
 #define MAX_STATS 128
@@ -66,6 +68,8 @@ typedef struct
 
 static char _dir[1024];
 static char _userName[256];
+static uint64_t _userId;
+static char _userDir[1080];
 static int _ready;
 static int _statsState;
 
@@ -131,7 +135,7 @@ static int MakeDir(const char *path)
 
 static void FolderPath(char *path, size_t size, const char *folder, const char *name)
 {
-	snprintf(path, size, "%s/%s/%s", _dir, folder, name);
+	snprintf(path, size, "%s/%s/%s", _userDir, folder, name);
 }
 
 static void CopyString(char *to, size_t size, const char *from)
@@ -139,7 +143,36 @@ static void CopyString(char *to, size_t size, const char *from)
 	snprintf(to, size, "%s", from);
 }
 
-/* ---- stats and achievements: stats.txt ("i NAME VALUE" / "f NAME VALUE") and achievements.txt (NAME, 0/1, display name, description, tab separated) */
+/* ---- users: users.txt, a name a line; the user on line n (from 0) has the ID USER_ID + n */
+
+static FILE *OpenUsers(const char *mode)
+{
+	char path[1100];
+	snprintf(path, sizeof(path), "%s/users.txt", _dir);
+	return fopen(path, mode);
+}
+
+/* The ID of the user named name; a name not listed yet is added with the next ID. 0 if the file fails. */
+static uint64_t FindUser(const char *name)
+{
+	char line[256];
+	uint64_t id = USER_ID;
+	FILE *f = OpenUsers("a+");
+	if (f == NULL)
+		return 0;
+	while (fgets(line, sizeof(line), f) != NULL)
+	{
+		line[strcspn(line, "\r\n")] = 0;
+		if (strcmp(line, name) == 0)
+			break;
+		++id;
+	}
+	if (feof(f))
+		fprintf(f, "%s\n", name);
+	return fclose(f) == 0 ? id : 0;
+}
+
+/* ---- stats and achievements, in the user's folder: stats.txt ("i NAME VALUE" / "f NAME VALUE") and achievements.txt (NAME, 0/1, display name, description, tab separated) */
 
 static Stat *FindStat(const char *name)
 {
@@ -194,7 +227,7 @@ static int LoadStats(void)
 	_statCount = 0;
 	_achievementCount = 0;
 
-	snprintf(path, sizeof(path), "%s/stats.txt", _dir);
+	snprintf(path, sizeof(path), "%s/stats.txt", _userDir);
 	f = fopen(path, "r");
 	if (f != NULL)
 	{
@@ -217,7 +250,7 @@ static int LoadStats(void)
 	else if (errno != ENOENT)
 		return 0;
 
-	snprintf(path, sizeof(path), "%s/achievements.txt", _dir);
+	snprintf(path, sizeof(path), "%s/achievements.txt", _userDir);
 	f = fopen(path, "r");
 	if (f != NULL)
 	{
@@ -252,7 +285,7 @@ static int StoreAll(void)
 	FILE *f;
 	int i, ok;
 
-	snprintf(path, sizeof(path), "%s/stats.txt", _dir);
+	snprintf(path, sizeof(path), "%s/stats.txt", _userDir);
 	f = fopen(path, "w");
 	if (f == NULL)
 		return 0;
@@ -265,7 +298,7 @@ static int StoreAll(void)
 	}
 	ok = fclose(f) == 0;
 
-	snprintf(path, sizeof(path), "%s/achievements.txt", _dir);
+	snprintf(path, sizeof(path), "%s/achievements.txt", _userDir);
 	f = fopen(path, "w");
 	if (f == NULL)
 		return 0;
@@ -327,7 +360,7 @@ static int UserIndex(void)
 	int i;
 	for (i = 0; i < _scoreCount; ++i)
 	{
-		if (_scores[i].user == USER_ID)
+		if (_scores[i].user == _userId)
 			return i;
 	}
 	return -1;
@@ -366,7 +399,7 @@ static int DoUpload(void)
 		for (pos = 0; pos < _scoreCount && _scores[pos].score <= _opScore; ++pos)
 			;
 		memset(&score, 0, sizeof(score));
-		score.user = USER_ID;
+		score.user = _userId;
 		score.score = _opScore;
 		memcpy(score.details, _opDetails.data, DETAILS_SIZE);
 		memmove(&_scores[pos + 1], &_scores[pos], sizeof(Score) * (_scoreCount - pos));
@@ -412,8 +445,8 @@ static int DoDownload(void)
 
 	for (i = 0; i < _scoreCount; ++i)
 	{
-		/* Friends and users: the only user there is. */
-		int wanted = (_opRequest == REQ_FRIENDS || _opRequest == REQ_USERS) ? _scores[i].user == USER_ID : (i >= first && i <= last);
+		/* Friends and users: the user alone, who has no friends here. */
+		int wanted = (_opRequest == REQ_FRIENDS || _opRequest == REQ_USERS) ? _scores[i].user == _userId : (i >= first && i <= last);
 		if (wanted)
 		{
 			_downloaded[_downloadedCount] = _scores[i];
@@ -447,17 +480,32 @@ char *GetNextDebugOutput(void)
 
 uint64_t SteamUserIDStatic(void)
 {
-	return USER_ID;
+	return _userId;
 }
 
 uint64_t SteamUserID(void)
 {
-	return USER_ID;
+	return _userId;
 }
 
+/* Any user of users.txt; an unknown ID has no name. */
 char *GetSteamName(uint64_t steamUserId)
 {
-	return strdup(steamUserId == USER_ID ? _userName : "");
+	char line[256];
+	uint64_t id = USER_ID;
+	FILE *f = OpenUsers("r");
+	while (f != NULL && fgets(line, sizeof(line), f) != NULL)
+	{
+		if (id++ == steamUserId)
+		{
+			fclose(f);
+			line[strcspn(line, "\r\n")] = 0;
+			return strdup(line);
+		}
+	}
+	if (f != NULL)
+		fclose(f);
+	return strdup("");
 }
 
 char *GetSteamDirectory(void)
@@ -475,8 +523,11 @@ BOOL Init(void)
 		return 0;
 	CopyString(_dir, sizeof(_dir), dir);
 	CopyString(_userName, sizeof(_userName), (user != NULL && user[0] != 0) ? user : "Player");
-	snprintf(path, sizeof(path), "%s/remote", _dir);
-	if (!MakeDir(_dir) || !MakeDir(path))
+	if (!MakeDir(_dir) || (_userId = FindUser(_userName)) == 0)
+		return 0;
+	snprintf(_userDir, sizeof(_userDir), "%s/%llu", _dir, (unsigned long long)_userId);
+	snprintf(path, sizeof(path), "%s/remote", _userDir);
+	if (!MakeDir(path))
 		return 0;
 	snprintf(path, sizeof(path), "%s/leaderboards", _dir);
 	if (!MakeDir(path))

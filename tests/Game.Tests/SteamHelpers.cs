@@ -16,9 +16,9 @@ public static class SteamHelpers
 
 	/// <summary>
 	/// A fresh start whose game runs on Steam (MM starts Steam as the game's first scene loads), on a new folder or on
-	/// an earlier test's; returns the folder. Offline after the test.
+	/// an earlier test's, as the named user; returns the folder. Offline after the test.
 	/// </summary>
-	public static string Start(string steamDir = null)
+	public static string Start(string steamDir = null, string user = "Player")
 	{
 		string work = Fresh.Start();
 		// An earlier session's Steam object, let go by the fresh start, shuts the stand-in down in its finalizer: let it
@@ -27,13 +27,15 @@ public static class SteamHelpers
 		GC.WaitForPendingFinalizers();
 		string dir = steamDir ?? Path.Combine(work, "steam");
 		setenv("PIDSTEAM_DIR", dir, 1);
+		setenv("PIDSTEAM_USER", user, 1);
 		return dir;
 	}
 
-	/// <summary>A fresh start on Steam through the host's scenes, on a new folder or on an earlier test's; returns the folder.</summary>
-	public static string Host(string steamDir = null)
+	/// <summary>A fresh start on Steam through the host's scenes, on a new folder or on an earlier test's, as the named
+	/// user; returns the folder.</summary>
+	public static string Host(string steamDir = null, string user = "Player")
 	{
-		string dir = Start(steamDir);
+		string dir = Start(steamDir, user);
 		Scenes.Register();
 		Engine.Start();
 		return dir;

@@ -33,7 +33,7 @@ public class SteamTests : IDisposable
 		SteamHelpers.ToMainMenu();
 		MM.Get._trophyManager.UnlockTrophy(TrophyManager.TrophyId.BAG_LADY);
 		Engine.RunFrames(2);
-		Assert.Contains("BAG_LADY\t1", File.ReadAllText(Path.Combine(steam, "achievements.txt")));
+		Assert.Contains("BAG_LADY\t1", File.ReadAllText(Path.Combine(steam, Steam.SteamUserID().ToString(), "achievements.txt")));
 		Assert.False(MM.Get._trophyManager.GetThrophyBackend(TrophyManager.TrophyId.BAG_LADY)._sync);
 
 		// A new session on the same Steam folder, with no trophies cached in the preferences: the menu shows what
@@ -89,6 +89,53 @@ public class SteamTests : IDisposable
 	}
 
 	[Fact]
+	public void TwoUsersOnOneFolderRankOnOneBoardUnderTheirOwnNamesAndKeepTheirSavesAndAchievementsApart()
+	{
+		// Alice: the faster game, a trophy and a cloud save in slot A.
+		string steam = SteamHelpers.Host(null, "Alice");
+		SteamHelpers.ToMainMenu();
+		MM.Get._leaderboardManager.SubmitStatistics(GameManager.PlayMode.BOY, GameManager.Difficulty.Normal, SteamHelpers.Statistics(4.3f, 0), (r, text) => { });
+		MM.Get._trophyManager.UnlockTrophy(TrophyManager.TrophyId.BAG_LADY);
+		MM.Get._savegameManager.StartNewGameState(0, new StateMetaData(), (r, slot) => { });
+		Engine.RunFrames(10);
+
+		// Bob on the same folder: neither her trophy nor her save; his slower game ranks second, his own row.
+		SteamHelpers.Host(steam, "Bob");
+		SteamHelpers.ToMainMenu();
+		Assert.False(MM.Get._trophyManager.GetThrophyBackend(TrophyManager.TrophyId.BAG_LADY)._unlocked);
+		Assert.Equal(SavegameManager.LoadResult.LOAD_FILE_NOT_FOUND, LoadSlotA());
+		MM.Get._leaderboardManager.SubmitStatistics(GameManager.PlayMode.BOY, GameManager.Difficulty.Normal, SteamHelpers.Statistics(9f, 0), (r, text) => { });
+		Engine.RunFrames(10);
+		LeaderboardMenu.RankDataSet ranks = MyScore();
+		Assert.Equal(new[] { "1 Alice 4300", "2 Bob 9000" }, Array.ConvertAll(ranks._dataElements, d => d._rank + " " + d._name + " " + d._score));
+		Assert.Same(ranks._dataElements[1], ranks._current);
+
+		// Alice again: her ID, her row, her trophy and her save.
+		SteamHelpers.Host(steam, "Alice");
+		SteamHelpers.ToMainMenu();
+		Assert.Equal("Alice", MyScore()._current._name);
+		Assert.True(MM.Get._trophyManager.GetThrophyBackend(TrophyManager.TrophyId.BAG_LADY)._unlocked);
+		Assert.Equal(SavegameManager.LoadResult.LOAD_SUCCESS, LoadSlotA());
+		Assert.Empty(Engine.Errors);
+	}
+
+	static LeaderboardMenu.RankDataSet MyScore()
+	{
+		LeaderboardMenu.RankDataSet data = null;
+		MM.Get._leaderboardManager.GetRankData((d, status) => data = d, 0, 10, LeaderboardMenu.View.MYSCORE, GameManager.Difficulty.Normal, GameManager.PlayMode.BOY);
+		Engine.RunFrames(10);
+		return data;
+	}
+
+	static SavegameManager.LoadResult LoadSlotA()
+	{
+		SavegameManager.LoadResult loaded = SavegameManager.LoadResult.LOAD_FAILED;
+		MM.Get._savegameManager.LoadGameFromDisk(0, (r, id, slot) => loaded = r);
+		Engine.RunFrames(5);
+		return loaded;
+	}
+
+	[Fact]
 	public void UploadedStatisticsAreStoredOnSteamAndOnlyAFasterGameReplacesThem()
 	{
 		string steam = SteamHelpers.Host();
@@ -98,7 +145,7 @@ public class SteamTests : IDisposable
 		MM.Get._leaderboardManager.SubmitStatistics(GameManager.PlayMode.BOY, GameManager.Difficulty.Normal, SteamHelpers.Statistics(120f, 9), (r, text) => { });
 		Engine.RunFrames(10);
 
-		string[] stats = File.ReadAllLines(Path.Combine(steam, "stats.txt"));
+		string[] stats = File.ReadAllLines(Path.Combine(steam, Steam.SteamUserID().ToString(), "stats.txt"));
 		Assert.Contains("f PLAY_TIME 100", stats);
 		Assert.Contains("i TIMES_DIED 3", stats);
 		Assert.Empty(Engine.Errors);
@@ -109,7 +156,7 @@ public class SteamTests : IDisposable
 	{
 		string steam = SteamHelpers.Host();
 		SteamHelpers.ToMainMenu();
-		string remote = Path.Combine(steam, "remote", "save_SLOT_2.sav");
+		string remote = Path.Combine(steam, Steam.SteamUserID().ToString(), "remote", "save_SLOT_2.sav");
 		SavegameManager saves = MM.Get._savegameManager;
 
 		// A new game in slot B is written at once, as the slot screen's new game does.
