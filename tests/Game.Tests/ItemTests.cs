@@ -12,6 +12,14 @@ public class ItemTests
 
 	static T Find<T>() where T : Object { return (T)Object.FindObjectOfType(typeof(T)); }
 
+	/// <summary>The mean velocity (or position) of a gravel burst's particles.</summary>
+	static Vector3 Mean(Gravel gravel, bool velocity)
+	{
+		Vector3 sum = Vector3.zero;
+		foreach (Particle p in gravel.particleEmitter.particles) sum += velocity ? p.velocity : p.position;
+		return sum / gravel.particleEmitter.particleCount;
+	}
+
 	static void Walk(KeyCode key, int frames)
 	{
 		Engine.Hold(key, true);
@@ -261,8 +269,14 @@ public class ItemTests
 		Room.NewGame();
 		BackpackItem box = ItemHelpers.Equip(BackpackItem.Type.MusicalBox, 3);
 
+		// Its clips play: no warning of a missing animation state is logged.
+		System.IO.TextWriter console = System.Console.Error;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		System.Console.SetError(log);
 		Engine.Press(KeyCode.D);
 		Engine.RunFrames(60);
+		System.Console.SetError(console);
+		Assert.DoesNotContain("could not be played", log.ToString());
 		MusicBox musicBox = Find<MusicBox>();
 		Assert.InRange(musicBox.transform.position.x, 1f, 3f);
 		Assert.True(MM.Get._enemyManager.ActiveMusicBox);
@@ -276,29 +290,46 @@ public class ItemTests
 	}
 
 	[Fact]
-	public void GravelIsThrownAsOneBurstAtATimeCarryingHalfThePlayersSpeed()
+	public void GravelIsThrownAsOneBurstAtATimeThatCarriesHalfThePlayersSpeedFallsAndSoundsWhereItLands()
 	{
 		Fresh.Start();
 		Room.Register(Room.Landing);
 		PlayerBase player = Room.NewGame();
-		BackpackItem gravel = ItemHelpers.Equip(BackpackItem.Type.BagOfGravel, 1);
+		BackpackItem gravel = ItemHelpers.Equip(BackpackItem.Type.BagOfGravel, 3);
 
-		Engine.Hold(KeyCode.RightArrow, true);
-		Engine.RunFrames(30);
-		float speed = player._speed.x;
-		Engine.Press(KeyCode.D);
-		Engine.RunFrame();
-		Engine.Hold(KeyCode.RightArrow, false);
-		Gravel first = Find<Gravel>();
-		Assert.True(first.particleEmitter.particleCount > 0);
-		Assert.Equal(speed * 0.5f, first.particleEmitter.particles[0].velocity.x, 2);
+		// Thrown standing, then running: the burst flies on from the hand with half the player's speed and falls, its
+		// first hit on the floor sounds once, and it is gone within its despawn time (2 s).
+		float standing = 0f;
+		foreach (bool running in new[] { false, true })
+		{
+			Engine.Hold(KeyCode.RightArrow, running);
+			Engine.RunFrames(30);
+			float half = player._speed.x * 0.5f;
+			Engine.Press(KeyCode.D);
+			Engine.RunFrame();
+			Engine.Hold(KeyCode.RightArrow, false);
+			Gravel burst = Find<Gravel>();
+			Vector3 hand = burst.transform.position;
+			if (running) Assert.Equal(standing + half, Mean(burst, true).x, 3);
+			standing = Mean(burst, true).x;
+			Engine.RunFrames(20);
+			Assert.True(Mean(burst, false).x > hand.x + 1f);
+			Assert.True(Mean(burst, false).y < hand.y - 0.5f);
+			Assert.Single(Assets.Playing("gravel_short"));
+			Engine.RunFrames(99);
+			Assert.True(burst == null);
+		}
+		Assert.Empty(Assets.Playing("gravel_long"));
 
 		// A second burst sends the first away.
+		Engine.Press(KeyCode.D);
+		Engine.RunFrame();
+		Gravel first = Find<Gravel>();
 		Engine.RunFrames(30);
 		Engine.Press(KeyCode.D);
 		Engine.RunFrame();
 		Assert.Equal(2, Object.FindObjectsOfType(typeof(Gravel)).Length);
-		Room.RunUntil(() => first == null, 180);
+		Room.RunUntil(() => first == null, 40);
 		Assert.NotNull(Find<Gravel>());
 		Assert.Equal(0, gravel._count);
 		Assert.Equal(0f, ItemsUsed);

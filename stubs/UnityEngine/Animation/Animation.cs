@@ -113,6 +113,8 @@ namespace UnityEngine
 
 		public AnimationClip clip { get; set; }
 		internal bool playAutomatically { get; set; } = true;
+		/// <summary>The clips a prefab gives it: a state each, named after its clip.</summary>
+		internal AnimationClip[] animations { set { foreach (AnimationClip c in value) AddClip(c, c.name); } }
 		public AnimationCullingType cullingType { get; set; }
 
 		/// <summary>Sets the wrap mode of every state, as the engine does.</summary>

@@ -1,5 +1,6 @@
 // Part of a stand-in for the Unity engine: the legacy particles. Particles are real (emitted with an energy and a
-// velocity, moved and aged each frame, removed when spent) and drawn by nothing.
+// velocity, moved and aged each frame, removed when spent) and drawn by nothing; a world particle collider sends the
+// particles' hits on the scene's colliders, and bounces nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -19,7 +20,8 @@ namespace UnityEngine
 	/// <summary>
 	/// While emit is on it emits minEmission..maxEmission particles a second at the object's position; each frame a
 	/// particle's energy drops by deltaTime and it moves by its velocity, its ParticleAnimator's force, damping and
-	/// size growth applied.
+	/// size growth applied; with a WorldParticleCollider that sends its messages, a particle that enters a scene
+	/// collider in its move sends OnParticleCollision(the collider's object) to the emitter's object.
 	/// </summary>
 	public class ParticleEmitter : Component
 	{
@@ -89,6 +91,8 @@ namespace UnityEngine
 		void Step(float deltaTime)
 		{
 			ParticleAnimator animator = GetComponent<ParticleAnimator>();
+			WorldParticleCollider collider = GetComponent<WorldParticleCollider>();
+			List<GameObject> hits = new List<GameObject>();
 			for (int i = _particles.Count - 1; i >= 0; --i)
 			{
 				Particle p = _particles[i];
@@ -103,10 +107,14 @@ namespace UnityEngine
 					p.velocity = (p.velocity + animator.force * deltaTime) * Mathf.Pow(animator.damping, deltaTime);
 					p.size *= 1f + animator.sizeGrow * deltaTime;
 				}
+				Vector3 from = p.position;
 				p.position += p.velocity * deltaTime;
 				p.rotation += p.angularVelocity * deltaTime;
 				_particles[i] = p;
+				RaycastHit hit;
+				if (collider != null && collider.sendCollisionMessage && Physics.Linecast(from, p.position, out hit, -1)) hits.Add(hit.collider.gameObject);
 			}
+			foreach (GameObject o in hits) SendMessage("OnParticleCollision", o, SendMessageOptions.DontRequireReceiver);
 			if (emit)
 			{
 				_toEmit += Range(minEmission, maxEmission) * deltaTime;
@@ -132,6 +140,11 @@ namespace UnityEngine
 		public float sizeGrow { get; set; }
 		/// <summary>Destroys the object once its emitter has emitted and no particle is left.</summary>
 		public bool autodestruct { get; set; }
+	}
+
+	public sealed class WorldParticleCollider : Component
+	{
+		internal bool sendCollisionMessage { get; set; }
 	}
 
 	public sealed class ParticleRenderer : Renderer
