@@ -81,38 +81,6 @@ public class CameraTests
 	}
 
 	[Fact]
-	public void AModifierVolumeSwitchesItsViewWhileTheCameraPlayerIsInside()
-	{
-		Fresh.Start();
-		CameraBase cam = CameraHelpers.Scene();
-		PlayerBase player = CameraHelpers.Player(new Vector3(0f, 0f, 0f));
-		GameObject volume = new GameObject("Modifier");
-		volume.transform.position = new Vector3(20f, 0f, 0f);
-		BoxCollider box = volume.AddComponent<BoxCollider>();
-		box.size = new Vector3(10f, 10f, 1f);
-		CameraModifier mod = volume.AddComponent<CameraModifier>();
-		mod._trigger = box;
-		mod._cameraMutatorStatic = new CameraMutatorStatic(new CameraEffectFixedLocation(new Vector3(20f, 10f, 0f)), 0.5f, 0.5f, 100f);
-		Engine.RunFrames(60);
-		Assert.Equal(new Vector3(0f, 0f, -24f), cam.transform.position);
-
-		player.transform.position = new Vector3(18f, 0f, 0f);
-		Engine.RunFrames(120);
-		Assert.InRange(cam.transform.position.y, 9f, 11f);
-
-		player.transform.position = new Vector3(30f, 0f, 0f);
-		Engine.RunFrames(120);
-		Assert.InRange(cam.transform.position.y, -1f, 1f);
-
-		// A disabled volume switches nothing.
-		box.enabled = false;
-		player.transform.position = new Vector3(20f, 0f, 0f);
-		Engine.RunFrames(120);
-		Assert.InRange(cam.transform.position.y, -1f, 1f);
-		Assert.Empty(Engine.Errors);
-	}
-
-	[Fact]
 	public void ASwitchedOffCameraRendersNothingAndSnapsToThePlayerWhenSwitchedOn()
 	{
 		Fresh.Start();

@@ -102,18 +102,6 @@ public static class EnemyHelpers
 	}
 
 	/// <summary>
-	/// The item's music box let out at a place in the level, as a player throws it (it plays for 10 s, then folds away).
-	/// </summary>
-	public static MusicBox MusicBox(Vector3 position)
-	{
-		GameObject box = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("_Prefabs/Items/MusicBox"), position, Quaternion.identity);
-		box.transform.parent = MM.Get._levelManager.GetLevelRoot().transform;
-		MusicBox script = box.GetComponent<MusicBox>();
-		script.Init(position, Vector3.zero, 1f, true, false);
-		return script;
-	}
-
-	/// <summary>
 	/// The cloud of a smoke bomb let out at a place in the level (it grows to its radius, hides the players in it, and
 	/// goes after 10 s).
 	/// </summary>

@@ -132,30 +132,6 @@ public class EnemyTests
 	}
 
 	[Fact]
-	public void AMusicBoxSlowsAnOldbotsWalkWhileItPlays()
-	{
-		Fresh.Start();
-		Room.Register(Room.Landing, root => EnemyHelpers.Patrol(root, 333, 4f, 16f));
-		Room.NewGame();
-		Oldbot bot = EnemyHelpers.Live<Oldbot>();
-		Room.RunUntil(() => bot.transform.position.x > 5f, 300);
-
-		float normal = Walked(bot, 60);
-		EnemyHelpers.MusicBox(new Vector3(1f, 1f, 0f));
-		Engine.RunFrames(30);
-		float slowed = Walked(bot, 60);
-		// A quarter: the walk follows its clip's speed, which the music box halves, and an enemy's moves are halved too.
-		Assert.InRange(normal, 1.1f, 1.3f);
-		Assert.InRange(slowed, 0.25f, 0.35f);
-
-		// It folds away after 10 s, and the bot is back to its pace.
-		Room.RunUntil(() => EnemyHelpers.Live<MusicBox>() == null, 600);
-		Engine.RunFrames(30);
-		Assert.Equal(normal, Walked(bot, 60), 1);
-		Assert.Empty(Engine.Errors);
-	}
-
-	[Fact]
 	public void ATurretFiresAPooledShotThatFoldsAwayPastItsRangeAndGoesBackToThePool()
 	{
 		Fresh.Start();
@@ -289,13 +265,5 @@ public class EnemyTests
 		Room.RunUntil(() => Room.Running);
 		Assert.NotSame(player, Room.Player);
 		Assert.Empty(Engine.Errors);
-	}
-
-	/// <summary>How far an enemy walks in some frames.</summary>
-	static float Walked(Component enemy, int frames)
-	{
-		float x = enemy.transform.position.x;
-		Engine.RunFrames(frames);
-		return Mathf.Abs(enemy.transform.position.x - x);
 	}
 }

@@ -95,24 +95,4 @@ public class GuiTests
 		Assert.False(StoryHelpers.Drawn("one two"));
 		Assert.Empty(Engine.Errors);
 	}
-
-	[Fact]
-	public void TheDebugPageTurnsTheLevelCarouselOn()
-	{
-		Fresh.Host();
-		EditorInterface.Get._showDebug = true;
-		Engine.RunFrames(240);
-		Assert.True(GuiHelpers.RunUntil(() => { Engine.Press(KeyCode.Return); Engine.RunFrames(60); return StoryHelpers.Drawn("(debug)"); }, 5));
-
-		Engine.Press(KeyCode.LeftArrow);
-		Engine.RunFrames(30);
-		Engine.Press(KeyCode.Return);
-		Engine.RunFrames(60);
-		Assert.True(StoryHelpers.Drawn("level carousel on"));
-
-		Engine.Press(KeyCode.Return);
-		Engine.RunFrames(60);
-		Assert.True(MM.Get._debugManager.LevelCarousel);
-		Assert.Empty(Engine.Errors);
-	}
 }

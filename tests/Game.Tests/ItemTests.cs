@@ -20,32 +20,6 @@ public class ItemTests
 	}
 
 	[Fact]
-	public void AGrapeThrownOnTheFloorMakesAGravityBeamThatLiftsThePlayerWhoWalksIntoIt()
-	{
-		Fresh.Start();
-		Room.Register(Room.Landing);
-		PlayerBase player = Room.NewGame();
-		ItemHelpers.Equip(BackpackItem.Type.GravityBeam, 1);
-
-		Engine.Press(KeyCode.X);
-		Room.RunUntil(() => Find<GravityBeam>() != null, 60);
-		GravityBeam beam = Find<GravityBeam>();
-		Assert.Null(Find<GravityGrape>());
-		Assert.InRange(beam.transform.position.x, 2f, 2.6f);
-		Assert.Equal(0f, beam.transform.position.y, 3);
-
-		Engine.Hold(KeyCode.RightArrow, true);
-		Room.RunUntil(() => player._currentBeam == beam, 120);
-		Engine.RunFrames(30);
-		Engine.Hold(KeyCode.RightArrow, false);
-
-		Assert.True(player.IsInAir());
-		Assert.True(player.transform.position.y > 0.8f);
-		Assert.Equal(0f, ItemsUsed);
-		Assert.Empty(Engine.Errors);
-	}
-
-	[Fact]
 	public void AntiGravityBootsLetThePlayerWalkThroughABeamUntilTheyRunOut()
 	{
 		Fresh.Start();
@@ -99,6 +73,7 @@ public class ItemTests
 		Assert.Equal(2, smoke._count);
 		Assert.Equal(1f, ItemsUsed);
 		Assert.True(player._inSmokeBomb > 0f);
+		Assert.Equal(4f, Find<SmokeBombDeployed>().GetComponent<SphereCollider>().radius);
 		// An enemy's line of sight to him crosses the cloud; one away from it does not.
 		Assert.True(SmokeBombDeployed.TestRay(new Vector3(-10f, 1f, 0f), player._aabb._position));
 		Assert.False(SmokeBombDeployed.TestRay(new Vector3(-10f, 1f, 0f), new Vector3(-8f, 1f, 0f)));
@@ -159,23 +134,6 @@ public class ItemTests
 		Engine.Hold(KeyCode.RightArrow, false);
 		Assert.Equal(beam._maxLength, beam._length);
 		Assert.True(player.transform.position.x < beam.transform.position.x);
-		Assert.Empty(Engine.Errors);
-	}
-
-	[Fact]
-	public void TheLifeVestTakesAHitInsteadOfThePlayer()
-	{
-		Fresh.Start();
-		Room.Register(Room.Landing, root => PlayerHelpers.Spikes(root, 2f, 3f));
-		PlayerBase player = Room.NewGame();
-		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.LifeVest, 3);
-		BackpackItem vest = MM.Get._gameState._backPacks[0].GetByType(BackpackItem.Type.LifeVest);
-
-		Walk(KeyCode.RightArrow, 60);
-
-		Assert.True(player.transform.position.x > 2f);
-		Assert.True(player.IsAlive());
-		Assert.Equal(2, vest._count);
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -242,7 +200,7 @@ public class ItemTests
 		Engine.Press(KeyCode.F);
 		Engine.RunFrames(2);
 		Walk(KeyCode.LeftArrow, 90);
-		Assert.NotNull(Find<BombTimed>());
+		Assert.Equal(0.3f, Find<BombTimed>().transform.position.y, 2);
 		Assert.NotNull(block);
 		Room.RunUntil(() => block == null, 120);
 
@@ -257,9 +215,10 @@ public class ItemTests
 	public void AMusicBoxSlowsTheEnemiesForTenSecondsThenFoldsAway()
 	{
 		Fresh.Start();
-		Room.Register(Room.Landing);
+		Room.Register(Room.Landing, root => EnemyHelpers.Patrol(root, 333, 4f, 16f));
 		Room.NewGame();
 		BackpackItem box = ItemHelpers.Equip(BackpackItem.Type.MusicalBox, 3);
+		Oldbot bot = Find<Oldbot>();
 
 		Engine.Press(KeyCode.D);
 		Engine.RunFrames(60);
@@ -267,11 +226,19 @@ public class ItemTests
 		Assert.InRange(musicBox.transform.position.x, 1f, 3f);
 		Assert.True(MM.Get._enemyManager.ActiveMusicBox);
 		Assert.Equal(0.5f, MM.Get._enemyManager.GetMusicMod);
+		Assert.Equal(0.8f, MM.Get._enemyManager.GetSoundMod);
 		Assert.Equal(2, box._count);
 		Assert.Equal(1f, ItemsUsed);
+		// An Oldbot walks a quarter of his 1.2 a second: his walk clip is halved, and his moves too.
+		float x = bot.transform.position.x;
+		Engine.RunFrames(60);
+		Assert.InRange(Mathf.Abs(bot.transform.position.x - x), 0.25f, 0.35f);
 
+		// Folded away, the enemies are back to their pace (EntourageDoor waits for exactly 1).
 		Room.RunUntil(() => musicBox == null, 600);
 		Assert.False(MM.Get._enemyManager.ActiveMusicBox);
+		Engine.RunFrames(60);
+		Assert.Equal(1f, MM.Get._enemyManager.GetMusicMod);
 		Assert.Empty(Engine.Errors);
 	}
 

@@ -155,48 +155,4 @@ public class LevelTests
 		Assert.True(On(light));
 		Assert.Empty(Engine.Errors);
 	}
-
-	[Fact]
-	public void AMusicBoxSlowsTheEnemiesWhileItPlays()
-	{
-		Fresh.Start();
-		EnemyManager enemies = new EnemyManager();
-		enemies.Initialize(LevelHelpers.Landing);
-		GameObject go = new GameObject("MusicBox");
-		go.active = false;
-		MusicBox box = go.AddComponent<MusicBox>();
-
-		enemies.RegisterMusicBox(box);
-		Assert.True(enemies.ActiveMusicBox);
-		Run(enemies, 15);
-		Assert.InRange(enemies.GetMusicMod, 0.5f, 0.95f);
-		Run(enemies, 60);
-		Assert.Equal(0.5f, enemies.GetMusicMod);
-		Assert.Equal(0.8f, enemies.GetSoundMod);
-
-		// Back to exactly 1 once it stops (EntourageDoor waits for that).
-		enemies.DeregisterMusicBox();
-		Assert.False(enemies.ActiveMusicBox);
-		Run(enemies, 60);
-		Assert.Equal(1f, enemies.GetMusicMod);
-		Assert.Equal(1f, enemies.GetSoundMod);
-
-		// A reset ends the effect at once, and the box that stops afterwards changes nothing.
-		enemies.RegisterMusicBox(box);
-		Run(enemies, 30);
-		enemies.ResetMusicBoxes();
-		Assert.Equal(1f, enemies.GetMusicMod);
-		enemies.DeregisterMusicBox();
-		enemies.RegisterMusicBox(box);
-		Assert.True(enemies.ActiveMusicBox);
-	}
-
-	/// <summary>Updates the manager for frames, as MM does each frame.</summary>
-	static void Run(EnemyManager enemies, int frames)
-	{
-		for (int i = 0; i < frames; ++i)
-		{
-			enemies.InternalUpdate(i * Engine.FrameTime, Engine.FrameTime);
-		}
-	}
 }

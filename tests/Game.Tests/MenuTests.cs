@@ -296,6 +296,7 @@ public class MenuTests
 		Menus.Choose("(debug)");
 		Assert.IsType<DebugMenu>(Menus.Top);
 		Assert.Equal(new[] { "level carousel on", "manager sizes", "dump objects" }, Menus.Labels());
+		Assert.True(StoryHelpers.Drawn("level carousel on"));
 		Menus.Choose("level carousel on");
 
 		Assert.True(MM.Get._debugManager.LevelCarousel);

@@ -15,10 +15,10 @@ public static class PlayerHelpers
 	}
 
 	/// <summary>
-	/// A lever standing on the floor at x, with its prompt and its animations, pulled with the player's lever clips;
-	/// its event connection switches on a lamp that starts switched off (returned).
+	/// A lever of the kind T standing on the floor at x, with its prompt, animations and sounds, pulled with the
+	/// player's lever clips; its event connection switches on a lamp that starts switched off (returned).
 	/// </summary>
-	public static GameObject Lever(GameObject root, float x)
+	public static GameObject Lever<T>(GameObject root, float x) where T : InteractableTriggerObj
 	{
 		GameObject lamp = Assets.Child(root, "Lamp", new Vector3(x, 3f, 0f));
 		lamp.AddComponent<EventScript>();
@@ -27,7 +27,8 @@ public static class PlayerHelpers
 
 		GameObject lever = Assets.Child(root, "Lever", new Vector3(x, 0.5f, 0f));
 		Assets.Clips(lever, 0.5f, "lever_pull", "lever_push");
-		InteractableSwitch pull = lever.AddComponent<InteractableSwitch>();
+		T pull = lever.AddComponent<T>();
+		Assets.Sounds(pull);
 		pull._toggle = true;
 		pull.TRIGGER_DELAY = pull.DEACTIVATE_TRIGGER_DELAY = 0.3f;
 		pull._playerActivateAnimation = "lever_on";

@@ -84,6 +84,7 @@ public class PlayerTests
 		Assert.True(beam.IsDisabled());
 		Room.RunUntil(player.IsOnGround, 120);
 		Assert.Equal(0f, player.transform.position.y, 3);
+		Assert.Equal(0f, MM.Get._gameManager.GetStatistic(GameManager.Statistic.ITEMS_USED));
 		Assert.Empty(Engine.Errors);
 	}
 
@@ -110,7 +111,7 @@ public class PlayerTests
 	{
 		Fresh.Start();
 		GameObject lamp = null;
-		Room.Register(Room.Landing, root => lamp = PlayerHelpers.Lever(root, 0.8f));
+		Room.Register(Room.Landing, root => lamp = PlayerHelpers.Lever<InteractableSwitch>(root, 0.8f));
 		PlayerBase player = Room.NewGame();
 		GUIWorldScript prompt = GameObject.Find("Lever").GetComponentInChildren<GUIWorldScript>();
 

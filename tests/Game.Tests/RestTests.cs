@@ -69,44 +69,4 @@ public class RestTests
 		Assert.True(far != null);
 		Assert.Empty(Engine.Errors);
 	}
-
-	[Fact]
-	public void ATimedBombLandsAndGoesOffOnlyWhenItsFuseRunsOut()
-	{
-		Fresh.Start();
-		RestHelpers.Managers();
-		RestHelpers.Floor();
-		GameObject near = RestHelpers.Block(1.5f);
-		BombTimed bomb = RestHelpers.Throw<BombTimed>("BombTimed", 0f);
-
-		Engine.RunFrames(120);
-		Assert.True(bomb != null);
-		Assert.True(near != null);
-		Assert.Equal(0.3f, bomb.transform.position.y, 2);
-
-		Engine.RunFrames(90);
-		Assert.True(bomb == null);
-		Assert.True(near == null);
-		Assert.Empty(Engine.Errors);
-	}
-
-	[Fact]
-	public void ASmokeBombLetsOutItsCloudWhereItLandsAndHarmsNothing()
-	{
-		Fresh.Start();
-		RestHelpers.Managers();
-		RestHelpers.Floor();
-		GameObject near = RestHelpers.Block(1.5f);
-		Bomb bomb = RestHelpers.Throw<Bomb>("SmokeBomb", 0f);
-
-		Engine.RunFrames(60);
-
-		SmokeBombDeployed cloud = (SmokeBombDeployed)Object.FindObjectOfType(typeof(SmokeBombDeployed));
-		Assert.True(bomb == null);
-		Assert.NotNull(cloud);
-		Assert.Equal(Vector3.zero, cloud.transform.position);
-		Assert.Equal(4f, cloud.GetComponent<SphereCollider>().radius);
-		Assert.True(near != null);
-		Assert.Empty(Engine.Errors);
-	}
 }

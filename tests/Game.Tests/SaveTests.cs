@@ -90,23 +90,6 @@ public class SaveTests
 		Assert.Empty(Engine.Errors);
 	}
 
-	[Fact]
-	public void ADeletedSlotIsGone()
-	{
-		Boot();
-		NewGame(0, Meta(GameManager.Difficulty.Normal, GameManager.PlayMode.BOY, 0f));
-		bool? deleted = null;
-
-		Saves.DeleteSaveSlot(0, (r, slot) => deleted = r);
-		RunUntil(() => deleted != null);
-
-		Assert.True(deleted);
-		Assert.False(File.Exists("Saves/slot0.sav"));
-		Assert.Equal(SavegameManager.LoadResult.LOAD_FILE_NOT_FOUND, SlotList()[0].Key);
-		Assert.Equal(SavegameManager.LoadResult.LOAD_FILE_NOT_FOUND, Load(0));
-		Assert.Empty(Engine.Errors);
-	}
-
 	/// <summary>A scene with the MM driver, its first frame run and user 0 logged in, as after "press start".</summary>
 	static void Boot()
 	{

@@ -5,48 +5,38 @@ using Xunit;
 public class ScriptTests
 {
 	/// <summary>
-	/// The queue of one InteractableJumpLever cycle, built as its StartInteracting builds it (TRIGGER_DELAY 0.25 s,
-	/// 1 s clips, _resetTime 2 s): the pull and the delayed toggle run side by side, the return animation waits
-	/// for the pull to end and lasts _resetTime, then the lever toggles back and lets go. The game clock advances in
-	/// LateUpdate, so game time counts from the second frame.
+	/// A jump lever pulled with S runs its cycle from one queue: the toggle TRIGGER_DELAY (0.3 s) into the pull and its
+	/// timer sound; when the 0.5 s pull has ended, the return clip slowed to last _resetTime (2 s, so 1 s), then the
+	/// toggle back, and the player is let go.
 	/// </summary>
 	[Fact]
 	public void JumpLeverCycleRunsItsStepsInOrderAndOnTime()
 	{
 		Fresh.Start();
-		ScriptRunner r = ScriptRunner.Make();
-		Animation animation = r.gameObject.AddComponent<Animation>();
-		animation.AddClip(new AnimationClip(), "pull");
-		animation.AddClip(new AnimationClip(), "return");
-		animation.wrapMode = WrapMode.Once;
-		bool activated = false;
-		float resetTime = 2f;
+		GameObject lamp = null;
+		Room.Register(Room.Landing, root =>
+		{
+			lamp = PlayerHelpers.Lever<InteractableJumpLever>(root, 0.8f);
+			lamp.GetComponent<EventScript>().activateOnce = false;
+		});
+		PlayerBase player = Room.NewGame();
+		Animation lever = GameObject.Find("Lever").animation;
+		Engine.RunFrame();
 
-		r._script.AddIf(activated == false, new ScriptList()
-			.Add(new PlayAnimationEvent(animation, "pull"))
-			.Add(new ScriptQueue()
-				.Add(new ActionEvent(r.Log("start sound")))
-				.Add(new WaitSecondsEvent(0.25f))
-				.Add(new ActionEvent(r.Log("toggle")))
-				.Add(new ActionEvent(r.Log("timer sound")))
-			)
-		);
-		r._script.AddIf(activated == true, new ScriptList()
-			.Add(new PlayAnimationEvent(animation, "return", true))
-			.Add(new ScriptQueue()
-				.Add(new WaitSecondsEvent(0.25f, true))
-				.Add(new ActionEvent(r.Log("deactivate toggle")))
-			)
-		);
-		r._script.Add(new ActionEvent(r.Log("pop")));
-		r._script.Add(new PlayAnimationEvent(animation, "return", 1f / resetTime, true));
-		r._script.Add(new ActionEvent(r.Log("toggle back")));
-		r._script.Add(new ActionEvent(r.Log("release")));
+		Engine.Press(KeyCode.S);
+		Room.RunUntil(() => lever.IsPlaying("lever_pull"), 120);
+		float pulled = Time.time;
+		Room.RunUntil(() => lamp.active, 120);
+		Assert.Equal(0.3f, Time.time - pulled, 1);
+		Assert.NotEmpty(Assets.Playing("audioStart"));
+		Assert.NotEmpty(Assets.Playing("audioTimer"));
+		Room.RunUntil(() => !lamp.active, 300);
+		Assert.Equal(1.5f, Time.time - pulled, 1);
 
-		Engine.RunFrames(240);
-
-		Assert.Equal(new[] { "1 start sound", "16 toggle", "16 timer sound", "61 pop", "181 toggle back", "181 release" }, r._log);
-		Assert.False(animation.isPlaying);
+		Engine.Hold(KeyCode.RightArrow, true);
+		Engine.RunFrames(30);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Assert.True(player.transform.position.x > 1.5f);
 		Assert.Empty(Engine.Errors);
 	}
 

@@ -281,6 +281,14 @@ public class WorldTests
 		Engine.RunFrames(90);
 		Assert.InRange(camera.transform.position.y, -0.5f, 1f);
 		Assert.InRange(camera.transform.position.x, player.transform.position.x - 1f, player.transform.position.x + 1f);
+
+		// A disabled volume holds nothing.
+		((CameraModifier)Object.FindObjectOfType(typeof(CameraModifier)))._trigger.enabled = false;
+		Engine.Hold(KeyCode.RightArrow, true);
+		Room.RunUntil(() => player.transform.position.x > 7f, 120);
+		Engine.Hold(KeyCode.RightArrow, false);
+		Engine.RunFrames(90);
+		Assert.InRange(camera.transform.position.y, -0.5f, 1f);
 		Assert.Empty(Engine.Errors);
 	}
 
