@@ -104,7 +104,6 @@ namespace UnityEngine
 
 		internal override void EngineFrame(float deltaTime)
 		{
-			if (AudioListener.pause) return;
 			float step = Engine.FrameTime * pitch;
 			if (!_playing) return;
 			float length = _clip.length;
@@ -121,8 +120,6 @@ namespace UnityEngine
 
 	public sealed class AudioListener : Behaviour
 	{
-		public static float volume { get; set; } = 1f;
-		public static bool pause { get; set; }
 	}
 
 	public sealed class AudioLowPassFilter : Behaviour

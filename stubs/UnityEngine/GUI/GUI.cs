@@ -6,7 +6,7 @@ namespace UnityEngine
 	public enum EventType
 	{
 		MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6,
-		Repaint = 7, Layout = 8, Used = 12
+		Repaint = 7, Layout = 8
 	}
 
 	public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
@@ -22,8 +22,6 @@ namespace UnityEngine
 		public static Event current { get { return _current; } set { _current = value; } }
 		public EventType type { get; set; }
 
-		public void Use() { type = EventType.Used; }
-
 		internal static void BeginRepaint() { _current = new Event(EventType.Repaint); }
 	}
 
@@ -33,19 +31,12 @@ namespace UnityEngine
 		public static Color color { get; set; } = Color.white;
 		public static Color backgroundColor { get; set; } = Color.white;
 		internal static Color contentColor { get; set; } = Color.white;
-		public static int depth { get; set; }
-		public static bool enabled { get; set; } = true;
 
 		public static void Label(Rect position, string text) { Draw(text, null); }
 		public static void Label(Rect position, GUIContent content) { Draw(content, null); }
 		public static void Label(Rect position, Texture image) { }
 		public static void Label(Rect position, string text, GUIStyle style) { Draw(text, style); }
 		public static void Label(Rect position, GUIContent content, GUIStyle style) { Draw(content, style); }
-
-		public static void Box(Rect position, string text) { Draw(text, null); }
-		public static void Box(Rect position, GUIContent content) { Draw(content, null); }
-		public static void Box(Rect position, string text, GUIStyle style) { Draw(text, style); }
-		public static void Box(Rect position, GUIContent content, GUIStyle style) { Draw(content, style); }
 
 		/// <summary>Never pressed: there is no mouse.</summary>
 		public static bool Button(Rect position, string text) { Draw(text, null); return false; }
@@ -71,8 +62,6 @@ namespace UnityEngine
 		{
 			matrix = Matrix4x4.identity;
 			color = backgroundColor = contentColor = Color.white;
-			depth = 0;
-			enabled = true;
 			Event.BeginRepaint();
 		}
 	}
@@ -82,7 +71,7 @@ namespace UnityEngine
 		static readonly List<string> _guiText = new List<string>();
 		static readonly List<Color> _guiTextColors = new List<Color>();
 
-		/// <summary>The text drawn in the last frame (GUIText, TextMesh, then GUI labels, boxes and buttons), in draw order.</summary>
+		/// <summary>The text drawn in the last frame (GUIText, TextMesh, then GUI labels and buttons), in draw order.</summary>
 		public static IList<string> GuiText { get { return _guiText.AsReadOnly(); } }
 
 		/// <summary>The colour each text of GuiText was drawn in.</summary>

@@ -111,8 +111,8 @@ namespace UnityEngine
 		}
 
 		/// <summary>The Collision that self's side gets: the other collider and rigidbody, the contact (normal from the
-		/// other towards self) and the impact, the relative velocity times the mass of self's body or, when self has no
-		/// moving body, of the other's. An exit has no contact and no impact.</summary>
+		/// other towards self) and the impact, the relative velocity (every body's mass is 1). An exit has no contact and
+		/// no impact.</summary>
 		static Collision Hit(Rigidbody body, Collider other, Rigidbody otherBody, Vector3 point, Vector3 normal, bool exit)
 		{
 			Collision hit = new Collision();
@@ -121,7 +121,7 @@ namespace UnityEngine
 			if (exit) return hit;
 			hit._contacts = new ContactPoint[] { new ContactPoint { _point = point, _normal = normal } };
 			Vector3 relative = (otherBody != null ? otherBody.velocity : Vector3.zero) - (body != null ? body.velocity : Vector3.zero);
-			hit._impactForceSum = relative * (body != null && !body.isKinematic ? body : otherBody).mass;
+			hit._impactForceSum = relative;
 			return hit;
 		}
 

@@ -12,8 +12,6 @@ namespace UnityEngine
 
 		static readonly HashSet<long> _ignoredPairs = new HashSet<long>();
 
-		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-
 		public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
 			RaycastHit hitInfo;

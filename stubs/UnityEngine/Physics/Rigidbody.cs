@@ -16,8 +16,6 @@ namespace UnityEngine
 	{
 		bool _sleeping;
 
-		public float mass { get; set; } = 1f;
-		public float drag { get; set; }
 		public Vector3 velocity { get; set; }
 		public Vector3 angularVelocity { get; set; }
 		public bool isKinematic { get; set; }
@@ -39,7 +37,7 @@ namespace UnityEngine
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
 		{
 			if (isKinematic) return;
-			velocity += Change(force, Vector3.one / mass, mode);
+			velocity += Change(force, Vector3.one, mode);
 			_sleeping = false;
 		}
 
@@ -75,7 +73,7 @@ namespace UnityEngine
 		Vector3 WorldCenterOfMass() { return transform.position + transform.rotation * centerOfMass; }
 
 		/// <summary>The velocity change of a force applied for one fixed step (Force, Acceleration) or at once
-		/// (Impulse, VelocityChange); inverse is the inverse mass (or inertia) per axis.</summary>
+		/// (Impulse, VelocityChange); inverse is the inverse mass (every body's is 1) or inertia per axis.</summary>
 		static Vector3 Change(Vector3 force, Vector3 inverse, ForceMode mode)
 		{
 			if (mode == ForceMode.Force || mode == ForceMode.Impulse) force = Vector3.Scale(force, inverse);

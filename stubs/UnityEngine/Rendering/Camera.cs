@@ -14,15 +14,12 @@ namespace UnityEngine
 		public float fov { get { return fieldOfView; } set { fieldOfView = value; } }
 		internal bool orthographic { get; set; }
 		internal float orthographicSize { get; set; } = 5f;
-		public float depth { get; set; }
 		internal int cullingMask { get; set; } = -1;
-		public Color backgroundColor { get; set; } = new Color(49f / 255f, 77f / 255f, 121f / 255f, 5f / 255f);
-		/// <summary>The part of the screen the camera draws to, from 0 to 1, from the bottom left.</summary>
-		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
+		/// <summary>The whole screen: a camera draws to all of it.</summary>
 		internal Rect pixelRect
 		{
-			get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); }
+			get { return new Rect(0f, 0f, Screen.width, Screen.height); }
 		}
 		internal float pixelWidth { get { return pixelRect.width; } }
 		internal float pixelHeight { get { return pixelRect.height; } }
@@ -56,12 +53,10 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>The engine's render pass: every enabled camera renders, by depth.</summary>
+		/// <summary>The engine's render pass: every enabled camera renders.</summary>
 		internal static void RenderAll()
 		{
-			List<Camera> cameras = new List<Camera>(allCameras);
-			cameras.Sort((a, b) => a.depth.CompareTo(b.depth));
-			foreach (Camera c in cameras) if (c.Running) c.Render();
+			foreach (Camera c in allCameras) if (c.Running) c.Render();
 		}
 
 		/// <summary>
