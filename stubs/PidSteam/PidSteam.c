@@ -60,8 +60,6 @@ typedef struct
 {
 	char name[128];
 	int unlocked;
-	char display[128];
-	char desc[256];
 } Achievement;
 
 static char _dir[1024];
@@ -139,7 +137,7 @@ static void CopyString(char *to, size_t size, const char *from)
 	snprintf(to, size, "%s", from);
 }
 
-/* ---- stats and achievements: stats.txt ("i NAME VALUE" / "f NAME VALUE") and achievements.txt (NAME, 0/1, display name, description, tab separated) */
+/* ---- stats and achievements: stats.txt ("i NAME VALUE" / "f NAME VALUE") and achievements.txt (NAME, 0/1, tab separated) */
 
 static Stat *FindStat(const char *name)
 {
@@ -224,18 +222,14 @@ static int LoadStats(void)
 		while (fgets(line, sizeof(line), f) != NULL && _achievementCount < MAX_ACHIEVEMENTS)
 		{
 			Achievement *a = &_achievements[_achievementCount];
-			char *unlocked, *display, *desc;
+			char *unlocked;
 			line[strcspn(line, "\r\n")] = 0;
 			if (line[0] == 0)
 				continue;
 			unlocked = NextField(line);
-			display = NextField(unlocked);
-			desc = NextField(display);
-			NextField(desc);
+			NextField(unlocked);
 			CopyString(a->name, sizeof(a->name), line);
 			a->unlocked = atoi(unlocked) != 0;
-			CopyString(a->display, sizeof(a->display), display);
-			CopyString(a->desc, sizeof(a->desc), desc);
 			++_achievementCount;
 		}
 		fclose(f);
@@ -270,7 +264,7 @@ static int StoreAll(void)
 	if (f == NULL)
 		return 0;
 	for (i = 0; i < _achievementCount; ++i)
-		fprintf(f, "%s\t%d\t%s\t%s\n", _achievements[i].name, _achievements[i].unlocked, _achievements[i].display, _achievements[i].desc);
+		fprintf(f, "%s\t%d\n", _achievements[i].name, _achievements[i].unlocked);
 	ok = (fclose(f) == 0) && ok;
 
 	DebugLine(ok ? "Stats stored." : "Storing stats failed.");
@@ -460,11 +454,6 @@ char *GetSteamName(uint64_t steamUserId)
 	return strdup(steamUserId == USER_ID ? _userName : "");
 }
 
-char *GetSteamDirectory(void)
-{
-	return strdup(_dir);
-}
-
 BOOL Init(void)
 {
 	const char *dir = getenv("PIDSTEAM_DIR");
@@ -541,22 +530,6 @@ BOOL Ready(void)
 	return _ready;
 }
 
-BOOL Online(void)
-{
-	return _ready;
-}
-
-BOOL StatsReset(void)
-{
-	int i;
-	if (_statsState != STATS_READY)
-		return 0;
-	_statCount = 0;
-	for (i = 0; i < _achievementCount; ++i)
-		_achievements[i].unlocked = 0;
-	return StoreAll();
-}
-
 BOOL StatsReady(void)
 {
 	return _statsState == STATS_READY;
@@ -611,19 +584,6 @@ BOOL StatsSetFloat(const char *statName, float data)
 	s->type = 'f';
 	s->f = data;
 	return 1;
-}
-
-/* Display name and description come from achievements.txt; an achievement not listed there has none. */
-char *AchievementName(const char *achievementName)
-{
-	Achievement *a = FindAchievement(achievementName);
-	return strdup(a != NULL ? a->display : "");
-}
-
-char *AchievementDesc(const char *achievementName)
-{
-	Achievement *a = FindAchievement(achievementName);
-	return strdup(a != NULL ? a->desc : "");
 }
 
 /* Unlocking stores at once: the caller never calls StatsStore after it. */
