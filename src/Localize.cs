@@ -45,7 +45,7 @@ public static class Localize
 		SystemLanguage.Japanese,
 	};
 
-	public static SystemLanguage language { get; set; } = SystemLanguage.English;
+	public static SystemLanguage language = SystemLanguage.English;
 
 	/// <summary>
 	/// The key itself comes back when the table has no such key.

@@ -737,7 +737,7 @@ public class SaveSlotMenu : MainMenuBase
 
         if (result == SavegameManager.SaveResult.SAVE_SUCCESS)
         {
-            // A fresh game always starts from the pregame state.
+            // A fresh game starts from the blank DEFAULT state that creating the slot stored.
             _idToLoad = (int)SavegameManager.StateId.DEFAULT;
             // The state is loaded only after this menu's close completes, through a one-shot
             // OnCompleted handler.
