@@ -19,7 +19,6 @@ namespace UnityEngine
 		}
 
 		public float length { get { return (float)_samples / _frequency; } }
-		public int samples { get { return _samples; } }
 		public int frequency { get { return _frequency; } }
 	}
 
