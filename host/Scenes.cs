@@ -20,6 +20,15 @@ public static class Scenes
 		MainMenuLevelScript script = root.AddComponent<MainMenuLevelScript>();
 		script._startupSplash = new Texture2D[] { Placeholder("Splash") };
 		script._pidTitleSplash = Placeholder("Title");
+		// The art of the upsell that quit opens in a trial, on an object of its own; its music times its pictures by
+		// its samples (to 3.3 s).
+		UpsellMenuResources upsell = new GameObject("UpsellMenuResources").AddComponent<UpsellMenuResources>();
+		upsell._popUpImages = new Texture2D[16];
+		upsell._advertisementImages = new Texture2D[4];
+		for (int i = 0; i < 16; i++) upsell._popUpImages[i] = Placeholder("Upsell" + i);
+		for (int i = 0; i < 4; i++) upsell._advertisementImages[i] = Placeholder("Advertisement" + i);
+		upsell._appearClip = AudioClip.Create("upsell_appear", 441000, 1, 44100, false, false);
+		upsell._appearClipLoop = AudioClip.Create("upsell_loop", 441000, 1, 44100, false, false);
 	}
 
 	/// <summary>The scene between two levels: its LevelLoader loads the level that LevelManager asked for.</summary>

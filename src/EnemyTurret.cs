@@ -59,7 +59,9 @@ public class EnemyTurret : EnemyBase {
 			if (_respawnTimer <= 0.0f) {
 				_dead = false;
 				_health = _startHealth;
-				_lifeBar._value = 1.0f;
+				if(_lifeBar) {
+					_lifeBar._value = 1.0f;
+				}
 				_fold.gameObject.SetActiveRecursively(true);
 				_collider.gameObject.active = true;
 				_fold.SetT(0);

@@ -50,7 +50,7 @@ public class GourmandLaserField : MonoBehaviour
 			return;
 		}
 
-		foreach (PlayerBase pb in MM.Get._playerManager.GetPlayers())
+		foreach (PlayerBase pb in MM.Get._playerManager.GetPlayers().ToArray())
 		{
 			Vector3 local = pb._position - transform.position;
 			if (_rect.Contains(new Vector2(local.x, local.y)))

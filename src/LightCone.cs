@@ -500,7 +500,7 @@ public class LightCone : PidBehaviour {
 		
 		GetComponent<MeshRenderer>().material.GetTexture("_MainTex").wrapMode = TextureWrapMode.Clamp;
 		GetComponent<MeshRenderer>().material.SetVector("_Origin",new Vector4(rayOrigin.x,rayOrigin.y,rayOrigin.z,1f));
-		GetComponent<MeshRenderer>().material.SetVector("_Color",new Vector4(col.r,col.g,col.g,col.a*_fade));
+		GetComponent<MeshRenderer>().material.SetVector("_Color",new Vector4(col.r,col.g,col.b,col.a*_fade));
 		
 		if(_spotlight != null) {
 			_spotlight.position = rayEnd + Vector3.back * 5;

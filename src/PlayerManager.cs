@@ -327,6 +327,7 @@ public class PlayerManager : TempManager
 			if (_playerSettings[i]._died == false &&
 				_playerSettings[i]._active == true &&
 				_cameraController != i && 
+				_playerSettings[i]._instance != null &&
 				MM.Get._cameraManager.GetCurrentCamera() != null && 
 				MM.Get._cameraManager.GetCurrentCamera().CheckPointVisible(_playerSettings[i]._instance.transform.position) == false)
 			{

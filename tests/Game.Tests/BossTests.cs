@@ -198,6 +198,21 @@ public class BossTests
 	}
 
 	[Fact]
+	public void TheGourmandsLasersKillAPlayerInTheirField()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, BossHelpers.DiningHall);
+		PlayerBase player = Room.NewGame();
+		GourmandLaserField field = (GourmandLaserField)Object.FindObjectOfType(typeof(GourmandLaserField));
+
+		field.SetRect(GourmandLaserField.LaserRectangle.NORMAL, 3f);
+		field.Active = true;
+		Engine.RunFrame();
+		Assert.False(player.IsAlive());
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
 	public void KensChaseRunsFromTheTriggerToItsEndSetsItsFlagAndCheckpointAndEndsInHisFall()
 	{
 		Fresh.Start();

@@ -214,6 +214,22 @@ public class EnemyTests
 	}
 
 	[Fact]
+	public void AKilledRespawningTurretShowsAgainFiveSecondsLater()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, root => EnemyHelpers.Turret(root, 3f, BulletBuilder.BulletType.NORMAL)._doesRespawn = true);
+		Room.NewGame();
+		EnemyTurret turret = EnemyHelpers.Live<EnemyTurret>();
+
+		turret.Kill();
+		GameObject graphics = turret.transform.Find("_Graphics").gameObject;
+		Engine.RunFrames(290);
+		Assert.False(graphics.active);
+		Room.RunUntil(() => graphics.active, 30);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
 	public void AHomingShotFliesStraightPastAPlayerInSmokeAndOnceTheSmokeIsGoneTurnsOntoHimAndKillsHim()
 	{
 		Fresh.Start();
@@ -269,6 +285,28 @@ public class EnemyTests
 			return !player.IsAlive();
 		}, 600);
 		Assert.InRange(Time.time - caught, 0.45f, 0.6f);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void ALightConeShowsItsColourAndFadesOutWhenItsObjectIsDestroyed()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing);
+		Room.NewGame();
+		GameObject go = new GameObject("LightCone");
+		Material material = go.AddComponent<MeshRenderer>().material;
+		material.mainTexture = new Texture2D(8, 8);
+		LightCone cone = go.AddComponent<LightCone>();
+		Engine.RunFrames(30);
+		Vector4 color = material.GetVector("_Color");
+		Assert.Equal(new Vector3(0.32f, 0.78f, 1f), new Vector3(color.x, color.y, color.z));
+
+		// Switched off and on (as a security camera does), its next disable fades it out: here, its object's destruction.
+		cone.SetEnabled(false);
+		cone.SetEnabled(true);
+		Object.Destroy(go);
+		Engine.RunFrame();
 		Assert.Empty(Engine.Errors);
 	}
 

@@ -89,7 +89,8 @@ public class FlowTests
 	{
 		Fresh.Start();
 		Room.Register(Room.Landing);
-		Room.NewGame();
+		// In co-op: the partner the camera does not follow is despawned with the level too.
+		Room.NewGame(Room.Landing, true);
 
 		Flow.Pause();
 		Menus.Choose("quit to title menu");

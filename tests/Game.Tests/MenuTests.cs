@@ -232,6 +232,21 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void QuitInATrialShowsTheUpsellWhoseQuitEndsTheProgram()
+	{
+		Fresh.Host();
+		EditorInterface.Get._forceDemo = true;
+		Menus.PressStart();
+		Menus.Choose("quit");
+		Menus.Choose("yes");
+		Room.RunUntil(() => Engine.GuiText.Contains("return"), 900);
+		Menus.Choose("quit");
+
+		Assert.True(Engine.HasQuit);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
 	public void CancelOnTheMainMenuGoesBackToTheTitleScreen()
 	{
 		Menus.Boot();

@@ -324,6 +324,8 @@ namespace UnityEngine
 		{
 			if (o._destroyed) return;
 			foreach (Transform child in o.transform.Children()) DestroyGameObject(child.gameObject);
+			// As in the engine, every component is disabled before any is destroyed.
+			foreach (Component c in o._components.ToArray()) Sleep(c);
 			foreach (Component c in o._components.ToArray()) DestroyComponent(c, false);
 			o.transform.SetParentRaw(null);
 			_objects.Remove(o);
