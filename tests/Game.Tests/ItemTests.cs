@@ -253,6 +253,17 @@ public class ItemTests
 		Assert.False(MM.Get._enemyManager.ActiveMusicBox);
 		Engine.RunFrames(60);
 		Assert.Equal(1f, MM.Get._enemyManager.GetMusicMod);
+
+		// A reset (a level's start, the ending) ends a playing box's effect at once; its fold afterwards
+		// leaves the next box its effect.
+		Engine.Press(KeyCode.D);
+		Engine.RunFrames(60);
+		MM.Get._enemyManager.ResetMusicBoxes();
+		Assert.Equal(1f, MM.Get._enemyManager.GetMusicMod);
+		Room.RunUntil(() => Find<MusicBox>() == null, 600);
+		Engine.Press(KeyCode.D);
+		Engine.RunFrames(60);
+		Assert.True(MM.Get._enemyManager.ActiveMusicBox);
 		Assert.Empty(Engine.Errors);
 	}
 
