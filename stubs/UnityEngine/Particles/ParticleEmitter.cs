@@ -92,7 +92,7 @@ namespace UnityEngine
 		{
 			ParticleAnimator animator = GetComponent<ParticleAnimator>();
 			WorldParticleCollider collider = GetComponent<WorldParticleCollider>();
-			List<GameObject> hits = new List<GameObject>();
+			List<GameObject> hits = collider != null && collider.sendCollisionMessage ? new List<GameObject>() : null;
 			for (int i = _particles.Count - 1; i >= 0; --i)
 			{
 				Particle p = _particles[i];
@@ -112,9 +112,9 @@ namespace UnityEngine
 				p.rotation += p.angularVelocity * deltaTime;
 				_particles[i] = p;
 				RaycastHit hit;
-				if (collider != null && collider.sendCollisionMessage && Physics.Linecast(from, p.position, out hit, -1)) hits.Add(hit.collider.gameObject);
+				if (hits != null && Physics.Linecast(from, p.position, out hit, -1)) hits.Add(hit.collider.gameObject);
 			}
-			foreach (GameObject o in hits) SendMessage("OnParticleCollision", o, SendMessageOptions.DontRequireReceiver);
+			if (hits != null) foreach (GameObject o in hits) SendMessage("OnParticleCollision", o, SendMessageOptions.DontRequireReceiver);
 			if (emit)
 			{
 				_toEmit += Range(minEmission, maxEmission) * deltaTime;
