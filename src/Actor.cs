@@ -98,18 +98,18 @@ public class Actor : MonoBehaviour, IInstanceReferencee
 		}
 
 
-		// Enter and exit play once so StateDone can see normalizedTime reach 1; the idle, listen
+		// Enter and exit hold their last frame so StateDone can see normalizedTime reach 1; the idle, listen
 		// and talk loops repeat until replaced.
-		SetWrapMode("normal_enter_dialog", WrapMode.Once);
-		SetWrapMode("normal_exit_dialog", WrapMode.Once);
-		SetWrapMode("angry_enter_dialog", WrapMode.Once);
-		SetWrapMode("angry_exit_dialog", WrapMode.Once);
-		SetWrapMode("sneaky_enter_dialog", WrapMode.Once);
-		SetWrapMode("sneaky_exit_dialog", WrapMode.Once);
-		SetWrapMode("sad_enter_dialog", WrapMode.Once);
-		SetWrapMode("sad_exit_dialog", WrapMode.Once);
-		SetWrapMode("happy_enter_dialog", WrapMode.Once);
-		SetWrapMode("happy_exit_dialog", WrapMode.Once);
+		SetWrapMode("normal_enter_dialog", WrapMode.ClampForever);
+		SetWrapMode("normal_exit_dialog", WrapMode.ClampForever);
+		SetWrapMode("angry_enter_dialog", WrapMode.ClampForever);
+		SetWrapMode("angry_exit_dialog", WrapMode.ClampForever);
+		SetWrapMode("sneaky_enter_dialog", WrapMode.ClampForever);
+		SetWrapMode("sneaky_exit_dialog", WrapMode.ClampForever);
+		SetWrapMode("sad_enter_dialog", WrapMode.ClampForever);
+		SetWrapMode("sad_exit_dialog", WrapMode.ClampForever);
+		SetWrapMode("happy_enter_dialog", WrapMode.ClampForever);
+		SetWrapMode("happy_exit_dialog", WrapMode.ClampForever);
 
 		SetWrapMode("normal_idle_dialog", WrapMode.Loop);
 		SetWrapMode("normal_listen_dialog", WrapMode.Loop);
@@ -474,6 +474,13 @@ public class Actor : MonoBehaviour, IInstanceReferencee
 			if (Entering() && EnteringDone())
 			{
 				DialogIdleAnimation();
+				// The held enter clip is stopped at once: a cross-fade repeated every frame
+				// would never let it fade out, and Entering() would stay true.
+				Stop("normal_enter_dialog");
+				Stop("angry_enter_dialog");
+				Stop("sneaky_enter_dialog");
+				Stop("sad_enter_dialog");
+				Stop("happy_enter_dialog");
 			}
 			else if (Exiting() && ExitingDone())
 			{
