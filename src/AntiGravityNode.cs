@@ -248,7 +248,10 @@ public class AntiGravityNode : EnemyBase, IInstanceReferencee
 
         // The owner pushes its offsets around the loop, so every member holds the current values
         // if it takes over later.
-        _pointToNode.SetUvValues(_uvOffset, _uvOffset2, this);
+        if(_pointToNode)
+        {
+            _pointToNode.SetUvValues(_uvOffset, _uvOffset2, this);
+        }
     }
 
     private void SetUvValues(Vector2 uv1, Vector2 uv2, AntiGravityNode agn)
@@ -256,7 +259,7 @@ public class AntiGravityNode : EnemyBase, IInstanceReferencee
         _uvOffset = uv1;
         _uvOffset2 = uv2;
         // Propagation stops at the node just before the owner, so each member is set once.
-        if(agn!=_pointToNode)
+        if(agn!=_pointToNode && _pointToNode)
         {
             _pointToNode.SetUvValues(uv1,uv2, agn);
         }
@@ -331,7 +334,10 @@ public class AntiGravityNode : EnemyBase, IInstanceReferencee
             agn.LockZPos();
             pos+=agn.transform.position;
             //set up its quick reference point as well
-            agn._pointToNode._pointingNode = agn;
+            if(agn._pointToNode)
+            {
+                agn._pointToNode._pointingNode = agn;
+            }
         }
 
         //find the mid point of all the nodes, no matter how many there are
@@ -755,8 +761,10 @@ public class AntiGravityNode : EnemyBase, IInstanceReferencee
                 _pointingNode._currentAlpha  = 0f;
                 _pointingNode._masterAlpha  = 0f;
             }
+        }
 
-            // This happens only when both links exist. An end node keeps its idle sound.
+        if(_idleAudio)
+        {
             AudioObject.Release(ref _idleAudio);//release the idle sound before that air shoots out, just an audio clean up since we cleaned the zone trigger
         }
     }
