@@ -546,7 +546,7 @@ public class BackpackItemPickup : MonoBehaviour, ICollisionBehaviour
         if (addedAmount > 0)
         {
             _count -= addedAmount;
-            if (_count > 0)
+            if (_count > 0 && _numberMaterial != null)
                 UpdateNumberMaterial();
         }
         _animationT = 1;
