@@ -357,6 +357,7 @@ public class BreakableChina : EntityBase
 			}
 		}
 		_isBroken = true;
+		AudioObject.Release( ref _audioObjectFloat );
 		gameObject.SetActiveRecursively( false );
 
 		if( _listener != null )
