@@ -61,7 +61,7 @@ public class BrokenParts : PidBehaviour {
 				_parts[i].localPosition += (_parts[i].localPosition - _offset).normalized * _speed[i] * delta;
 				_parts[i].Rotate(_rotations[i] * _speed[i] * delta * 0.2f);
 
-				if (_speed[i] < 2.5f) {
+				if (_speed[i] < 2.5f && _parts[i].renderer) {
 					Color c = _parts[i].renderer.material.GetColor("_MainColor");
 					// Alpha ramps down as speed drops below 2.5: 2.5 gives 0.4, 2.0 gives 0.2, 1.5
 					// gives 0, below that it goes negative.
