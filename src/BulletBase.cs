@@ -53,6 +53,7 @@ public class BulletBase : MonoBehaviour, IPrefabPoolObject, ICollisionBehaviour,
 	public float _effectScale = 1.0f;
 	
 	private bool _effectSpawnWasPlayed = false;
+	private bool _audioSpawnWasPlayed = false;
 	
 	private bool _started = false;
 	
@@ -111,6 +112,7 @@ public class BulletBase : MonoBehaviour, IPrefabPoolObject, ICollisionBehaviour,
 		_isActive = true;
 		
 		_effectSpawnWasPlayed = false;
+		_audioSpawnWasPlayed = false;
 		_ignoreICBTimer = 0;
 		_ignoreICB = null;
 		_isKilled = false;
@@ -178,10 +180,10 @@ public class BulletBase : MonoBehaviour, IPrefabPoolObject, ICollisionBehaviour,
 			spawn.transform.localScale = Vector3.one * _effectScale;
 		}
 		
-		// A null loop object is treated as the first active frame, so the spawn sound plays once
-		// per spawn when a loop clip exists.
+		// The spawn sound plays once per spawn; the loop is started while no loop object exists.
 		if(_audioObjectLoop == null) {
-			if (_audioSpawn != null) {
+			if (_audioSpawn != null && !_audioSpawnWasPlayed) {
+				_audioSpawnWasPlayed = true;
 				MM.Get._audioManager.PlaySound(_audioSpawn, false, transform.position);
 			}
 			
