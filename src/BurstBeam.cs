@@ -143,6 +143,7 @@ public class BurstBeam : MonoBehaviour, ICollisionBehaviour
     private RaycastHit? RaycastBeam()
     {
         RaycastHit[] rayHits = Physics.RaycastAll(transform.position, _dir, _maxLength, _mask);
+        RaycastHit? nearest = null;
 
         foreach (RaycastHit hit in rayHits)
         {
@@ -150,13 +151,13 @@ public class BurstBeam : MonoBehaviour, ICollisionBehaviour
             
             // Hits without a CollisionBehavior always stop the beam; others stop it only when
             // flagged to collide with beams. RaycastAll results are not sorted by distance, so the
-            // first match is not guaranteed to be the nearest.
-            if (cb == null || cb._collideWithBeam)
+            // nearest match is tracked.
+            if ((cb == null || cb._collideWithBeam) && (!nearest.HasValue || hit.distance < nearest.Value.distance))
             {
-                return hit; // Get informations
+                nearest = hit; // Get informations
             }
         }
-        return null;
+        return nearest;
     }
 
     private void Update()
