@@ -64,9 +64,9 @@ public class CSVReader : IEnumerable
 	{
 		if (index >= data.Length) { return; }
 		if (data[index] == '\n') { index++; return; }
-		// A lone '\r' at the last byte is left unconsumed; any other '\r' must be followed by
+		// A lone '\r' at the last byte is consumed; any other '\r' must be followed by
 		// '\n'.
-		if ((data.Length - 1) <= index) { return; }
+		if ((data.Length - 1) <= index) { index++; return; }
 
 		if (data[index] == '\r' && data[index + 1] == '\n' )
 		{ 
