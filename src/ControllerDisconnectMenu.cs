@@ -14,10 +14,10 @@ public class ControllerDisconnectMenu : FadingMenu<BlendFader>
 	
 	PidUIMenuButton _buttonContinue;
 	
-	static Color HighlightColor;
+	static Color HighlightColor = Color.red;
 	
-	static Color ConnectedControllerColor;
-	static Color DisconnectedControllerColor;
+	static Color ConnectedControllerColor = PidGUI.SelectedColor;
+	static Color DisconnectedControllerColor = PidGUI.UnselectedColor;
 	
 	#region public members
 	public int _numNeededControllers = 1;
