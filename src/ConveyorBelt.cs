@@ -109,6 +109,7 @@ public class ConveyorBelt : DynamicPlatform
 		} else if(ea.eventType == EventAction.EventActionType.Activate) {
 			_active = true;
 			if(_idleSound) {
+				AudioObject.Release(ref _idleObject);
 				_idleObject = MM.Get._audioManager.PlaySound(_idleSound, true, transform);
 			}
 			if(_turnSound) {
