@@ -365,9 +365,9 @@ public class Crook : PidBehaviour, ICollisionBehaviour, IDamageable, IInstanceRe
         _collisionPos = _collision.transform.localPosition;
 
         _collision2 = transform.Find("Graphics/Collision2").gameObject;
-        // This takes the component from _collision, not _collision2, so both registrations land on
-        // the first collider's behaviour.
-        CollisionBehavior cb2 = _collision.GetComponent<CollisionBehavior>();
+        // This takes the component from _collision2, so the second collider's behaviour is
+        // registered the same way as the first.
+        CollisionBehavior cb2 = _collision2.GetComponent<CollisionBehavior>();
         cb2.RegisterListner(this);
         cb2._categoryFlag = CollisionBehavior.Category.damage;
         cb2._onGrapeCollideCallback += OnGrapeCollide;
