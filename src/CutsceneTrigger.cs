@@ -141,14 +141,14 @@ public class CutsceneTrigger : CollisionBehavior, ICollisionBehaviour
 		if (_executed)
 			return;
 
-		// Walks the player to its own position, turns it halfway, idles 0.25s, then starts the
+		// Walks the player to the trigger's position, turns it halfway, idles 0.25s, then starts the
 		// sequence from the queue.
 		if (icb is PlayerBase)
 		{
 			_interactingPlayer = icb as PlayerBase;
 			_interactingPlayer.ControlClearQueue();
 			_interactingPlayer.ControlStart(null);
-			_interactingPlayer.ControlRunTo(null, _interactingPlayer._aabb._position);
+			_interactingPlayer.ControlRunTo(null, transform.position);
 			_interactingPlayer.ControlEnqueue(new ActionEvent(() => { _interactingPlayer.TurnToDirection(0.5f); return; }));
 			_interactingPlayer.ControlIdle(null, 0.25f);
 			_interactingPlayer.ControlEnqueue(new ActionEvent(Animate));
