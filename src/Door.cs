@@ -63,7 +63,7 @@ public class Door : MonoBehaviour, ICollisionBehaviour {
   /// Open removes the blocking collision object and makes it absorb beams; closed does the reverse.
   /// </summary>
   public void SetOpen(bool open) {
-    if (GetComponent<SwitchLamp>()) {
+    if (GetComponent<SwitchLamp>() && _collisionCB.gameObject.active == open) {
       GetComponent<SwitchLamp>().Toggle();
     }
 
