@@ -78,7 +78,7 @@ public class DynamicPlatform : PidBehaviour, IAttachablePlatform, ICollisionBeha
 		// Objects off the origin also move by the arc that rotation sweeps them through.
 		var globalOffset = position - _origin.position;
 
-		var rotOffset = GetDeltaRotation(position) * globalOffset;
+		var rotOffset = _deltaRotation * globalOffset;
 		
 		var deltaMove = _deltaPosition + (rotOffset - globalOffset);
 
