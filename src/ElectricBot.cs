@@ -232,9 +232,12 @@ public class ElectricBot : EnemyBase, IInstanceReferencee
             _electricBots.Clear();
         }
         _electricBots.Add(this);
-        // Reads _closestElectricBot without a null check, so the controller must have a forward
-        // link when this runs.
-        _closestElectricBot.GetChain(ref _electricBots, this);
+        // A bot left without a forward link (the tail of an open chain whose head died) forms a
+        // chain of one.
+        if (_closestElectricBot != null)
+        {
+            _closestElectricBot.GetChain(ref _electricBots, this);
+        }
 
         // A chain of one has nobody to fire at. The link is moved to the back pointer so that
         // Update no longer treats this bot as an unlinked controller.
@@ -289,7 +292,10 @@ public class ElectricBot : EnemyBase, IInstanceReferencee
 
             // Sets the back links again, so a chain rebuilt after a kill stays consistent in both
             // directions.
-            eb._closestElectricBot._pointingElectricBot = eb;
+            if (eb._closestElectricBot != null)
+            {
+                eb._closestElectricBot._pointingElectricBot = eb;
+            }
 
             // Vector3.zero marks an offset that has not been stored yet. A bot placed exactly on
             // the center would store its offset again on every rebuild.
