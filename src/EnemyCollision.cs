@@ -142,9 +142,9 @@ public class EnemyCollision : CollisionAABB
 		// Remake the position for the sake of consistency
 		else if (result._colY == 1)
 		{
-			Vector3 position2 = result._position - GetOffset() - floorNormal;
+			Vector3 position2 = collisionResult._position - GetOffset();
 			// Then we need to check in collisionY is still relevant
-			if ((max_min_y - min.y > position2.y) || (_ongroundState && max_min_y - min.y > position2.y - 0.5f) )
+			if (max_min_y - min.y > position2.y)
 			{
 				Debug.Log("Position: " + position2.y + " minimum: " + (max_min_y - min.y) );
 				crush = true;
