@@ -42,6 +42,7 @@ public class EnemyLaserTurret : EnemyBase {
 			AudioObject ao = MM.Get._audioManager.PlaySound(_audioLaserStart, false, transform.position);
 			ao.MultiplyVolume(_audioVolumeModifier);
 			ao._immuneToMusicBox = true;
+			AudioObject.Release(ref _audioObjectLaserLoop);
 			_audioObjectLaserLoop = MM.Get._audioManager.PlaySound(_audioLaserLoop, true, transform.position);
 			_audioObjectLaserLoop.MultiplyVolume(_audioVolumeModifier);
 			_audioObjectLaserLoop._immuneToMusicBox = true;
