@@ -166,8 +166,7 @@ public class FallingChandelier : EnemyBase {
 	}
 	
 	public override void OnTouch(ICollisionBehaviour icb, CollisionBehavior.CollisionArgs args) {
-		if(icb._type == CollisionBehavior.Type.player && icb is PlayerBase) {
-			if(!_falling && args._myCollisionBehavior._id == "Falling") {
+			if(icb._type == CollisionBehavior.Type.player && icb is PlayerBase && !_falling && args._myCollisionBehavior._id == "Falling") {
 				PlayerBase player = icb as PlayerBase;
 				int mask = Masks.Get("Collidable");
 				// Falls only if no collidable geometry lies between the chandelier and the
@@ -189,6 +188,5 @@ public class FallingChandelier : EnemyBase {
 				// The chandelier is destroyed after it damages something.
 				Kill();
 			}
-		}
 	}
 }
