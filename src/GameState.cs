@@ -270,7 +270,7 @@ public class GameState : StatefulManager
 
 	/// <summary>
 	/// Returns how many items were actually taken in, capped at the free room. The count itself
-	/// still grows by the full amount, so it can go above _maxCount. An infinite item returns 1. An
+	/// grows by that same amount. An infinite item returns 1. An
 	/// unknown type returns 0 and changes nothing.
 	/// </summary>
 	public int AcquireItem(int playerNum, BackpackItem.Type type, int count)
@@ -308,8 +308,8 @@ public class GameState : StatefulManager
 			item._isAquired = true;
 			if (!item._isInfinite)
 			{
-				actualCount = Mathf.Min(count, item._maxCount-item._count);
-				item._count += count;
+				actualCount = Mathf.Max(0, Mathf.Min(count, item._maxCount-item._count));
+				item._count += actualCount;
 			}
 			else
 			{
