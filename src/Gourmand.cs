@@ -809,8 +809,10 @@ public class Gourmand : PidBehaviour, ICollisionBehaviour, IInstanceReferencee
 
 
 
-                    // Assumes _currentOrder is not empty. A crate that reaches the mouth while the
-                    // order is cleared would index past the end.
+                    // A crate that reaches the mouth while the order is cleared is eaten without
+                    // being checked against any order.
+                    if (_currentOrder.Length == 0)
+                        return;
                     if (gfc._foodType == _currentOrder[_currentEaten])
                     {
                         if (_currentEaten == _currentOrder.Length - 1)
