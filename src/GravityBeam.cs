@@ -561,7 +561,7 @@ public class GravityBeam : MonoBehaviour, ICollisionBehaviour
 					if (_dustOneShot != null) _dustOneShot.emit = _isOn;
 					if (_streak != null) _streak.emit = _isOn;
 					
-					if (_isOn)
+					if (_isOn && _chargeEffect != null)
 					{
 						foreach (Transform t in _chargeEffect)
 						{
