@@ -35,6 +35,7 @@ public class GravityPipe : FunnelBase, IInstanceReferencee
     GameObject                      _heldObject;
     GameObject                      _graphics;
     GravityBeam                     _powerBeam;
+    int                             _pendingSpawns;
 
     [HideInInspector]
     public GravityPipe              _entrance;
@@ -104,6 +105,7 @@ public class GravityPipe : FunnelBase, IInstanceReferencee
     {
         _spawnObjects = false;
         StopAllCoroutines();
+        _pendingSpawns = 0;
         AudioObject.Release( ref _travelObject );
         // Releases each exit's loop sound and cancels each held beam that is still enabled; the
         // close sound plays only for beams cancelled here.
@@ -133,6 +135,7 @@ public class GravityPipe : FunnelBase, IInstanceReferencee
         }
 
         _spawnObjects = true;
+        _pendingSpawns += _exitPipes.Length;
         _travelObject = MM.Get._audioManager.PlaySound( _travelSound, false, this.transform.position );
 
         for( int i = 0; i < _exitPipes.Length; i++ ) {
@@ -168,6 +171,7 @@ public class GravityPipe : FunnelBase, IInstanceReferencee
 
         // The travel sound ends when the first exit reaches its spawn step.
         AudioObject.Release( ref _travelObject );
+        _pendingSpawns--;
 
         // An exit still holding an object is skipped, so one exit never holds two spawned objects.
         if( _spawnObjects && ! _exitPipes[i]._heldObject ) {
@@ -207,16 +211,16 @@ public class GravityPipe : FunnelBase, IInstanceReferencee
                 }
             }
 
-            // Only the last exit's coroutine stops spawning and dims the converter, so shorter
-            // delays on later exits can end spawning before earlier exits are served.
-            if( i == _exitPipes.Length - 1 ) {
+            // Only the last coroutine to reach its spawn step stops spawning and dims the converter,
+            // so every exit is served first.
+            if( _pendingSpawns <= 0 ) {
                 _spawnObjects = false;
                 if( _converter ) {
                     _converter.SetLit( false );
                 }
             }
         }
-        else if( _converter && _converter.Lit && i == _exitPipes.Length - 1 ) {
+        else if( _converter && _converter.Lit && _pendingSpawns <= 0 ) {
             _converter.SetLit( false );
         }
     }
