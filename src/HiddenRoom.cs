@@ -40,6 +40,7 @@ public class HiddenRoom : MonoBehaviour
                     if (boxMin.y < min.y) min.y = boxMin.y;
                     if (boxMax.x > max.x) max.x = boxMax.x;
                     if (boxMax.y > max.y) max.y = boxMax.y;
+                    if (i == -1) continue;
                     _aabbs[i] = new BVAABB();
                     // Boxes are flattened to 2D centre and half-size; z is ignored.
                     _aabbs[i]._position = new Vector3((boxMin.x+boxMax.x)*0.5f, (boxMin.y+boxMax.y)*0.5f, 0);
