@@ -170,7 +170,7 @@ public class ImageController : PidBehaviour
 		
 		// The background is only forced opaque for longer shows; with one image it fades out
 		// instead.
-		if (_images.Count > 2)
+		if (_images.Count > 1)
 		{
 			MM.Get._dialogManager.ImageBG = 1.0f;
 		}
