@@ -262,6 +262,7 @@ public class InteractableNPC : InteractableObject
 		_active = false;
 		_interactingPlayer = null;
 		_startedTalking = false;
+		_cancelInteraction = false;
 		_isIdling = true;
 		
 		ArrayList a = (ArrayList)_behaviour["IdleText"];
