@@ -71,7 +71,7 @@ public class Jumpbot : EnemyBase
 		_boxCollider.size = _aabb._extents * 2 / sca;
 		_velocity = Vector3.zero;
 		// Faces 1 when the yaw is within 90 degrees of zero, otherwise -1.
-		_direction = Mathf.DeltaAngle(transform.eulerAngles.y, 0f) < 90f ? 1f : -1f;
+		_direction = Mathf.Abs(Mathf.DeltaAngle(transform.eulerAngles.y, 0f)) < 90f ? 1f : -1f;
 		_turnCooldown = 0f;
 		_groundTime = 0f;
 		_hasPeaked = false;
