@@ -91,6 +91,8 @@ public class KamikazeSlybot : EnemyBase
 		// covers.
 		if (Physics.SphereCast(searchRay, 0.27f, _rocketLength, Masks.Get("Collidable")))
 			Kill();
+		if (!_isAlive)
+			return;
 		// Screams once per launch when a collidable lies within 15 units ahead; Kill releases it
 		// so the next launch can scream again.
 		if (_screamObject == null 
