@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class KeyHole : MonoBehaviour, IInstanceReferencee
 {
-	public EventAction.EventActionType _eventType; // Default Activate, when player puts right key in the slot
+	public EventAction.EventActionType _eventType = EventAction.EventActionType.Activate; // Default Activate, when player puts right key in the slot
 	public float _snapRadius = 3.0f;
 	public bool _fadeAwayAfterUnlock = false;
 	public AudioClip _unlockSound;
@@ -91,7 +91,7 @@ public class KeyHole : MonoBehaviour, IInstanceReferencee
 
 	private void TriggerEvent()
 	{
-		EventAction ea = new EventAction(EventAction.EventActionType.Activate);
+		EventAction ea = new EventAction(_eventType);
 		ea.parent = gameObject;
 		SendMessage("TriggerEventConnections", ea);
 		_triggered = true;
