@@ -280,7 +280,7 @@ public class LeaderboardMenu : MainMenuBase
 	{
 		this._scrollDownButton.Selected = false;
 		// Local scroll is possible while the page end stays inside the cached rows.
-		if (this._currentRankOffset + 10 < this._currentDataSet._dataElements.Length - this._currentDataSet._offset)
+		if (this._currentRankOffset + 10 < this._currentDataSet._dataElements.Length + this._currentDataSet._offset)
 		{
 			this._currentSelectedRankIndex++;
 			this.UpdateDisplayRanks(this._currentDataSet, this._currentRankOffset + 1);
@@ -615,8 +615,8 @@ public class LeaderboardMenu : MainMenuBase
 			// Backward page merge: the fetched block lies just before the cached one. New array is
 			// cached length plus the gap; fetched rows go first and cached rows are shifted by the
 			// gap. Example: cached offset 20 with 10 rows, fetched offset 10 gives gap 10, a
-			// 20-row array starting at 10, and the display offset moves up by 10 so the same ranks
-			// stay on screen.
+			// 20-row array starting at 10. The display offset is an absolute rank index, so it is
+			// left as it is and the same ranks stay on screen.
 			if (data._offset < this._currentDataSet._offset && data._offset >= this._currentDataSet._offset - this._currentDataSet._dataElements.Length)
 			{
 				int num = this._currentDataSet._offset - data._offset;
@@ -625,7 +625,6 @@ public class LeaderboardMenu : MainMenuBase
 				this._currentDataSet._dataElements.CopyTo(array, num);
 				this._currentDataSet._dataElements = array;
 				this._currentDataSet._offset = data._offset;
-				this._currentRankOffset += num;
 			}
 			else if (data._offset > this._currentDataSet._offset - data._dataElements.Length && data._offset <= this._currentDataSet._offset + this._currentDataSet._dataElements.Length)
 			{
@@ -638,7 +637,7 @@ public class LeaderboardMenu : MainMenuBase
 				// Destination index is the cached end minus the fetched rows that overlap, so
 				// overlapping rows overwrite cached ones in place. With the example above it
 				// writes at index 10.
-				data._dataElements.CopyTo(array2, this._currentDataSet._offset + this._currentDataSet._dataElements.Length - (data._dataElements.Length - num2));
+				data._dataElements.CopyTo(array2, this._currentDataSet._dataElements.Length - (data._dataElements.Length - num2));
 				this._currentDataSet._dataElements = array2;
 				// Only a forward merge refreshes _moreAfter, because only the tail of the window
 				// changed.
@@ -671,7 +670,7 @@ public class LeaderboardMenu : MainMenuBase
 		else
 		{
 			// A different view, difficulty or mode, or no cached set, discards the old window and
-			// starts from the fetched block's first row.
+			// starts from the fetched block's first row, or near the player's own entry when marked.
 			this._currentRankOffset = data._offset;
 			this._currentSelectedRankIndex = data._offset;
 			if (data._current != null && data._dataElements != null && data._dataElements.Length > 0)
@@ -685,7 +684,7 @@ public class LeaderboardMenu : MainMenuBase
 					}
 				}
 			}
-			this.UpdateDisplayRanks(data, data._offset);
+			this.UpdateDisplayRanks(data, this._currentRankOffset);
 		}
 	}
 
