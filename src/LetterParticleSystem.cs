@@ -106,9 +106,8 @@ public class LetterParticleSystem : PidBehaviour
 			p.velocity = _emitter.localVelocity + new Vector3(Random.Range(-_emitter.rndVelocity.x, _emitter.rndVelocity.x),
 			                                                  Random.Range(-_emitter.rndVelocity.y, _emitter.rndVelocity.y),
 			                                                  Random.Range(-_emitter.rndVelocity.z, _emitter.rndVelocity.z));
-			// Rotates the velocity into world space and scales it by its length again, so speed is
-			// squared.
-			p.velocity = transform.TransformDirection(p.velocity) * p.velocity.magnitude;
+			// Rotates the velocity into world space, keeping its speed.
+			p.velocity = transform.TransformDirection(p.velocity);
 			
 			p.velocity += _emitter.worldVelocity;
 			p.rotation = _startRotation;
