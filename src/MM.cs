@@ -284,9 +284,8 @@ public class MM
             // disconnect from MM
             foreach ( var mmField in typeof(MM).GetFields() )
             {
-                // This compares a field's Type to the manager instance, not to the instance's
-                // type.
-                if ( mmField.FieldType.Equals(objectInstance) )
+                // This compares a field's Type to the manager instance's type.
+                if ( mmField.FieldType.Equals(objectInstance.GetType()) )
                     mmField.SetValue(this, null);
             }
         }
