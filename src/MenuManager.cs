@@ -192,15 +192,16 @@ public class MenuManager : StaticManager
 			
 			// Deferred pops run in the same way. Each pass removes the top menu only when it was
 			// asked to close, so the menus under it are untouched until they surface.
-			while(_menusToPop.Count > 0 && _menusToPop.Contains(_menuStack.Peek()._menu))
+			while(_menusToPop.Count > 0 && _menuStack.Count > 0 && _menusToPop.Contains(_menuStack.Peek()._menu))
 			{
 				var currentMenu = _menuStack.Peek();
 				_menusToPop.Remove(currentMenu._menu);
 				PopMenu(currentMenu._menu);
 			}
 			
-			// The stack can be empty after the pending pops above. Peek would then throw, so this
-			// relies on a pending pop never emptying the stack.
+			// The stack can be empty after the pending pops above. Peek would then throw, so the
+			// update ends here in that case.
+			if(_menuStack.Count == 0) return;
 			var menu = _menuStack.Peek();
 		
 			if(!menu._initialized) 
@@ -920,9 +921,9 @@ public class MenuManager : StaticManager
 					
 					var btnString = MM.Get._controllerManager.GetCustomController(user).GetMapping(button._event).ToString();
 					
-					// A generic tag is replaced only when the bound input is a keyboard key,
-					// unless forced is set. A joystick binding leaves the tag so an icon is shown.
-					// Any string that contains _p1 or _p2 replaces every matching key.
+					// A generic tag is replaced only when the bound input is a keyboard key and
+					// forced is not set. A joystick binding, or forced, leaves the tag so an icon
+					// is shown. Any string that contains _p1 or _p2 replaces every matching key.
 					if(s.Contains("_p1") || s.Contains("_p2") || (!IsController(btnString) && !forced))
 						if(s.Contains(key))
 						{
