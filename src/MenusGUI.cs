@@ -955,7 +955,7 @@ public class TextBoxFormatter
 				// the end of the text.
 				for (int j = num2; j < text.Count - 1; j++)
 				{
-					while (this.GetLineSize(text[j], words).x >= num)
+					while (text[j]._end._word == text[j + 1]._begin._word && this.GetLineSize(text[j], words).x >= num)
 					{
 						TextBoxFormatter.Line line4 = text[j];
 						TextBoxFormatter.Line line5 = text[j + 1];
