@@ -303,6 +303,7 @@ public class MovableObject : EntityBase, IAttachablePlatform, ICollisionBehaviou
 			transform.rotation = _startRotation;
 			_aabb._position = _startPosition;
 			_speed = Vector3.zero;
+			_resetTimer = 0;
 		}
 
 		if(!_moveHorizontal)
