@@ -105,7 +105,7 @@ public class MoveablePlatform : DynamicPlatform
 
 		// Overshooting a rail end moves onto the next rail from that point, chosen by the newest
 		// beam's direction, or by MoveAngle when no beam acts.
-		if(deltaPosition.magnitude > Vector3.Distance(_newPosition, _connectedPointOne.Position)) {
+		if(Vector3.Dot(deltaPosition, _connectedPointOne.Position - _newPosition) >= 0.0f && deltaPosition.magnitude > Vector3.Distance(_newPosition, _connectedPointOne.Position)) {
 			if(_activeBeams.Count == 0) {
 				_connectedPointTwo = _connectedPointOne.GetPointAtAngle(MoveAngle);
 			} else {
@@ -118,7 +118,7 @@ public class MoveablePlatform : DynamicPlatform
 
 			deltaPosition = Vector3.Project(deltaPosition, Vector3.Normalize(_connectedPointOne.Position - _connectedPointTwo.Position));
 			_velocity = Vector3.Project(_velocity, Vector3.Normalize(_connectedPointOne.Position - _connectedPointTwo.Position));
-		} else if(deltaPosition.magnitude > Vector3.Distance(_newPosition, _connectedPointTwo.Position)) {
+		} else if(Vector3.Dot(deltaPosition, _connectedPointTwo.Position - _newPosition) >= 0.0f && deltaPosition.magnitude > Vector3.Distance(_newPosition, _connectedPointTwo.Position)) {
 			if(_activeBeams.Count == 0) {
 				_connectedPointOne = _connectedPointTwo.GetPointAtAngle(MoveAngle);
 			} else {
