@@ -169,7 +169,7 @@ public class MusicBox : EntityBase {
 		if(Physics.CheckSphere(_aabb._position, _radius, _mask))
 		{
 			Vector3 min = Vector3.zero;
-			float bestDis = _radius;
+			float bestDis = float.PositiveInfinity;
 
 			// Sixteen rays around the box find the nearest surface to push out of when
 			// overlapping.
