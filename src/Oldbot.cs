@@ -782,9 +782,9 @@ public class Oldbot : IntelligentEnemy
 		// level 03A 1
 		else if(_behaviorType == 14)
 		{
-			_commandState.AddCommand(new EnemyWalkCommand(_waypoints[0], _waypoints[0]));
+			_commandState.AddCommand(new EnemyWalkCommand(_waypoints[0], _waypoints[1]));
 			_commandState.AddCommand(new EnemyIdleCommand(_waypoints[1], -1f, EnemyIdleCommand.LookDirection.DOWN, 2f));
-			_commandState.AddCommand(new EnemyWalkCommand(_waypoints[1], _waypoints[1]));
+			_commandState.AddCommand(new EnemyWalkCommand(_waypoints[1], _waypoints[0]));
 			_commandState.AddCommand(new EnemyIdleCommand(_waypoints[0],  1f, EnemyIdleCommand.LookDirection.FRONT, 2f));
 		}
 		// level 03A 2
@@ -801,7 +801,7 @@ public class Oldbot : IntelligentEnemy
 			_commandState.AddCommand(new EnemyWalkCommand(_waypoints[0], _waypoints[1]));
 			_commandState.AddCommand(new EnemyIdleCommand(_waypoints[1],  1f, EnemyIdleCommand.LookDirection.FRONT, 3f));
 			_commandState.AddCommand(new EnemyWalkCommand(_waypoints[1], _waypoints[0]));
-			_commandState.AddCommand(new EnemyIdleCommand(_waypoints[1],  1f, EnemyIdleCommand.LookDirection.FRONT, 3f));
+			_commandState.AddCommand(new EnemyIdleCommand(_waypoints[0],  1f, EnemyIdleCommand.LookDirection.FRONT, 3f));
 		}
 		// level 03B 2
 		else if(_behaviorType == 17)
