@@ -30,6 +30,7 @@ public class OldbotInAirState : EnemyState
         this._isExiting = false;
         this._waitTimer = 0f;
         this._wasInBeamTimer = 0;
+        this._fallStart = t;
         // Levitation animation is held back while a music box is active; the enemy still floats.
         if (this._enemy._currentBeam != null || this._enemy._currentBurstBeam != null)
         {
