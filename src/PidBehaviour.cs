@@ -45,6 +45,7 @@ public class PidBehaviour : MonoBehaviour {
 		Animation[] ass = GetComponentsInChildren<Animation>();
 		if(ass != null) {
 			foreach(Animation anim in ass) {
+				if(anim == a) { continue; }
 				foreach(AnimationState s in anim) {
 					s.time += PidTimer._pausedDeltaTime;
 				}
