@@ -281,7 +281,11 @@ public class PidUIHorizontalArranger : PidUIElement, IPidUIUpdatable
 				break;
 			}
 
-			v += e._offset;
+			if (_xlock) {
+				v.y += e._offset.y;
+			} else {
+				v += e._offset;
+			}
 			
 			e._e.Position = v;
 
