@@ -304,6 +304,16 @@ public class PidUIHorizontalSelection : PidUIElement, IPidUIUpdatable
 		{
 			return;
 		}
+		if (this._buttons.Length == 0)
+		{
+			this._size = Vector2.zero;
+			this._modified = false;
+			return;
+		}
+		for (int n = 0; n < this._buttons.Length; n++)
+		{
+			this._buttons[n]._button.Scale = new Vector2(this._buttons[n]._baseScale.x * this._scale.x, this._buttons[n]._baseScale.y * this._scale.y);
+		}
 		// Requires at least one button, because the first row is seeded from _buttons[0].
 		List<PidUIHorizontalSelection.LineData> lineList = new List<PidUIHorizontalSelection.LineData>();
 		PidUIHorizontalSelection.LineData item = new PidUIHorizontalSelection.LineData();
