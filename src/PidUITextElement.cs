@@ -124,7 +124,14 @@ public class PidUITextElement : PidUIElement
 	public override float Rotation
 	{
 		get { return _rotation; }
-		set { _rotation = value; }
+		set
+		{
+			_rotation = value;
+			foreach (PidUITextLine l in _lines)
+			{
+				l.Rotation = _rotation;
+			}
+		}
 	}
 	
 	public HAlign Alignment
@@ -153,7 +160,7 @@ public class PidUITextElement : PidUIElement
 			
 			for (int i = 0; i < formatter.Lines.Length; ++i)
 			{
-				_lines[i]  = new PidUITextLine(formatter.Lines[i], Tint, _scale, Vector2.zero, _rotation, _style, _forceReplace);
+				_lines[i]  = new PidUITextLine(formatter.Lines[i], Tint, _scale, Vector2.zero, _rotation, _style, _doesTint, _forceReplace);
 			}
 			
 			UpdateArea();
