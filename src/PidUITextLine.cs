@@ -100,7 +100,7 @@ public class PidUITextLine : PidUIElement
 		set
 		{
 			_scale = value;
-			UpdateArea();
+			Regenerate();
 		}
 	}
 	
@@ -141,7 +141,7 @@ public class PidUITextLine : PidUIElement
 		set
 		{
 			_style = value;
-			UpdateArea();
+			Regenerate();
 		}
 	}
 
