@@ -745,7 +745,8 @@ public class PlayerCollision : CollisionAABB
 					if(hitInfo.point.x < p.x + bmax.x + 0.3f)
 					{
 						_colX     = -1;
-						p.x       = Mathf.Max(hitInfo.point.x - cx, p.x);
+						p.x       = Mathf.Min(hitInfo.point.x - cx, p.x);
+						_aabb._position = p + _offset;
 						_narrowHole = true;
 						return true;
 					}
@@ -756,6 +757,7 @@ public class PlayerCollision : CollisionAABB
 					{
 						_colX     = 1;
 						p.x       = Mathf.Max(hitInfo.point.x - cn, p.x);
+						_aabb._position = p + _offset;
 						_narrowHole = true;
 						return true;
 					}
