@@ -114,7 +114,7 @@ public class PlayerControlState : PlayerState
 	public IEnumerable TurnTo(Quaternion rotation)
 	{
 		_base._targetRot   = rotation;
-		while(_base._targetRot == _base.transform.rotation)
+		while(Quaternion.Angle(_base._targetRot, _base.transform.rotation) > 0f)
 		{
 			yield return new ContinueEvent();
 		}
