@@ -132,11 +132,10 @@ public class PlayerManager : TempManager
 		}
 		else if (pm == GameManager.PlayMode.GIRL)
 		{
-			person1._active = true;
-			person2._active = false;
+			person1._active = false;
+			person2._active = true;
 
-			// Order differs from BOY only in call sequence; both modes activate slot 0 and
-			// deactivate slot 1.
+			// Mirrors BOY: activates slot 1 and deactivates slot 0.
 			UpdatePlayerActiveState(person2, false, false);
 			UpdatePlayerActiveState(person1, false, false);
 		}
