@@ -31,6 +31,7 @@ public class RocketSwitch : MonoBehaviour, ICollisionBehaviour
 
 	private void SetActive(bool b)
 	{
+		bool changed = _activated != b;
 		_activated = b;
 		// Alpha 0 hides the icon when inactive.
 		_material.SetColor("_Color", b ? new Color(1, 1, 1, 1) : new Color(1, 1, 1, 0));
@@ -42,7 +43,7 @@ public class RocketSwitch : MonoBehaviour, ICollisionBehaviour
 		}
 		if (_light)
 			_light.SetActiveRecursively(_activated);
-		if (_switchLamp)
+		if (_switchLamp && changed)
 			_switchLamp.Toggle();
 	}
 
