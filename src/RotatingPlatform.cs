@@ -38,6 +38,7 @@ public class RotatingPlatform : DynamicPlatform {
 			}
 		}
 		_startRot = transform.localEulerAngles.z;
+		_rot = transform.localEulerAngles;
 		
 		_rotation = _newRotation = transform.rotation;
 		_position = _newPosition = transform.position;
