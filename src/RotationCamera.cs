@@ -45,7 +45,9 @@ public class RotationCamera : EnemyBase
 		} else {
 			_active = !_active;
 		}
-		_lightCone.SetEnabled (_active);
+		if (_lightCone) {
+			_lightCone.SetEnabled (_active);
+		}
 	}
 	
 	public override void Start()
