@@ -19,12 +19,12 @@ public class SlingshotAim:PidBehaviour
 	{
 		bool wasActive = gameObject.active;
 		
-		// Fade in only from inactive; deactivating just sets the goal, and Update hides the object
+		// Activating fades in, showing the object if it was hidden; deactivating just sets the goal, and Update hides the object
 		// once alpha reaches 0.
-		if(!wasActive && a)
+		if(a)
 		{
 			_goal = 1.0f;
-			gameObject.SetActiveRecursively(true);
+			if(!wasActive) gameObject.SetActiveRecursively(true);
 		}
 		else if(!a)
 		{
