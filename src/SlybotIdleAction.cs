@@ -68,10 +68,10 @@ public class SlybotIdleAction : EnemyAction
 			
 			_animationStartWeight = (int) idleCommand._lookDirection;
 		}
-		else if(oldCommand == null)
+		else
 		{
 			_fadeTime = 0f;
-			// The first command snaps straight to its pose with no fade.
+			// The first command, or one after a non-idle command, snaps straight to its pose with no fade.
 			_animationTargetWeight = _animationStartWeight = (int) _command._lookDirection;
 			_animationWeightTime = 1f;
 		}
@@ -168,7 +168,7 @@ public class SlybotIdleAction : EnemyAction
 				MM.Get._audioManager.PlaySound(_enemy._audioLookStart, false, _enemy._graphics.position);
 				_enemy._audioObjectLookLoop = MM.Get._audioManager.PlaySound(_enemy._audioLookLoop, true, _enemy._graphics.position);
 			}
-			else if (previousWeightTime < 1 && _animationWeightTime >= 1)
+			if (previousWeightTime < 1 && _animationWeightTime >= 1)
 			{
 				AudioObject.Release(ref _enemy._audioObjectLookLoop);
 				MM.Get._audioManager.PlaySound(_enemy._audioLookStop, false, _enemy._graphics.position);
