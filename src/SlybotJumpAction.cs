@@ -110,9 +110,13 @@ public class SlybotJumpAction : EnemyAction
 		}
 		
 		//Calculate initial velocity
+		// If the target lies higher than the launch line can reach, the angle is raised halfway
+		// between the line to the target and vertical.
+		if(Mathf.Tan(angle) * Mathf.Abs(delta.x) <= delta.y)
+		{
+			angle = (Mathf.Atan2(delta.y, Mathf.Abs(delta.x)) + Mathf.PI * 0.5f) * 0.5f;
+		}
 		float r = Mathf.Abs(delta.x) / Mathf.Cos(angle);
-		// If the target lies higher than the launch line can reach, the square root turns negative
-		// and the result is NaN.
 		float flightTime = Mathf.Sqrt((r * Mathf.Sin(angle) - delta.y) / (GRAVITY * 0.5f)) ;
 		float velocity = Mathf.Abs(delta.x) / (flightTime * Mathf.Cos(angle));
 		
