@@ -69,7 +69,7 @@ public class SlybotShootAction : EnemyAction
             }
             this._animationStartWeight = (float)stuu._lookDirection;
         }
-        else if (oldCommand == null)
+        else
         {
             this._fadeTime = 0f;
             this._animationTargetWeight = this._animationStartWeight = (float)this._command._lookDirection;
@@ -154,7 +154,7 @@ public class SlybotShootAction : EnemyAction
                 MM.Get._audioManager.PlaySound(this._enemy._audioLookStart, false, this._enemy._graphics.position);
                 this._enemy._audioObjectLookLoop = MM.Get._audioManager.PlaySound(this._enemy._audioLookLoop, true, this._enemy._graphics.position);
             }
-            else if (oldAnimWeight < 1f && this._animationWeightTime >= 1f)
+            if (oldAnimWeight < 1f && this._animationWeightTime >= 1f)
             {
                 MM.Get._audioManager.PlaySound(this._enemy._audioLookStop, false, this._enemy._graphics.position);
                 AudioObject.Release(ref this._enemy._audioObjectLookLoop);
