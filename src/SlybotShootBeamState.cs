@@ -163,7 +163,7 @@ public class SlybotShootBeamState : EnemyState
                 rightAnim.weight = downValue * normalize * trans;
 
                 // The slow blending.
-                if (_timer > 1f)
+                if (_timer - _aimingStartTimestamp > 1f)
                 {
                     _isShooting = true;
 
