@@ -173,9 +173,9 @@ public class SlybotWalkAction : EnemyAction
         }
         if (this._enemy._animation.IsPlaying("landing") && !this._enemy._isTurning)
         {
-            // Landing time is divided by 30 to get frames. Speed stays at 5.5 until frame 1, then
+            // Landing time is multiplied by 30 to get frames. Speed stays at 5.5 until frame 1, then
             // eases to 2.5 by frame 15.
-            float animTime = this._enemy._animation["landing"].time / 30f;
+            float animTime = this._enemy._animation["landing"].time * 30f;
             float landingSpeed = Mathf.Pow(Mathf.Clamp01((animTime - 1f) / 14f), 2f);
             this._enemy._speed.x = this._enemy._direction * Mathf.Lerp(5.5f, 2.5f, landingSpeed);
         }
