@@ -68,7 +68,7 @@ public class StubController : Controller {
 	{
 		if(_actualController != null && (!_allInputDisabled || button == InputLayout.Button.MENU))
 			return _actualController.GetButtonUp(button);
-		return true;
+		return false;
 	}
 	public override bool AxisEnabled(InputLayout.Axis axis)
 	{
