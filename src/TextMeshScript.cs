@@ -87,6 +87,7 @@ public class TextMeshScript : MonoBehaviour {
 		
 		color.a = 1f;
 		this.renderer.material.color = color;
+		_active = false;
 	}
 	
 	public bool Active () {
