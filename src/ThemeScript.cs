@@ -636,10 +636,11 @@ public class ThemeScript : MonoBehaviour
         }
         else
         {
-            // Nothing merged, so the first tile gets a collision-only object of its own. Removing
-            // it keeps the caller's loop making progress.
+            // Nothing merged, so the first tile, unless it was skipped above, gets a collision-only
+            // object of its own. Removing it keeps the caller's loop making progress.
             string name = GetUniqueName();
-            newGO = CreateCollsionObject(name, origObject, null);
+            if (!deleteList.Contains(origObject))
+                newGO = CreateCollsionObject(name, origObject, null);
             list.Add(origObject);
             HideObjects(name, list);
             tiles.RemoveAt(0);
