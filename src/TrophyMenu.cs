@@ -193,7 +193,7 @@ public class TrophyMenu : MainMenuBase
 			{
 				_trophies[i]._buttonItem.SelectedColor   = _trophies[i]._data.IsUnlocked() ? ColorUnlockedSelected   : ColorLockedSelected;
 				_trophies[i]._buttonItem.UnselectedColor = _trophies[i]._data.IsUnlocked() ? ColorUnlockedUnselected : ColorLockedUnselected;
-				if(_trophies[i]._data._hidden)
+				if(_trophies[i]._data._hidden && !_trophies[i]._data.IsUnlocked())
 				{
 					_trophies[i]._buttonItem.Selectable = false;
 				}		
@@ -247,8 +247,11 @@ public class TrophyMenu : MainMenuBase
 		}
 		
 		// Shows the text of the remembered selection again after the refresh.
-		_trophyDescription.Text = _trophies[_selected]._data._description;
-		_trophyName.Text = _trophies[_selected]._data._name;
+		if(_trophies[_selected]._visible && _trophies[_selected]._data != null)
+		{
+			_trophyDescription.Text = _trophies[_selected]._data._description;
+			_trophyName.Text = _trophies[_selected]._data._name;
+		}
 	}
 
 	/// <summary>
