@@ -130,17 +130,18 @@ public class UserManager : StaticManager
 	
 	public override void Reset()
 	{
+		User[] oldUsers = _users;
 		_users = new User[NumUsers];
 		for (int i = 0; i < NumUsers; i++)
 		{
-			if (_users[i]._lock && OnUserStatusUpdate!=null)
+			if (oldUsers != null && oldUsers[i]._lock && OnUserStatusUpdate!=null)
 			{
 				OnUserStatusUpdate(i,LoginProgress.LoggedOut);
 			}
 
-			if (_users[i]._callback != null && _users[i]._lock)
+			if (oldUsers != null && oldUsers[i]._callback != null && oldUsers[i]._lock)
 			{
-				_users[i]._callback(i,LoginProgress.LoggedOut);
+				oldUsers[i]._callback(i,LoginProgress.LoggedOut);
 			}
 			
 			_users[i]._index = i;
