@@ -64,7 +64,7 @@ public class Suckbot : EnemyBase
 		
 		// Only the spawn facing is read; rotation is then reset so facing is carried by _direction
 		// and the clips alone.
-		if(Mathf.DeltaAngle(transform.eulerAngles.y, 0.0f) < 90.0f)
+		if(Mathf.Abs(Mathf.DeltaAngle(transform.eulerAngles.y, 0.0f)) < 90.0f)
 		{
 			transform.rotation = Quaternion.identity;
 			_direction = 1.0f;
