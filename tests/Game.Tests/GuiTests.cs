@@ -9,6 +9,8 @@ public class GuiTests
 		GuiHelpers.BootIntoEmptyLevel();
 		GuiHelpers.MainCamera();
 		Actor ken = GuiHelpers.Npc("Ken", new Vector3(-2.0f, 0.0f, 0.0f));
+		// Ken is animated: enter, listen and exit clips take him back to his idle loop after the talk.
+		ken._animation = Assets.Clips(ken.gameObject, 0.5f, "normal_enter_dialog", "normal_exit_dialog", "normal_idle_dialog", "normal_listen_dialog", "normal_talk_dialog");
 		Actor guard = GuiHelpers.Npc("Guard", new Vector3(2.0f, 0.0f, 0.0f));
 		DialogController dialog = Assets.Dialog(new GameObject("Dialog"),
 			"{ \"script\": [ { \"npc\": 0, \"text\": \"test_dialog_01\" }, { \"npc\": 1, \"text\": \"test_dialog_02\" } ] }", new Actor[] { ken, guard });
@@ -33,6 +35,8 @@ public class GuiTests
 		Assert.False(dialog.WasAborted);
 		Engine.RunFrames(30);
 		Assert.False(StoryHelpers.Drawn("Good morning to you."));
+		Assert.True(ken._idle);
+		Assert.True(ken._animation.IsPlaying("normal_idle_dialog"));
 		Assert.Empty(Engine.Errors);
 	}
 
