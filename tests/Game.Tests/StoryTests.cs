@@ -59,6 +59,8 @@ public class StoryTests : System.IDisposable
 		Engine.RunFrames(2);
 		Assert.Equal(PlayerStateID.OnGround, player._currentState);
 		Assert.Empty(Engine.GuiText);
+		// Back to idling, the NPC mutters its idle line again.
+		Room.RunUntil(() => StoryHelpers.Drawn("Hmm, hmm."), 900);
 
 		Engine.RunFrames(60);
 		Engine.Press(KeyCode.S);
