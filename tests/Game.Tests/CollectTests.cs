@@ -351,6 +351,8 @@ public class CollectTests : System.IDisposable
 			Collect.QuestItem(root, 53, new Vector3(3.5f, 0.8f, 0f), "RobotLimb", false);
 			Collect.Item(root, "_Prefabs/BackpackItemPickup", 54, new Vector3(4.5f, 0.8f, 0f), BackpackItem.Type.Bomb, 5);
 			Collect.SecretArea(root, 55, new Vector3(5.5f, 1f, 0f), GameManager.Statistic.SECRET_ROOMS);
+			// A bag of gravel (its count hidden) holds two: the backpack takes one, the other stays.
+			Collect.Item(root, "_Prefabs/BackpackItemPickup", 56, new Vector3(5.5f, 0.8f, 0f), BackpackItem.Type.BagOfGravel, 2);
 		});
 		PlayerBase player = Room.NewGame();
 		Engine.Hold(KeyCode.RightArrow, true);
@@ -373,6 +375,7 @@ public class CollectTests : System.IDisposable
 		BackpackItemPickup rest = (BackpackItemPickup)Object.FindObjectOfType(typeof(BackpackItemPickup));
 		Assert.NotSame(stack, rest);
 		Assert.Equal(2, rest._count);
+		Assert.Contains(Object.FindObjectsOfType(typeof(BackpackItemPickup)), p => ((BackpackItemPickup)p)._itemType == BackpackItem.Type.BagOfGravel && ((BackpackItemPickup)p)._count == 1);
 		Assert.Equal(1, Room.Player._backpack._starCount);
 		Assert.Equal(1f, MM.Get._gameManager.GetStatistic(GameManager.Statistic.SECRET_ROOMS));
 		Assert.Empty(Engine.Errors);
