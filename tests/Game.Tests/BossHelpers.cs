@@ -365,7 +365,7 @@ public static class BossHelpers
 	/// The Crook's lair: the cinematic with its look zone (x 3 to 4) and shoot zone (x 6 to 7), the look and
 	/// shooting spots, the spline he comes down along, its camera effects, the players' wake-up clip (3 s) and the
 	/// conversation (one line); and the Crook, drawn at fifteen times his model's size, with his clips (1 s), his two
-	/// collisions, his bones, the funnel under his lid (its mouth opens upward), his lifebar, camera effects, paths,
+	/// collisions (the second below the first), his bones, the funnel under his lid (its mouth opens upward), his lifebar, camera effects, paths,
 	/// the spots he shoots from and spawns at, his bombs, bullets and minions.
 	/// </summary>
 	public static void CrookLair(GameObject root)
@@ -389,7 +389,7 @@ public static class BossHelpers
 			GameObject collision = Assets.Child(g, name);
 			collision.layer = LayerMask.NameToLayer("CollisionBehaviour");
 			collision.AddComponent<MeshCollider>().sharedMesh = new Mesh();
-			collision.GetComponent<MeshCollider>().sharedMesh.bounds = new Bounds(Vector3.zero, Vector3.one * 0.1f);
+			collision.GetComponent<MeshCollider>().sharedMesh.bounds = new Bounds(name == "Collision" ? Vector3.zero : Vector3.down * 0.12f, Vector3.one * 0.1f);
 			collision.AddComponent<CollisionBehavior>();
 		}
 		string hips = "Graphics/crook_Root/crook_Hips";

@@ -117,6 +117,10 @@ public class BossTests
 		Engine.Hold(KeyCode.RightArrow, false);
 		Room.RunUntil(() => MM.Get._gameState.GetFlag("crook_active"), 900);
 		Assert.Equal(0, MM.Get._gameState._backPacks[0].GetByType(BackpackItem.Type.Bomb)._count);
+		// His second collider, below his body, stops a grape as the first does.
+		GravityGrape grape = BossHelpers.Throw(player);
+		BossHelpers.Reach(grape, crook.transform.Find("Graphics/Collision2").collider);
+		Room.RunUntil(() => grape == null, 5);
 
 		// A bomb opens his head; grapes into it hurt him.
 		BossHelpers.BombAt(crook.transform.position);
