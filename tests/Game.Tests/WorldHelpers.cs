@@ -39,6 +39,22 @@ public static class WorldHelpers
 		return events;
 	}
 
+	/// <summary>An exit pipe of a gravity pipe entrance, pointing down, that gives out gravity beams.</summary>
+	public static GravityPipe ExitPipe(GameObject root, string name, Vector3 position)
+	{
+		GameObject exit = Template(root, name, position);
+		exit.transform.rotation = Quaternion.LookRotation(Vector3.down, Vector3.forward);
+		Assets.Child(exit, "_Graphics", position);
+		GravityPipe pipe = exit.AddComponent<GravityPipe>();
+		pipe._eatsGrapes = false;
+		pipe._spawnObject = (GameObject)Resources.Load("_Prefabs/Items/GravityBeam");
+		pipe._exitPipes = new GravityPipe[0];
+		pipe._delays = new GravityPipe.Delay[0];
+		Assets.Sounds(pipe);
+		pipe._idleSound = new AudioClip[0];
+		return pipe;
+	}
+
 	/// <summary>The zone around the start, which starts the level's music (landing_MUS) and ambience (wind_AMB).</summary>
 	public static void StartAudio(GameObject root)
 	{

@@ -148,29 +148,22 @@ public class WorldTests
 		Fresh.Start();
 		Room.Register(Room.Landing, root =>
 		{
-			// The exit pipe high up at x 8, pointing down; the entrance at x 3, its mouth facing the boy.
-			GameObject exit = WorldHelpers.Template(root, "PipeExit", new Vector3(8f, 6f, 0f));
-			exit.transform.rotation = Quaternion.LookRotation(Vector3.down, Vector3.forward);
-			Assets.Child(exit, "_Graphics", new Vector3(8f, 6f, 0f));
-			GravityPipe exitPipe = exit.AddComponent<GravityPipe>();
-			exitPipe._eatsGrapes = false;
-			exitPipe._spawnObject = (GameObject)Resources.Load("_Prefabs/Items/GravityBeam");
+			// The exit pipes high up at x 8 and x 11, the second with a shorter wait; the entrance at x 3, its mouth
+			// facing the boy.
+			GravityPipe exitPipe = WorldHelpers.ExitPipe(root, "PipeExit", new Vector3(8f, 6f, 0f));
+			GravityPipe otherExit = WorldHelpers.ExitPipe(root, "PipeExit2", new Vector3(11f, 6f, 0f));
 			GameObject entrance = WorldHelpers.Template(root, "PipeEntrance", new Vector3(3f, 1f, 0f));
 			entrance.transform.rotation = Quaternion.LookRotation(Vector3.left, Vector3.up);
 			Assets.Child(entrance, "_Graphics", new Vector3(3f, 1f, 0f));
 			GravityPipe entrancePipe = entrance.AddComponent<GravityPipe>();
-			entrancePipe._exitPipes = new GravityPipe[] { exitPipe };
-			GravityPipe.Delay delay = new GravityPipe.Delay();
-			delay._toConverter = 0.5f;
-			delay._toExit = 0.5f;
-			entrancePipe._delays = new GravityPipe.Delay[] { delay };
-			exitPipe._exitPipes = new GravityPipe[0];
-			exitPipe._delays = new GravityPipe.Delay[0];
-			foreach (GravityPipe pipe in new GravityPipe[] { exitPipe, entrancePipe })
+			entrancePipe._exitPipes = new GravityPipe[] { exitPipe, otherExit };
+			entrancePipe._delays = new GravityPipe.Delay[]
 			{
-				Assets.Sounds(pipe);
-				pipe._idleSound = new AudioClip[0];
-			}
+				new GravityPipe.Delay { _toConverter = 0.5f, _toExit = 0.5f },
+				new GravityPipe.Delay { _toConverter = 0.5f, _toExit = 0.25f },
+			};
+			Assets.Sounds(entrancePipe);
+			entrancePipe._idleSound = new AudioClip[0];
 		});
 		Room.NewGame();
 		MM.Get._gameState.AcquireItem(0, BackpackItem.Type.GravityBeam, 1);
@@ -181,9 +174,12 @@ public class WorldTests
 		Room.RunUntil(() => GravityGrape._ALL_GRAPES.Count == 0, 60);
 		Assert.Equal(0, Assert.Single(GravityBeam._ALL_BEAMS)._ownerID);
 
-		// A second later the exit holds a beam of the pipe's own, out of its mouth and pointing its way.
-		Room.RunUntil(() => GravityBeam._ALL_BEAMS.Count == 2, 90);
-		GravityBeam beam = GravityBeam._ALL_BEAMS[1];
+		// A second later each exit holds a beam of the pipe's own (the second's first), out of its mouth and pointing
+		// its way.
+		Room.RunUntil(() => GravityBeam._ALL_BEAMS.Count == 3, 90);
+		GravityPipe other = Room.Copy("PipeExit2").GetComponent<GravityPipe>();
+		Assert.Same(GravityBeam._ALL_BEAMS[1].gameObject, other.HeldObject);
+		GravityBeam beam = GravityBeam._ALL_BEAMS[2];
 		GravityPipe exit = Room.Copy("PipeExit").GetComponent<GravityPipe>();
 		Assert.Equal(-1, beam._ownerID);
 		Assert.Same(beam.gameObject, exit.HeldObject);
