@@ -40,6 +40,24 @@ public class WorldTests
 	}
 
 	[Fact]
+	public void ARotatingPlatformPlacedTiltedKeepsItsTilt()
+	{
+		Fresh.Start();
+		Room.Register(Room.Landing, root =>
+		{
+			// A platform at x 6 tilted by 30 degrees, that does not turn until it is activated.
+			GameObject platform = WorldHelpers.Template(root, "Platform", new Vector3(6f, 2f, 0f));
+			platform.transform.rotation = Quaternion.Euler(0f, 0f, 30f);
+			WorldHelpers.Collision(platform, new Vector3(6f, 2f, 0f), new Vector3(3f, 0.5f, 2f), "MovingPlatform");
+			platform.AddComponent<RotatingPlatform>();
+		});
+		Room.NewGame();
+		Engine.RunFrames(2);
+		Assert.Equal(30f, Room.Copy("Platform").transform.eulerAngles.z, 3);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
 	public void TheDoorOpensWhenTheLeverIsPulledWithTheCrateOnThePressureButton()
 	{
 		Fresh.Start();
