@@ -13,8 +13,8 @@ public class EnemyTests
 		Fresh.Start();
 		Room.Register(Room.Landing, root =>
 		{
-			// Walk to B, look up there for 4 s, walk back, look ahead at A.
-			EnemyHelpers.Patrol(root, 1, 6f, 12f);
+			// Behaviour type 14: walk to B, look down there for 2 s, walk back, look ahead at A.
+			EnemyHelpers.Patrol(root, 14, 6f, 12f);
 			// A bump half its height on the way, which it steps over both ways without being crushed.
 			PlayerHelpers.Block(root, 8.8f, 9.2f, 0f, 1.4f);
 		});
