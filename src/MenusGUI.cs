@@ -109,19 +109,19 @@ public class SimpleFader : ICustomFader
 	public void Render(float t)
 	{
 		// Ease-out curve: t = 0.5 gives 0.75, so the fade-in is mostly finished by the midpoint.
-		float num = 1f - Mathf.Pow(1f - t, 2f);
+		float eased = 1f - Mathf.Pow(1f - t, 2f);
 		SimpleFader.Component[] components = this._components;
 		for (int i = 0; i < components.Length; i++)
 		{
 			SimpleFader.Component component = components[i];
 			Color originalColor = component._originalColor;
-			originalColor.a *= num;
+			originalColor.a *= eased;
 			component._element.Tint = originalColor;
 			component._element.Scale = component._originalScale;
 			// Components start displaced by their random offset and slide back to their original
-			// centre as num reaches 1; Size * 0.5 turns the stored centre back into a top-left
+			// centre as eased reaches 1; Size * 0.5 turns the stored centre back into a top-left
 			// position.
-			component._element.Position = component._originalPos + component._offset * (1f - num) - component._element.Size * 0.5f;
+			component._element.Position = component._originalPos + component._offset * (1f - eased) - component._element.Size * 0.5f;
 			// Elements with near-zero scaled area are skipped rather than drawn.
 			if (component._element.Scale.x * component._element.Scale.y > 0.001f)
 			{
@@ -167,45 +167,44 @@ public class SimpleFader : ICustomFader
 	/// </summary>
 	public static ICollection<PidUIElement> Split(ICollection<PidUIElement> items)
 	{
-		PidUIElement[][] array = new PidUIElement[items.Count][];
-		int num = 0;
-		int num2 = 0;
-		bool flag = false;
+		PidUIElement[][] parts = new PidUIElement[items.Count][];
+		int index = 0;
+		int totalCount = 0;
+		bool anySplit = false;
 		foreach (PidUIElement current in items)
 		{
-			array[num] = current.Split();
-			if (array[num] != null)
+			parts[index] = current.Split();
+			if (parts[index] != null)
 			{
-				flag = true;
-				num2 += array[num].Length;
+				anySplit = true;
+				totalCount += parts[index].Length;
 			}
 			else
 			{
-				array[num] = new PidUIElement[]
+				parts[index] = new PidUIElement[]
 				{
 					current
 				};
-				num2++;
+				totalCount++;
 			}
-			num++;
+			index++;
 		}
-		PidUIElement[] array2 = new PidUIElement[num2];
-		int num3 = 0;
-		PidUIElement[][] array3 = array;
-		for (int i = 0; i < array3.Length; i++)
+		PidUIElement[] result = new PidUIElement[totalCount];
+		int offset = 0;
+		for (int i = 0; i < parts.Length; i++)
 		{
-			PidUIElement[] array4 = array3[i];
-			if (array4 != null)
+			PidUIElement[] itemParts = parts[i];
+			if (itemParts != null)
 			{
-				array4.CopyTo(array2, num3);
-				num3 += array4.Length;
+				itemParts.CopyTo(result, offset);
+				offset += itemParts.Length;
 			}
 		}
-		if (!flag)
+		if (!anySplit)
 		{
 			return items;
 		}
-		return array2;
+		return result;
 	}
 }
 
@@ -352,7 +351,7 @@ public class TableMenu : MainMenuBase
 			if (this._selectableTable)
 			{
 				List<PidUIMenuButton> list = new List<PidUIMenuButton>();
-				int num = 0;
+				int buttonIndex = 0;
 				TableEntry[] table = this._table;
 				for (int i = 0; i < table.Length; i++)
 				{
@@ -369,13 +368,13 @@ public class TableMenu : MainMenuBase
 						if (tableEntry._custom != null)
 						{
 							pidUIMenuButton.Custom = tableEntry._custom;
-							num++;
+							buttonIndex++;
 						}
 						else
 						{
 							// The boxed int is cast back in OnOptionSelected; _custom must
 							// therefore be an int there, or that cast throws.
-							pidUIMenuButton.Custom = num++;
+							pidUIMenuButton.Custom = buttonIndex++;
 						}
 						list.Add(pidUIMenuButton);
 					}
@@ -439,14 +438,14 @@ public class TableMenu : MainMenuBase
 		{
 			PidUIHorizontalSelection pidUIHorizontalSelection = pidUIVerticalArranger.AddElement<PidUIHorizontalSelection>(MainMenuBase.DefaultHorizontalMenu(0.7f));
 			pidUIHorizontalSelection.OnCancelled += new PidUIMenuButton.MenuCallback(this.OnCancelled);
-			int num2 = 0;
+			int optionIndex = 0;
 			string[] options = this._options;
 			for (int k = 0; k < options.Length; k++)
 			{
 				string text = options[k];
-				PidUIMenuButton pidUIMenuButton2 = pidUIHorizontalSelection.AddButton(text, new PidUIMenuButton.MenuCallback(this.OnOptionSelected), num2++);
-				// num2 has already been incremented, so num2 - 1 is this option's index.
-				if (num2 - 1 == this._result)
+				PidUIMenuButton pidUIMenuButton2 = pidUIHorizontalSelection.AddButton(text, new PidUIMenuButton.MenuCallback(this.OnOptionSelected), optionIndex++);
+				// optionIndex has already been incremented, so optionIndex - 1 is this option's index.
+				if (optionIndex - 1 == this._result)
 				{
 					pidUIHorizontalSelection.SetSelection(pidUIMenuButton2, null);
 				}
@@ -693,20 +692,20 @@ public class TextBoxFormatter
 	{
 		get
 		{
-			float num = 0f;
+			float maxWidth = 0f;
 			if (this._linesLocations != null && this._linesLocations.Length > 0)
 			{
 				Rect[] linesLocations = this._linesLocations;
 				for (int i = 0; i < linesLocations.Length; i++)
 				{
 					Rect rect = linesLocations[i];
-					if (rect.width > num)
+					if (rect.width > maxWidth)
 					{
-						num = rect.width;
+						maxWidth = rect.width;
 					}
 				}
 			}
-			return num;
+			return maxWidth;
 		}
 	}
 
@@ -848,7 +847,7 @@ public class TextBoxFormatter
 		text.Clear();
 		TextBoxFormatter.Line item;
 		item = default(TextBoxFormatter.Line);
-		float num = 0f;
+		float height = 0f;
 		item._begin._word = min;
 		for (int i = min; i < min + n; i++)
 		{
@@ -859,7 +858,7 @@ public class TextBoxFormatter
 			{
 				item._end._word = i;
 				text.Add(item);
-				num += this.GetLineSize(item, words).y;
+				height += this.GetLineSize(item, words).y;
 				item._begin._word = i + 1;
 				item._end._word = i + 1;
 			}
@@ -868,7 +867,7 @@ public class TextBoxFormatter
 				Vector2 lineSize = this.GetLineSize(item, words);
 				// Adding word i made the line too wide or too tall, so the line ends before it and
 				// word i starts the next line.
-				if (lineSize.x > this._maxWidth || num + lineSize.y > this._maxHeight)
+				if (lineSize.x > this._maxWidth || height + lineSize.y > this._maxHeight)
 				{
 					item._end._word = i;
 					// Nothing fits even on an empty line, so the text cannot be laid out inside
@@ -878,13 +877,13 @@ public class TextBoxFormatter
 						return true;
 					}
 					text.Add(item);
-					num += this.GetLineSize(item, words).y;
+					height += this.GetLineSize(item, words).y;
 					item._begin._word = i;
 					item._end._word = i + 1;
 					lineSize = this.GetLineSize(item, words);
 					// The word that was carried over has to fit on its own line too, or the text
 					// overflows.
-					if (lineSize.x > this._maxWidth || num + lineSize.y > this._maxHeight)
+					if (lineSize.x > this._maxWidth || height + lineSize.y > this._maxHeight)
 					{
 						return true;
 					}
@@ -900,27 +899,27 @@ public class TextBoxFormatter
 
 	private void Optimize(string[] words, List<TextBoxFormatter.Line> text)
 	{
-		float num;
+		float maxWidth;
 		while (true)
 		{
-			num = 0f;
-			int num2 = -1;
-			float num3 = 0f;
+			maxWidth = 0f;
+			int widestLine = -1;
+			float totalHeight = 0f;
 			for (int i = 0; i < text.Count; i++)
 			{
 				Vector2 lineSize = this.GetLineSize(text[i], words);
-				if (lineSize.x > num)
+				if (lineSize.x > maxWidth)
 				{
-					num = lineSize.x;
-					num2 = i;
+					maxWidth = lineSize.x;
+					widestLine = i;
 				}
-				num3 += lineSize.y;
+				totalHeight += lineSize.y;
 			}
-			if (num / num3 < this._preferredRatio || num2 == -1 || text[num2]._end._word == text[num2]._begin._word + 1)
+			if (maxWidth / totalHeight < this._preferredRatio || widestLine == -1 || text[widestLine]._end._word == text[widestLine]._begin._word + 1)
 			{
 				return;
 			}
-			TextBoxFormatter.Line line = text[num2];
+			TextBoxFormatter.Line line = text[widestLine];
 			// When the widest line ends just before a hard break, its last word is moved onto a
 			// new line of its own instead of being shifted down, so the break stays where it was.
 			if (line._end._word + 1 < words.Length && words[line._end._word] == "\n")
@@ -931,14 +930,14 @@ public class TextBoxFormatter
 				Vector2 lineSize2 = this.GetLineSize(line2, words);
 				// Adding a line must not push total height past _maxHeight; if it would, the
 				// current layout is kept as it is.
-				if (lineSize2.y + num3 > this._maxHeight)
+				if (lineSize2.y + totalHeight > this._maxHeight)
 				{
 					return;
 				}
-				TextBoxFormatter.Line line3 = text[num2];
+				TextBoxFormatter.Line line3 = text[widestLine];
 				line3._end._word--;
-				text[num2] = line3;
-				text.Insert(num2 + 1, line2);
+				text[widestLine] = line3;
+				text.Insert(widestLine + 1, line2);
 			}
 			else
 			{
@@ -953,9 +952,9 @@ public class TextBoxFormatter
 				// From the widest line downward, each line that is still at least the old maximum
 				// width hands its last word to the start of the next line, so words flow toward
 				// the end of the text.
-				for (int j = num2; j < text.Count - 1; j++)
+				for (int j = widestLine; j < text.Count - 1; j++)
 				{
-					while (text[j]._end._word == text[j + 1]._begin._word && this.GetLineSize(text[j], words).x >= num)
+					while (text[j]._end._word == text[j + 1]._begin._word && this.GetLineSize(text[j], words).x >= maxWidth)
 					{
 						TextBoxFormatter.Line line4 = text[j];
 						TextBoxFormatter.Line line5 = text[j + 1];
@@ -969,7 +968,7 @@ public class TextBoxFormatter
 				// starts empty at the end of the last line and grows backward one word at a time.
 				TextBoxFormatter.Line item = text[text.Count - 1];
 				item._end._word = (item._begin._word = item._end._word);
-				while (this.GetLineSize(text[text.Count - 1], words).x >= num)
+				while (this.GetLineSize(text[text.Count - 1], words).x >= maxWidth)
 				{
 					TextBoxFormatter.Line line6 = text[text.Count - 1];
 					item._begin._word--;
@@ -980,7 +979,7 @@ public class TextBoxFormatter
 				{
 					// If the new trailing line would exceed _maxHeight, its words are given back
 					// to the last line and optimizing stops.
-					if (this.GetLineSize(item, words).y + num3 > this._maxHeight)
+					if (this.GetLineSize(item, words).y + totalHeight > this._maxHeight)
 					{
 						TextBoxFormatter.Line line7 = text[text.Count - 1];
 						line7._end._word = item._end._word;
@@ -1002,12 +1001,12 @@ public class TextBoxFormatter
 		// Lines are stacked from y = 0 using each line's measured height. Height relies on this
 		// order: last yMin plus last height, minus first yMin.
 		this._linesLocations = new Rect[this._linesTexts.Length];
-		float num = 0f;
+		float y = 0f;
 		for (int i = 0; i < this._linesLocations.Length; i++)
 		{
 			Vector2 lineSize = this.GetLineSize(this._linesTexts[i]);
-			this._linesLocations[i] = new Rect(0f, num, lineSize.x, lineSize.y);
-			num += lineSize.y;
+			this._linesLocations[i] = new Rect(0f, y, lineSize.x, lineSize.y);
+			y += lineSize.y;
 		}
 	}
 
