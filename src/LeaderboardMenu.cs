@@ -177,12 +177,12 @@ public class LeaderboardMenu : MainMenuBase
 		this._scrollDownButton = new PidUIMenuButton(new PidUITextureRect(null, Color.clear, new Rect(0f, 0f, 0f, 0f)));
 		this._scrollDownButton.OnSelect += new PidUIMenuButton.MenuCallback(this.OnScrollDown);
 		pidUIVerticalArranger.AddElement<PidUIHorizontalArranger>(this.MakeRow(MainMenuBase.DefaultTextElement(LeaderboardMenu.GetString("leaderboard_rank"), 0.6f), MainMenuBase.DefaultTextElement(LeaderboardMenu.GetString("leaderboard_name"), 0.6f), MainMenuBase.DefaultTextElement(LeaderboardMenu.GetString("leaderboard_time"), 0.6f)));
-		this._rowRanks = new PidUITextElement[10];
-		this._rowNames = new PidUITextElement[10];
-		this._rowTimes = new PidUITextElement[10];
-		this._rowButtons = new PidUIMenuButton[10];
+		this._rowRanks = new PidUITextElement[NUMROWS];
+		this._rowNames = new PidUITextElement[NUMROWS];
+		this._rowTimes = new PidUITextElement[NUMROWS];
+		this._rowButtons = new PidUIMenuButton[NUMROWS];
 		PidUIVerticalArranger pidUIVerticalArranger2 = pidUIVerticalArranger.AddElement<PidUIVerticalArranger>(new PidUIVerticalArranger(new Rect(0f, 0f, -1f, -1f), 5f, PidUIVerticalArranger.HAlign.LEFT, PidUIVerticalArranger.VAlign.COMPRESS_TOP));
-		for (int i = 0; i < 10; i++)
+		for (int i = 0; i < NUMROWS; i++)
 		{
 			this._rowRanks[i] = MainMenuBase.DefaultTextElement((i + 1).ToString(), 0.6f, Color.white);
 			// Placeholder text only; UpdateDisplayRanks in this method overwrites or clears every
@@ -231,17 +231,17 @@ public class LeaderboardMenu : MainMenuBase
 	{
 		// Row index plus page start gives the absolute rank index; subtracting the window offset
 		// turns it into an array index.
-		int num = (int)b.Custom + this._currentRankOffset;
+		int index = (int)b.Custom + this._currentRankOffset;
 		if (this._currentDataSet == null)
 		{
 			return;
 		}
-		num -= this._currentDataSet._offset;
-		if (num > this._currentDataSet._dataElements.Length)
+		index -= this._currentDataSet._offset;
+		if (index > this._currentDataSet._dataElements.Length)
 		{
 			return;
 		}
-		this.OpenStatistics(this._currentDataSet._dataElements[num], c);
+		this.OpenStatistics(this._currentDataSet._dataElements[index], c);
 	}
 
 	private void OnScrollUp(PidUIMenuButton b, Controller c)
@@ -260,15 +260,15 @@ public class LeaderboardMenu : MainMenuBase
 			this._currentRankOffset--;
 			// At the window start, fetch up to RetrieveElementCount rows just before it; the count
 			// is capped by the current offset so the request never reaches below rank index 0.
-			this.GetRankData(Mathf.Max(0, this._currentDataSet._offset - 10), Mathf.Min(this._currentDataSet._offset, 10), this._currentDataSet._view, this._currentDataSet._difficulty, this._currentDataSet._mode);
+			this.GetRankData(Mathf.Max(0, this._currentDataSet._offset - RetrieveElementCount), Mathf.Min(this._currentDataSet._offset, RetrieveElementCount), this._currentDataSet._view, this._currentDataSet._difficulty, this._currentDataSet._mode);
 		}
 		else
 		{
 			// Nothing more above: keep the highlight on a visible row and take focus back from the
 			// invisible scroll button.
-			this._currentSelectedRankIndex = Mathf.Clamp(this._currentSelectedRankIndex, this._currentRankOffset, this._currentRankOffset + 10 - 1);
+			this._currentSelectedRankIndex = Mathf.Clamp(this._currentSelectedRankIndex, this._currentRankOffset, this._currentRankOffset + NUMROWS - 1);
 			b.Selected = false;
-			for (int i = 0; i < 10; i++)
+			for (int i = 0; i < NUMROWS; i++)
 			{
 				this._rowButtons[i].Selected = false;
 			}
@@ -280,7 +280,7 @@ public class LeaderboardMenu : MainMenuBase
 	{
 		this._scrollDownButton.Selected = false;
 		// Local scroll is possible while the page end stays inside the cached rows.
-		if (this._currentRankOffset + 10 < this._currentDataSet._dataElements.Length + this._currentDataSet._offset)
+		if (this._currentRankOffset + NUMROWS < this._currentDataSet._dataElements.Length + this._currentDataSet._offset)
 		{
 			this._currentSelectedRankIndex++;
 			this.UpdateDisplayRanks(this._currentDataSet, this._currentRankOffset + 1);
@@ -290,13 +290,13 @@ public class LeaderboardMenu : MainMenuBase
 			this._currentSelectedRankIndex++;
 			this._currentRankOffset++;
 			// The next fetch starts right after the last cached row so LoadRankData can append it.
-			this.GetRankData(this._currentDataSet._offset + this._currentDataSet._dataElements.Length, 10, this._currentDataSet._view, this._currentDataSet._difficulty, this._currentDataSet._mode);
+			this.GetRankData(this._currentDataSet._offset + this._currentDataSet._dataElements.Length, RetrieveElementCount, this._currentDataSet._view, this._currentDataSet._difficulty, this._currentDataSet._mode);
 		}
 		else
 		{
-			this._currentSelectedRankIndex = Mathf.Clamp(this._currentSelectedRankIndex, this._currentRankOffset, this._currentRankOffset + 10 - 1);
+			this._currentSelectedRankIndex = Mathf.Clamp(this._currentSelectedRankIndex, this._currentRankOffset, this._currentRankOffset + NUMROWS - 1);
 			b.Selected = false;
-			for (int i = 0; i < 10; i++)
+			for (int i = 0; i < NUMROWS; i++)
 			{
 				this._rowButtons[i].Selected = false;
 			}
@@ -306,34 +306,34 @@ public class LeaderboardMenu : MainMenuBase
 
 	private void OpenStatistics(LeaderboardMenu.RankData rankData, Controller c)
 	{
-		TableMenu.TableEntry[] array;
+		TableMenu.TableEntry[] entries;
 		if (rankData._stats != null)
 		{
-			array = new TableMenu.TableEntry[12];
+			entries = new TableMenu.TableEntry[12];
 			// Only BOY_AND_GIRL counts as co-op and only Hard as hard; every other value is shown
 			// as single-player or normal.
-			array[0] = new TableMenu.TableEntry(MainMenuBase.GetString("item_play_mode"), (this._currentDataSet._mode != GameManager.PlayMode.BOY_AND_GIRL) ? MainMenuBase.GetString("item_singleplayer") : MainMenuBase.GetString("item_coop"));
-			array[1] = new TableMenu.TableEntry(MainMenuBase.GetString("item_difficulty"), (this._currentDataSet._difficulty != GameManager.Difficulty.Hard) ? MainMenuBase.GetString("item_difficulty_normal") : MainMenuBase.GetString("item_difficulty_hard"));
-			array[2] = new TableMenu.TableEntry(string.Empty, string.Empty);
+			entries[0] = new TableMenu.TableEntry(MainMenuBase.GetString("item_play_mode"), (this._currentDataSet._mode != GameManager.PlayMode.BOY_AND_GIRL) ? MainMenuBase.GetString("item_singleplayer") : MainMenuBase.GetString("item_coop"));
+			entries[1] = new TableMenu.TableEntry(MainMenuBase.GetString("item_difficulty"), (this._currentDataSet._difficulty != GameManager.Difficulty.Hard) ? MainMenuBase.GetString("item_difficulty_normal") : MainMenuBase.GetString("item_difficulty_hard"));
+			entries[2] = new TableMenu.TableEntry(string.Empty, string.Empty);
 			// Scores hold milliseconds; divided by 1000 to get seconds for FormatTime.
-			array[3] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_time"), PidTimer.FormatTime(rankData._score / 1000f));
+			entries[3] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_time"), PidTimer.FormatTime(rankData._score / 1000f));
 			// These lookups need every listed statistic in the dictionary; a missing key throws
 			// KeyNotFoundException.
-			array[4] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_defeated"), ((int)rankData._stats._statistics[GameManager.Statistic.TIMES_DIED]).ToString());
-			array[5] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_items"), ((int)rankData._stats._statistics[GameManager.Statistic.ITEMS_USED]).ToString());
-			array[6] = new TableMenu.TableEntry(string.Empty, string.Empty);
-			array[7] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_air_time"), PidTimer.FormatTime(rankData._stats._statistics[GameManager.Statistic.AIR_TIME]));
-			array[8] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_stars"), ((int)rankData._stats._statistics[GameManager.Statistic.STARS_COLLECTED]).ToString());
-			array[9] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_constellations"), ((int)rankData._stats._statistics[GameManager.Statistic.SECRET_CONSTELLATIONS]).ToString());
-			array[10] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_rooms"), ((int)rankData._stats._statistics[GameManager.Statistic.SECRET_ROOMS]).ToString());
-			array[11] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_souvenirs"), ((int)rankData._stats._statistics[GameManager.Statistic.SOUVENIRS_FOUND]).ToString());
+			entries[4] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_defeated"), ((int)rankData._stats._statistics[GameManager.Statistic.TIMES_DIED]).ToString());
+			entries[5] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_items"), ((int)rankData._stats._statistics[GameManager.Statistic.ITEMS_USED]).ToString());
+			entries[6] = new TableMenu.TableEntry(string.Empty, string.Empty);
+			entries[7] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_air_time"), PidTimer.FormatTime(rankData._stats._statistics[GameManager.Statistic.AIR_TIME]));
+			entries[8] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_stars"), ((int)rankData._stats._statistics[GameManager.Statistic.STARS_COLLECTED]).ToString());
+			entries[9] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_constellations"), ((int)rankData._stats._statistics[GameManager.Statistic.SECRET_CONSTELLATIONS]).ToString());
+			entries[10] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_rooms"), ((int)rankData._stats._statistics[GameManager.Statistic.SECRET_ROOMS]).ToString());
+			entries[11] = new TableMenu.TableEntry(MainMenuBase.GetString("item_statistics_souvenirs"), ((int)rankData._stats._statistics[GameManager.Statistic.SOUVENIRS_FOUND]).ToString());
 		}
 		else
 		{
 			MM.Get._menuManager.PushMenu(new SimpleNotificationMenu(MainMenuBase.GetString("leaderboard_error_no_statistics")));
 			return;
 		}
-		MM.Get._menuManager.PushMenu(new TableMenu(MainMenuBase.GetString("item_statistics"), array, false));
+		MM.Get._menuManager.PushMenu(new TableMenu(MainMenuBase.GetString("item_statistics"), entries, false));
 	}
 
 	protected override void VisibleUpdate(Controller c)
@@ -372,7 +372,7 @@ public class LeaderboardMenu : MainMenuBase
 		// keeps the current filter, or Normal single-player when nothing is loaded yet.
 		if (this._currentDataSet == null || view != this._currentDataSet._view)
 		{
-			this.GetRankData(0, 10, view, (this._currentDataSet != null) ? this._currentDataSet._difficulty : GameManager.Difficulty.Normal, (this._currentDataSet != null) ? this._currentDataSet._mode : GameManager.PlayMode.BOY);
+			this.GetRankData(0, RetrieveElementCount, view, (this._currentDataSet != null) ? this._currentDataSet._difficulty : GameManager.Difficulty.Normal, (this._currentDataSet != null) ? this._currentDataSet._mode : GameManager.PlayMode.BOY);
 		}
 	}
 
@@ -441,7 +441,7 @@ public class LeaderboardMenu : MainMenuBase
 		{
 			return;
 		}
-		this.GetRankData(0, 10, this._currentDataSet._view, difficulty, mode);
+		this.GetRankData(0, RetrieveElementCount, this._currentDataSet._view, difficulty, mode);
 	}
 
 	private void UpdateDisplayRanks(RankDataSet data, int offset)
@@ -459,43 +459,43 @@ public class LeaderboardMenu : MainMenuBase
 		{
 			this._currentRankOffset = 0;
 		}
-		int num = 0;
+		int row = 0;
 		if (this._currentDataSet != null && this._currentDataSet._dataElements != null)
 		{
-			// num2 converts the absolute page start into an index into _dataElements; num3 is how
-			// many rows can be filled, at most NUMROWS and never negative.
-			int num2 = this._currentRankOffset - this._currentDataSet._offset;
-			int num3 = Mathf.Max(Mathf.Min(this._currentDataSet._dataElements.Length - num2, 10), 0);
-			while (num < num3)
+			// dataIndex converts the absolute page start into an index into _dataElements; rowCount
+			// is how many rows can be filled, at most NUMROWS and never negative.
+			int dataIndex = this._currentRankOffset - this._currentDataSet._offset;
+			int rowCount = Mathf.Max(Mathf.Min(this._currentDataSet._dataElements.Length - dataIndex, NUMROWS), 0);
+			while (row < rowCount)
 			{
-				this._rowRanks[num].Text = this._currentDataSet._dataElements[num + num2]._rank.ToString();
-				this._rowNames[num].Text = this._currentDataSet._dataElements[num + num2]._name;
-				this._rowTimes[num].Text = PidTimer.FormatTime(this._currentDataSet._dataElements[num + num2]._score / 1000f);
-				this._rowButtons[num].Selectable = true;
-				this._rowButtons[num].Selected = false;
-				if (num != 0)
+				this._rowRanks[row].Text = this._currentDataSet._dataElements[row + dataIndex]._rank.ToString();
+				this._rowNames[row].Text = this._currentDataSet._dataElements[row + dataIndex]._name;
+				this._rowTimes[row].Text = PidTimer.FormatTime(this._currentDataSet._dataElements[row + dataIndex]._score / 1000f);
+				this._rowButtons[row].Selectable = true;
+				this._rowButtons[row].Selected = false;
+				if (row != 0)
 				{
-					this._rowButtons[num].UpButton = this._rowButtons[num - 1];
+					this._rowButtons[row].UpButton = this._rowButtons[row - 1];
 				}
 				else
 				{
 					// The first and last filled rows link to invisible scroll buttons, so pressing
 					// past an edge fires OnScrollUp or OnScrollDown instead of leaving the list.
-					this._rowButtons[num].UpButton = this._scrollUpButton;
+					this._rowButtons[row].UpButton = this._scrollUpButton;
 				}
-				if (num != num3 - 1)
+				if (row != rowCount - 1)
 				{
-					this._rowButtons[num].DownButton = this._rowButtons[num + 1];
+					this._rowButtons[row].DownButton = this._rowButtons[row + 1];
 				}
 				else
 				{
-					this._rowButtons[num].DownButton = this._scrollDownButton;
+					this._rowButtons[row].DownButton = this._scrollDownButton;
 				}
-				num++;
+				row++;
 			}
 			// The selected rank is clamped into the visible rows before its button is marked,
 			// keeping the index below in range.
-			this._currentSelectedRankIndex = Mathf.Clamp(this._currentSelectedRankIndex, this._currentRankOffset, Mathf.Max(this._currentRankOffset + num3 - 1, 0));
+			this._currentSelectedRankIndex = Mathf.Clamp(this._currentSelectedRankIndex, this._currentRankOffset, Mathf.Max(this._currentRankOffset + rowCount - 1, 0));
 			this._rowButtons[this._currentSelectedRankIndex - this._currentRankOffset].Selected = true;
 			if (this._recordsRow != null)
 			{
@@ -538,7 +538,7 @@ public class LeaderboardMenu : MainMenuBase
 		}
 		// No filled rows means nothing to show; the message depends on whether the fetch failed or
 		// which view came back empty.
-		if (num == 0)
+		if (row == 0)
 		{
 			if (this._currentDataSet == null)
 			{
@@ -563,14 +563,14 @@ public class LeaderboardMenu : MainMenuBase
 		}
 		// Leftover rows are blanked and made unselectable so stale names from a previous page
 		// cannot be picked.
-		while (num < 10)
+		while (row < NUMROWS)
 		{
-			this._rowRanks[num].Text = string.Empty;
-			this._rowNames[num].Text = string.Empty;
-			this._rowTimes[num].Text = string.Empty;
-			this._rowButtons[num].Selected = false;
-			this._rowButtons[num].Selectable = false;
-			num++;
+			this._rowRanks[row].Text = string.Empty;
+			this._rowNames[row].Text = string.Empty;
+			this._rowTimes[row].Text = string.Empty;
+			this._rowButtons[row].Selected = false;
+			this._rowButtons[row].Selectable = false;
+			row++;
 		}
 	}
 
@@ -619,26 +619,26 @@ public class LeaderboardMenu : MainMenuBase
 			// left as it is and the same ranks stay on screen.
 			if (data._offset < this._currentDataSet._offset && data._offset >= this._currentDataSet._offset - this._currentDataSet._dataElements.Length)
 			{
-				int num = this._currentDataSet._offset - data._offset;
-				RankData[] array = new RankData[this._currentDataSet._dataElements.Length + num];
-				data._dataElements.CopyTo(array, 0);
-				this._currentDataSet._dataElements.CopyTo(array, num);
-				this._currentDataSet._dataElements = array;
+				int shift = this._currentDataSet._offset - data._offset;
+				RankData[] merged = new RankData[this._currentDataSet._dataElements.Length + shift];
+				data._dataElements.CopyTo(merged, 0);
+				this._currentDataSet._dataElements.CopyTo(merged, shift);
+				this._currentDataSet._dataElements = merged;
 				this._currentDataSet._offset = data._offset;
 			}
 			else if (data._offset > this._currentDataSet._offset - data._dataElements.Length && data._offset <= this._currentDataSet._offset + this._currentDataSet._dataElements.Length)
 			{
-				// Forward page merge: num2 is how far the fetched block extends past the cached
-				// end. Example: cached offset 0 with 10 rows, fetched offset 10 with 10 rows gives
-				// num2 = 10 and a 20-row array.
-				int num2 = data._offset + data._dataElements.Length - (this._currentDataSet._offset + this._currentDataSet._dataElements.Length);
-				RankData[] array2 = new RankData[this._currentDataSet._dataElements.Length + num2];
-				this._currentDataSet._dataElements.CopyTo(array2, 0);
+				// Forward page merge: extension is how far the fetched block extends past the
+				// cached end. Example: cached offset 0 with 10 rows, fetched offset 10 with 10 rows
+				// gives extension = 10 and a 20-row array.
+				int extension = data._offset + data._dataElements.Length - (this._currentDataSet._offset + this._currentDataSet._dataElements.Length);
+				RankData[] merged = new RankData[this._currentDataSet._dataElements.Length + extension];
+				this._currentDataSet._dataElements.CopyTo(merged, 0);
 				// Destination index is the cached end minus the fetched rows that overlap, so
 				// overlapping rows overwrite cached ones in place. With the example above it
 				// writes at index 10.
-				data._dataElements.CopyTo(array2, this._currentDataSet._dataElements.Length - (data._dataElements.Length - num2));
-				this._currentDataSet._dataElements = array2;
+				data._dataElements.CopyTo(merged, this._currentDataSet._dataElements.Length - (data._dataElements.Length - extension));
+				this._currentDataSet._dataElements = merged;
 				// Only a forward merge refreshes _moreAfter, because only the tail of the window
 				// changed.
 				this._currentDataSet._moreAfter = data._moreAfter;
