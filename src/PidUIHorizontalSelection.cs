@@ -349,40 +349,40 @@ public class PidUIHorizontalSelection : PidUIElement, IPidUIUpdatable
 		// trailing gap.
 		this._size.y += item._size.y + this._spacing.y * this._scale.y;
 		lineList.Add(item);
-		int num = 0;
-		float num2 = 0f;
+		int separatorCount = 0;
+		float rowY = 0f;
 		using (List<PidUIHorizontalSelection.LineData>.Enumerator enumerator = lineList.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
 				PidUIHorizontalSelection.LineData current = enumerator.Current;
-				float num3 = 0f;
+				float x = 0f;
 				for (int j = current._itemBegin; j < current._itemEnd; j++)
 				{
 					// Each row is centred horizontally within the widest row, and each button is
 					// centred vertically within its row's height.
-					this._buttons[j]._offset = new Vector2(num3 + (this._size.x - current._size.x) * 0.5f, num2 + (current._size.y - this._buttons[j]._button.Size.y) * 0.5f);
+					this._buttons[j]._offset = new Vector2(x + (this._size.x - current._size.x) * 0.5f, rowY + (current._size.y - this._buttons[j]._button.Size.y) * 0.5f);
 					Vector2 baseScale = this._buttons[j]._baseScale;
 					baseScale.x *= this._scale.x;
 					baseScale.y *= this._scale.y;
 					this._buttons[j]._button.Scale = baseScale;
-					num3 += this._buttons[j]._button.Size.x + this._spacing.x * this._scale.x;
+					x += this._buttons[j]._button.Size.x + this._spacing.x * this._scale.x;
 				}
 				// A row of n buttons needs n-1 separators; this sum sizes the separator array
 				// below.
-				num += current._itemEnd - current._itemBegin - 1;
-				num2 += current._size.y + this._spacing.y * this._scale.y;
+				separatorCount += current._itemEnd - current._itemBegin - 1;
+				rowY += current._size.y + this._spacing.y * this._scale.y;
 			}
 		}
 		if (this._speratorTemplate != null)
 		{
-			this._seperators = new PidUIHorizontalSelection.SeperatorElement[num];
+			this._seperators = new PidUIHorizontalSelection.SeperatorElement[separatorCount];
 		}
 		else
 		{
 			this._seperators = null;
 		}
-		int num4 = 0;
+		int separatorIndex = 0;
 		for (int k = 0; k < lineList.Count; k++)
 		{
 			if (this._speratorTemplate != null)
@@ -403,14 +403,14 @@ public class PidUIHorizontalSelection : PidUIElement, IPidUIUpdatable
 					// the group scale.
 					item2._offset.x = this._speratorTemplate.Position.x * this._scale.x + (this._buttons[l]._offset.x + this._buttons[l]._button.Size.x + this._buttons[l + 1]._offset.x) * 0.5f - size2.x * 0.5f;
 					item2._offset.y = this._speratorTemplate.Position.y * this._scale.y + this._buttons[l]._offset.y + lineList[k]._size.y * 0.5f - size2.y * 0.5f;
-					this._seperators[num4++] = item2;
+					this._seperators[separatorIndex++] = item2;
 				}
 			}
 			for (int m = lineList[k]._itemBegin; m < lineList[k]._itemEnd; m++)
 			{
 				// This is the button's horizontal centre. Up/down navigation picks the button in
 				// the neighbouring row closest to this point.
-				float num5 = this._buttons[m]._offset.x + this._buttons[m]._button.Size.x * 0.5f;
+				float centerX = this._buttons[m]._offset.x + this._buttons[m]._button.Size.x * 0.5f;
 				if (m != lineList[k]._itemBegin)
 				{
 					this._buttons[m]._button.LeftButton = this._buttons[m - 1]._button;
@@ -431,21 +431,21 @@ public class PidUIHorizontalSelection : PidUIElement, IPidUIUpdatable
 				}
 				if (k != 0)
 				{
-					this._buttons[m]._button.UpButton = this.FindButtonAtLocation(lineList[k - 1], num5);
+					this._buttons[m]._button.UpButton = this.FindButtonAtLocation(lineList[k - 1], centerX);
 				}
 				else
 				{
 					// With Wrap, moving up from the top row goes to the bottom row, and moving
 					// down from the bottom row goes to the top row.
-					this._buttons[m]._button.UpButton = (this.Wrap ? this.FindButtonAtLocation(lineList[lineList.Count - 1], num5) : null);
+					this._buttons[m]._button.UpButton = (this.Wrap ? this.FindButtonAtLocation(lineList[lineList.Count - 1], centerX) : null);
 				}
 				if (k != lineList.Count - 1)
 				{
-					this._buttons[m]._button.DownButton = this.FindButtonAtLocation(lineList[k + 1], num5);
+					this._buttons[m]._button.DownButton = this.FindButtonAtLocation(lineList[k + 1], centerX);
 				}
 				else
 				{
-					this._buttons[m]._button.DownButton = (this.Wrap ? this.FindButtonAtLocation(lineList[0], num5) : null);
+					this._buttons[m]._button.DownButton = (this.Wrap ? this.FindButtonAtLocation(lineList[0], centerX) : null);
 				}
 			}
 		}
@@ -460,29 +460,29 @@ public class PidUIHorizontalSelection : PidUIElement, IPidUIUpdatable
 	}
 	private PidUIMenuButton FindButtonAtLocation(PidUIHorizontalSelection.LineData line, float location)
 	{
-		float num = float.PositiveInfinity;
-		int num2 = -1;
+		float bestDistance = float.PositiveInfinity;
+		int bestIndex = -1;
 		for (int i = line._itemBegin; i < line._itemEnd; i++)
 		{
 			float x = this._buttons[i]._offset.x;
-			float num3 = x + this._buttons[i]._button.Size.x;
+			float right = x + this._buttons[i]._button.Size.x;
 			// This is the distance from location to the button's span, and 0 when the button
 			// covers it. On a tie, the earliest button wins because the comparison is strict.
-			float num4 = Mathf.Max(new float[]
+			float distance = Mathf.Max(new float[]
 			{
 				x - location,
-				location - num3,
+				location - right,
 				0f
 			});
-			if (num4 < num)
+			if (distance < bestDistance)
 			{
-				num = num4;
-				num2 = i;
+				bestDistance = distance;
+				bestIndex = i;
 			}
 		}
-		if (num2 != -1)
+		if (bestIndex != -1)
 		{
-			return this._buttons[num2]._button;
+			return this._buttons[bestIndex]._button;
 		}
 		return null;
 	}
