@@ -151,13 +151,13 @@ public class PidUIVerticalArranger : PidUIElement, IPidUIUpdatable
 	}
 	public override PidUIElement[] Split()
 	{
-		PidUIElement[] array = new PidUIElement[this._elements.Count];
-		int num = 0;
+		PidUIElement[] parts = new PidUIElement[this._elements.Count];
+		int index = 0;
 		foreach (PidUIVerticalArranger.Element current in this._elements)
 		{
-			array[num++] = current._e.Clone();
+			parts[index++] = current._e.Clone();
 		}
-		return array;
+		return parts;
 	}
 	public void SetYLock(bool locked)
 	{
@@ -207,106 +207,106 @@ public class PidUIVerticalArranger : PidUIElement, IPidUIUpdatable
 			return;
 		}
 		this._adjusting = true;
-		Vector2 b = new Vector2(this._usedArea.width, this._usedArea.height);
-		Vector2[] array = new Vector2[this._elements.Count];
-		Vector2 vector = Vector2.zero;
-		int num = 0;
+		Vector2 oldUsedSize = new Vector2(this._usedArea.width, this._usedArea.height);
+		Vector2[] sizes = new Vector2[this._elements.Count];
+		Vector2 contentSize = Vector2.zero;
+		int index = 0;
 		foreach (PidUIVerticalArranger.Element current in this._elements)
 		{
 			Vector2 size = current._e.Size;
-			array[num++] = size;
-			if (size.x > vector.x)
+			sizes[index++] = size;
+			if (size.x > contentSize.x)
 			{
-				vector.x = size.x;
+				contentSize.x = size.x;
 			}
-			vector.y += size.y;
+			contentSize.y += size.y;
 		}
-		float num2 = 0f;
-		float num3 = this._area.width;
-		float num4 = this._area.height;
+		float y = 0f;
+		float width = this._area.width;
+		float height = this._area.height;
 		// A negative width or height means "fit to content": the tallest-stacked size plus the
 		// spacing between elements.
-		if (num3 < 0f)
+		if (width < 0f)
 		{
-			num3 = vector.x;
+			width = contentSize.x;
 		}
-		if (num4 < 0f)
+		if (height < 0f)
 		{
-			num4 = vector.y + (float)(this._elements.Count - 1) * this._spacing;
+			height = contentSize.y + (float)(this._elements.Count - 1) * this._spacing;
 		}
 		if (this._valign == PidUIVerticalArranger.VAlign.COMPRESS_CENTER)
 		{
-			num2 = num4 * 0.5f - (vector.y + (float)(this._elements.Count - 1) * this._spacing) * 0.5f;
+			y = height * 0.5f - (contentSize.y + (float)(this._elements.Count - 1) * this._spacing) * 0.5f;
 		}
 		else if (this._valign == PidUIVerticalArranger.VAlign.COMPRESS_BOTTOM)
 		{
-			num2 = num4 - (vector.y + (float)(this._elements.Count - 1) * this._spacing);
+			y = height - (contentSize.y + (float)(this._elements.Count - 1) * this._spacing);
 		}
-		num = 0;
-		float num6 = 1f;
+		index = 0;
+		float fillFactor = 1f;
 		if (this._valign == PidUIVerticalArranger.VAlign.FILL_BOTTOM || this._valign == PidUIVerticalArranger.VAlign.FILL_CENTER || this._valign == PidUIVerticalArranger.VAlign.FILL_TOP)
 		{
-			if (vector.y > 0f)
+			if (contentSize.y > 0f)
 			{
 				// The fill factor stretches element slots so the stack fills the height. For
 				// example, height 300, two elements 100 tall and spacing 20 give (300-20)/200 =
 				// 1.4.
-				num6 = (num4 - (float)(this._elements.Count - 1) * this._spacing) / vector.y;
+				fillFactor = (height - (float)(this._elements.Count - 1) * this._spacing) / contentSize.y;
 			}
 		}
-		Vector2 a = new Vector2(float.NaN, float.NaN);
-		Vector2 b2 = new Vector2(float.NaN, float.NaN);
+		Vector2 min = new Vector2(float.NaN, float.NaN);
+		Vector2 max = new Vector2(float.NaN, float.NaN);
 		foreach (PidUIVerticalArranger.Element current2 in this._elements)
 		{
-			Vector2 zero = Vector2.zero;
+			Vector2 position = Vector2.zero;
 			if (this._ylock)
 			{
-				zero.y = current2._e.Position.y;
+				position.y = current2._e.Position.y;
 			}
 			else if (this._valign == PidUIVerticalArranger.VAlign.FILL_CENTER)
 			{
-				zero.y = this._area.yMin + num2 + array[num].y * (num6 - 1f) * 0.5f;
+				position.y = this._area.yMin + y + sizes[index].y * (fillFactor - 1f) * 0.5f;
 			}
 			else if (this._valign == PidUIVerticalArranger.VAlign.FILL_BOTTOM)
 			{
-				zero.y = this._area.yMin + num2 + array[num].y * (num6 - 1f);
+				position.y = this._area.yMin + y + sizes[index].y * (fillFactor - 1f);
 			}
 			else
 			{
-				zero.y = this._area.yMin + num2;
+				position.y = this._area.yMin + y;
 			}
 			switch (this._halign)
 			{
 			case PidUIVerticalArranger.HAlign.LEFT:
-				zero.x = this._area.xMin;
+				position.x = this._area.xMin;
 				break;
 			case PidUIVerticalArranger.HAlign.CENTER:
-				zero.x = this._area.xMin + num3 * 0.5f - array[num].x * 0.5f;
+				position.x = this._area.xMin + width * 0.5f - sizes[index].x * 0.5f;
 				break;
 			case PidUIVerticalArranger.HAlign.RIGHT:
-				zero.x = this._area.xMin + num3 - array[num].x;
+				position.x = this._area.xMin + width - sizes[index].x;
 				break;
 			}
-			current2._e.Position = zero;
+			current2._e.Position = position;
 			// NaN marks "no element seen yet", so the first element sets the bounds outright.
-			if (current2._e.Position.x < a.x || float.IsNaN(a.x))
+			if (current2._e.Position.x < min.x || float.IsNaN(min.x))
 			{
-				a.x = current2._e.Position.x;
+				min.x = current2._e.Position.x;
 			}
-			if (current2._e.Position.y < a.y || float.IsNaN(a.y))
+			if (current2._e.Position.y < min.y || float.IsNaN(min.y))
 			{
-				a.y = current2._e.Position.y;
+				min.y = current2._e.Position.y;
 			}
-			if (current2._e.Size.x + current2._e.Position.x > b2.x || float.IsNaN(b2.x))
+			if (current2._e.Size.x + current2._e.Position.x > max.x || float.IsNaN(max.x))
 			{
-				b2.x = current2._e.Size.x + current2._e.Position.x;
+				max.x = current2._e.Size.x + current2._e.Position.x;
 			}
-			if (current2._e.Size.y + current2._e.Position.y > b2.y || float.IsNaN(b2.y))
+			if (current2._e.Size.y + current2._e.Position.y > max.y || float.IsNaN(max.y))
 			{
-				b2.y = current2._e.Size.y + current2._e.Position.y;
+				max.y = current2._e.Size.y + current2._e.Position.y;
 			}
-			num2 += array[num].y * num6 + this._spacing;
-			num++;
+			y += sizes[index].y * fillFactor + this._spacing;
+			index++;
 		}
 		if (this._elements.Count == 0)
 		{
@@ -314,12 +314,12 @@ public class PidUIVerticalArranger : PidUIElement, IPidUIUpdatable
 		}
 		else
 		{
-			this._usedArea = new Rect(a.x, a.y, b2.x - a.x, b2.y - a.y);
+			this._usedArea = new Rect(min.x, min.y, max.x - min.x, max.y - min.y);
 		}
 		this._adjusting = false;
 		// Parents are told only about used-size changes above 0.1, which avoids cascades from tiny
 		// float noise.
-		if ((b - new Vector2(this._usedArea.width, this._usedArea.height)).magnitude > 0.1f && this.OnSizeChanged != null)
+		if ((oldUsedSize - new Vector2(this._usedArea.width, this._usedArea.height)).magnitude > 0.1f && this.OnSizeChanged != null)
 		{
 			this.OnSizeChanged(this);
 		}
