@@ -24,7 +24,7 @@ public class RollingCreditsMenu : MainMenuBase
 		// Fails with an exception if the resource is missing or is not a TextAsset. The decoded
 		// JSON must be an object containing a "credits" array.
 		TextAsset textAsset = (TextAsset)Resources.Load("Config/RollingCredits");
-		this._ht = (JSON.Decode(textAsset.bytes) as Hashtable);
+		this._ht = JSON.Decode(textAsset.bytes);
 		this.SetUpMenu();
 	}
 	public override bool PlayAmbiance
@@ -42,26 +42,26 @@ public class RollingCreditsMenu : MainMenuBase
 		this._vArrangers = new List<PidUIVerticalArranger>();
 		// Groups start half a screen down, so the credits scroll in from below the centre of the
 		// target resolution.
-		float num = PidGUI.TargetResolution.y * 0.5f;
+		float y = PidGUI.TargetResolution.y * 0.5f;
 		if (this._ht.ContainsKey("pixelspersecond"))
 		{
 			// JSON numbers decode as double, hence the unboxing to double before converting to
 			// float.
 			this._speed = (float)((double)this._ht["pixelspersecond"]);
 		}
-		foreach (Hashtable hashtable in (ArrayList)this._ht["credits"])
+		foreach (Hashtable entry in (ArrayList)this._ht["credits"])
 		{
-			if (hashtable.ContainsKey("platform"))
+			if (entry.ContainsKey("platform"))
 			{
-				if (((string)hashtable["platform"]) == "ps3" && !Platform.IsPs3())
+				if (((string)entry["platform"]) == "ps3" && !Platform.IsPs3())
 				{
 					continue;
 				}
-				if (((string)hashtable["platform"]) == "xbox" && !Platform.IsXbox360())
+				if (((string)entry["platform"]) == "xbox" && !Platform.IsXbox360())
 				{
 					continue;
 				}
-				if (((string)hashtable["platform"]) == "pc" && !Platform.IsPc())
+				if (((string)entry["platform"]) == "pc" && !Platform.IsPc())
 				{
 					continue;
 				}
@@ -70,43 +70,43 @@ public class RollingCreditsMenu : MainMenuBase
 					throw new Exception("platform not implemented");
 				}
 			}
-			if (((string)hashtable["type"]) == "whitespace")
+			if (((string)entry["type"]) == "whitespace")
 			{
 				// Whitespace adds vertical space in pixels; any fractional part is dropped.
-				num += (float)((int)((double)hashtable["space"]));
+				y += (float)((int)((double)entry["space"]));
 			}
-			else if (((string)hashtable["type"]) == "group")
+			else if (((string)entry["type"]) == "group")
 			{
 				PidUIVerticalArranger element = base.RegisterElement<PidUIVerticalArranger>(new PidUIVerticalArranger(PidGUI.UIArea, 0f, PidUIVerticalArranger.HAlign.CENTER, PidUIVerticalArranger.VAlign.COMPRESS_CENTER));
-				Color white = Color.white;
-				float num2 = 1f;
-				foreach (Hashtable hashtable2 in (ArrayList)hashtable["group"])
+				Color color = Color.white;
+				float size = 1f;
+				foreach (Hashtable groupEntry in (ArrayList)entry["group"])
 				{
-					if (((string)hashtable2["type"]) == "color")
+					if (((string)groupEntry["type"]) == "color")
 					{
 						// The colour and size settings apply to the entries that follow within the
 						// same group only, and reset to white and 1 for each new group.
-						white = new Color32((byte)((double)hashtable2["r"]), (byte)((double)hashtable2["g"]), (byte)((double)hashtable2["b"]), 255);
+						color = new Color32((byte)((double)groupEntry["r"]), (byte)((double)groupEntry["g"]), (byte)((double)groupEntry["b"]), 255);
 					}
-					else if (((string)hashtable2["type"]) == "size")
+					else if (((string)groupEntry["type"]) == "size")
 					{
-						num2 = (float)((double)hashtable2["value"]);
+						size = (float)((double)groupEntry["value"]);
 					}
-					else if (((string)hashtable2["type"]) == "name")
+					else if (((string)groupEntry["type"]) == "name")
 					{
-						element.AddElement<PidUITextElement>(MainMenuBase.DefaultTextElement((string)hashtable2["text"], num2, white));
+						element.AddElement<PidUITextElement>(MainMenuBase.DefaultTextElement((string)groupEntry["text"], size, color));
 					}
-					else if (((string)hashtable2["type"]) == "image")
+					else if (((string)groupEntry["type"]) == "image")
 					{
-						Texture2D texture2D = (Texture2D)Resources.Load("Textures/" + ((string)hashtable2["texture"]));
-						element.AddElement<PidUITextureRect>(new PidUITextureRect(texture2D, Color.white, new Rect(0f, 0f, (float)texture2D.width * num2, (float)texture2D.height * num2)));
+						Texture2D texture = (Texture2D)Resources.Load("Textures/" + ((string)groupEntry["texture"]));
+						element.AddElement<PidUITextureRect>(new PidUITextureRect(texture, Color.white, new Rect(0f, 0f, (float)texture.width * size, (float)texture.height * size)));
 					}
 				}
 				// The arranger is centred on the full UI area, so this moves its centre to the
 				// running offset plus half its height, stacking it directly below the previous
 				// group.
-				element.Position = element.Position + Vector2.up * (num + element.Size.y * 0.5f);
-				num += element.Size.y;
+				element.Position = element.Position + Vector2.up * (y + element.Size.y * 0.5f);
+				y += element.Size.y;
 				this._vArrangers.Add(element);
 			}
 		}
@@ -119,12 +119,12 @@ public class RollingCreditsMenu : MainMenuBase
 		{
 			this._cancelled = true;
 		}
-		float num = Time.realtimeSinceStartup - this._last;
+		float dt = Time.realtimeSinceStartup - this._last;
 		// The frame step is capped at 0.1 s, so pauses or hitches do not make the credits jump.
-		num = Mathf.Min(num, 0.1f);
+		dt = Mathf.Min(dt, 0.1f);
 		// Holding confirm ramps the speed toward 4x and releasing it ramps back to 1x, changing by
 		// 5 per second.
-		this._speedMod = Mathf.MoveTowards(this._speedMod, (!c.GetButton(InputLayout.Button.OK)) ? 1f : 4f, num * 5f);
+		this._speedMod = Mathf.MoveTowards(this._speedMod, (!c.GetButton(InputLayout.Button.OK)) ? 1f : 4f, dt * 5f);
 		base.InternalUpdate(c);
 	}
 	protected override void VisibleUpdate(Controller c)
@@ -133,15 +133,15 @@ public class RollingCreditsMenu : MainMenuBase
 		{
 			this._last = Time.realtimeSinceStartup;
 		}
-		float num = Time.realtimeSinceStartup - this._last;
-		num = Mathf.Min(num, 0.1f);
+		float dt = Time.realtimeSinceStartup - this._last;
+		dt = Mathf.Min(dt, 0.1f);
 		this._last = Time.realtimeSinceStartup;
 		using (List<PidUIVerticalArranger>.Enumerator enumerator = this._vArrangers.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
 				PidUIVerticalArranger current = enumerator.Current;
-				current.Position -= num * this._speed * this._speedMod * Vector2.up;
+				current.Position -= dt * this._speed * this._speedMod * Vector2.up;
 			}
 		}
 		// The first visible frame only records a time. Cancelling takes effect from the next frame
