@@ -48,9 +48,9 @@ public class ChallengePlayerTrail : MonoBehaviour
             Vector3 dir = Vector3.Normalize( transform.position - _lastPos );
             // Cross of forward and up is a horizontal axis; its dot sign decides the rotation's
             // side, since Vector3.Angle is unsigned.
-            Vector3 up  = Vector3.Cross( Vector3.forward, Vector3.up);
+            Vector3 side  = Vector3.Cross( Vector3.forward, Vector3.up);
 
-            float sign  = Mathf.Sign( Vector3.Dot( dir,up ) );
+            float sign  = Mathf.Sign( Vector3.Dot( dir,side ) );
 
             temp[count-1].rotation = Vector3.Angle(dir, Vector3.up) * sign; 
             _particleSystem.SetParticles(temp, count);
