@@ -53,12 +53,12 @@ public class PlayerOnGroundState : PlayerState
         {
             Vector3 position = _base._aabb._position;
             _base._aabb._position -= new Vector3(0f, 0.2f, 0f);
-            bool flag = _base._collision.CheckNarrowHole() || _base._collision.HeelHackFall();
-            if (!flag && _base._collide)
+            bool mustFall = _base._collision.CheckNarrowHole() || _base._collision.HeelHackFall();
+            if (!mustFall && _base._collide)
             {
                 _base._collision.WorldCollision();
             }
-            if (flag || _base._collision.GetVerticalCollision() <= 0f)
+            if (mustFall || _base._collision.GetVerticalCollision() <= 0f)
             {
                 // Position is restored before switching to InAir, so the probe never moves the
                 // player.
@@ -81,11 +81,11 @@ public class PlayerOnGroundState : PlayerState
         {
             if (_base.BeamEffect)
             {
-                bool flag2 = _base._currentBurstBeam != null;
-                bool flag3 = _base._currentBeam != null;
+                bool inBurstBeam = _base._currentBurstBeam != null;
+                bool inBeam = _base._currentBeam != null;
                 // A burst beam always lifts the player; a normal beam lifts them unless they are
                 // crouching and that beam allows ducking.
-                if (flag2 || (flag3 && (!_base.IsCrouching() || !_base._currentBeam._canDuck)))
+                if (inBurstBeam || (inBeam && (!_base.IsCrouching() || !_base._currentBeam._canDuck)))
                 {
                     _base.setState(PlayerStateID.InAir);
                     if (_base.CanStand())
@@ -232,12 +232,12 @@ public class PlayerOnGroundState : PlayerState
         {
             _base._speed.x = 0f;
         }
-        float x2 = _base.getGroundRotation(false).eulerAngles.x;
-        _base.setGroundAngle(x2);
-        float num = Mathf.Abs(Mathf.DeltaAngle(x2, 0f));
+        float groundPitch = _base.getGroundRotation(false).eulerAngles.x;
+        _base.setGroundAngle(groundPitch);
+        float slopeAngle = Mathf.Abs(Mathf.DeltaAngle(groundPitch, 0f));
         // Long-idle timing only counts on ground within 12 degrees of flat and while super idle is
         // allowed.
-        if (num > 12f || !_base._canSuperIdle)
+        if (slopeAngle > 12f || !_base._canSuperIdle)
         {
             this._idleTime = 0f;
         }
@@ -281,30 +281,28 @@ public class PlayerOnGroundState : PlayerState
             this.updator = new PlayerOnGroundState.UPDATOR(this.updateIdle);
             this._idleTime = 0f;
         }
-        bool flag = false;
-        bool flag2 = false;
-        flag = _base.GetInput().GetButtonDown(InputLayout.Button.ITEM1);
-        flag2 = _base.GetInput().GetButtonDown(InputLayout.Button.ITEM2);
-        bool flag3 = _base.GetInput().GetAxis(InputLayout.Axis.ITEMS) > 0.3f;
-        bool flag4 = _base.GetInput().GetAxis(InputLayout.Axis.ITEMS) < -0.3f;
+        bool useItem1 = _base.GetInput().GetButtonDown(InputLayout.Button.ITEM1);
+        bool useItem2 = _base.GetInput().GetButtonDown(InputLayout.Button.ITEM2);
+        bool triggerLHeld = _base.GetInput().GetAxis(InputLayout.Axis.ITEMS) > 0.3f;
+        bool triggerRHeld = _base.GetInput().GetAxis(InputLayout.Axis.ITEMS) < -0.3f;
         // Trigger axes count as presses only on the frame they cross 0.3, giving button-down
         // behaviour from an analog axis.
-        if (flag3 && !this._triggerL)
+        if (triggerLHeld && !this._triggerL)
         {
-            flag = true;
+            useItem1 = true;
         }
-        if (flag4 && !this._triggerR)
+        if (triggerRHeld && !this._triggerR)
         {
-            flag2 = true;
+            useItem2 = true;
         }
-        this._triggerL = flag3;
-        this._triggerR = flag4;
+        this._triggerL = triggerLHeld;
+        this._triggerR = triggerRHeld;
         BackpackItem currentItem = _base._backpack.GetCurrentItem(0);
         BackpackItem currentItem2 = _base._backpack.GetCurrentItem(1);
         if (_base.IsCanUseItem())
         {
-            if (((flag && currentItem != null && currentItem._type != BackpackItem.Type.AntiGravityBoots && _base.CanUseItem(currentItem._type))
-                || (flag2 && currentItem2 != null && currentItem2._type != BackpackItem.Type.AntiGravityBoots && _base.CanUseItem(currentItem2._type))))
+            if (((useItem1 && currentItem != null && currentItem._type != BackpackItem.Type.AntiGravityBoots && _base.CanUseItem(currentItem._type))
+                || (useItem2 && currentItem2 != null && currentItem2._type != BackpackItem.Type.AntiGravityBoots && _base.CanUseItem(currentItem2._type))))
             {
                 _base.CrossFadeAnim("temp_idle", 0.1f);
                 _base.CrossFadeAnim("idle_throw", 0.1f);
@@ -461,8 +459,8 @@ public class PlayerOnGroundState : PlayerState
         {
             _base._isDucking = false;
             // A stick pushed past 0.7 stands straight into running.
-            bool flag = Mathf.Abs(_base.GetInput().GetAxis(InputLayout.Axis.HORIZONTAL)) > 0.7f;
-            if (flag)
+            bool runOnStand = Mathf.Abs(_base.GetInput().GetAxis(InputLayout.Axis.HORIZONTAL)) > 0.7f;
+            if (runOnStand)
             {
                 if (this._crawling)
                 {
@@ -477,7 +475,7 @@ public class PlayerOnGroundState : PlayerState
             {
                 _base.CrossFadeAnim("temp_idle", 0.1f);
             }
-            if (flag)
+            if (runOnStand)
             {
                 this.updator = new PlayerOnGroundState.UPDATOR(this.updateRun);
             }
@@ -498,9 +496,9 @@ public class PlayerOnGroundState : PlayerState
     private void updateRun(float t, float dt)
     {
         this._idleTime = 0f;
-        float num = _base.GetInput().GetAxis(InputLayout.Axis.HORIZONTAL);
+        float horizontal = _base.GetInput().GetAxis(InputLayout.Axis.HORIZONTAL);
         float dir = _base._dir;
-        if (num > 0.5f)
+        if (horizontal > 0.5f)
         {
             if (_base._dir != 1f)
             {
@@ -508,7 +506,7 @@ public class PlayerOnGroundState : PlayerState
             }
             _base._dir = 1f;
         }
-        if (num < -0.5f)
+        if (horizontal < -0.5f)
         {
             if (_base._dir != -1f)
             {
@@ -571,17 +569,17 @@ public class PlayerOnGroundState : PlayerState
                 _base._sound.Play(PlayerSound.Action.TO_CRAWL, false, false);
                 return;
             }
-            float num2 = 1f;
+            float slopeFactor = 1f;
             float x = _base._collision.GetFloorNormal().x;
             if (Mathf.Abs(x) > 0.2f)
             {
                 // On a floor with a normal x beyond 0.2, running against the normal's side is
                 // slowed to 80 percent: 4.5 becomes 3.6.
-                bool flag = Mathf.Sign(x) == Mathf.Sign(_base._dir);
-                num2 = ((!flag) ? 0.8f : 1f);
+                bool downhill = Mathf.Sign(x) == Mathf.Sign(_base._dir);
+                slopeFactor = ((!downhill) ? 0.8f : 1f);
             }
 
-            _base._speed.x = Mathf.Clamp(4.5f * _base._dir * num2, _base._speed.x - 20f * dt, _base._speed.x + 20f * dt);
+            _base._speed.x = Mathf.Clamp(4.5f * _base._dir * slopeFactor, _base._speed.x - 20f * dt, _base._speed.x + 20f * dt);
             // Running extends the box 0.7 ahead of the player.
             if (_base._dir > 0f)
             {
