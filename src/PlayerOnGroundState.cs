@@ -107,7 +107,7 @@ public class PlayerOnGroundState : PlayerState
             // 0.25, 0.5) = 0.125 pi. Lerp clamps, so from 0.7 up it stays at 0.25 pi.
             if (_base.GroundDir != 0f && Mathf.Sign(_base.GroundDir) == 1f)
             {
-                _base.AimAngle = 3.1415927f * Mathf.Lerp(0f, 0.25f, _base.GroundDir / 0.7f);
+                _base.AimAngle = Mathf.PI * Mathf.Lerp(0f, 0.25f, _base.GroundDir / 0.7f);
             }
         }
         else if (oldState == PlayerStateID.InAir)
@@ -169,7 +169,7 @@ public class PlayerOnGroundState : PlayerState
         _base._isWalking = false;
         _base._isRunning = false;
         _base._backBend = 0f;
-        _base._turnSpeed = 10f;
+        _base._turnSpeed = PlayerBase.STANDARD_TURN_SPEED;
         // The standing box is restored only if there is headroom; otherwise the crouch box stays
         // so the player is not pushed into the ceiling.
         if (_base.CanStand())
@@ -369,7 +369,7 @@ public class PlayerOnGroundState : PlayerState
             _base.CrossFadeAnim("throw", 0.1f);
             _base._animation["throw"].time = 0f;
         }
-        _base._turnSpeed = 10f;
+        _base._turnSpeed = PlayerBase.STANDARD_TURN_SPEED;
         // Crouch turns at speed 7 against the usual 10 while crawling.
         if (Mathf.Abs(_base.GetInput().GetAxis(InputLayout.Axis.HORIZONTAL)) > 0.3f)
         {
@@ -436,7 +436,7 @@ public class PlayerOnGroundState : PlayerState
         Quaternion groundRotation = _base.getGroundRotation(this._crawling);
         // Box width is scaled by the cosine of the slope angle, e.g. 0.9 on a 60 degree slope
         // becomes 0.45.
-        float d = Mathf.Cos(groundRotation.eulerAngles.x * 3.1415927f / 180f);
+        float d = Mathf.Cos(groundRotation.eulerAngles.x * Mathf.PI / 180f);
         _base._targetCollisionMin.x = _base._targetCollisionMin.x * d;
         _base._targetCollisionMax.x = _base._targetCollisionMax.x * d;
         if (this._crawling)
@@ -489,7 +489,7 @@ public class PlayerOnGroundState : PlayerState
             _base._backBend = 0f;
             _base._targetCollisionMin = new Vector3(-0.4f, 0f, 0f);
             _base._targetCollisionMax = new Vector3(0.4f, 1.5f, 0f);
-            _base._turnSpeed = 10f;
+            _base._turnSpeed = PlayerBase.STANDARD_TURN_SPEED;
         }
     }
 
@@ -579,7 +579,7 @@ public class PlayerOnGroundState : PlayerState
                 slopeFactor = ((!downhill) ? 0.8f : 1f);
             }
 
-            _base._speed.x = Mathf.Clamp(4.5f * _base._dir * slopeFactor, _base._speed.x - 20f * dt, _base._speed.x + 20f * dt);
+            _base._speed.x = Mathf.Clamp(PlayerBase.PLAYER_RUN_SPEED * _base._dir * slopeFactor, _base._speed.x - 20f * dt, _base._speed.x + 20f * dt);
             // Running extends the box 0.7 ahead of the player.
             if (_base._dir > 0f)
             {
@@ -598,7 +598,7 @@ public class PlayerOnGroundState : PlayerState
         }
 
         Quaternion groundRotation = _base.getGroundRotation(false);
-        float d = Mathf.Cos(groundRotation.eulerAngles.x * 3.1415927f / 180f);
+        float d = Mathf.Cos(groundRotation.eulerAngles.x * Mathf.PI / 180f);
         _base._targetCollisionMin.x = _base._targetCollisionMin.x * d;
         _base._targetCollisionMax.x = _base._targetCollisionMax.x * d;
         _base.setGroundAngle(groundRotation.eulerAngles.x);
