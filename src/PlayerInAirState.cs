@@ -93,7 +93,7 @@ public class PlayerInAirState : PlayerState
 		_inGravityBeam = false;
 		_base._isDucking = false;
 		_floating = false;
-		_base._turnSpeed = 10;
+		_base._turnSpeed = PlayerBase.STANDARD_TURN_SPEED;
 	}
 	
 	public override void update(float t, float dt)
@@ -297,7 +297,7 @@ public class PlayerInAirState : PlayerState
 			_base._speed += _beamMovement * 0.25f / dt;
 		} 
 		_beamMovement = Vector3.zero;
-		_base._turnSpeed = 10;
+		_base._turnSpeed = PlayerBase.STANDARD_TURN_SPEED;
 		
 		float NORMAL_GRAVITY = _base.INTERNAL_GRAVITY;
 		
