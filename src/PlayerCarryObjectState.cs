@@ -21,18 +21,13 @@ public class PlayerCarryObjectState : PlayerState {
         this._base._animation["box_idle_up"].speed = 1f;
         this._base._animation["box_idle_down"].speed = 1f;
         this._base._animation["box_idle"].speed = 1f;
-        AnimationState animationState = this._base._animation["temp_box_walk"];
         // All four walk clips play at double speed.
-        float a = 2f;
-        this._base._animation["box_walk_down"].speed = a;
-        double num1 = (double) a;
-        this._base._animation["box_walk_up"].speed = (float) num1;
-        double num2 = (double) (float) num1;
-        this._base._animation["box_walk"].speed = (float) num2;
-        double num3 = (double) (float) num2;
-        animationState.speed = (float) num3;
+        this._base._animation["box_walk_down"].speed = 2f;
+        this._base._animation["box_walk_up"].speed = 2f;
+        this._base._animation["box_walk"].speed = 2f;
+        this._base._animation["temp_box_walk"].speed = 2f;
         // Losing the carried object by any route drops straight back to the plain ground state.
-        if ((UnityEngine.Object) this._base._carriedObject == (UnityEngine.Object) null) {
+        if (this._base._carriedObject == null) {
             this._base.setState(PlayerStateID.OnGround);
         }
         else {
@@ -52,13 +47,13 @@ public class PlayerCarryObjectState : PlayerState {
                 this._base._sound.Play(PlayerSound.Action.JUMP, false, true);
                 return;
             }
-            else if ((double) this._base._collision.GetVerticalCollision() <= 0.0) {
+            else if (this._base._collision.GetVerticalCollision() <= 0f) {
                 Vector3 vector3 = this._base._aabb._position;
                 this._base._aabb._position -= new Vector3(0.0f, 0.2f, 0.0f);
                 bool flag = this._base._collision.CheckNarrowHole();
                 if (!flag && this._base._collide)
                     this._base._collision.WorldCollision();
-                if (flag || (double) this._base._collision.GetVerticalCollision() <= 0.0) {
+                if (flag || this._base._collision.GetVerticalCollision() <= 0f) {
                     // The probe moved the box, so the position is restored before falling; when
                     // ground is found the lowered position is kept, snapping the player down onto
                     // it.
@@ -70,10 +65,10 @@ public class PlayerCarryObjectState : PlayerState {
             }
             // Beams only matter when the player is affected by beam effects; otherwise the state
             // stays put.
-            if (((UnityEngine.Object) this._base._currentBeam == (UnityEngine.Object) null && (UnityEngine.Object) this._base._currentBurstBeam == (UnityEngine.Object) null) || !this._base.BeamEffect)
+            if ((this._base._currentBeam == null && this._base._currentBurstBeam == null) || !this._base.BeamEffect)
                 return;
             // Crouching resists a normal beam but not a burst beam.
-            if ((!this._base.IsCrouching() || (UnityEngine.Object) this._base._currentBurstBeam != (UnityEngine.Object) null)) {
+            if ((!this._base.IsCrouching() || this._base._currentBurstBeam != null)) {
                 this._base.setState(PlayerStateID.InAir);
                 this._base.CrossFadeAnim("float", 0.1f);
             }
@@ -109,7 +104,7 @@ public class PlayerCarryObjectState : PlayerState {
     private void updateIdle(float t, float dt) {
         this._base._isWalking = false;
         this._base._isRunning = false;
-        if ((double) this._base._liftDelay <= 0.0) {
+        if (this._base._liftDelay <= 0f) {
             if (this._base.GetInput().GetButtonDown(InputLayout.Button.INTERACT)) {
                 this._base.ThrowCarriedObject(Vector3.one);
                 this._base.setState(PlayerStateID.OnGround);
@@ -136,8 +131,8 @@ public class PlayerCarryObjectState : PlayerState {
             this._base._dir = 1f;
         if ((double) axis < -0.300000011920929)
             this._base._dir = -1f;
-        this._base._targetRot = Quaternion.AngleAxis((float) ((double) this._base._dir * 90.0), Vector3.up);
-        if ((double) this._base._liftDelay <= 0.0 && this._base.GetInput().GetButtonDown(InputLayout.Button.INTERACT)) {
+        this._base._targetRot = Quaternion.AngleAxis(this._base._dir * 90f, Vector3.up);
+        if (this._base._liftDelay <= 0f && this._base.GetInput().GetButtonDown(InputLayout.Button.INTERACT)) {
             this._base.ThrowCarriedObject(Vector3.one);
             this._base.setState(PlayerStateID.OnGround);
             return;
