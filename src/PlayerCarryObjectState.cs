@@ -48,16 +48,16 @@ public class PlayerCarryObjectState : PlayerState {
                 return;
             }
             else if (this._base._collision.GetVerticalCollision() <= 0f) {
-                Vector3 vector3 = this._base._aabb._position;
+                Vector3 position = this._base._aabb._position;
                 this._base._aabb._position -= new Vector3(0.0f, 0.2f, 0.0f);
-                bool flag = this._base._collision.CheckNarrowHole();
-                if (!flag && this._base._collide)
+                bool mustFall = this._base._collision.CheckNarrowHole();
+                if (!mustFall && this._base._collide)
                     this._base._collision.WorldCollision();
-                if (flag || this._base._collision.GetVerticalCollision() <= 0f) {
+                if (mustFall || this._base._collision.GetVerticalCollision() <= 0f) {
                     // The probe moved the box, so the position is restored before falling; when
                     // ground is found the lowered position is kept, snapping the player down onto
                     // it.
-                    this._base._aabb._position = vector3;
+                    this._base._aabb._position = position;
                     this._base.setState(PlayerStateID.InAir);
                     this._base.CrossFadeAnim("box_fall_loop", 0.1f);
                     return;
@@ -143,16 +143,16 @@ public class PlayerCarryObjectState : PlayerState {
         }
         else {
             // Speeds up toward 2.5 in the facing direction by at most 20 per second.
-            this._base._speed.x = Mathf.Clamp(2.5f * this._base._dir, this._base._speed.x - 20f * dt, this._base._speed.x + 20f * dt);
+            this._base._speed.x = Mathf.Clamp(PlayerBase.PLAYER_CARRY_WALK_SPEED * this._base._dir, this._base._speed.x - 20f * dt, this._base._speed.x + 20f * dt);
             if ((double) this._base._collision.GetHorizontalCollision() * (double) this._base._speed.x < 0.0)
                 this._base._speed.x = 0.0f;
         }
         Quaternion groundRotation = this._base.getGroundRotation(false);
         // Slope pitch in degrees turned into radians; on a 30° slope the 0.4 half-width becomes
         // about 0.35.
-        float num1 = Mathf.Cos((float) ((double) groundRotation.eulerAngles.x * 3.14159274101257 / 180.0));
-        this._base._targetCollisionMin.x *= num1;
-        this._base._targetCollisionMax.x *= num1;
+        float slopeCos = Mathf.Cos((float) ((double) groundRotation.eulerAngles.x * 3.14159274101257 / 180.0));
+        this._base._targetCollisionMin.x *= slopeCos;
+        this._base._targetCollisionMax.x *= slopeCos;
         this._base.setGroundAngle(groundRotation.eulerAngles.x);
     }
 
