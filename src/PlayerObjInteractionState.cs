@@ -38,11 +38,11 @@ public class PlayerObjInteractionState : PlayerState
             }
             // Moves toward the object at up to 3 units per second, snapping to its x once the
             // remaining gap is within one step, so it never overshoots.
-            float num = 3f * dt;
-            float num2 = _base._interactingObject.getXpos() - _base._aabb._position.x;
-            if (num < Mathf.Abs(num2))
+            float step = 3f * dt;
+            float distance = _base._interactingObject.getXpos() - _base._aabb._position.x;
+            if (step < Mathf.Abs(distance))
             {
-                _base._aabb._position.x = _base._aabb._position.x + num * Mathf.Sign(num2);
+                _base._aabb._position.x = _base._aabb._position.x + step * Mathf.Sign(distance);
             }
             else
             {
@@ -90,8 +90,8 @@ public class PlayerObjInteractionState : PlayerState
             _base.ControlStart(null, false);
             // Below a 0.001 gap the turn and run-to are skipped and only the short idle and
             // Execute are queued.
-            bool flag = Mathf.Abs(_base._newPosition.x - _base._interactingObject.getXpos()) > 0.001f;
-            if (flag)
+            bool needsTurn = Mathf.Abs(_base._newPosition.x - _base._interactingObject.getXpos()) > 0.001f;
+            if (needsTurn)
             {
                 // The sign of (player x minus object x) is passed straight to TurnToDirection.
                 float dir_p = Mathf.Sign(_base._newPosition.x - _base._interactingObject.getXpos());
