@@ -79,10 +79,10 @@ public abstract class LivingroomDoor : MonoBehaviour
 		_doorCollisionBehavior._devourBeam = _openFactor > 0.5f;
 		// The collider stays active until the door is fully open, so a closing door blocks again
 		// at once.
-		bool flag = _openFactor < 1f;
-		if (flag != _collisionObject.active)
+		bool blocking = _openFactor < 1f;
+		if (blocking != _collisionObject.active)
 		{
-			_collisionObject.active = flag;
+			_collisionObject.active = blocking;
 		}
 	}
 }

@@ -35,25 +35,25 @@ public class LivingroomDoor4Light : LivingroomDoor
 	{
 		if (!_isOpen)
 		{
-			bool flag = MM.Get._gameState.GetFlag(_flagUL);
-			bool flag2 = MM.Get._gameState.GetFlag(_flagUR);
-			bool flag3 = MM.Get._gameState.GetFlag(_flagDL);
-			bool flag4 = MM.Get._gameState.GetFlag(_flagDR);
+			bool ulFlagSet = MM.Get._gameState.GetFlag(_flagUL);
+			bool urFlagSet = MM.Get._gameState.GetFlag(_flagUR);
+			bool dlFlagSet = MM.Get._gameState.GetFlag(_flagDL);
+			bool drFlagSet = MM.Get._gameState.GetFlag(_flagDR);
 			// Toggle only when a lamp is off and its flag is set, so a lit lamp is never switched
 			// back off.
-			if (!_UL.IsActive() && flag)
+			if (!_UL.IsActive() && ulFlagSet)
 			{
 				_UL.Toggle();
 			}
-			if (!_UR.IsActive() && flag2)
+			if (!_UR.IsActive() && urFlagSet)
 			{
 				_UR.Toggle();
 			}
-			if (!_DL.IsActive() && flag3)
+			if (!_DL.IsActive() && dlFlagSet)
 			{
 				_DL.Toggle();
 			}
-			if (!_DR.IsActive() && flag4)
+			if (!_DR.IsActive() && drFlagSet)
 			{
 				_DR.Toggle();
 			}

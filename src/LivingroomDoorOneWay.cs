@@ -51,18 +51,18 @@ public class LivingroomDoorOneWay : LivingroomDoor
 
 	protected override void Logic(float t, float dt)
 	{
-		bool flag = false;
-		bool flag2 = false;
+		bool inBox = false;
+		bool inOpenZone = false;
 		var players = MM.Get._playerManager.GetPlayers();
 		foreach (PlayerBase playerBase in players)
 		{
 			if (playerBase._aabb.Intersects(_aabb))
 			{
-				flag = true;
+				inBox = true;
 			}
 			if (playerBase._aabb.Intersects(_obbOpen))
 			{
-				flag2 = true;
+				inOpenZone = true;
 			}
 		}
 		// An event-opened door stays open until a second event toggles _eventOpen off; even then
@@ -74,12 +74,12 @@ public class LivingroomDoorOneWay : LivingroomDoor
 		else if (!_isOpen)
 		{
 			// A closed door opens only from the box, not from the open zone.
-			if (flag)
+			if (inBox)
 			{
 				_isOpen = true;
 			}
 		}
-		else if (!flag2 && !flag)
+		else if (!inOpenZone && !inBox)
 		{
 			_isOpen = false;
 		}
