@@ -78,26 +78,26 @@ public class MenuController : Controller
 
 	private int GetAxisState(InputLayout.Axis axis, int oldState)
 	{
-		float num;
+		float value;
 		if (this._parent != null)
 		{
-			num = this._parent.GetAxis(axis);
+			value = this._parent.GetAxis(axis);
 		}
 		else
 		{
-			num = base.GetAxis(axis);
+			value = base.GetAxis(axis);
 		}
 		// Between 0.3 and 0.4 the old direction is kept, so a stick resting at the edge does not
 		// flicker between states.
-		if (Mathf.Abs(num) > 0.3f && Mathf.Abs(num) < 0.4f)
+		if (Mathf.Abs(value) > 0.3f && Mathf.Abs(value) < 0.4f)
 		{
 			return oldState;
 		}
-		if (num < -0.4f)
+		if (value < -0.4f)
 		{
 			return -1;
 		}
-		if (num > 0.4f)
+		if (value > 0.4f)
 		{
 			return 1;
 		}
@@ -255,54 +255,54 @@ public class MenuController : Controller
 	{
 		foreach (KeyValuePair<InputLayout.Axis, Mapping> mapping in MenuController.Mappings)
 		{
-			int num = this._axisState[mapping.Key];
-			int axisState = this.GetAxisState(mapping.Key, num);
-			State state = this._buttons[mapping.Value._positive];
-			State state2 = this._buttons[mapping.Value._negative];
+			int oldState = this._axisState[mapping.Key];
+			int axisState = this.GetAxisState(mapping.Key, oldState);
+			State positive = this._buttons[mapping.Value._positive];
+			State negative = this._buttons[mapping.Value._negative];
 			// Same direction as last frame: edges clear and only the repeat timer can raise a new
 			// down.
-			if (num == axisState)
+			if (oldState == axisState)
 			{
-				state._down = false;
-				state._up = false;
-				state2._down = false;
-				state2._up = false;
-				if (state._button && state._nextActivate < Time.realtimeSinceStartup)
+				positive._down = false;
+				positive._up = false;
+				negative._down = false;
+				negative._up = false;
+				if (positive._button && positive._nextActivate < Time.realtimeSinceStartup)
 				{
-					state._nextActivate = Time.realtimeSinceStartup + 0.2f;
-					state._down = true;
+					positive._nextActivate = Time.realtimeSinceStartup + 0.2f;
+					positive._down = true;
 				}
-				if (state2._button && state2._nextActivate < Time.realtimeSinceStartup)
+				if (negative._button && negative._nextActivate < Time.realtimeSinceStartup)
 				{
-					state2._nextActivate = Time.realtimeSinceStartup + 0.2f;
-					state2._down = true;
+					negative._nextActivate = Time.realtimeSinceStartup + 0.2f;
+					negative._down = true;
 				}
 			}
-			else if (num != axisState)
+			else if (oldState != axisState)
 			{
 				// Direction changed: the newly pushed side presses, and the side that was held
 				// releases.
-				state._down = (state._button = (axisState == 1));
-				if (state._down)
+				positive._down = (positive._button = (axisState == 1));
+				if (positive._down)
 				{
-					state._nextActivate = Time.realtimeSinceStartup + 0.35f;
+					positive._nextActivate = Time.realtimeSinceStartup + 0.35f;
 				}
-				state._up = (num == 1);
-				state2._down = (state2._button = (axisState == -1));
-				if (state2._down)
+				positive._up = (oldState == 1);
+				negative._down = (negative._button = (axisState == -1));
+				if (negative._down)
 				{
-					state2._nextActivate = Time.realtimeSinceStartup + 0.35f;
+					negative._nextActivate = Time.realtimeSinceStartup + 0.35f;
 				}
-				state2._up = (num == -1);
+				negative._up = (oldState == -1);
 			}
 			// If both sides press on the same frame, the negative one is set to repeat on the next
 			// check.
-			if (state._down && state2._down)
+			if (positive._down && negative._down)
 			{
-				state2._nextActivate = Time.realtimeSinceStartup;
+				negative._nextActivate = Time.realtimeSinceStartup;
 			}
-			this._buttons[mapping.Value._positive] = state;
-			this._buttons[mapping.Value._negative] = state2;
+			this._buttons[mapping.Value._positive] = positive;
+			this._buttons[mapping.Value._negative] = negative;
 			this._axisState[mapping.Key] = axisState;
 		}
 	}
