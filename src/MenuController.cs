@@ -89,15 +89,15 @@ public class MenuController : Controller
 		}
 		// Between 0.3 and 0.4 the old direction is kept, so a stick resting at the edge does not
 		// flicker between states.
-		if (Mathf.Abs(value) > 0.3f && Mathf.Abs(value) < 0.4f)
+		if (Mathf.Abs(value) > NeutralZone && Mathf.Abs(value) < ActiveZone)
 		{
 			return oldState;
 		}
-		if (value < -0.4f)
+		if (value < -ActiveZone)
 		{
 			return -1;
 		}
-		if (value > 0.4f)
+		if (value > ActiveZone)
 		{
 			return 1;
 		}
@@ -269,12 +269,12 @@ public class MenuController : Controller
 				negative._up = false;
 				if (positive._button && positive._nextActivate < Time.realtimeSinceStartup)
 				{
-					positive._nextActivate = Time.realtimeSinceStartup + 0.2f;
+					positive._nextActivate = Time.realtimeSinceStartup + ReapeatActivationFrequency;
 					positive._down = true;
 				}
 				if (negative._button && negative._nextActivate < Time.realtimeSinceStartup)
 				{
-					negative._nextActivate = Time.realtimeSinceStartup + 0.2f;
+					negative._nextActivate = Time.realtimeSinceStartup + ReapeatActivationFrequency;
 					negative._down = true;
 				}
 			}
@@ -285,13 +285,13 @@ public class MenuController : Controller
 				positive._down = (positive._button = (axisState == 1));
 				if (positive._down)
 				{
-					positive._nextActivate = Time.realtimeSinceStartup + 0.35f;
+					positive._nextActivate = Time.realtimeSinceStartup + ReapeatActivationFrequencyInitial;
 				}
 				positive._up = (oldState == 1);
 				negative._down = (negative._button = (axisState == -1));
 				if (negative._down)
 				{
-					negative._nextActivate = Time.realtimeSinceStartup + 0.35f;
+					negative._nextActivate = Time.realtimeSinceStartup + ReapeatActivationFrequencyInitial;
 				}
 				negative._up = (oldState == -1);
 			}
