@@ -71,12 +71,12 @@ public class NebulaController : Controller
 		{
 			// Perlin noise picks an angle from 0 to 2π that drifts with time; the push has length
 			// 0.8 and the result is capped at length 1.
-			float num = Mathf.PerlinNoise(PidTimer._time * 0.5f, 0f) * 2f * 3.14159274f;
-			Vector3 vector;
-			vector.x = Mathf.Cos(num);
-			vector.y = Mathf.Sin(num);
-			vector.z = 0f;
-			result += vector * 0.8f;
+			float angle = Mathf.PerlinNoise(PidTimer._time * 0.5f, 0f) * 2f * Mathf.PI;
+			Vector3 push;
+			push.x = Mathf.Cos(angle);
+			push.y = Mathf.Sin(angle);
+			push.z = 0f;
+			result += push * 0.8f;
 			if (result.sqrMagnitude > 1f)
 			{
 				result.Normalize();
@@ -124,23 +124,23 @@ public class NebulaController : Controller
 		bool buttonDown = this._controller.GetButtonDown(button);
 		// Noise that moves slowly through time, so the narrow bands below each fire now and then
 		// for a short spell rather than on random single frames.
-		float num = Mathf.PerlinNoise(PidTimer._time, 0f);
+		float noise = Mathf.PerlinNoise(PidTimer._time, 0f);
 		if (this._player._currentBeam)
 		{
-			if (button == InputLayout.Button.CANCEL && Mathf.Abs(num - 0.5f) < 0.001f)
+			if (button == InputLayout.Button.CANCEL && Mathf.Abs(noise - 0.5f) < 0.001f)
 			{
 				return true;
 			}
-			if (button == InputLayout.Button.JUMP && Mathf.Abs(num - 0.3f) < 0.015f)
+			if (button == InputLayout.Button.JUMP && Mathf.Abs(noise - 0.3f) < 0.015f)
 			{
 				return true;
 			}
 		}
-		else if (button == InputLayout.Button.JUMP && Mathf.Abs(num - 0.3f) < 0.01f)
+		else if (button == InputLayout.Button.JUMP && Mathf.Abs(noise - 0.3f) < 0.01f)
 		{
 			return true;
 		}
-		if (button == InputLayout.Button.INTERACT && Mathf.Abs(num - 0.7f) < 0.01f)
+		if (button == InputLayout.Button.INTERACT && Mathf.Abs(noise - 0.7f) < 0.01f)
 		{
 			return true;
 		}
@@ -149,7 +149,7 @@ public class NebulaController : Controller
 
 	public void Update()
 	{
-		float num = PidTimer._deltaTime;
+		float dt = PidTimer._deltaTime;
 		Vector3 direction = this._controller.GetDirection();
 		if (Mathf.Abs(direction.x) > 0.3f)
 		{
@@ -165,7 +165,7 @@ public class NebulaController : Controller
 		if (this._player.IsOnGround())
 		{
 			// The flip timer only counts down on the ground, every 1.5 to 4 seconds.
-			this._inverseTimer -= num;
+			this._inverseTimer -= dt;
 			if (this._inverseTimer < 0f)
 			{
 				this._inverseTimer = this.GetInverseTimerMax();
