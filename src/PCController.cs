@@ -17,21 +17,21 @@ public class PCController : HWController
 
 	public override float GetAxis(InputLayout.Axis axis)
 	{
-		float num = 0f;
+		float value = 0f;
 		if (this._layout.AxisEnabled(axis))
 		{
 			switch (axis)
 			{
 			case InputLayout.Axis.HORIZONTAL:
-				num += ((!this._layout.GetButton(InputLayout.Button.LEFT)) ? 0f : (-1f));
-				num += ((!this._layout.GetButton(InputLayout.Button.RIGHT)) ? 0f : 1f);
+				value += ((!this._layout.GetButton(InputLayout.Button.LEFT)) ? 0f : (-1f));
+				value += ((!this._layout.GetButton(InputLayout.Button.RIGHT)) ? 0f : 1f);
 				break;
 			case InputLayout.Axis.VERTICAL:
-				num += ((!this._layout.GetButton(InputLayout.Button.UP)) ? 0f : 1f);
-				num += ((!this._layout.GetButton(InputLayout.Button.DOWN)) ? 0f : -1f);
+				value += ((!this._layout.GetButton(InputLayout.Button.UP)) ? 0f : 1f);
+				value += ((!this._layout.GetButton(InputLayout.Button.DOWN)) ? 0f : -1f);
 				break;
 			}
 		}
-		return num;
+		return value;
 	}
 }
