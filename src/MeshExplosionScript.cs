@@ -63,8 +63,8 @@ public class MeshExplosionScript : MonoBehaviour, IPrefabPoolObject
 		int index = 0;
 		// The integer Random.Range excludes the upper bound, so equal min and max (5 and 5) give
 		// exactly 5 pieces.
-		int num = Random.Range(_debrieToGenerateMin, _debrieToGenerateMax);
-		for (int i = 0; i < num; i++)
+		int debrisCount = Random.Range(_debrieToGenerateMin, _debrieToGenerateMax);
+		for (int i = 0; i < debrisCount; i++)
 		{
 			if (_randomMeshes)
 			{
@@ -124,24 +124,24 @@ public class MeshExplosionScript : MonoBehaviour, IPrefabPoolObject
 
 	private void UpdateRemove(int index)
 	{
-		Vector3 vector = _particles[index]._gameObject.transform.localScale;
-		float num = 0f;
+		Vector3 scale = _particles[index]._gameObject.transform.localScale;
+		float shrinkRate = 0f;
 		if (_dieFadeTime != 0f)
 		{
-			num = 1f / _dieFadeTime;
+			shrinkRate = 1f / _dieFadeTime;
 		}
 		// Scale shrinks by 1/_dieFadeTime per second; with 10.15 a unit-scale piece takes about 10
 		// s. A zero fade time freezes the shrink, so the piece is never returned.
-		vector = Vector3.Max(vector - new Vector3(1f, 1f, 1f) * num * PidTimer._deltaTime, Vector3.zero);
+		scale = Vector3.Max(scale - new Vector3(1f, 1f, 1f) * shrinkRate * PidTimer._deltaTime, Vector3.zero);
 		// The piece goes back to the pool only once every axis has reached zero.
-		if (vector.sqrMagnitude == 0f)
+		if (scale.sqrMagnitude == 0f)
 		{
 			MM.Get._prefabPoolManager.ReturnInstance(_particles[index]._gameObject, _particles[index]._prefab);
 			_particles.RemoveAt(index);
 		}
 		else
 		{
-			_particles[index]._gameObject.transform.localScale = vector;
+			_particles[index]._gameObject.transform.localScale = scale;
 		}
 	}
 
