@@ -241,7 +241,7 @@ public class LightCone : PidBehaviour {
 
 		// 90 degrees minus asin(radius/distance), in degrees. For example, radius 0.5 and length 5
 		// give 90 - 5.74 = about 84.3 degrees.
-		float angle1 = (1.57079637f - Mathf.Asin(Mathf.Sin(1.57079637f) / length0 * size)) / 3.14159274f * 180f;
+		float angle1 = (1.57079637f - Mathf.Asin(Mathf.Sin(1.57079637f) / length0 * size)) / Mathf.PI * 180f;
 		if(angle1 < 0.1f || float.IsNaN(angle1))
 			return false;
 		float angle = (360f - angle1);
