@@ -516,7 +516,7 @@ public class GameManager : StatefulManager
       }
       
       // Fade in
-      MM.Get._fade.StartFade(Fade.FadeState.FadeIn, 1.5f, FadeInCompleteStart);
+      MM.Get._fade.StartFade(Fade.FadeState.FadeIn, FADE_IN_SECONDS, FadeInCompleteStart);
       
       MM.Get._cameraManager.GetCurrentCamera().SetEnabled(true);
       _inTransition = false;
