@@ -530,7 +530,7 @@ public class ElectricBot : EnemyBase, IInstanceReferencee
             // A bot without a forward link draws in its beam and coasts to a stop.
             _laserCtrl.localPosition = Vector3.forward * Mathf.MoveTowards(_laserCtrl.localPosition.z, 0f, dt * 25f);
             _velocity = Vector3.MoveTowards(_velocity, Vector3.zero, dt * _speed * 2f);
-            _laserCollision.localScale = Vector3.one * 0.001f;
+            _laserCollision.localScale = Vector3.one * EPSILON;
             length = 0f;
 
             _length = Mathf.Clamp(0f, _length - 50f * dt, _length + 50f * dt);
@@ -594,7 +594,7 @@ public class ElectricBot : EnemyBase, IInstanceReferencee
             _laserCollision.transform.localScale = new Vector3(0.2f, Mathf.Max(_length, 0.001f), 3f);
         } else {
             _laserCollision.transform.localPosition = new Vector3(0f, 0f, 0f);
-            _laserCollision.transform.localScale = 0.001f * Vector3.one;
+            _laserCollision.transform.localScale = EPSILON * Vector3.one;
         }
     }
 
