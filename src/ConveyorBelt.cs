@@ -31,7 +31,7 @@ public class ConveyorBelt : DynamicPlatform
 	private AudioObject _idleObject;
 
 	public override void Awake() {
-		var ac = (ActivationControl)this.GetComponent<ActivationControl>();
+		var ac = this.GetComponent<ActivationControl>();
 		if(ac) {
 			var v0 = new Vector2(_endA.position.x, _endA.position.y);
 			var v1 = new Vector2(_endB.position.x, _endB.position.y);
@@ -44,7 +44,7 @@ public class ConveyorBelt : DynamicPlatform
 
 		base.Awake();
 
-		var _collision = (CollisionBehavior)this.transform.FindChild("_Collision").GetComponent<CollisionBehavior>();
+		var _collision = this.transform.FindChild("_Collision").GetComponent<CollisionBehavior>();
 		_collision.RegisterListner(this);
 		_collision._categoryFlag = CollisionBehavior.Category.attach;
 
@@ -61,7 +61,7 @@ public class ConveyorBelt : DynamicPlatform
 		var _graphics = transform.FindChild("_Graphics");
 		foreach(Transform t in _graphics) {
 			var belt = t.FindChild("belt");
-			var meshRenderer = (MeshRenderer)belt.GetComponent<MeshRenderer>();
+			var meshRenderer = belt.GetComponent<MeshRenderer>();
 			// The first belt's material instance is shared with every other belt so one texture
 			// offset scrolls them all.
 			if(_material == null) {

@@ -190,7 +190,7 @@ public class EventScript : MonoBehaviour, IInstanceReferencee
 			{
 				GameObject ia = ActivationControl.ResolveReference(connections[i].gameObject);
 				if (ia != null)
-					connections[i] = (EventScript)ia.GetComponent<EventScript>();
+					connections[i] = ia.GetComponent<EventScript>();
 			}
 		}
 		_listenTo = ActivationControl.ResolveReference<EnemyBase>(_listenTo);

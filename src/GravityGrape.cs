@@ -176,10 +176,10 @@ public class GravityGrape : MonoBehaviour, ICollisionBehaviour
 				out hit2, 
 				1 << LayerMask.NameToLayer("AntiGravity") ) == true )
 			{
-				CollisionBehavior cb = (CollisionBehavior)(hit2.transform.GetComponent<CollisionBehavior>());
+				CollisionBehavior cb = hit2.transform.GetComponent<CollisionBehavior>();
 				if( cb != null && cb._collideWithBeam == true )
 				{
-                    AntiGravityField field = (AntiGravityField)(hit2.transform.GetComponent<AntiGravityField>());
+                    AntiGravityField field = hit2.transform.GetComponent<AntiGravityField>();
                     if (field && !_removed)
                     {
                         field.PlaySwallowSound(transform.position);
@@ -447,10 +447,10 @@ public class GravityGrape : MonoBehaviour, ICollisionBehaviour
 		        out hit2, 
 		        1 << LayerMask.NameToLayer("AntiGravity") ) == true )
 	        {
-		        CollisionBehavior cb = (CollisionBehavior)(hit2.transform.GetComponent<CollisionBehavior>());
+		        CollisionBehavior cb = hit2.transform.GetComponent<CollisionBehavior>();
 		        if( cb != null && cb._collideWithBeam == true )
 		        {
-                    AntiGravityField field = (AntiGravityField)(hit2.transform.GetComponent<AntiGravityField>());
+                    AntiGravityField field = hit2.transform.GetComponent<AntiGravityField>();
                     if (field && !_removed )
                     {
                         field.PlaySwallowSound(transform.position);
@@ -567,7 +567,7 @@ public class GravityGrape : MonoBehaviour, ICollisionBehaviour
 
             if (LayerMask.LayerToName(hit.collider.gameObject.layer) == "AntiGravity")
             {
-                AntiGravityField field = (AntiGravityField)(hit.transform.GetComponent<AntiGravityField>());
+                AntiGravityField field = hit.transform.GetComponent<AntiGravityField>();
                 if (field && !_removed)
                 {
                     field.PlaySwallowSound(transform.position);

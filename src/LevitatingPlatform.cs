@@ -12,7 +12,7 @@ public class LevitatingPlatform : DynamicPlatform
 	public override void Start() {
 		base.Start();
 
-		var _collision = (CollisionBehavior)GetComponent<CollisionBehavior>();
+		var _collision = GetComponent<CollisionBehavior>();
 		_collision.RegisterListner(this);
 		_collision._categoryFlag = CollisionBehavior.Category.attach;
 

@@ -27,7 +27,7 @@ public class MoveablePlatform : DynamicPlatform
 		transform.position = _position = _newPosition = _connectedPointOne.Position;
 
 		var _collision = transform.Find("_Collision");
-		var cb = (CollisionBehavior)_collision.GetComponent<CollisionBehavior>();
+		var cb = _collision.GetComponent<CollisionBehavior>();
 		cb._categoryFlag = CollisionBehavior.Category.attach;
 		cb.RegisterListner(this);
 

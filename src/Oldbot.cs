@@ -59,7 +59,7 @@ public class Oldbot : IntelligentEnemy
 		_targetCollisionMax	= new Vector3( 1f, 2.9f, 0f);
 		_collision.SetBounds(_targetCollisionMin, _targetCollisionMax);
 		
-		CollisionBehavior cb =  (CollisionBehavior)gameObject.GetComponent<CollisionBehavior>();
+		CollisionBehavior cb = gameObject.GetComponent<CollisionBehavior>();
 		cb.RegisterListner(this);
 		cb._categoryFlag = CollisionBehavior.Category.damage | CollisionBehavior.Category.pressure;
 		

@@ -22,7 +22,7 @@ public class RocketSwitch : MonoBehaviour, ICollisionBehaviour
 		cb.RegisterListner(this);
 		cb._categoryFlag = CollisionBehavior.Category.none;
 		_graphics = transform.FindChild("_Graphics");
-		_material = ((MeshRenderer)_graphics.FindChild("icon").GetComponent<MeshRenderer>()).materials[1];
+		_material = _graphics.FindChild("icon").GetComponent<MeshRenderer>().materials[1];
 
 		_activated = _startActive;
 		// The light takes its first state from the lamp, not from _startActive.
