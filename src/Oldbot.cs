@@ -106,7 +106,7 @@ public class Oldbot : IntelligentEnemy
 		_scale = 1f;
 		
 		// start idle sound
-		_idleObject = (AudioObject)MM.Get._audioManager.PlaySound(_idleSound, true, transform);
+		_idleObject = MM.Get._audioManager.PlaySound(_idleSound, true, transform);
 		
 		// Only behaviour types above zero start under command control, snapped to the start of
 		// their first command.
@@ -337,7 +337,7 @@ public class Oldbot : IntelligentEnemy
 		// the reference, so the next call can start it again.
 		if(b && !_levitateObject)
 		{
-			_levitateObject = (AudioObject)MM.Get._audioManager.PlaySound(_levitateSound, true, transform);
+			_levitateObject = MM.Get._audioManager.PlaySound(_levitateSound, true, transform);
 		}
 		else if(!b && _levitateObject)
 		{
@@ -350,7 +350,7 @@ public class Oldbot : IntelligentEnemy
 	{
 		if(b && !_hitRoofObject)
 		{
-			_hitRoofObject = (AudioObject)MM.Get._audioManager.PlaySound(_hitRoofSound, true, transform);
+			_hitRoofObject = MM.Get._audioManager.PlaySound(_hitRoofSound, true, transform);
 		}
 		else if(!b && _hitRoofObject)
 		{
@@ -366,7 +366,7 @@ public class Oldbot : IntelligentEnemy
 		// start idle sound
 		if(b && !_lampIdleObject)
 		{
-			_lampIdleObject = (AudioObject)MM.Get._audioManager.PlaySound(_lampIdleSound, true, transform);
+			_lampIdleObject = MM.Get._audioManager.PlaySound(_lampIdleSound, true, transform);
 		}
 		else if(!b && _lampIdleObject)
 		{
@@ -578,7 +578,7 @@ public class Oldbot : IntelligentEnemy
 			CrossFadeAnim("colide_up");
 			if(null != _deathSound)
 			{
-				AudioObject ao = (AudioObject)MM.Get._audioManager.PlaySound(_deathSound, false, _aabb._position);
+				AudioObject ao = MM.Get._audioManager.PlaySound(_deathSound, false, _aabb._position);
 				
 				// ignore music layering
 				ao._immuneToMusicBox = true;
