@@ -45,7 +45,7 @@ public class Backpack
 		}
 		
 		TextAsset _configAsset = (TextAsset)Resources.Load("Config/QuestItems", typeof(TextAsset));
-		Hashtable inHashtable = (Hashtable)JSON.Decode(_configAsset.bytes);
+		Hashtable inHashtable = JSON.Decode(_configAsset.bytes);
 		
 		// Names not present in the QuestItems config are dropped silently and the backpack stays
 		// unchanged.
@@ -318,7 +318,7 @@ public class Backpack
 		_questItemNames = new List<string>();
 		
 		TextAsset _configAsset = (TextAsset)Resources.Load("Config/Backpack");
-		Hashtable inHashtable = (Hashtable)JSON.Decode(_configAsset.bytes);
+		Hashtable inHashtable = JSON.Decode(_configAsset.bytes);
 		
 		Hashtable startItemCounts = (Hashtable)inHashtable["startMaxCap"];
 		_maxCounts = (Hashtable)inHashtable["maxCap"];
@@ -636,7 +636,7 @@ public class Backpack
 				uint questCount = reader.ReadUInt32();
 
 				TextAsset _configAsset = (TextAsset)Resources.Load("Config/QuestItems", typeof(TextAsset));
-				Hashtable inHashtable = (Hashtable)JSON.Decode(_configAsset.bytes);
+				Hashtable inHashtable = JSON.Decode(_configAsset.bytes);
 				
 				// Appends to the existing quest lists, so it expects a fresh Initialize before it
 				// runs; a name already listed would be added to _questItemNames a second time.

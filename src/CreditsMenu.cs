@@ -55,14 +55,14 @@ public class CreditsMenu : MainMenuBase
     public CreditsMenu(MenuBase menuToOpenAfter)
     {
         TextAsset wordsFile = (TextAsset)Resources.Load("Config/Credits");
-        _ht = (Hashtable)JSON.Decode((byte[])wordsFile.bytes);
+        _ht = JSON.Decode(wordsFile.bytes);
         _menuToOpenAfter = menuToOpenAfter;
     }
 
     public CreditsMenu(int i, MenuBase menuToOpenAfter)
     {
         TextAsset wordsFile = (TextAsset)Resources.Load("Config/Credits");
-        _ht = (Hashtable)JSON.Decode((byte[])wordsFile.bytes);
+        _ht = JSON.Decode(wordsFile.bytes);
         _currentCreditsIndex = i;
         _menuToOpenAfter = menuToOpenAfter;
     }

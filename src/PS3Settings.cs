@@ -24,7 +24,7 @@ public class PS3Settings
         TextAsset jsonFile = (Resources.Load(file) as TextAsset);
         if (jsonFile)
         {
-			_ps3Settings = JSON.Decode(jsonFile.bytes) as Hashtable;
+			_ps3Settings = JSON.Decode(jsonFile.bytes);
         }
     }
 

@@ -103,7 +103,7 @@ public class TutorialController : PidBehaviour, ICollisionBehaviour {
 			return;
 		}
 		
-		Hashtable hash = JSON.Decode(_script.bytes) as Hashtable;
+		Hashtable hash = JSON.Decode(_script.bytes);
 		if(!hash.ContainsKey("script")) {
 			Debug.LogError("No object named script found in JSON file.");
 			return;

@@ -15,7 +15,7 @@ public class Version
 		TextAsset jsonFile = (Resources.Load(file) as TextAsset);
 		if (jsonFile)
         {
-			_jsonVersion = JSON.Decode(jsonFile.bytes) as Hashtable;
+			_jsonVersion = JSON.Decode(jsonFile.bytes);
         }
     }
     
