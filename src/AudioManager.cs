@@ -356,13 +356,13 @@ public class AudioManager : StaticManager
 		int i = 0;
 		for (; i < _currentSources.Count; i++)
 		{
-			o = _currentSources[i] as AudioObject;
+			o = _currentSources[i];
 			AudioObject.Release (ref o);
 		}
 		i = 0;
 		for (; i < _availableSources.Count; i++)
 		{
-			DoDestroyImmediate (_availableSources[i] as AudioObject);
+			DoDestroyImmediate (_availableSources[i]);
 		}
 		_availableSources.Clear();
 		SetUpList(_availableSources, 1);
@@ -370,7 +370,7 @@ public class AudioManager : StaticManager
 		List<AudioObject> l = _currentMASources;
 		for (i=0; i < l.Count; i++)
 		{
-			DoDestroyImmediate (l[i] as AudioObject);
+			DoDestroyImmediate (l[i]);
 		}
 		l.Clear();
 	}
@@ -947,7 +947,7 @@ public class AudioManager : StaticManager
 		{
 			if (_currentMASources[i].Category == AudioType.Category.Ambience && _currentMASources[i]._source.isPlaying)
 			{
-				return _currentMASources[i]._source.clip as AudioClip;
+				return _currentMASources[i]._source.clip;
 			}
 		}
 		return null;

@@ -212,7 +212,7 @@ public class MainMenu : MainMenuBase
                     {
                         // On consoles only a hardware ID other than -1 is signed in, so a press
                         // that cannot be traced to a physical pad is ignored.
-                        Controller c2 = c1.GetLatestController() as Controller;
+                        Controller c2 = c1.GetLatestController();
                         if (c2.GetHardwareID() != -1)
                         {
                             OnUserChosen(0, c2);

@@ -131,7 +131,7 @@ public class MovableObject : EntityBase, IAttachablePlatform, ICollisionBehaviou
 
 	override public void Start() 
 	{
-		Transform collision = transform.FindChild("_Collision") as Transform;
+		Transform collision = transform.FindChild("_Collision");
 		CollisionBehavior cb = collision.GetComponent<CollisionBehavior>();
 		cb.RegisterListner(this);
 		cb._categoryFlag = CollisionBehavior.Category.pressure | CollisionBehavior.Category.attach;

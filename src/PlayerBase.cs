@@ -3257,7 +3257,7 @@ public class PlayerBase : EntityBase, ICollisionBehaviour, IInstanceReferencee
 		{
 			if(!_backpackLifebar._useDelimiter || _backpackVest._maxCount != _backpackLifebar._delimiterMaxValue)
 			{
-				_backpackLifebar.CreateDelimiters((int)(_backpackVest._maxCount));
+				_backpackLifebar.CreateDelimiters(_backpackVest._maxCount);
 			}
 			
 			// A gain in vest count animates the bar from the old fraction up to the new one; any

@@ -48,8 +48,8 @@ public class ResistanceGuard : PidBehaviour, IInstanceReferencee
 		
 		// Both collider children only supply bounds; they are destroyed after their boxes are
 		// copied.
-		Collider c = (Collider)transform.Find("_Collision").collider;
-		Collider c2 = (Collider)transform.Find("_RoomCollision").collider;
+		Collider c = transform.Find("_Collision").collider;
+		Collider c2 = transform.Find("_RoomCollision").collider;
 		
 		
 		_aabb = new BVAABB();

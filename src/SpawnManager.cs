@@ -176,7 +176,7 @@ public class SpawnManager : TempManager
 					} else {
 						// Every MonoBehaviour is disabled now and re-enabled only in
 						// ActivateAndResolve, so no game logic runs before all references exist.
-						Component[] components = spawned.GetComponentsInChildren(typeof(Component)) as Component[];
+						Component[] components = spawned.GetComponentsInChildren(typeof(Component));
 						foreach (Component c in components) {
 							if (c is IInstanceReferencee) {
 								_pendingResolutions.Enqueue(c as IInstanceReferencee);
@@ -203,7 +203,7 @@ public class SpawnManager : TempManager
 			// resolves them a second time.
 			GameObject[] gobs = UnityEngine.Object.FindObjectsOfType(typeof(GameObject)) as GameObject[];
 			foreach (GameObject go in gobs) {
-				Component[] components = go.GetComponents(typeof(Component)) as Component[];
+				Component[] components = go.GetComponents(typeof(Component));
 				foreach (Component c in components) {
 					if (c is IInstanceReferencee) {
 						_pendingResolutions.Enqueue(c as IInstanceReferencee);
