@@ -90,8 +90,8 @@ public class PlayerObjInteractionState : PlayerState
             _base.ControlStart(null, false);
             // Below a 0.001 gap the turn and run-to are skipped and only the short idle and
             // Execute are queued.
-            bool needsTurn = Mathf.Abs(_base._newPosition.x - _base._interactingObject.getXpos()) > 0.001f;
-            if (needsTurn)
+            bool needsMove = Mathf.Abs(_base._newPosition.x - _base._interactingObject.getXpos()) > 0.001f;
+            if (needsMove)
             {
                 // The sign of (player x minus object x) is passed straight to TurnToDirection.
                 float dir_p = Mathf.Sign(_base._newPosition.x - _base._interactingObject.getXpos());
