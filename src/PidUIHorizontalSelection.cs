@@ -362,10 +362,6 @@ public class PidUIHorizontalSelection : PidUIElement, IPidUIUpdatable
 					// Each row is centred horizontally within the widest row, and each button is
 					// centred vertically within its row's height.
 					this._buttons[j]._offset = new Vector2(x + (this._size.x - current._size.x) * 0.5f, rowY + (current._size.y - this._buttons[j]._button.Size.y) * 0.5f);
-					Vector2 baseScale = this._buttons[j]._baseScale;
-					baseScale.x *= this._scale.x;
-					baseScale.y *= this._scale.y;
-					this._buttons[j]._button.Scale = baseScale;
 					x += this._buttons[j]._button.Size.x + this._spacing.x * this._scale.x;
 				}
 				// A row of n buttons needs n-1 separators; this sum sizes the separator array
