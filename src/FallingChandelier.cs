@@ -166,27 +166,27 @@ public class FallingChandelier : EnemyBase {
 	}
 	
 	public override void OnTouch(ICollisionBehaviour icb, CollisionBehavior.CollisionArgs args) {
-			if(icb._type == CollisionBehavior.Type.player && icb is PlayerBase && !_falling && args._myCollisionBehavior._id == "Falling") {
-				PlayerBase player = icb as PlayerBase;
-				int mask = Masks.Get("Collidable");
-				// Falls only if no collidable geometry lies between the chandelier and the
-				// player's height.
-				if(!Physics.Linecast(transform.position, new Vector3(transform.position.x, player._tightAABB._position.y, 0), mask)) {
-					_falling = true;
-					StartCoroutine(Animate(0.5f));
-				}
-			} else if(args._myCollisionBehavior._id == "Damage" && icb is IDamageable &&
-				args._collisionBehavior.AcceptsCategory(CollisionBehavior.Category.damage) &&
-				args._collisionType == CollisionBehavior.CollisionType.enter && icb is IDamageable &&
-				(!_damage._onlyPlayer || icb is PlayerBase) && (!_damage._ignorePlayer || !(icb is PlayerBase))) {
-				
-				Vector3 direction = Vector3.zero;
-				if(args._collision != null && args._collision.contacts.Length > 0) {
-					direction = args._collision.contacts[0].normal;
-				}
-				(icb as IDamageable).TakeDamage(new Damage(_damage, direction));
-				// The chandelier is destroyed after it damages something.
-				Kill();
+		if(icb._type == CollisionBehavior.Type.player && icb is PlayerBase && !_falling && args._myCollisionBehavior._id == "Falling") {
+			PlayerBase player = icb as PlayerBase;
+			int mask = Masks.Get("Collidable");
+			// Falls only if no collidable geometry lies between the chandelier and the
+			// player's height.
+			if(!Physics.Linecast(transform.position, new Vector3(transform.position.x, player._tightAABB._position.y, 0), mask)) {
+				_falling = true;
+				StartCoroutine(Animate(0.5f));
 			}
+		} else if(args._myCollisionBehavior._id == "Damage" && icb is IDamageable &&
+			args._collisionBehavior.AcceptsCategory(CollisionBehavior.Category.damage) &&
+			args._collisionType == CollisionBehavior.CollisionType.enter && icb is IDamageable &&
+			(!_damage._onlyPlayer || icb is PlayerBase) && (!_damage._ignorePlayer || !(icb is PlayerBase))) {
+			
+			Vector3 direction = Vector3.zero;
+			if(args._collision != null && args._collision.contacts.Length > 0) {
+				direction = args._collision.contacts[0].normal;
+			}
+			(icb as IDamageable).TakeDamage(new Damage(_damage, direction));
+			// The chandelier is destroyed after it damages something.
+			Kill();
+		}
 	}
 }
