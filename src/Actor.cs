@@ -98,8 +98,8 @@ public class Actor : MonoBehaviour, IInstanceReferencee
 		}
 
 
-		// Enter and exit hold their last frame so StateDone can see normalizedTime reach 1; the idle, listen
-		// and talk loops repeat until replaced.
+		// Enter and exit hold their last frame so StateDone can see normalizedTime reach 1; the idle,
+		// listen and talk loops repeat until replaced.
 		SetWrapMode("normal_enter_dialog", WrapMode.ClampForever);
 		SetWrapMode("normal_exit_dialog", WrapMode.ClampForever);
 		SetWrapMode("angry_enter_dialog", WrapMode.ClampForever);

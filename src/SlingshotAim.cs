@@ -19,8 +19,8 @@ public class SlingshotAim:PidBehaviour
 	{
 		bool wasActive = gameObject.active;
 		
-		// Activating fades in, showing the object if it was hidden; deactivating just sets the goal, and Update hides the object
-		// once alpha reaches 0.
+		// Activating fades in, showing the object if it was hidden; deactivating just sets the goal,
+		// and Update hides the object once alpha reaches 0.
 		if(a)
 		{
 			_goal = 1.0f;

@@ -71,7 +71,8 @@ public class SlybotIdleAction : EnemyAction
 		else
 		{
 			_fadeTime = 0f;
-			// The first command, or one after a non-idle command, snaps straight to its pose with no fade.
+			// The first command, or one after a non-idle command, snaps straight to its pose with no
+			// fade.
 			_animationTargetWeight = _animationStartWeight = (int) _command._lookDirection;
 			_animationWeightTime = 1f;
 		}

@@ -106,7 +106,8 @@ public class WheelbotInAirState : EnemyState
 
     public override void Exit(float t, float dt, EnemyStateID newStateID)
     {
-        // Only the levitating case restores ground state and the small box here; the tight case already has them.
+        // Only the levitating case restores ground state and the small box here; the tight case
+        // already has them.
         if (!this._tight)
         {
             this._enemy._collision._ongroundState = true;

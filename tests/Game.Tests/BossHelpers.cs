@@ -365,8 +365,8 @@ public static class BossHelpers
 	/// The Crook's lair: the cinematic with its look zone (x 3 to 4) and shoot zone (x 6 to 7), the look and
 	/// shooting spots, the spline he comes down along, its camera effects, the players' wake-up clip (3 s) and the
 	/// conversation (one line); and the Crook, drawn at fifteen times his model's size, with his clips (1 s), his two
-	/// collisions (the second below the first), his bones, the funnel under his lid (its mouth opens upward), his lifebar, camera effects, paths,
-	/// the spots he shoots from and spawns at, his bombs, bullets and minions.
+	/// collisions (the second below the first), his bones, the funnel under his lid (its mouth opens upward), his
+	/// lifebar, camera effects, paths, the spots he shoots from and spawns at, his bombs, bullets and minions.
 	/// </summary>
 	public static void CrookLair(GameObject root)
 	{
