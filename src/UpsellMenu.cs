@@ -419,17 +419,17 @@ public class UpsellMenu : FadingMenu<BlendFader>
 					_advertisementImages[i]._text.Tint  = new Color(1,1,1,0);
 				}
 			}
+		}
 
-			if(!float.IsPositiveInfinity(_menuAppearTime))
+		if(!float.IsPositiveInfinity(_menuAppearTime))
+		{
+			// Menu and screen background fade in together over MenuAppearTime.
+			if(_menu.Tint.a < 1)
 			{
-				// Menu and screen background fade in together over MenuAppearTime.
-				if(_menu.Tint.a < 1)
-				{
-					_menu.Tint  = new Color(1,1,1,Mathf.Clamp01((Time.realtimeSinceStartup - _menuAppearTime) / MenuAppearTime));
-					var bgColor		= PidGUI.BackgroundColor;
-					bgColor.a		= Mathf.Clamp01((Time.realtimeSinceStartup - _menuAppearTime) / MenuAppearTime);
-					BackgroundColor = bgColor;
-				}
+				_menu.Tint  = new Color(1,1,1,Mathf.Clamp01((Time.realtimeSinceStartup - _menuAppearTime) / MenuAppearTime));
+				var bgColor		= PidGUI.BackgroundColor;
+				bgColor.a		= Mathf.Clamp01((Time.realtimeSinceStartup - _menuAppearTime) / MenuAppearTime);
+				BackgroundColor = bgColor;
 			}
 		}
 		

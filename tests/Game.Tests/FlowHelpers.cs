@@ -55,14 +55,15 @@ public static class Flow
 		return death.AddComponent<DeathVolume>();
 	}
 
-	/// <summary>The upsell's pictures and music, as the demo levels hold them.</summary>
+	/// <summary>The upsell's pictures and music, as the demo levels hold them, here with no adverts (the main menu's
+	/// upsell has four).</summary>
 	public static void Upsell(GameObject root)
 	{
 		UpsellMenuResources resources = new GameObject("UpsellMenuResources").AddComponent<UpsellMenuResources>();
 		resources.transform.parent = root.transform;
 		resources._popUpImages = new Texture2D[16];
 		for (int i = 0; i < resources._popUpImages.Length; ++i) resources._popUpImages[i] = new Texture2D(256, 144);
-		resources._advertisementImages = new Texture2D[] { new Texture2D(512, 512) };
+		resources._advertisementImages = new Texture2D[0];
 		// The upsell times its pictures by its music's samples: a track of 10 s.
 		resources._appearClip = Assets.Sound("upsell_appear", 10f);
 		resources._appearClipLoop = Assets.Sound("upsell_loop", 10f);

@@ -245,6 +245,8 @@ public class FlowTests
 		Engine.Hold(KeyCode.RightArrow, false);
 		Assert.Equal(x, Room.Player.transform.position.x);
 		Room.RunUntil(() => Engine.GuiText.Contains("return"), 900);
+		// The menu takes input once it has faded in, over a second.
+		Engine.RunFrames(Menus.FadeFrames);
 		Assert.True(MM.Get.InGameState());
 		Menus.Choose("return");
 		Room.RunUntil(() => MM.Get._levelManager.CurrentLevel == LevelManager.MainMenu && Menus.Top is MainMenu);

@@ -240,6 +240,8 @@ public class MenuTests
 		Menus.Choose("quit");
 		Menus.Choose("yes");
 		Room.RunUntil(() => Engine.GuiText.Contains("return"), 900);
+		// The menu takes input once it has faded in, over a second.
+		Engine.RunFrames(Menus.FadeFrames);
 		Menus.Choose("quit");
 
 		Assert.True(Engine.HasQuit);
