@@ -64,9 +64,9 @@ public class CameraEffectMultiBlendLinear : CameraEffect, ICloneable
             {
                 _targets[_lastElement]._effect.Detach();
             }
+            _lastElement = _currElement;
             _currElement = (_currElement + 1) % _targets.Length;
             _nextElement = (_currElement + 1) % _targets.Length;
-            _lastElement = _currElement;
             if (_nextElement != _lastElement)
             {
                 _targets[_nextElement]._effect.Attach();
