@@ -92,6 +92,12 @@ public class CameraEffectSetValue : CameraEffect, ICloneable
         case CameraEffectSetValue.CameraModifyValue.Aspect:
             settings.Aspect = (1f - lerpFactor) * settings.Aspect + lerpFactor * _fValue;
             break;
+        case CameraEffectSetValue.CameraModifyValue.TrackLocation:
+            settings.TrackLocation = (1f - lerpFactor) * settings.TrackLocation + lerpFactor * _vectorValue;
+            break;
+        case CameraEffectSetValue.CameraModifyValue.Rotation:
+            settings.Rotation = Quaternion.Slerp(settings.Rotation, Quaternion.Euler(_anglesValue), lerpFactor);
+            break;
         }
     }
 
