@@ -198,8 +198,8 @@ public class EventScript : MonoBehaviour, IInstanceReferencee
 
 	public virtual bool TriggerEventConnections(EventAction ea)
 	{
-		// combine writes into the incoming action, so the caller's object keeps the override
-		// fields of this script.
+		// combine works on a copy, so the caller's action keeps its own fields.
+		ea = new EventAction(ea);
 		ea.combine(eventAction);
 		bool reaction = false;
 		foreach (EventScript es in connections)
