@@ -66,7 +66,12 @@ public class LeaderboardManager : StaticManager
 		
 		if (Platform.IsSteam)
 		{
-			SteamAsyncActions.AddAction(SubmitScoreAction(mode, difficulty, stats, callback));
+			// Only one top-level Steam action may run at a time. If one is busy, the submission
+			// fails at once with an empty message.
+			if (!SteamAsyncActions.AddAction(SubmitScoreAction(mode, difficulty, stats, callback)))
+			{
+				callback(StatSubmitResult.FAIL, string.Empty);
+			}
 		}
 		else
 		{
@@ -356,6 +361,7 @@ public class LeaderboardManager : StaticManager
 			if (!storedStats.Success())
 			{
 				callback(StatSubmitResult.FAIL, Localize.Get("error_not_online", Localize.Type.System));
+				yield break;
 			}
 
 			// Stats are overwritten only when none are stored yet (0) or the new play time is
