@@ -465,7 +465,7 @@ public class CollisionAABB : Collision
                 // 0.00625.
                 float ep = 0.05f * overlapMul * 0.025f;
                 
-                if (colU && !colD)
+                if (colD && !colU)
                 {
                     RefinePosition(originalPosition, new Vector3(originalPosition.x, originalPosition.y + overlapMaxU + ep, originalPosition.z), 
                         ref closestResult, ref closestDistance, iterationCount);
@@ -482,7 +482,7 @@ public class CollisionAABB : Collision
                     }
                 }
 
-                if (colD && !colU)
+                if (colU && !colD)
                 {
                     RefinePosition(originalPosition, new Vector3(originalPosition.x, originalPosition.y - overlapMaxD - ep, originalPosition.z), 
                         ref closestResult, ref closestDistance, iterationCount);
