@@ -235,10 +235,10 @@ public class CollisionAABB : Collision
 
                     inSuccess = false;
 
-                    // A resolved position that moved more than 1.5 times this sub-step's travel on
-                    // either axis stops the sweep, keeping the result reached so far instead of
-                    // sampling further from a displaced cursor.
-                    if (progressTo > 0.0f)
+                    // After the first sample, a resolved position that moved more than 1.5 times
+                    // this sub-step's travel on either axis stops the sweep, keeping the result
+                    // reached so far instead of sampling further from a displaced cursor.
+                    if (progressDelta > 0.0f)
                     {
                         //If there is a big jump, something's horribly wrong.
                         if (Mathf.Abs(posCursor.x - _result._position.x) > Mathf.Abs((progressDelta * dirBegin).x) * 1.5f ||
@@ -350,6 +350,9 @@ public class CollisionAABB : Collision
         
          //Fix collisions with inter-collision registry
 
+        // The registry is tested at the sample, so the box stands there for the loop.
+        Vector3 storedPosition = _aabb._position;
+        _aabb._position = originalPosition;
         foreach (CollisionAABB co in _interCollisionRegistry)
         {
             // Only other registered boxes on masked layers take part, and only on the axis with
@@ -381,6 +384,7 @@ public class CollisionAABB : Collision
                 }
             }
         }
+        _aabb._position = storedPosition;
 
         // Positive values are penetration depth on that side, measured against the inset extents.
         // Example: inset 0.45 with a left wall 0.3 from centre gives overlapMaxL 0.15.
