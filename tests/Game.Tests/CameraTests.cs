@@ -81,6 +81,42 @@ public class CameraTests
 	}
 
 	[Fact]
+	public void ViewsSetByValueMoveTheCameraToTheirLocationAndTurnItToTheirAngles()
+	{
+		Fresh.Start();
+		CameraBase cam = CameraHelpers.Scene();
+		CameraHelpers.Player(new Vector3(5f, 2f, 0f));
+		CameraEffectSetValue location = new CameraEffectSetValue();
+		location._changeValue = CameraEffectSetValue.CameraModifyValue.TrackLocation;
+		location._vectorValue = new Vector3(-4f, 6f, 0f);
+		CameraModifier view = new GameObject("View").AddComponent<CameraModifier>();
+		view._cameraMutatorStatic = new CameraMutatorStatic(location, 0.5f, 0.5f, 100f);
+		CameraEffectSetValue roll = new CameraEffectSetValue();
+		roll._changeValue = CameraEffectSetValue.CameraModifyValue.Rotation;
+		roll._anglesValue = new Vector3(0f, 0f, 15f);
+		CameraModifier tilt = new GameObject("Tilt").AddComponent<CameraModifier>();
+		tilt._cameraMutatorStatic = new CameraMutatorStatic(roll, 0.5f, 0.5f, 100f);
+		Engine.RunFrames(2);
+
+		// The track smoother stops within about 0.8 of the location; a roll keeps the view's distance in front.
+		view.Activate();
+		tilt.Activate();
+		Engine.RunFrames(120);
+		Assert.InRange(cam.transform.position.x, -4.9f, -3.1f);
+		Assert.InRange(cam.transform.position.y, 5.1f, 6.9f);
+		Assert.Equal(-24f, cam.transform.position.z, 3);
+		Assert.Equal(15f, cam.transform.eulerAngles.z, 2);
+
+		// Both fade out, and the view goes back to the player, level.
+		view.Deactivate();
+		tilt.Deactivate();
+		Engine.RunFrames(120);
+		Assert.InRange(cam.transform.position.x, 4.1f, 5.9f);
+		Assert.Equal(Quaternion.identity, cam.transform.rotation);
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
 	public void ASwitchedOffCameraRendersNothingAndSnapsToThePlayerWhenSwitchedOn()
 	{
 		Fresh.Start();

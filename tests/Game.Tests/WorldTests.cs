@@ -76,9 +76,19 @@ public class WorldTests
 			blocker.AddComponent<BoxCollider>().size = new Vector3(0.5f, 4f, 2f);
 			blocker.AddComponent<CollisionBehavior>();
 			doorScript._collisionObject = blocker;
-			// The lever at x 3.
+			// The lamp over the door, switched off, and a relay that passes on what it gets to the lamp as a Toggle.
+			GameObject lamp = Assets.Child(root, "Lamp", new Vector3(6f, 4f, 0f));
+			lamp.AddComponent<EventScript>();
+			lamp.AddComponent<EventActivation>();
+			lamp.active = false;
+			GameObject relay = WorldHelpers.Template(root, "Relay", new Vector3(6f, 4f, 0f));
+			EventScript relayEvents = WorldHelpers.Events(relay, lamp.GetComponent<EventScript>());
+			relayEvents.triggerConnections = true;
+			relayEvents.eventAction.eventTypeOverride = true;
+			relayEvents.eventAction.eventType = EventAction.EventActionType.Toggle;
+			// The lever at x 3, connected to the relay and then to the door, which still gets the lever's own event.
 			GameObject lever = WorldHelpers.Template(root, "Lever", new Vector3(3f, 0.75f, 0f));
-			WorldHelpers.Events(lever, doorEvents);
+			WorldHelpers.Events(lever, relayEvents, doorEvents);
 			Assets.Clips(lever, 0.5f, "lever_pull", "lever_push");
 			InteractableSwitch leverSwitch = lever.AddComponent<InteractableSwitch>();
 			leverSwitch._activateAnimation = "lever_pull";
@@ -115,13 +125,15 @@ public class WorldTests
 		Room.RunUntil(() => doorEvents.activationCount == 1, 120);
 		Assert.True(blocker.active);
 
-		// The boy walks to the lever and pulls it: the door opens, and he walks through.
+		// The boy walks to the lever and pulls it: the door opens on the lever's Activate, the lamp lights, and he
+		// walks through.
 		Engine.Hold(KeyCode.RightArrow, true);
 		Room.RunUntil(() => player.transform.position.x > 2.6f, 120);
 		Engine.Hold(KeyCode.RightArrow, false);
 		Engine.Press(KeyCode.S);
 		Room.RunUntil(() => !blocker.active, 120);
 		Assert.Equal(2, doorEvents.activationCount);
+		Assert.True(GameObject.Find("Lamp").active);
 		Engine.RunFrames(30);
 		Engine.Hold(KeyCode.RightArrow, true);
 		Room.RunUntil(() => player.transform.position.x > 7f, 120);
