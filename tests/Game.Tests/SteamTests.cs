@@ -145,6 +145,17 @@ public class SteamTests : IDisposable
 		MM.Get._leaderboardManager.SubmitStatistics(GameManager.PlayMode.BOY, GameManager.Difficulty.Normal, SteamHelpers.Statistics(120f, 9), (r, text) => { });
 		Engine.RunFrames(10);
 
+		// One Steam action at a time: a faster game submitted while the leaderboard menu's rank query runs fails at
+		// once with no message (GameManager's busy menu then goes back to the statistics screen), and stores nothing.
+		LeaderboardMenu.RankDataSet ranks = null;
+		MM.Get._leaderboardManager.GetRankData((d, status) => ranks = d, 0, 10, LeaderboardMenu.View.OVERALL, GameManager.Difficulty.Normal, GameManager.PlayMode.BOY);
+		List<string> results = new List<string>();
+		MM.Get._leaderboardManager.SubmitStatistics(GameManager.PlayMode.BOY, GameManager.Difficulty.Normal, SteamHelpers.Statistics(50f, 1), (r, text) => results.Add(r + " " + text));
+		Assert.Equal(new[] { "FAIL " }, results);
+		Engine.RunFrames(10);
+		Assert.Equal(100000UL, ranks._dataElements[0]._score);
+		Assert.Single(results);
+
 		string[] stats = File.ReadAllLines(Path.Combine(steam, Steam.SteamUserID().ToString(), "stats.txt"));
 		Assert.Contains("f PLAY_TIME 100", stats);
 		Assert.Contains("i TIMES_DIED 3", stats);
