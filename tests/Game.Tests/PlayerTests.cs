@@ -165,6 +165,60 @@ public class PlayerTests
 		Assert.Equal(player.transform.parent, crate.transform.parent);
 		Assert.True(crate.transform.position.x > player.transform.position.x + 1f);
 		Assert.Equal(0.5f, crate.transform.position.y, 1);
+		// At rest it keeps still: what it sinks into the floor each frame is pushed back out, no more.
+		float rest = crate.transform.position.y;
+		for (int frame = 0; frame < 20; frame++)
+		{
+			Engine.RunFrame();
+			Assert.Equal(rest, crate.transform.position.y, 3);
+		}
+		Assert.Empty(Engine.Errors);
+	}
+
+	[Fact]
+	public void ACrateFlungIntoAnotherOrDroppedOntoItsEdgeStopsAgainstIt()
+	{
+		Fresh.Start();
+		MovableObject flung = null, struck = null;
+		MovableObject[] below = new MovableObject[6], dropped = new MovableObject[6];
+		Room.Register(Room.Landing, root =>
+		{
+			// A wall ahead of the boy for a burst grape, whose beam out of it reaches the crate behind him.
+			PlayerHelpers.Block(root, 1.6f, 3f, 0f, 4f);
+			flung = PlayerHelpers.Crate(Assets.Child(root, "Flung"), -1.5f);
+			struck = PlayerHelpers.Crate(Assets.Child(root, "Struck"), -3.5f);
+			// Beyond the wall, crates dropped onto the edges of crates on the floor. They fall 0.22 a frame by the
+			// time they land; heights 0.05 apart meet the crates below at every point of a frame's fall.
+			for (int i = 0; i < 6; i++)
+			{
+				below[i] = PlayerHelpers.Crate(Assets.Child(root, "Below" + i), 4.5f + 2.5f * i);
+				dropped[i] = PlayerHelpers.Crate(Assets.Child(root, "Dropped" + i), 5.35f + 2.5f * i);
+				dropped[i].transform.position = new Vector3(5.35f + 2.5f * i, 6f + 0.05f * i, 0f);
+			}
+		});
+		Room.NewGame();
+		ItemHelpers.Equip(BackpackItem.Type.BurstBeam, 3);
+
+		// The beam flings the crate along the floor, further each frame than one step of its sweep, into the other
+		// crate, which stops it without being shoved.
+		Engine.RunFrames(5);
+		Engine.Press(KeyCode.D);
+		float nearest = float.MaxValue;
+		for (int frame = 0; frame < 120; frame++)
+		{
+			Engine.RunFrame();
+			nearest = Mathf.Min(nearest, flung.transform.position.x - struck.transform.position.x);
+		}
+		Assert.InRange(nearest, 0.9f, 1f);
+		Assert.Equal(-3.5f, struck.transform.position.x, 3);
+
+		// Each dropped crate rests on the edge it landed on rather than being pushed off it.
+		for (int i = 0; i < 6; i++)
+		{
+			Assert.Equal(5.35f + 2.5f * i, dropped[i].transform.position.x, 3);
+			Assert.InRange(dropped[i].transform.position.y, 1.4f, 1.5f);
+			Assert.Equal(4.5f + 2.5f * i, below[i].transform.position.x, 3);
+		}
 		Assert.Empty(Engine.Errors);
 	}
 
